@@ -1,0 +1,169 @@
+namespace FenleRix.Controls.Flow
+{
+    using System;
+    using System.CodeDom.Compiler;
+    using System.Collections.ObjectModel;
+    using System.Collections.Specialized;
+    using System.ComponentModel;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Markup;
+    using Models;
+
+    public partial class BridgeUserControl : UserControl, IComponentConnector
+    {
+        public static readonly DependencyProperty IsHotCornerEnabledProperty = DependencyProperty.Register("IsHotCornerEnabled",
+            typeof(bool), typeof(BridgeUserControl), new PropertyMetadata(false));
+
+        public bool IsHotCornerEnabled
+        {
+            get { return (bool)GetValue(IsHotCornerEnabledProperty); }
+            set { SetValue(IsHotCornerEnabledProperty, value); }
+        }
+
+        //
+        // Constructors
+        //
+        public BridgeUserControl()
+        {
+            InitializeComponent();
+            DataContextChanged += BridgeUserControl_DataContextChanged;
+            HideAllEdges();
+        }
+        
+        private void BridgeUserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // Only a CustomHostInfoObject context draws edges; any other context leaves the
+            // previous state unchanged.
+            var hostInfo = DataContext as CustomHostInfoObject;
+            if (null != hostInfo)
+            {
+                // bridges
+                DependencyPropertyDescriptor.FromProperty(CustomHostInfoObject.BridgeCollectionProperty, typeof(CustomHostInfoObject)).AddValueChanged(hostInfo, (b, c) => BridgeCollectionPropertyChanged(hostInfo.BridgeCollection));
+                RecalculateEdges(hostInfo.BridgeCollection);
+                // Each DataContext change adds another subscription, and the old host's handlers
+                // are never removed.
+                hostInfo.BridgeCollection.CollectionChanged += bridges_CollectionChanged;
+
+                foreach (var bridge in hostInfo.BridgeCollection)
+                {
+                    // Each bridge is watched for a SwitchEdge change, which moves its highlight to
+                    // the new side.
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, (b, c) => SwitchEdges(bridge));
+                }
+            }
+        }
+
+        private void BridgeCollectionPropertyChanged(ObservableCollection<BridgeObject> bridges)
+        {
+            bridges.CollectionChanged += bridges_CollectionChanged;
+        }
+
+        private void bridges_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            var bridges = sender as ObservableCollection<BridgeObject>;
+            // The whole edge set is rebuilt from the collection on every change, so a Reset action
+            // (Clear) hides all edges.
+            RecalculateEdges(bridges);
+            if (NotifyCollectionChangedAction.Add == e.Action)
+            {
+                foreach (var bridge in e.NewItems)
+                {
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, (b, c) => SwitchEdges((BridgeObject)bridge));
+                }
+            }
+
+            if (NotifyCollectionChangedAction.Remove == e.Action)
+            {
+                foreach (var bridge in e.OldItems)
+                {
+                    // This lambda is a new delegate, so it does not match the one added on Add,
+                    // and the original handler stays attached.
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).RemoveValueChanged(bridge, (b, c) => SwitchEdges((BridgeObject)bridge));
+                }
+            }
+        }
+        
+        private void SwitchEdges(BridgeObject bridge)
+        {
+            // When SwitchEdge already equals Edge, nothing moves. This also keeps the write to
+            // Edge below from looping back.
+            if (bridge.Edge == bridge.SwitchEdge)
+            {
+                return;
+            }
+
+            switch (bridge.Edge)
+            {
+                case Side.Left:
+                    // The old side is hidden even if another bridge still uses it, until the next
+                    // RecalculateEdges.
+                    LeftEdgeHot.Visibility = LeftEdge.Visibility = Visibility.Collapsed;
+                    break;
+                case Side.Top:
+                    TopEdgeHot.Visibility = TopEdge.Visibility = Visibility.Collapsed;
+                    break;
+                case Side.Right:
+                    RightEdgeHot.Visibility = RightEdge.Visibility = Visibility.Collapsed;
+                    break;
+                case Side.Bottom:
+                    BottomEdgeHot.Visibility = BottomEdge.Visibility = Visibility.Collapsed;
+                    break;
+            }
+
+            switch (bridge.SwitchEdge)
+            {
+                case Side.Left:
+                    LeftEdgeHot.Visibility = LeftEdge.Visibility = Visibility.Visible;
+                    break;
+                case Side.Top:
+                    TopEdgeHot.Visibility = TopEdge.Visibility = Visibility.Visible;
+                    break;
+                case Side.Right:
+                    RightEdgeHot.Visibility = RightEdge.Visibility = Visibility.Visible;
+                    break;
+                case Side.Bottom:
+                    BottomEdgeHot.Visibility = BottomEdge.Visibility = Visibility.Visible;
+                    break;
+            }
+
+            // Edge is set last so the next change compares against the side now shown.
+            bridge.Edge = bridge.SwitchEdge;
+        }
+
+        private void RecalculateEdges(ObservableCollection<BridgeObject> bridges)
+        {
+            // Starts from all hidden, so a side shows only while at least one bridge uses it. An
+            // empty collection shows no edges.
+            HideAllEdges();
+            foreach (var inner in bridges)
+            {
+                switch (inner.Edge)
+                {
+                    case Side.Left:
+                        LeftEdgeHot.Visibility = LeftEdge.Visibility = Visibility.Visible;
+                        break;
+                    case Side.Top:
+                        TopEdgeHot.Visibility = TopEdge.Visibility = Visibility.Visible;
+                        break;
+                    case Side.Right:
+                        RightEdgeHot.Visibility = RightEdge.Visibility = Visibility.Visible;
+                        break;
+                    case Side.Bottom:
+                        BottomEdgeHot.Visibility = BottomEdge.Visibility = Visibility.Visible;
+                        break;
+                }
+            }
+        }
+
+        private void HideAllEdges()
+        {
+            // Each side has a thin 4-pixel line and a wider 8-pixel translucent band; both always
+            // toggle together.
+            LeftEdgeHot.Visibility = LeftEdge.Visibility = Visibility.Collapsed;
+            TopEdgeHot.Visibility = TopEdge.Visibility = Visibility.Collapsed;
+            RightEdgeHot.Visibility = RightEdge.Visibility = Visibility.Collapsed;
+            BottomEdgeHot.Visibility = BottomEdge.Visibility = Visibility.Collapsed;
+        }
+    }
+}

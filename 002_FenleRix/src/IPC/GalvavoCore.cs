@@ -1,0 +1,513 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows;
+using Calbelia;
+using FenleRix.IPC.Message;
+using FenleRix.IPC.Types;
+using FenleRix.IPC.Types.DFU;
+using LanbeTro;
+
+namespace FenleRix.IPC
+{
+    public static class GalvavoCore
+    {
+        static Process galvavoCoreProcess = null;
+
+        public static IntPtr _GalvavoCoreWindowHandle = IntPtr.Zero;
+
+        #region IPC with GalvavoCore
+
+        /// <summary>
+        /// Starts FenleRixMgr host process (i.e., GalvavoCore process) if not already running.
+        /// </summary>
+        /// <returns></returns>
+        public static bool StartGalvavoCore()
+        {
+            // Stays true when the window already exists, so true means "running or started", not
+            // "started by this call".
+            bool bStarted = true;
+
+            // Looks up the window again on every call rather than trusting the cached handle, so a
+            // service that has exited or restarted is noticed.
+            _GalvavoCoreWindowHandle = FindGalvavoCoreWindow();
+
+            if (_GalvavoCoreWindowHandle == IntPtr.Zero)
+            {
+                // The Process object is created once and kept for later calls. If the window
+                // disappears, a later call reuses the same file name and arguments.
+                if (galvavoCoreProcess == null)
+                {
+                    string exename1 = @"\FenleRixMgr.exe";
+                    string exename2 = @"\FenleRix.exe";
+
+                    string exePath = null;
+                    string arguments = string.Empty;
+
+                    // The first path is preferred. The second is tried only when the first file
+                    // does not exist, and only that path is started with " /noui".
+                    if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + exename1))
+                    {
+                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + exename1;
+                    }
+                    else if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + exename2))
+                    {
+                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + exename2;
+                        arguments = " /noui";
+                    }
+
+                    galvavoCoreProcess = new Process
+                    {
+                        StartInfo =
+                        {
+                            FileName = exePath,
+                            Arguments = arguments
+                        }
+                    };
+                }
+
+                // A failure to start is logged and reported through the return value instead of
+                // being thrown to the caller.
+                try
+                {
+                    LogiTracer.TraceInformation("[IPC] Starting " + galvavoCoreProcess.StartInfo.FileName);
+                    bStarted = galvavoCoreProcess.Start();
+                }
+                catch (Exception e)
+                {
+                    LogiTracer.TraceError("StartGalvavoCore - Exception : " + e);
+                    bStarted = false;
+                }
+
+                // Checked before the wait loop, so a window that appeared during Start skips the
+                // retries entirely.
+                _GalvavoCoreWindowHandle = FindGalvavoCoreWindow();
+
+                if (bStarted == true)
+                {
+                    // Wait until FenleRixMgr window handle is found. Then save handle.
+                    int retry;
+                    // Waits up to 10 × 300 ms, about 3 seconds, in total. This blocks the calling
+                    // thread, so when called from the UI thread the UI stops responding for that
+                    // time. If the window still has not appeared, the handle stays IntPtr.Zero and
+                    // the method still returns true.
+                    for (retry = 0; retry < 10 && _GalvavoCoreWindowHandle == IntPtr.Zero; retry++)
+                    {
+                        Thread.Sleep(300);
+                        _GalvavoCoreWindowHandle = FindGalvavoCoreWindow();
+                    }
+
+                    LogiTracer.TraceInformation(String.Format("[IPC] Retry count to retrieve FenleRixMgr Window: {0}", retry));
+                }
+            }
+
+            return bStarted;
+        }
+
+        /// <summary>
+        /// Sends UI window handle to FenleRixMgr (i.e., GalvavoCoreIPC process).
+        /// </summary>
+        /// <param name="uiWindowHandle"></param>
+        public static void SendUiWindowHandle(IntPtr? uiWindowHandle = null)
+        {
+            // Start FenleRixMgr if not already running.
+            StartGalvavoCore();
+
+            // With no handle given, this casts the application's main window to MainWindow. That
+            // main window must already exist and have its handle.
+            IntPtr windowHandle = uiWindowHandle.HasValue ? uiWindowHandle.Value : ((MainWindow)Application.Current.MainWindow).WindowHandle;
+            int processId = Process.GetCurrentProcess().Id;
+
+            LogiTracer.TraceInformation(String.Format("[OUTIPC] SendUiWindowHandle - FenleRixMgr: 0x{0:x}, UI Window Handle: 0x{1:x}, UI Process Id: 0x{2:x} ({2})",
+                (UInt32)_GalvavoCoreWindowHandle, (UInt32)windowHandle, processId));
+
+            // PostMessage() is used to avoid UI freezing.
+            Interop.PostMessage(_GalvavoCoreWindowHandle, 32777u, windowHandle, (IntPtr)processId);
+        }
+
+        /// <summary>
+        /// Sends the response to the request for the enumeration status to FenleRixMgr (i.e., GalvavoCoreIPC process).
+        /// </summary>
+        /// <param name="status">The enumeration status to send in the response.</param>
+        public static void SendPrimaryEnumerationStatus(PrimaryEnumerationStatus status)
+        {
+            IntPtr wParam = (IntPtr)status;
+            PostMessageToGalvavoCoreWindow(32791u, wParam, IntPtr.Zero);
+        }
+
+        #endregion
+
+        #region INIPC
+
+        public static void OnUiWindowHandleAck(IntPtr uiWindowHandle, int processId)
+        {
+            // Mismatches are only logged. MainWindow_AckResponse is called whether or not the
+            // handle and process id match.
+            IntPtr windowHandle = ((MainWindow)Application.Current.MainWindow).WindowHandle;
+            if (windowHandle != uiWindowHandle)
+            {
+                LogiTracer.TraceError(String.Format("[IPC] ERROR: Received UI Window Handle ACK but UI Window Handle does not match! Expected: {0:x}, Received: {1:x}",
+                    (UInt32)windowHandle, (UInt32)uiWindowHandle));
+            }
+            else
+            {
+                LogiTracer.TraceInformation("[IPC] Received UI Window Handle acknowledgment.");
+            }
+
+            int currentProcessId = Process.GetCurrentProcess().Id;
+            if (currentProcessId != processId)
+            {
+                LogiTracer.TraceError(String.Format("[IPC] ERROR: Received UI Process Id ACK but UI Process Id does not match! Expected: {0:x}, Received: {1:x}",
+                    (UInt32)currentProcessId, (UInt32)processId));
+            }
+            else
+            {
+                LogiTracer.TraceInformation("[IPC] Received UI Process Id acknowledgment.");
+            }
+
+            ((MainWindow)Application.Current.MainWindow).MainWindow_AckResponse();
+        }
+
+        public static void OnBatteryStatus(UInt32 deviceId, BatteryInfo batteryInfo)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
+                deviceId, batteryInfo.batteryStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
+
+            // Both battery handlers report EBatteryKind.Mux. The unified variant passes
+            // StateOfCharge as the level and also as the extra argument, instead of BatteryLevel.
+            Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.batteryStatus, batteryInfo.BatteryLevel,
+                batteryInfo.NumberofBatteryLevels, true));
+        }
+
+        public static void OnUnifiedBatteryStatus(UInt32 deviceId, UnifiedBatteryInfo batteryInfo)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
+                deviceId, batteryInfo.chargingStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
+
+            Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.chargingStatus, batteryInfo.StateOfCharge,
+                batteryInfo.NumberofBatteryLevels, batteryInfo.StateOfCharge, true));
+        }
+
+        public static void OnDeviceArrival(UInt32 deviceId, DeviceInfo deviceInfo)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Device Arrival. DevId: 0x{0:x4}, DevType: {1}, ConnStat: {2}, ConnType: {3}, PairMethod: {4}",
+                deviceId, deviceInfo.DeviceType, deviceInfo.ConnectionStatus, deviceInfo.ConnectionType, deviceInfo.PairingMethodType));
+        }
+
+
+        public static void OnDeviceRemoval(UInt32 deviceId, DeviceInfo deviceInfo)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Device Removal. DevId: 0x{0:x4}", deviceId));
+        }
+
+        public static void OnDeviceFirmwareVersion(UInt32 deviceId, FirmwareVersion firmwareVersion)
+        {
+            LogiTracer.TraceInformation("[IPC] Received Device Firmware Version.");
+            LogiTracer.Indent();
+
+            LogiTracer.TraceInformation(String.Format("Device id: 0x{0:x4}", deviceId));
+            LogiTracer.TraceInformation(String.Format("Firmware version: {0}", firmwareVersion.Value));
+
+            LogiTracer.Unindent();
+        }
+
+        public static void OnEnumerateDevicesBegin()
+        {
+            LogiTracer.TraceInformation("[IPC] Received Start of Device Enumeration.");
+
+            Application.Current.MainWindow.RaiseEvent(new EnumerateDeviceBeginEventArgs());
+        }
+
+        public static void OnEnumerateDevicesEnd()
+        {
+            LogiTracer.TraceInformation("[IPC] Received End of Device Enumeration.");
+            Application.Current.MainWindow.RaiseEvent(new EnumerateDeviceEndEventArgs());
+        }
+
+        
+        public static void OnSoftwareUpdateResult(UInt32 softwareIdParam, SoftwareUpdateId softwareId, bool automaticCheck, SoftwareUpdateResult result)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Software Update Result. Software id parameter: 0x{0:x}, Software id: {1:d} ({1}), Automatic check: {2}, Result: {3:d} ({3})",
+                softwareIdParam, softwareId, automaticCheck, result));
+            Application.Current.MainWindow.RaiseEvent(new SoftwareUpdateResultsEventArgs(softwareIdParam, softwareId, automaticCheck, result));
+        }
+
+        public static void OnGlobalButtonSwapState(GlobalButtonSwapState state)
+        {
+            LogiTracer.TraceInformation("[IPC] Received Global Button Swap State.");
+            LogiTracer.TraceInformation(String.Format("State: {0}", state));
+            Application.Current.MainWindow.RaiseEvent(new ButtonSwapStateEventArgs(state));
+        }
+
+        public static void OnSetDFUState(DFUEvent dfuEvent, IntPtr rawParameter)
+        {
+            // The DFUParameter fields depend on the event type, so the values logged below may be
+            // null for some events.
+            DFUParameter convertedParameter = new DFUParameter(dfuEvent, rawParameter);
+            UInt32 deviceId = convertedParameter.DeviceId;
+
+            LogiTracer.TraceInformation("[IPC] Received DFU State.");
+            LogiTracer.Indent();
+
+            LogiTracer.TraceInformation(String.Format("DFU State: {0}", dfuEvent.DFUState));
+            LogiTracer.TraceInformation(String.Format("DFU Event Type: {0}", dfuEvent.DFUEventType));
+            LogiTracer.TraceInformation(String.Format("Raw DFU Parameter: 0x{0:x4}", convertedParameter.RawValue));
+            LogiTracer.TraceInformation("Converted DFU Parameter (some will be null; depends on DFU Event):");
+            LogiTracer.Indent();
+            LogiTracer.TraceInformation(String.Format("Device Id: 0x{0:x4}", deviceId));
+            LogiTracer.TraceInformation(String.Format("DFU Status: {0}", convertedParameter.DFUStatus));
+            LogiTracer.TraceInformation(String.Format("Maximum Packet Number: {0}", convertedParameter.MaximumPacketNumber));
+            LogiTracer.TraceInformation(String.Format("Packet Number: {0}", convertedParameter.PacketNumber));
+            LogiTracer.Unindent();
+
+            LogiTracer.Unindent();
+
+            DFUState state = dfuEvent.DFUState;
+            // Parameters missing for this DFU event become 0. A handler therefore sees 0 of 0
+            // packets rather than null, and has to treat a zero maximum as "no progress".
+            int maxPackets = convertedParameter.MaximumPacketNumber.HasValue ? convertedParameter.MaximumPacketNumber.Value : 0;
+            int loadedPackets = convertedParameter.PacketNumber.HasValue ? convertedParameter.PacketNumber.Value : 0;
+
+            Application.Current.MainWindow.RaiseEvent(new FirmwareUpdateStatusEventArgs(deviceId, state, maxPackets, loadedPackets));
+        }
+
+        public static void OnPrimaryEnumerationStatus()
+        {
+             // Reads the status from the main window at the moment the request arrives and replies
+             // at once.
+             PrimaryEnumerationStatus status = ((MainWindow)Application.Current.MainWindow).PrimaryEnumerationStatus;
+
+            LogiTracer.TraceInformation($"[IPC] Received Request for Primary Enumeration Status. Status: {status}");
+            SendPrimaryEnumerationStatus(status);
+        }
+
+        public static void OnGetHostInfo(uint hostNumber, uint currentHost)
+        {
+            LogiTracer.TraceInformation(String.Format("[IPC] Received Host Info (feature 1814). Host Number: {0}, Current Host: {1} ",
+                hostNumber, currentHost));
+        }
+
+        #endregion
+
+        /// <summary>
+        /// Dispatches messages from the manager service and the top-UI helpers. Every branch
+        /// returns IntPtr.Zero, so this method never reports a message as handled and the caller's
+        /// default processing still sees each one.
+        /// </summary>
+        public static IntPtr WindowProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam)
+        {
+            // Handle custom application messages.
+            if (msg == FenleRix.App.TopUI.WM_DISPLAYUIONTOP)
+            {
+                // Server process wants us to show up to the front.
+                FenleRix.App.TopUI.ShowToFront(hwnd, wParam);
+            }
+            
+            if (msg == FenleRix.App.TopUI.WM_HandleCustomSchemeUri)
+            {
+                // wParam contains the custom scheme URI command as WPARAM
+                // lParam contains the custom scheme URI parameters as LPARAM
+                FenleRix.App.TopUI.HandleCustomScheme(hwnd, wParam, lParam);
+            }
+
+            if (32778 == msg)
+            {
+                OnUiWindowHandleAck(wParam, (Int32)lParam);
+            }
+            else if (32776 == msg)
+            {
+                OnBatteryStatus((UInt32)wParam, new BatteryInfo(lParam));
+            }
+            else if (32802 == msg)
+            {
+                OnUnifiedBatteryStatus((UInt32)wParam, new UnifiedBatteryInfo(lParam));
+            }
+            else if (32769 == msg)
+            {
+                // Only the low word of lParam reaches DeviceInfo, so anything in its high word is
+                // dropped.
+                Dword dword = new Dword(lParam);
+                DeviceInfo deviceInfo = new DeviceInfo(dword.LoWord);
+                OnDeviceArrival((UInt32)wParam, deviceInfo);
+            }
+            else if (32770 == msg)
+            {
+                Dword dword = new Dword(lParam);
+                DeviceInfo deviceInfo = new DeviceInfo(dword.LoWord);
+                OnDeviceRemoval((UInt32)wParam, deviceInfo);
+            }
+            else if (32781 == msg)
+            {
+                // wParam is used twice here: once as the device id and again as an input to
+                // FirmwareVersion, along with lParam.
+                OnDeviceFirmwareVersion((UInt32)wParam, new FirmwareVersion(wParam, lParam));
+            }
+            else if (32772 == msg)
+            {
+                OnEnumerateDevicesBegin();
+            }
+            else if (32773 == msg)
+            {
+                OnEnumerateDevicesEnd();
+            }
+            else if (32783 == msg)
+            {
+                // lParam packs the update id in its low word and the result in its high word.
+                // wParam packs the software id parameter in its low word and the automatic-check
+                // flag in its high word. For example, wParam 0x00010005 gives parameter 5 with an
+                // automatic check.
+                Dword dwordParamIdResult = new Dword(lParam);
+                Dword dwordParamIdFlag = new Dword(wParam);
+                // Only a high word of exactly 1 counts as an automatic check. Any other value, 2
+                // included, reads as false.
+                OnSoftwareUpdateResult(dwordParamIdFlag.LoWord, (SoftwareUpdateId)dwordParamIdResult.LoWord, dwordParamIdFlag.HiWord == 1, (SoftwareUpdateResult)dwordParamIdResult.HiWord);
+            }
+            else if (32784 == msg)
+            {
+                Dword dwordParamStateAndType = new Dword(wParam);
+                OnGlobalButtonSwapState((GlobalButtonSwapState)dwordParamStateAndType.LoWord);
+            }
+            else if (32786 == msg)
+            {
+                OnSetDFUState(new DFUEvent(wParam), lParam);
+            }
+            else if (32791 == msg)
+            {
+                // 32791 is both sent by SendPrimaryEnumerationStatus and received here. Only an
+                // incoming message with both parameters zero counts as a status request, so a
+                // message carrying a status value does not trigger another reply.
+                if (wParam == IntPtr.Zero && lParam == IntPtr.Zero)
+                {
+                    OnPrimaryEnumerationStatus();
+                }
+            }
+
+            // Notifications about plugin installations
+            else if (1225 == msg)
+            {
+                // The plugin result messages all read the state from wParam. Each reports a fixed
+                // identifier string, so every message number has to stay paired with its own
+                // identifier.
+                var status = (Message.PluginInstalationState) (Int32) wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PHOTOSHOP message status: {status}"); 
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("b230b36c-c624-40e3-a120-5486fdf4df0e", status));
+            }
+            else if (1226 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_ILLUSTRATOR message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("74350dfc-af50-4c6d-a794-713241725690", status));
+            }
+            else if (1232 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_LIGHTROOM message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("e9710460-cf66-49a2-80ed-5ee8a1b267e5", status));
+            }
+            else if (1227 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_INDESIGN message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("847b44c9-a9c5-45f7-927a-a6e1960ad317", status));
+            }
+            else if (1228 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_EXCEL message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("4caa44eb-cdf0-4ecd-b823-38b28187e59a", status));
+            }
+            else if (1229 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_POWERPOINT message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("abc9594a-1092-4a3a-8a1d-d05e602a10b8", status));
+            }
+            else if (1230 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_WORD message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("ca7c0911-fbf7-4e87-9c23-25987358303b", status));
+            }
+            else if (1231 == msg)
+            {
+                var status = (Message.PluginInstalationState)(Int32)wParam;
+                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PREMIERE message status: {status}");
+
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("5a41d08c-ea91-4958-8543-8721072c6924", status));
+            }
+
+            //Notification when host registry data is restored to normal.  
+            else if (1254 == msg)
+            {
+                // Reports success with an empty identifier, so listeners must not expect a real
+                // plugin id for this message.
+                LogiTracer.TraceInformation($@"[WindowProc] WM_FINISHED_AND_REGISTRY_RESTORED message status: ");
+
+                // Reuses the plugin installation event to signal completion.
+                Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("", PluginInstalationState.SUCCESS));
+            }
+            return IntPtr.Zero;
+        }
+
+        private static IntPtr FindGalvavoCoreWindow()
+        {
+            // Finds the service only by window class name, so any top-level window of that class
+            // will match.
+            return Interop.FindWindow("LOGI_FENLERIXMGR", null);
+        }
+        
+        private static IntPtr PostMessageToGalvavoCoreWindow (uint Msg, IntPtr wParam, IntPtr lParam)
+        {
+            // When the stored handle is no longer a window, the UI registration is sent again
+            // first. That restarts the service if needed and refreshes _GalvavoCoreWindowHandle
+            // before the post. The post is still attempted if the window is not found.
+            if (!Interop.IsWindow(_GalvavoCoreWindowHandle))
+            {
+                SendUiWindowHandle();
+            }
+            
+            LogiTracer.TraceInformation("PostMessage");
+            LogiTracer.Indent();
+            LogiTracer.TraceInformation(string.Format("hWnd: {0}", _GalvavoCoreWindowHandle));
+            LogiTracer.TraceInformation(string.Format("Msg: 0x{0:x} ({1})", Msg, (WindowMessages)Msg));
+            LogiTracer.TraceInformation(string.Format("wParam: {0}", wParam));
+            LogiTracer.TraceInformation(string.Format("lParam: {0}", lParam));
+            LogiTracer.Unindent();
+            // Posts without waiting, so the return value shows only whether the message was
+            // queued, not whether it was handled.
+            return Interop.PostMessage(_GalvavoCoreWindowHandle,Msg,wParam,lParam);
+        }
+
+        #region Methos getting info from console
+
+        /// <summary>
+        /// Checks whether the FenleRixMgr window exists; if not, registers the UI window handle again.
+        /// </summary>
+        /// <returns></returns>
+        public static bool CheckGalvavoCoreWindow()
+        {
+            // The false result means the window was missing on entry. Re-registration has already
+            // been attempted by the time the method returns.
+            if (!Interop.IsWindow(_GalvavoCoreWindowHandle))
+            {
+                SendUiWindowHandle();
+                LogiTracer.TraceInformation(string.Format("False"));
+                return false;
+            }
+            else
+            {
+                LogiTracer.TraceInformation(string.Format("True"));
+                return true;
+            }
+        }
+
+        #endregion
+    }
+}
