@@ -42,6 +42,17 @@ namespace SelleRio
         public bool user_defined_bridges { get; set; }
     }
 
+    public class GlobalSettings
+    {
+        public int clipboard_sync { get; set; }
+        public int enabled { get; set; }
+        public int hot_corner_enabled { get; set; }
+        [JsonProperty("ctrl_key_enabled")]
+        public int cntrl_key_enabled { get; set; }
+        public long linked_keyboard_device_id { get; set; }
+        public long linked_keyboard_unit_id { get; set; }
+    }
+
     public class FlowFileObject
     {
         public int created { get; set; }
