@@ -18,7 +18,7 @@ using Emoji.Wpf;
 using FenleRix.Util;
 using FenleRix.Controls.Login;
 using FenleRix.Controls.DialogueUI;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.Controls.BackupRestore;
 using LanbeTro.Logging;
 using FenleRix.Controls.Onboarding;

@@ -24,7 +24,7 @@ using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.Managers;
 using LanbeTro.Util;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using UtilHelpers = LanbeTro.Helpers.UtilHelpers;
 
 namespace FenleRix
@@ -118,7 +118,7 @@ namespace FenleRix
       }
       else
       {
-        LogiTracer.TraceWarning("DeviceSelect_Click() Failed to find TransitionToDeviceStoryboard, Device Selector state may break!");
+        GarlanixTracer.TraceWarning("DeviceSelect_Click() Failed to find TransitionToDeviceStoryboard, Device Selector state may break!");
       }
 
       ShowDevice(status.DeviceId, true);
@@ -142,7 +142,7 @@ namespace FenleRix
       if (File.Exists(path.ToString()))
       {
         /* Launch local copy ... */
-        LogiTracer.TraceInformation($"DJCU - Launching from LOCAL install");
+        GarlanixTracer.TraceInformation($"DJCU - Launching from LOCAL install");
         Process.Start(path.ToString());
         return;
       }
@@ -160,7 +160,7 @@ namespace FenleRix
         path.Append(dJCUName);
         if (File.Exists(path.ToString()) == true)
         {
-          LogiTracer.TraceInformation($"DJCU - Launching from Registry Key install");
+          GarlanixTracer.TraceInformation($"DJCU - Launching from Registry Key install");
           Process.Start(path.ToString());
           return;
         }
@@ -170,7 +170,7 @@ namespace FenleRix
       try
       {
         /* ... so launch our support website DJCU page */
-        LogiTracer.TraceInformation($"DJCU - Launching web browser");
+        GarlanixTracer.TraceInformation($"DJCU - Launching web browser");
         string urlBase = TryFindResource("UrlBase") as string;
         // The resource base must end with a slash, because the page name is appended directly.
         Process.Start(urlBase != null ? urlBase + "unifying" : "http://www.vendor.example/unifying");
@@ -192,7 +192,7 @@ namespace FenleRix
       // system.
       if (0 == path.Length)
       {
-        LogiTracer.TraceInformation("LogiBolt app not exist");
+        GarlanixTracer.TraceInformation("LogiBolt app not exist");
         return false;
       }
       else
@@ -201,15 +201,15 @@ namespace FenleRix
         path.Append(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.LogiWebConnect));
       }
 
-      LogiTracer.TraceInformation("LogiBolt app location is ", path.ToString());
+      GarlanixTracer.TraceInformation("LogiBolt app location is ", path.ToString());
       if (File.Exists(path.ToString()))
       {
-        LogiTracer.TraceInformation($"LogiBolt app exist");
+        GarlanixTracer.TraceInformation($"LogiBolt app exist");
         return true;
       }
       else
       {
-        LogiTracer.TraceInformation($"LogiBolt app not exist");
+        GarlanixTracer.TraceInformation($"LogiBolt app not exist");
         return false;
       }
     }
@@ -250,7 +250,7 @@ namespace FenleRix
       if (File.Exists(spExe))
       {
         /* Launch local copy .. */
-        LogiTracer.TraceInformation($"SetPoint - Launching from Registry Key install");
+        GarlanixTracer.TraceInformation($"SetPoint - Launching from Registry Key install");
         Process.Start(spExe, "/s");
         return;
       }
@@ -258,7 +258,7 @@ namespace FenleRix
       try
       {
         /* ... otherwise launch our support website Software page */
-        LogiTracer.TraceInformation($"SetPoint - Launching web browser");
+        GarlanixTracer.TraceInformation($"SetPoint - Launching web browser");
         string urlBase = TryFindResource("SupportUrlBase") as string;
         // SupportUrlBase must end with a slash, because the page path is appended directly.
         Process.Start(urlBase != null ? urlBase + "software/setpoint" : "http://support.vendor.example/software/setpoint");
@@ -288,7 +288,7 @@ namespace FenleRix
       // Without flow host info no edge is shown or hidden.
       if (FlowHostInfoDict == null)
       {
-        LogiTracer.TraceInformation(string.Format($"MainWindow_ShowScreenEdge() - FlowHostInfoDict is not available for device id : {deviceId}"));
+        GarlanixTracer.TraceInformation(string.Format($"MainWindow_ShowScreenEdge() - FlowHostInfoDict is not available for device id : {deviceId}"));
         return;
       }
 
@@ -617,7 +617,7 @@ namespace FenleRix
         }
       }
 
-      LogiTracer.TraceInformation("[DeviceArrival] Starting the device arrival stuff...");
+      GarlanixTracer.TraceInformation("[DeviceArrival] Starting the device arrival stuff...");
 
       UniqueDeviceStatus uds = null;
       foreach (UniqueDeviceStatus u in CoreDeviceStatusCollection)
@@ -631,13 +631,13 @@ namespace FenleRix
       if (uds != null)
       {
         uds.Update(e);
-        LogiTracer.TraceInformation($"Device {uds.DeviceId:X} with UID '{uds.UniqueId}' updated in unique list");
+        GarlanixTracer.TraceInformation($"Device {uds.DeviceId:X} with UID '{uds.UniqueId}' updated in unique list");
       }
       else
       {
         uds = new UniqueDeviceStatus(e);
         CoreDeviceStatusCollection.Add(uds);
-        LogiTracer.TraceInformation($"Device {uds.DeviceId:X} with UID '{uds.UniqueId}' newly added to unique list");
+        GarlanixTracer.TraceInformation($"Device {uds.DeviceId:X} with UID '{uds.UniqueId}' newly added to unique list");
       }
 
       // This runs before the supported check, so unsupported devices still enter the core list and
@@ -680,7 +680,7 @@ namespace FenleRix
         }
         sds.IsAvailable = true;
         sds.IsKirosOwned = e.IsKirosOwned;
-        LogiTracer.TraceInformation($"Device {sds.DeviceId:X} updated in shared list");
+        GarlanixTracer.TraceInformation($"Device {sds.DeviceId:X} updated in shared list");
       }
       else
       {
@@ -694,7 +694,7 @@ namespace FenleRix
         SharedDeviceStatusCollection.Add(sds);
         // The device control is loaded only when its shared entry is first created.
         LoadDevice(sds.DeviceId);
-        LogiTracer.TraceInformation($"Device {sds.DeviceId:X} newly added to shared list");
+        GarlanixTracer.TraceInformation($"Device {sds.DeviceId:X} newly added to shared list");
       }
 
       // These refreshes run after both lists are updated, so they see the new entry.
@@ -710,7 +710,7 @@ namespace FenleRix
         // In those cases the device control needs to be updated regardless (e.g. G700)
         if (!IsEnumerating || LoadedDevice.DeviceId == uds.DeviceId)
         {
-          LogiTracer.TraceInformation("[DeviceArrival] in this weird loaded device scenario....");
+          GarlanixTracer.TraceInformation("[DeviceArrival] in this weird loaded device scenario....");
           LoadedDevice.DeviceArrived(e);
           if (LoadedDevice is IDeviceHostInfoUpdate)
           {
@@ -718,7 +718,7 @@ namespace FenleRix
             {
               if (uds.UnitId == LoadedDevice.Actual.UnitId)
               {
-                LogiTracer.TraceInformation("[DeviceArrival] flow update on device");
+                GarlanixTracer.TraceInformation("[DeviceArrival] flow update on device");
                 ((IDeviceHostInfoUpdate)LoadedDevice).DeviceConnectionFlowUpdate(uds.DeviceId, uds.UnitId, uds.ConnectivityStatus);
               }
             }
@@ -732,14 +732,14 @@ namespace FenleRix
       // Layout changes are skipped during enumeration and outside the device selection view.
       if (!IsEnumerating && _isInDevSelView)
       {
-        LogiTracer.TraceInformation("[DeviceArrival] not enumerating and in dev sel view...");
+        GarlanixTracer.TraceInformation("[DeviceArrival] not enumerating and in dev sel view...");
 
         // PDP #240987 exempt DeviceArrival while Enumeration ongoing
         ExpandWindow();
 
         if (NoDevicesPanel.Visibility == Visibility.Visible)
         {
-          LogiTracer.TraceInformation("[DeviceArrival] in the no device view, go to device");
+          GarlanixTracer.TraceInformation("[DeviceArrival] in the no device view, go to device");
 
           // Note: this was added to deal with a case where a G700s device was on a host, the tray device list is out of view, and
           // we had a device added.  The timing of the show, plus the changing to new device occured out-of-sync and so everything
@@ -757,7 +757,7 @@ namespace FenleRix
         }
         else if (isAdd)
         {
-          LogiTracer.TraceInformation("[DeviceArrival] not in no device view, so bounce and add device...");
+          GarlanixTracer.TraceInformation("[DeviceArrival] not in no device view, so bounce and add device...");
 
           // Note: this is like a GUI bounce with new devices
           _bounceDeviceList = true;

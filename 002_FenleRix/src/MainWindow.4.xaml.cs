@@ -1,4 +1,4 @@
-using LogiEmoji;
+using GarlanixEmoji;
 
 using FenleRix.Controls;
 using FenleRix.IPC.Message;
@@ -7,7 +7,7 @@ using FenleRix.Models;
 using FenleRix.Models.Common.Options;
 using FenleRix.Util;
 
-using LogiAnalytics;
+using GarlanixAnalytics;
 using LanbeTro;
 
 using Newtonsoft.Json;
@@ -143,7 +143,7 @@ namespace FenleRix
             if(SpinnerLayer.Visibility == Visibility.Visible)
             {
                 Storyboard hideiSpinnerStoryboard = SpinnerLayer.TryFindResource("FadeOutStoryboard") as Storyboard;
-                LogiTracer.TraceInformation("MainWindow_FirmwareUpdateStatus SpinnerLayer FadeOutStoryboard");
+                GarlanixTracer.TraceInformation("MainWindow_FirmwareUpdateStatus SpinnerLayer FadeOutStoryboard");
                 if (null != hideiSpinnerStoryboard)
                 {
                     hideiSpinnerStoryboard.Begin();
@@ -191,7 +191,7 @@ namespace FenleRix
             // shown.
             FirmwareContinueCancelButtons.Visibility = FirmwareContinueButton.Visibility = FirmwareCancelButton.Visibility = Visibility.Collapsed;
 
-            LogiTracer.TraceInformation($"DFU Event - DevId {e.DeviceId:x} - State {e.State.ToString()} - MaxPkt {_dfuMaxPackets} - CurPkt {e.CurPacketCount}");
+            GarlanixTracer.TraceInformation($"DFU Event - DevId {e.DeviceId:x} - State {e.State.ToString()} - MaxPkt {_dfuMaxPackets} - CurPkt {e.CurPacketCount}");
 
             // Define default update text based on current _curDfuState 
             const string stateStr = "DFUState:";
@@ -387,14 +387,14 @@ namespace FenleRix
 
             if (FlowHostInfoDict == null || !FlowHostInfoDict.Keys.Contains(flow_id))
             {
-                LogiTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - FlowHostInfoDict is not available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - FlowHostInfoDict is not available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 return;
             }
 
             // Alert the gobal flow settings.
             if (UpdateFlowSettings(devBase, FlowHostInfoDict[flow_id]))
             {
-                LogiTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - Global flow settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - Global flow settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 settingsChanged = true;
             }
 
@@ -412,7 +412,7 @@ namespace FenleRix
                 {
                     // DisplayId is one-based, so subtracting 1 gives the zero-based host index
                     // used in the log. For example, DisplayId 3 becomes host 2.
-                    LogiTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - Host settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}, host [0..2] {(hostInfoObject.DisplayId - 1)}");
+                    GarlanixTracer.TraceInformation($"MainWindow_SaveAllHostSettings() - Host settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}, host [0..2] {(hostInfoObject.DisplayId - 1)}");
                     settingsChanged = true;
                 }
             }
@@ -442,7 +442,7 @@ namespace FenleRix
                                            "");
                 }
 
-                LogiTracer.TraceInformation("MainWindow_RemoveFlowHost() - Continue");
+                GarlanixTracer.TraceInformation("MainWindow_RemoveFlowHost() - Continue");
 
                 // The confirmation modal passes the device and its host together as a boxed pair.
                 // Any other payload is only logged as an error.
@@ -483,7 +483,7 @@ namespace FenleRix
                 }
                 else
                 {
-                    LogiTracer.TraceError("MainWindow_RemoveFlowHost() - deiceHostObject is not available");
+                    GarlanixTracer.TraceError("MainWindow_RemoveFlowHost() - deiceHostObject is not available");
                 }
             }
             else
@@ -514,7 +514,7 @@ namespace FenleRix
         /// <param name="deviceId">Device Id.</param>
         public void MainWindow_FlowChangedNotificationIconSettings(uint deviceId, bool ShowIcon)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedStatus() for device id {deviceId:x} set to: {ShowIcon}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedStatus() for device id {deviceId:x} set to: {ShowIcon}");
             bool settingsChanged = false;
             // This option is global, so deviceId is used only for logging. The value is stored as
             // the string "1" or "0".
@@ -541,7 +541,7 @@ namespace FenleRix
                 // update our json file
                 CoreModel.SerializeGlobalOptions();
                 PostToMgr.SendGlobalSettingsChange();
-                LogiTracer.TraceInformation($"MainWindow_FlowChangedNotificationIconSettings() - Changed showFlowNotificationIcon in device : {deviceId:x} to : {ShowIcon}");
+                GarlanixTracer.TraceInformation($"MainWindow_FlowChangedNotificationIconSettings() - Changed showFlowNotificationIcon in device : {deviceId:x} to : {ShowIcon}");
             }
         }
 
@@ -553,7 +553,7 @@ namespace FenleRix
         /// <param name="IsFlowEnabled">Boolean of flow enabled setting</param>
         public void MainWindow_FlowChangedStatus(uint deviceId, uint unitId, bool IsFlowEnabled)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedStatus() for device id {deviceId:x} unit id {unitId:x} set to: {IsFlowEnabled}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedStatus() for device id {deviceId:x} unit id {unitId:x} set to: {IsFlowEnabled}");
             // Analytics failures are swallowed so that they never block the settings update that
             // follows.
             try
@@ -589,7 +589,7 @@ namespace FenleRix
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_FlowChangedStatus() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_FlowChangedStatus() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
 
@@ -602,7 +602,7 @@ namespace FenleRix
         /// <param name="keyboardUnitId">The unit id of the selected keyboard</param> 
         public void MainWindow_FlowChangedKeyboardId(uint deviceId, uint unitId, uint keyboardDeviceId, uint keyboardUnitId)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedKeyboardId() for device id {deviceId:x} unit id {unitId:x} set to keyboard Id: {keyboardDeviceId} and keyboard unit Id: {keyboardUnitId}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedKeyboardId() for device id {deviceId:x} unit id {unitId:x} set to keyboard Id: {keyboardDeviceId} and keyboard unit Id: {keyboardUnitId}");
             string flow_id = GenerateFlowId(deviceId, unitId);
             if (FlowHostInfoDict != null && flow_id.Length > 0)
             {
@@ -621,7 +621,7 @@ namespace FenleRix
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_FlowChangedKeyboardId() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_FlowChangedKeyboardId() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
 
@@ -633,7 +633,7 @@ namespace FenleRix
         /// <param name="clipboardSync">Boolean of clipboard sync setting</param>
         public void MainWindow_FlowChangedClipboardSync(uint deviceId, uint unitId, bool clipboardSync)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedClipboardSync() for device id {deviceId:x} unit id {unitId:x} set to: {clipboardSync}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedClipboardSync() for device id {deviceId:x} unit id {unitId:x} set to: {clipboardSync}");
             string flow_id = GenerateFlowId(deviceId, unitId);
             if (FlowHostInfoDict != null && flow_id.Length > 0)
             {
@@ -650,7 +650,7 @@ namespace FenleRix
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_FlowChangedClipboardSync() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_FlowChangedClipboardSync() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
 
@@ -662,7 +662,7 @@ namespace FenleRix
         /// <param name="isHotCornersEnabled">Boolean of hot corners settings</param>
         public void MainWindow_FlowChangedHotCorners(uint deviceId, uint unitId, bool isHotCornersEnabled)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedHotCorners() for device id {deviceId:x} unit id {unitId:x} set to: {isHotCornersEnabled}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedHotCorners() for device id {deviceId:x} unit id {unitId:x} set to: {isHotCornersEnabled}");
             string flow_id = GenerateFlowId(deviceId, unitId);
             if (FlowHostInfoDict != null && flow_id.Length > 0)
             {
@@ -679,7 +679,7 @@ namespace FenleRix
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_FlowChangedHotCorners() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_FlowChangedHotCorners() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
 
@@ -691,7 +691,7 @@ namespace FenleRix
         /// <param name="isCtrlKeyEnabled">Boolean of ctrl key settings</param>
         public void MainWindow_FlowChangedCtrlKey(uint deviceId, uint unitId, bool isCtrlKeyEnabled)
         {
-            LogiTracer.TraceInformation($"MainWindow_FlowChangedCtrlKey() for device id {deviceId:x} unit id {unitId:x} set to: {isCtrlKeyEnabled}");
+            GarlanixTracer.TraceInformation($"MainWindow_FlowChangedCtrlKey() for device id {deviceId:x} unit id {unitId:x} set to: {isCtrlKeyEnabled}");
             string flow_id = GenerateFlowId(deviceId, unitId);
             if (FlowHostInfoDict != null && flow_id.Length > 0)
             {
@@ -708,7 +708,7 @@ namespace FenleRix
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_FlowChangedCtrlKey() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_FlowChangedCtrlKey() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
         
@@ -719,13 +719,13 @@ namespace FenleRix
         /// <param name="customHostInfoObject">CustomHostInfoObject</param>
         public void MainWindow_UpdateAndSaveHostInfoJsonObject(DeviceBase devBase, CustomHostInfoObject customHostInfoObject)
         {
-            LogiTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
+            GarlanixTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
             string flow_id = GenerateFlowId(devBase.DeviceId, devBase.UnitId);
             bool settingsChanged = false;
 
             if (FlowHostInfoDict == null)
             {
-                LogiTracer.TraceError($"MainWindow_UpdateAndSaveHostInfoJsonObject() - FlowHostInfoDict is not available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_UpdateAndSaveHostInfoJsonObject() - FlowHostInfoDict is not available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 return;
             }
 
@@ -733,21 +733,21 @@ namespace FenleRix
             // indexed with it.
             if (string.IsNullOrWhiteSpace(flow_id))
             {
-                LogiTracer.TraceError($"MainWindow_UpdateAndSaveHostInfoJsonObject() - flow_id is not set available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_UpdateAndSaveHostInfoJsonObject() - flow_id is not set available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 return;
             }
 
             // Alert the gobal flow settings.
             if (UpdateFlowSettings(devBase, FlowHostInfoDict[flow_id]))
             {
-                LogiTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() - Global flow settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() - Global flow settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 settingsChanged = true;
             }
 
             // Alert the host JSON.
             if (MainWindow_UpdateHostInfoJsonObject(devBase.DeviceId, flow_id, customHostInfoObject))
             {
-                LogiTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() - Host settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}, host [0..2] {(customHostInfoObject.DisplayId - 1)}");
+                GarlanixTracer.TraceInformation($"MainWindow_UpdateAndSaveHostInfoJsonObject() - Host settings had changed, sending the save IPC for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}, host [0..2] {(customHostInfoObject.DisplayId - 1)}");
                 settingsChanged = true;
             }
 
@@ -770,12 +770,12 @@ namespace FenleRix
             // the field that changed.
             if (FlowHostInfoDict != null && flow_id.Length > 0)
             {
-                LogiTracer.TraceInformation($"MainWindow_SaveFlowSettings() - Settings change request sent to mgr for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow_SaveFlowSettings() - Settings change request sent to mgr for Device : {deviceId:x} and unit : {unitId:x}");
                 PostToMgr.SendFlowSettingsChange(deviceId, unitId, FlowHostInfoDict[flow_id]);
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_SaveFlowSettings() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
+                GarlanixTracer.TraceError($"MainWindow_SaveFlowSettings() - FlowHostInfoDict is not available for Device : {deviceId:x} and unit : {unitId:x}");
             }
         }
         #endregion

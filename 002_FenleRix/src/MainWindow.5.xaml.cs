@@ -23,7 +23,7 @@ using FenleRix.Controls.Analytics;
 using FenleRix.Controls.Settings;
 using FenleRix.Controls.Onboarding;
 using FenleRix.Util;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using static FenleRix.Controls.Onboarding.OnboardingCtl;
 using static FenleRix.Util.MgrToUiMessages;
 using FenleRix.IPC.Message;
@@ -34,7 +34,7 @@ namespace FenleRix
     {
         public void MainWindow_RestoreFlowSettings(uint deviceId, uint unitId, FlowGlobalSettings flowGlobalSettings, List<CustomHostInfoObject> hostInfoCollection)
         {
-            LogiTracer.TraceInformation($"MainWindow_RestoreFlowSettings() for Device : {deviceId:x} and unit : {unitId:x}");
+            GarlanixTracer.TraceInformation($"MainWindow_RestoreFlowSettings() for Device : {deviceId:x} and unit : {unitId:x}");
             string flowId = GenerateFlowId(deviceId,unitId);
             // Copies the cached frame's identity and metadata and replaces only the global
             // settings and host slots. The indexer throws if flowId has no cached frame, so the
@@ -61,7 +61,7 @@ namespace FenleRix
                 // 3 throws before anything is sent.
                 flowFrame.hostsinfos[hostInfo.DisplayId - 1] = hostInfo.ConvertToJsonObject();
             }
-            LogiTracer.TraceInformation($"MainWindow_RestoreFlowSettings() - Flow Settings restore request sent to mgr for Device : {deviceId:x} and unit : {unitId:x}");
+            GarlanixTracer.TraceInformation($"MainWindow_RestoreFlowSettings() - Flow Settings restore request sent to mgr for Device : {deviceId:x} and unit : {unitId:x}");
             //send restore request to manager
             PostToMgr.SendFlowSettingsRestore(deviceId, unitId, flowFrame);
         }
@@ -73,7 +73,7 @@ namespace FenleRix
         /// </summary>
         private void VerifyAllBridges(DeviceBase devBase)
         {
-            LogiTracer.TraceInformation($"MainWindow.VerifyAllBridges() for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
+            GarlanixTracer.TraceInformation($"MainWindow.VerifyAllBridges() for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
             //remove all bridges from unconfigured hosts
             List<CustomHostInfoObject> configuredHostList = devBase.HostInfoCollection.Where(x => x.IsConfigured).ToList();
             //clear all bridges if fewer than two hosts are configured
@@ -183,7 +183,7 @@ namespace FenleRix
         /// </summary>
         private bool MainWindow_UpdateHostInfoJsonObject(uint deviceId, string flowId, CustomHostInfoObject customHostInfoObject)
         {
-            LogiTracer.TraceInformation($"MainWindow_UpdateHostInfoJsonObject() for device id {deviceId:x} flow id {flowId}");
+            GarlanixTracer.TraceInformation($"MainWindow_UpdateHostInfoJsonObject() for device id {deviceId:x} flow id {flowId}");
             bool result = false;
 
             if (FlowHostInfoDict != null && flowId.Length > 0)
@@ -205,7 +205,7 @@ namespace FenleRix
                          // which keeps them in step for the next comparison.
                          FlowHostInfoDict[flowId].hostsinfos[index].revision = customHostInfoObject.Revision += 1;
 
-                         LogiTracer.TraceInformation($"UI INCRESED REVISION TO [{FlowHostInfoDict[flowId].hostsinfos[index].revision}] for flow id : {flowId} and host id [0..2]: {index}");
+                         GarlanixTracer.TraceInformation($"UI INCRESED REVISION TO [{FlowHostInfoDict[flowId].hostsinfos[index].revision}] for flow id : {flowId} and host id [0..2]: {index}");
 
                          FlowHostInfoDict[flowId].hostsinfos[index].bus_type = customHostInfoObject.BusType;
                          FlowHostInfoDict[flowId].hostsinfos[index].os_type = customHostInfoObject.OsType;
@@ -256,18 +256,18 @@ namespace FenleRix
                      }
                      else
                      {
-                        LogiTracer.TraceInformation($"MainWindow_UpdateHostInfoJsonObject() - New host settings are equal to the saved ones for Flow id:{flowId}  and host index [0..2]: {index}");
+                        GarlanixTracer.TraceInformation($"MainWindow_UpdateHostInfoJsonObject() - New host settings are equal to the saved ones for Flow id:{flowId}  and host index [0..2]: {index}");
                      }
                  }
                  else
                  {
-                    LogiTracer.TraceError($"MainWindow_UpdateHostInfoJsonObject() - Index is out of range for flow id : {flowId} : {index}");
+                    GarlanixTracer.TraceError($"MainWindow_UpdateHostInfoJsonObject() - Index is out of range for flow id : {flowId} : {index}");
                  }
 
             }
             else
             {
-                LogiTracer.TraceError($"MainWindow_UpdateHostInfoJsonObject() - FlowHostInfoDict is not available for for flow id : " + flowId);
+                GarlanixTracer.TraceError($"MainWindow_UpdateHostInfoJsonObject() - FlowHostInfoDict is not available for for flow id : " + flowId);
             }
 
             return result;
@@ -280,7 +280,7 @@ namespace FenleRix
             // send.
             if (devBase.GlobalFlowSettings.EqualsToJsonObject(flowFrame.global_settings))
             {
-                LogiTracer.TraceInformation($"MainWindow.UpdateFlowSettings() - returns false - for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow.UpdateFlowSettings() - returns false - for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
                 return false;
             }
             else
@@ -290,14 +290,14 @@ namespace FenleRix
                 // revision plus one.
                 FlowHostInfoDict[flowId].global_settings.global_revision++;
                 FlowHostInfoDict[flowId].current_host = devBase.GlobalFlowSettings.CurrentHost;
-                LogiTracer.TraceInformation($"MainWindow.UpdateFlowSettings() - returns true - for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
+                GarlanixTracer.TraceInformation($"MainWindow.UpdateFlowSettings() - returns true - for device id {devBase.DeviceId:x} unit id {devBase.UnitId:x}");
                 return true;
             }
         }
 
         public bool MainWindow_ShowOnboarding(OnboardingTutorials tutorial, uint deviceId, uint extId, string path)
         {
-            LogiTracer.TraceInformation($"MainWindow_ShowOnboarding() for device id: {deviceId:x} - onboarding: {tutorial}");
+            GarlanixTracer.TraceInformation($"MainWindow_ShowOnboarding() for device id: {deviceId:x} - onboarding: {tutorial}");
             bool result = true;//launch onboarding okay
             // The tutorial is reloaded unless the same tutorial for the same device is already
             // loaded and the last load did not fail. GeneralPlugin always reloads.
@@ -330,7 +330,7 @@ namespace FenleRix
 
         public void MainWindow_ShowNextOnboarding()
         {
-            LogiTracer.TraceInformation("MainWindow_ShowNextOnboarding()");
+            GarlanixTracer.TraceInformation("MainWindow_ShowNextOnboarding()");
             OnboardingCtl.LoadNextOnboarding();
         }
 
@@ -347,7 +347,7 @@ namespace FenleRix
 
         public void ShowCreateAccountView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ExpandWindow();
             UserLoginLayer.Visibility = Visibility.Visible;
             UserLoginLayer.ShowLoginScreen(true);
@@ -355,7 +355,7 @@ namespace FenleRix
 
         private void ShowLogInScreenFromFooter()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // launch web sso for sign in
             WebSsoHelper.launchWebSSO_ForAuthentication();
             // The footer sign-in goes through the web SSO flow rather than the in-app login layer,
@@ -366,7 +366,7 @@ namespace FenleRix
 
         public void ShowLogInScreen()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ExpandWindow();
             UserLoginLayer.Visibility = Visibility.Visible;
             UserLoginLayer.ShowLoginScreen(false);
@@ -374,7 +374,7 @@ namespace FenleRix
 
         public void ShowRestoreScreen(uint deviceId, uint extendedId)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // The backup list is requested before the screen opens so the reply can fill the
             // restore view.
             PostToMgr.SendGetDeviceBackupList(deviceId);
@@ -385,7 +385,7 @@ namespace FenleRix
 
         private void ShowUserDataCommand()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ExpandWindow();
             UserLogoutLayer.Visibility = Visibility.Visible;
             UserLogoutLayer.ShowLogoutScreen();

@@ -1,4 +1,4 @@
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.Util;
 using Microsoft.Win32;
 using System;

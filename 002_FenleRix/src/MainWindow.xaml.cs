@@ -1,5 +1,5 @@
-using LogiAnalytics;
-using LogiEmoji.Util;
+using GarlanixAnalytics;
+using GarlanixEmoji.Util;
 using FenleRix.IPC;
 using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;
@@ -46,7 +46,7 @@ namespace FenleRix
                 // updated, not only the first.
                 if (devId == shared.DeviceId && (shared.ExtendedId != extId || (shared.DeviceInstance != null && !shared.DeviceInstance.isDeviceImageLoaded)))
                 {
-                    LogiTracer.TraceInformation(string.Format("Device {0:X} extended ID missmatch, we need to update it. Old={1}, New={2}", devId, shared.ExtendedId, extId));
+                    GarlanixTracer.TraceInformation(string.Format("Device {0:X} extended ID missmatch, we need to update it. Old={1}, New={2}", devId, shared.ExtendedId, extId));
                     shared.ExtendedId = extId;
                     if (shared.DeviceInstance != null)
                     {
@@ -412,7 +412,7 @@ namespace FenleRix
                                   : ((ConnectionType.Unifying == e.ConnectivityType && PairingMethodType.BluetoothSupport == e.PairingType) ? "BlePro"
                                         : ((ConnectionType.BLE == e.ConnectivityType || ConnectionType.BleOverHid == e.ConnectivityType) ? "Bluetooth" : e.ConnectivityType.ToString())));
             brushKey.Append(e.Status ? "IconConnectedBrush" : "IconDisconnectedBrush");
-            LogiTracer.TraceInformation(String.Format("Set Connectivity Icon to {0} for device {1:x}", brushKey.ToString(), e.DeviceId));
+            GarlanixTracer.TraceInformation(String.Format("Set Connectivity Icon to {0} for device {1:x}", brushKey.ToString(), e.DeviceId));
             return TryFindResource(brushKey.ToString()) as Brush;
         }
 
@@ -435,7 +435,7 @@ namespace FenleRix
 
         public void LoadDeviceModelCompleted(DeviceViewModel model, uint devId)
         {
-            LogiTracer.TraceInformation("In LoadDeviceModelCompeted()");
+            GarlanixTracer.TraceInformation("In LoadDeviceModelCompeted()");
                 // Looks up the shared entry for the device; with none, the loaded model is dropped
                 // without being passed on.
                 SharedDeviceStatus shared = null;
@@ -457,7 +457,7 @@ namespace FenleRix
                 if (model == null)
                 {
                     SharedDeviceStatusCollection.Remove(shared);
-                    LogiTracer.TraceWarning(String.Format("[NoImageIssue] the model is null. Why is that? Device:{0:x}", devId));
+                    GarlanixTracer.TraceWarning(String.Format("[NoImageIssue] the model is null. Why is that? Device:{0:x}", devId));
                     return;
                 }
                 else 
@@ -475,7 +475,7 @@ namespace FenleRix
                         shared.ImageZoomFactorFour = shared.DeviceInstance.ImageScaleFour;
                         shared.ImageZoomFactorSeven = shared.DeviceInstance.ImageScaleSeven;
                     } else {
-                        LogiTracer.TraceWarning(String.Format("[NoImageIssue] the model.device is null. Why is that? Device:{0:x}", devId));
+                        GarlanixTracer.TraceWarning(String.Format("[NoImageIssue] the model.device is null. Why is that? Device:{0:x}", devId));
                         SharedDeviceStatusCollection.Remove(shared);
                     }
                 }
@@ -508,14 +508,14 @@ namespace FenleRix
 
         public void SetActiveDpiChannel(string profileGuid, uint devId, uint extId, uint fetId, uint conId, string gesId, uint chnId, int val, bool fromUser, int isDuolink = 0)
         {
-            LogiTracer.TraceInformation(String.Format("SetActiveDpiChannel() - Dev: {0}, GUID: {1}, Feat: {2:x}, Ctrl: {3:x}, Gest: {4}, Chn: {5}, Val: {6}, User: {7}, isDuolink: {8}",
+            GarlanixTracer.TraceInformation(String.Format("SetActiveDpiChannel() - Dev: {0}, GUID: {1}, Feat: {2:x}, Ctrl: {3:x}, Gest: {4}, Chn: {5}, Val: {6}, User: {7}, isDuolink: {8}",
                 profileGuid, devId, fetId, conId, gesId, chnId, val, fromUser, isDuolink));
             try
             {
                 // The value name is the device ID in hex, with "_" and the profile GUID when one
                 // is given, so each profile keeps its own DPI choice. For example device 0x4082
                 // with no profile is stored as "4082".
-                RegistryKey key = Calbelia.RegistryUserKeys.GetRegistryKey(Calbelia.RegistryUserKeys.RegistryKeyId.DpiShifting, true);
+                RegistryKey key = Calbelia.RegistryUserKeys.GetRegistryKey(Calbelia.RegistryUserKeys.RegistryKeyId.DPIShift, true);
                 if (key != null)
                 {
                     string keyName = string.IsNullOrEmpty(profileGuid) ? String.Format("{0:x}", devId) : String.Format("{0:x}_{1}", devId, profileGuid);
@@ -534,7 +534,7 @@ namespace FenleRix
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceWarning(String.Format("SetActiveDpiChannel() - DPI Shift Registry exception:" + ex.Message));
+                GarlanixTracer.TraceWarning(String.Format("SetActiveDpiChannel() - DPI Shift Registry exception:" + ex.Message));
             }
 
             // Channels are reloaded even when the registry write failed, so the view reflects what
@@ -564,7 +564,7 @@ namespace FenleRix
             try
             {
 
-                RegistryKey key = Calbelia.RegistryUserKeys.GetRegistryKey(Calbelia.RegistryUserKeys.RegistryKeyId.DpiShifting, true);
+                RegistryKey key = Calbelia.RegistryUserKeys.GetRegistryKey(Calbelia.RegistryUserKeys.RegistryKeyId.DPIShift, true);
                 if (key == null)
                 {
                     return;
@@ -576,7 +576,7 @@ namespace FenleRix
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceWarning(String.Format("ClearDpiData() - DPI Shift Registry exception:" + ex.Message));
+                GarlanixTracer.TraceWarning(String.Format("ClearDpiData() - DPI Shift Registry exception:" + ex.Message));
             }
 
             UpdateDpiChannels();
@@ -584,7 +584,7 @@ namespace FenleRix
 
         public void SetActivePrecisionMode(string profileGuid, uint devId, uint extId, uint fetId, uint conId, string gesId, uint chnId, int val, bool fromUser)
         {
-            LogiTracer.TraceInformation(String.Format("SetActivePrecisionMode() - Dev: {0}, GUID: {1}, Feat: {2:x}, Ctrl: {3:x}, Gest: {4}, Chn: {5}, Val: {6}, User: {7}",
+            GarlanixTracer.TraceInformation(String.Format("SetActivePrecisionMode() - Dev: {0}, GUID: {1}, Feat: {2:x}, Ctrl: {3:x}, Gest: {4}, Chn: {5}, Val: {6}, User: {7}",
                 profileGuid, devId, fetId, conId, gesId, chnId, val, fromUser));
             try
             {
@@ -605,7 +605,7 @@ namespace FenleRix
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceWarning(String.Format("SetActivePrecisionMode() - Precision Mode Registry exception:" + ex.Message));
+                GarlanixTracer.TraceWarning(String.Format("SetActivePrecisionMode() - Precision Mode Registry exception:" + ex.Message));
             }
             // Unlike the DPI path, no profile GUID is sent with these changes, and the channel
             // list is not reloaded.
@@ -809,7 +809,7 @@ namespace FenleRix
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceWarning(string.Format("boltInfoLink_MouseDown exception: {0}", ex.Message));
+                GarlanixTracer.TraceWarning(string.Format("boltInfoLink_MouseDown exception: {0}", ex.Message));
             }
         }
         #endregion

@@ -18,8 +18,42 @@ namespace Calbelia
             MainAppLocation,
             InstallLocation,
             DevicesLocation,
-            UserDevicesLocation
+            UserDevicesLocation,
+            ProgramFiles,
+            ProgramFilesLegacy,
+            ProgramFilesCommon,
+            CommonApplicationData,
+            CommonAppData,
+            CommonLocalApplicationData,
+            AppDataFolder,
+            LocalAppData,
+            LogiWebConnect,
+            apps,
+            devices,
+            AppPlugins,
+            CALBELIA_UNIFYING_UNINSTALL_PATH
         }
+
+        /// <summary>
+        /// Folder of the data files shipped with the program (defaults, options, strings, devices).
+        /// </summary>
+        public static string SystemPath { get; set; } = String.Format("{0}\\Data", GetFolderPath(SpecialFolderId.CurrentAppLocation));
+
+        /// <summary>
+        /// Folder of the user's own copies of the settings files.
+        /// </summary>
+        public static string UserPath { get; set; } = GetFolderPath(SpecialFolderId.AppUserSettings);
+
+        /// <summary>
+        /// Folder of the user's device files.
+        /// </summary>
+        public static string UserDevicePath { get; set; } = GetFolderPath(SpecialFolderId.UserDevicesLocation);
+
+        /// <summary>
+        /// Stands for the plugin folder at the start of a stored path, so the path survives a move
+        /// of that folder.
+        /// </summary>
+        public const string PluginsKeyword = "%PLUGINS%\\";
 
         public static string GetFolderPath(SpecialFolderId folder)
         {
@@ -79,6 +113,52 @@ namespace Calbelia
                     path = String.Format("{0}\\LorviNo\\FenleRix\\Devices",
                         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
                     break;
+                case SpecialFolderId.ProgramFiles:
+                    path = String.Format("{0}\\LorviNo\\FenleRix",
+                        Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
+                    break;
+                case SpecialFolderId.ProgramFilesLegacy:
+                    path = String.Format("{0}\\LorviNo\\FenleRix",
+                        Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86));
+                    break;
+                case SpecialFolderId.ProgramFilesCommon:
+                    path = String.Format("{0}\\Devices", SystemPath);
+                    break;
+                case SpecialFolderId.CommonApplicationData:
+                    path = String.Format("{0}\\LorviNo\\FenleRix\\Devices",
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    break;
+                case SpecialFolderId.CommonAppData:
+                    path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+                    break;
+                case SpecialFolderId.CommonLocalApplicationData:
+                    path = String.Format("{0}\\LorviNo\\FenleRix",
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    break;
+                case SpecialFolderId.AppDataFolder:
+                case SpecialFolderId.LocalAppData:
+                    path = String.Format("{0}\\LorviNo\\FenleRix",
+                        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+                    break;
+                case SpecialFolderId.LogiWebConnect:
+                    path = "LorviNo\\WebConnect\\WebConnect.exe";
+                    break;
+                case SpecialFolderId.apps:
+                    path = String.Format("{0}\\LorviNo\\FenleRix\\apps",
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    break;
+                case SpecialFolderId.devices:
+                    path = String.Format("{0}\\LorviNo\\FenleRix\\devices",
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    break;
+                case SpecialFolderId.AppPlugins:
+                    path = String.Format("{0}\\LorviNo\\FenleRix\\plugins",
+                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    break;
+                case SpecialFolderId.CALBELIA_UNIFYING_UNINSTALL_PATH:
+                    path = String.Format("{0}\\Calbelia",
+                        Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles));
+                    break;
             }
 
             return path;
@@ -95,7 +175,14 @@ namespace Calbelia
             UIDebug,
             DPIShift,
             PASSEnabledOnce,
-            AutodiscoveryTimeout
+            AutodiscoveryTimeout,
+            PrecisionMode,
+            KirosSettings,
+            UserSettings,
+            AnalyticsKey,
+            REGKEY_ROOT_SPINNERLAYER,
+            path_to_general_device_onboarding_has_seen_usr,
+            path_to_calbelia_usr
         }
 
         public static string GetRegistryKeyPath(RegistryKeyId keyPath)
@@ -117,6 +204,27 @@ namespace Calbelia
                     break;
                 case RegistryKeyId.AutodiscoveryTimeout:
                     path = @"SOFTWARE\Calbelia\FenleRix\AutodiscoveryTimeout";
+                    break;
+                case RegistryKeyId.PrecisionMode:
+                    path = @"SOFTWARE\Calbelia\FenleRix\PrecisionMode";
+                    break;
+                case RegistryKeyId.KirosSettings:
+                    path = @"SOFTWARE\Calbelia\FenleRix\Kiros";
+                    break;
+                case RegistryKeyId.UserSettings:
+                    path = @"SOFTWARE\Calbelia\FenleRix\UserSettings";
+                    break;
+                case RegistryKeyId.AnalyticsKey:
+                    path = @"SOFTWARE\Calbelia\FenleRix\Analytics";
+                    break;
+                case RegistryKeyId.REGKEY_ROOT_SPINNERLAYER:
+                    path = @"SOFTWARE\Calbelia\FenleRix\SpinnerLayer";
+                    break;
+                case RegistryKeyId.path_to_general_device_onboarding_has_seen_usr:
+                    path = @"SOFTWARE\Calbelia\FenleRix\Onboarding\HasSeen";
+                    break;
+                case RegistryKeyId.path_to_calbelia_usr:
+                    path = @"SOFTWARE\Calbelia";
                     break;
             }
 

@@ -324,7 +324,7 @@ namespace FenleRix.Controls
                 {
                     if (_animToInitialButton != null)
                     {                        
-                        LogiTracer.TraceInformation(string.Format("{0:x} - Animating to Add Device button width {1}", this.DeviceUI.DeviceId, ((DoubleAnimation)_animToInitialButton.Children[0]).To));
+                        GarlanixTracer.TraceInformation(string.Format("{0:x} - Animating to Add Device button width {1}", this.DeviceUI.DeviceId, ((DoubleAnimation)_animToInitialButton.Children[0]).To));
                         _animToInitialButton.Begin();
                         // The flag flips as soon as the animation starts, not when it ends. A
                         // repeat call during the transition therefore starts nothing new.
@@ -341,7 +341,7 @@ namespace FenleRix.Controls
             {
                 if (_animToSecondButton != null)
                 {
-                    LogiTracer.TraceInformation(string.Format("{0:x} - Animating to Your Devices button width {1}", this.DeviceUI.DeviceId, ((DoubleAnimation)_animToSecondButton.Children[0]).To));
+                    GarlanixTracer.TraceInformation(string.Format("{0:x} - Animating to Your Devices button width {1}", this.DeviceUI.DeviceId, ((DoubleAnimation)_animToSecondButton.Children[0]).To));
                     _animToSecondButton.Begin();
                     _isShowingTopButton = false;
                     // This recomputes the flag from the device list, giving the same value as the

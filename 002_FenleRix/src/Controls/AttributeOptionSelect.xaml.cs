@@ -11,7 +11,7 @@ using FenleRix.Models.Device;
 using FenleRix.Util;
 using LanbeTro;
 using Calbelia.Windows.Media;
-using LogiAnalytics;
+using GarlanixAnalytics;
 
 namespace FenleRix.Controls
 {
@@ -291,7 +291,7 @@ namespace FenleRix.Controls
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceError($"[Analytics] Error trying to send off event regarding change of 0x2150 slider list. Ex:{ex.ToString()}");
+                GarlanixTracer.TraceError($"[Analytics] Error trying to send off event regarding change of 0x2150 slider list. Ex:{ex.ToString()}");
             }
 
             // Only the first matching feature is updated; one with no Global configuration is

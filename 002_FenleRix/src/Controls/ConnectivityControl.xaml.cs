@@ -126,7 +126,7 @@ namespace FenleRix.Controls
             exePath.Append("\\Unifying\\DJCUHost.exe");
             if (File.Exists(exePath.ToString()))
             {
-                LanbeTro.LogiTracer.TraceInformation("DJCU - Launching from LOCAL install");
+                LanbeTro.GarlanixTracer.TraceInformation("DJCU - Launching from LOCAL install");
                 Process.Start(exePath.ToString());
                 return;
             }
@@ -145,7 +145,7 @@ namespace FenleRix.Controls
 
                 if (File.Exists(exePath.ToString()))
                 {
-                    LanbeTro.LogiTracer.TraceInformation("DJCU - Launching from Registry Key install");
+                    LanbeTro.GarlanixTracer.TraceInformation("DJCU - Launching from Registry Key install");
                     Process.Start(exePath.ToString());
                     return;
                 }
@@ -153,7 +153,7 @@ namespace FenleRix.Controls
 
             try
             {
-                LanbeTro.LogiTracer.TraceInformation("DJCU - Launching web browser");
+                LanbeTro.GarlanixTracer.TraceInformation("DJCU - Launching web browser");
                 // Tag holds a string only when SetUnifyingUrl was called. Otherwise the built-in
                 // address is used. Any failure to open it is shown to the user instead of crashing
                 // the app.

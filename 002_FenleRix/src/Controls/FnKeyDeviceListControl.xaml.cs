@@ -513,7 +513,7 @@ namespace FenleRix.Controls
 
         private void OnboardingCtl_OnboardingCommand(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("FnKeyDeviceListControl.OnboardingCtl_OnboardingCommand() - Start");
+            GarlanixTracer.TraceInformation("FnKeyDeviceListControl.OnboardingCtl_OnboardingCommand() - Start");
 
             var args = (Onboarding.OnboardingCommandEventArgs)e;
             var command = args.CommandArg;

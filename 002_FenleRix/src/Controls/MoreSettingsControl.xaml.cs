@@ -1,4 +1,4 @@
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.IPC.Types;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
@@ -294,7 +294,7 @@ namespace FenleRix.Controls
 
             // When this helper reports true the backup tab is hidden.
             bool elevateB2bSSOEnable = B2BHelper.IsSSODisabled();
-            LogiTracer.TraceInformation(String.Format("B2b stuff:  Automatic/Manual check for updates, install status, updateDisabled={0}", elevateB2bSSOEnable ? "true" : "false"));
+            GarlanixTracer.TraceInformation(String.Format("B2b stuff:  Automatic/Manual check for updates, install status, updateDisabled={0}", elevateB2bSSOEnable ? "true" : "false"));
             if (elevateB2bSSOEnable)
                 BackupTab.Visibility = Visibility.Collapsed;
         }

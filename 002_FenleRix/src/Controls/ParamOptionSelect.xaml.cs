@@ -1,4 +1,4 @@
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
 using FenleRix.Util;
@@ -325,7 +325,7 @@ namespace FenleRix.Controls
                     }
                     catch (Exception ex)
                     {
-                        LogiTracer.TraceError((string.Format("[Analytics] Error trying to send off event regarding change of a option combo list. Ex:{0}", ex.ToString())));
+                        GarlanixTracer.TraceError((string.Format("[Analytics] Error trying to send off event regarding change of a option combo list. Ex:{0}", ex.ToString())));
                     }
                     // The value is written after the analytics event, so the event carries the new
                     // option value.

@@ -24,12 +24,12 @@ using LanbeTro.Models;
 using FenleRix.Properties;
 using CefSharp;
 using System.Text.RegularExpressions;
-using LogiAnalytics;
-using LogiAnalytics.AnalyticsMessages;
+using GarlanixAnalytics;
+using GarlanixAnalytics.AnalyticsMessages;
 using FenleRix.Controls.EmojiPicker;
 using FenleRix.IPC.Types;
-using LogiEmoji;
-using LogiEmoji.AppSpecific;
+using GarlanixEmoji;
+using GarlanixEmoji.AppSpecific;
 
 namespace FenleRix.Controls
 {
@@ -1649,7 +1649,7 @@ namespace FenleRix.Controls
                         }
                         catch (Exception ex)
                         {
-                            LogiTracer.TraceError($"PluginGestureHandlerControl.UpdateConfigurableAreas() - EmojiData.Lookup[selOpt.AssociatedTask.TaskParameters.Command]: {ex.Message}");
+                            GarlanixTracer.TraceError($"PluginGestureHandlerControl.UpdateConfigurableAreas() - EmojiData.Lookup[selOpt.AssociatedTask.TaskParameters.Command]: {ex.Message}");
                         }
                         break;
                     case ConfigurableOptions.EmojiWeChat:
@@ -1677,7 +1677,7 @@ namespace FenleRix.Controls
                         }
                         catch (Exception ex)
                         {
-                            LogiTracer.TraceError($"PluginGestureHandlerControl.UpdateConfigurableAreas() - WeChatEmojiArea: {ex.Message}");
+                            GarlanixTracer.TraceError($"PluginGestureHandlerControl.UpdateConfigurableAreas() - WeChatEmojiArea: {ex.Message}");
                         }
                         break;
                     case ConfigurableOptions.KeySelect:
@@ -1943,7 +1943,7 @@ namespace FenleRix.Controls
 
 		private string SetupDPIConfigurationArea(bool initialPositioning, HandlerOption selOpt, bool isAdvanced)
 		{
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Start - isAdvanced: {isAdvanced}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Start - isAdvanced: {isAdvanced}");
 			if (isAdvanced)
 				AdvancedDpiShiftDescriptionText.Visibility = Visibility.Visible;
 			else
@@ -1966,7 +1966,7 @@ namespace FenleRix.Controls
 			// The tracked value is used only when it belongs to this control; otherwise the
 			// model's current DPI read by ReadModelDPIValues is used.
 			uint dpiShiftUpdateVal = (dpiShift != null && (uint)dpiShift.ControlId == _curControl.Id) ? (uint)dpiShift.Value : _curDpi;
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Setting fallback value: {dpiShiftUpdateVal}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Setting fallback value: {dpiShiftUpdateVal}");
 			// A Dpi1 of 0 or null counts as unset. It takes the fallback, and the fallback is also
 			// written into the option's parameters.
 			if (0 == selOpt.AssociatedTask.TaskParameters.Dpi1 || null == selOpt.AssociatedTask.TaskParameters.Dpi1)
@@ -1977,7 +1977,7 @@ namespace FenleRix.Controls
 			{
 				DpiVal1 = (uint)selOpt.AssociatedTask.TaskParameters.Dpi1;
 			}
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Setting DpiVal1 for channel 1: {DpiVal1}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.SetupDPIConfigurationArea() - Setting DpiVal1 for channel 1: {DpiVal1}");
 			// Always ensure that the Feature CAN LOAD a control ID
 			selOpt.AssociatedTask.TaskParameters.ControlId = (uint)_curControl.Id;
 			if (!initialPositioning)
@@ -2220,7 +2220,7 @@ namespace FenleRix.Controls
 
 			// Send the updated assignment value
 			// Device data model structure replacement: remove profileId to make all settings shared between non-profile device and pc/mac profile.
-			LogiTracer.TraceInformation($"SetControlTask() - DevID: {_parentView.DeviceId} - ProfileGUID: {_profileGuid} - Task: {newTask.TaskIdAsHexString}");
+			GarlanixTracer.TraceInformation($"SetControlTask() - DevID: {_parentView.DeviceId} - ProfileGUID: {_profileGuid} - Task: {newTask.TaskIdAsHexString}");
             _curControl.Task = newTask;
 
 			// Serialize updated model
@@ -2240,7 +2240,7 @@ namespace FenleRix.Controls
 		/// </summary>
 		public void UpdateSelectedDpiChannel(string guid)
 		{
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - GUID: {guid}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - GUID: {guid}");
             // Backstopped Apply Task All feature
             if (String.IsNullOrEmpty(guid) && (!String.IsNullOrEmpty(_profileGuid)))
             {
@@ -2261,16 +2261,16 @@ namespace FenleRix.Controls
             string key = string.IsNullOrEmpty(_profileGuid) ? string.Format("{0:x}", _parentView.DeviceId) : string.Format("{0:x}_{1}", _parentView.DeviceId, _profileGuid);
             if (_parentView.CoreWindow.Actual.DpiShiftDict.ContainsKey(key))
             {
-                LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Found DPI dictionary entry: {key}");
+                GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Found DPI dictionary entry: {key}");
                 DpiShiftTracking dpiShift = _parentView.CoreWindow.Actual.DpiShiftDict[key]; 
 				// Channel 1 is chosen only when the tracked control is this one and the tracking's
 				// duolink flag equals _isFnGesture.
 				if ((uint)dpiShift.ControlId == _curControl.Id && dpiShift.IsDuolink == _isFnGesture)
 				{
-					LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Control ID matches: {dpiShift.ControlId}");
+					GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Control ID matches: {dpiShift.ControlId}");
 					if (1u == dpiShift.ChannelId)
 					{
-						LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 1: {dpiShift.Value}");
+						GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 1: {dpiShift.Value}");
 						DpiShiftVisualMaster.IsChecked = false;
 						DpiShiftVisual1.IsChecked = true;
 						DpiVal1 = (uint)dpiShift.Value;
@@ -2278,7 +2278,7 @@ namespace FenleRix.Controls
 					}
 					else
 					{
-						LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0: {dpiShift.Value}");
+						GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0: {dpiShift.Value}");
 						DpiShiftVisual1.IsChecked = false;
 						DpiShiftVisualMaster.IsChecked = true;
 						DpiValMaster = (uint)dpiShift.Value;
@@ -2289,7 +2289,7 @@ namespace FenleRix.Controls
 				{ // ****** TEMPORARY FIX IDC-3062 BEGIN ****** //
 					// Tracking from either DPI feature, or with feature 0, selects the master
 					// channel. The value is applied only when the tracking names no control.
-					LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0: {dpiShift.Value}");
+					GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0: {dpiShift.Value}");
 					DpiShiftVisual1.IsChecked = false;
 					DpiShiftVisualMaster.IsChecked = true;
 					_lastDpiChannel = 0u;
@@ -2301,7 +2301,7 @@ namespace FenleRix.Controls
 			}
 			else
 			{
-				LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0 without value");
+				GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0 without value");
 				DpiShiftVisual1.IsChecked = false;
 				DpiShiftVisualMaster.IsChecked = true;
 				_lastDpiChannel = 0u;
@@ -2747,7 +2747,7 @@ namespace FenleRix.Controls
             }
             catch (Exception ex)
             { // This shouldn't normally happen
-                LogiTracer.TraceError($"[Analytics] Error in adding event for button remap. Error:{ex.ToString()}");
+                GarlanixTracer.TraceError($"[Analytics] Error in adding event for button remap. Error:{ex.ToString()}");
             }
 
             // Collapsing would hide an extra selection or the options a gesture task needs, so the
@@ -2846,7 +2846,7 @@ namespace FenleRix.Controls
             catch (Exception ex)
             {
                 // This shouldn't normally happen
-                LogiTracer.TraceError($"[Analytics] Error reporting the remapping on the gesture button. Error: {ex.ToString()}");
+                GarlanixTracer.TraceError($"[Analytics] Error reporting the remapping on the gesture button. Error: {ex.ToString()}");
             }
 
             IsApplyTaskButtonActive = true;
@@ -2983,7 +2983,7 @@ namespace FenleRix.Controls
 			if (checkBox == null)
 				return;
 
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftRadioButton_Checked() - radio button name: {checkBox.Name}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftRadioButton_Checked() - radio button name: {checkBox.Name}");
 
 			if (checkBox.IsChecked.HasValue)
 			{
@@ -3006,14 +3006,14 @@ namespace FenleRix.Controls
 		// NOTE: Slider fires GotFocus a lot when a drag is in progress and OnValueChanged is too noisy, as such, OnGotFocus it is
 		private void DpiShiftSlider_GotFocus(object sender, RoutedEventArgs e)
 		{
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftSlider_GotFocus() - Start");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftSlider_GotFocus() - Start");
 			// Touching a slider ends the initial-fill grace period in ResetChangeTimer.
 			_sliderInitCount = 0;
 			Slider slider = sender as Slider;
             if (slider == null || _curFeature == null)
                 return;
 
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftSlider_GotFocus() - slider name: {slider.Name}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftSlider_GotFocus() - slider name: {slider.Name}");
             // If this is the master slider, channel should be 0, else 1.
             uint channel = (uint)(slider.Name.Equals("DpiShiftSlider1") ? 1 : 0);
             UpdateDpiShiftValue(channel, (int)slider.Value);
@@ -3025,7 +3025,7 @@ namespace FenleRix.Controls
         /// </summary>
         private void UpdateDpiShiftValue(uint channel, int value)
         {
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.UpdateDpiShiftValue() - Start");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateDpiShiftValue() - Start");
 			uint featureId = (uint)_curFeature.FeatureId;
 			if (_featureList.Contains(0x2201))
 			{
@@ -3046,7 +3046,7 @@ namespace FenleRix.Controls
 
 		protected void ResetChangeTimer(uint chan)
 		{
-			LogiTracer.TraceInformation($"PluginGestureHandlerControl.ResetChangeTimer() - Start");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.ResetChangeTimer() - Start");
 			_lastDpiChannel = chan;
 			// The first two value changes after the listeners are attached are treated as
 			// programmatic fills. They are only counted down and never arm the timer.
@@ -3082,7 +3082,7 @@ namespace FenleRix.Controls
 		/// </summary>
 		private void _timer_Tick(object sender, EventArgs e)
 		{
-			LogiTracer.TraceInformation($"Start");
+			GarlanixTracer.TraceInformation($"Start");
 			_timer.Stop();
 			_timer.IsEnabled = false;
 			HandlerOption option = HandlerOptionsList.SelectedItem as HandlerOption;
@@ -3119,7 +3119,7 @@ namespace FenleRix.Controls
 
 		private void LogDPIChangeToAnaliticsEvent()
 		{
-			LogiTracer.TraceInformation($"Start");
+			GarlanixTracer.TraceInformation($"Start");
 			uint devID = _model.DeviceId;
 			string curProfType = this.Uid;
 			uint previousValue = (_lastDpiChannel == 1) ? DpiVal1 : DpiValMaster;

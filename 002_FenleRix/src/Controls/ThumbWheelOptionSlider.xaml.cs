@@ -173,7 +173,7 @@ namespace FenleRix.Controls
             }
             catch(Exception ex)
             {
-                LogiTracer.TraceError($"[Analytics] Error trying to send off event regarding change of 0x2150 slider list. Ex:{ex.ToString()}");
+                GarlanixTracer.TraceError($"[Analytics] Error trying to send off event regarding change of 0x2150 slider list. Ex:{ex.ToString()}");
             }
             foreach(var f in _model.Features)
             {
@@ -189,7 +189,7 @@ namespace FenleRix.Controls
                         f.Configuration.Global.StepHSpeed = IntValue;
                         f.Configuration.Global.CurHSpeed = CurValue;
 
-                        LogiAnalytics.UIToAnalytics.AddEvent("settings", "thumbwheel_sensitivity",
+                        GarlanixAnalytics.UIToAnalytics.AddEvent("settings", "thumbwheel_sensitivity",
                             _parent.DeviceId.ToString("x"), "", CurValue.ToString(), executable, new ExtIDDeviceExtraInfo(_parent.ExtendedId));
                         // Only the first 0x2150 feature that has a Global configuration is
                         // updated.

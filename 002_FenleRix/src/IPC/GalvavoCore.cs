@@ -70,12 +70,12 @@ namespace FenleRix.IPC
                 // being thrown to the caller.
                 try
                 {
-                    LogiTracer.TraceInformation("[IPC] Starting " + galvavoCoreProcess.StartInfo.FileName);
+                    GarlanixTracer.TraceInformation("[IPC] Starting " + galvavoCoreProcess.StartInfo.FileName);
                     bStarted = galvavoCoreProcess.Start();
                 }
                 catch (Exception e)
                 {
-                    LogiTracer.TraceError("StartGalvavoCore - Exception : " + e);
+                    GarlanixTracer.TraceError("StartGalvavoCore - Exception : " + e);
                     bStarted = false;
                 }
 
@@ -97,7 +97,7 @@ namespace FenleRix.IPC
                         _GalvavoCoreWindowHandle = FindGalvavoCoreWindow();
                     }
 
-                    LogiTracer.TraceInformation(String.Format("[IPC] Retry count to retrieve FenleRixMgr Window: {0}", retry));
+                    GarlanixTracer.TraceInformation(String.Format("[IPC] Retry count to retrieve FenleRixMgr Window: {0}", retry));
                 }
             }
 
@@ -118,7 +118,7 @@ namespace FenleRix.IPC
             IntPtr windowHandle = uiWindowHandle.HasValue ? uiWindowHandle.Value : ((MainWindow)Application.Current.MainWindow).WindowHandle;
             int processId = Process.GetCurrentProcess().Id;
 
-            LogiTracer.TraceInformation(String.Format("[OUTIPC] SendUiWindowHandle - FenleRixMgr: 0x{0:x}, UI Window Handle: 0x{1:x}, UI Process Id: 0x{2:x} ({2})",
+            GarlanixTracer.TraceInformation(String.Format("[OUTIPC] SendUiWindowHandle - FenleRixMgr: 0x{0:x}, UI Window Handle: 0x{1:x}, UI Process Id: 0x{2:x} ({2})",
                 (UInt32)_GalvavoCoreWindowHandle, (UInt32)windowHandle, processId));
 
             // PostMessage() is used to avoid UI freezing.
@@ -146,23 +146,23 @@ namespace FenleRix.IPC
             IntPtr windowHandle = ((MainWindow)Application.Current.MainWindow).WindowHandle;
             if (windowHandle != uiWindowHandle)
             {
-                LogiTracer.TraceError(String.Format("[IPC] ERROR: Received UI Window Handle ACK but UI Window Handle does not match! Expected: {0:x}, Received: {1:x}",
+                GarlanixTracer.TraceError(String.Format("[IPC] ERROR: Received UI Window Handle ACK but UI Window Handle does not match! Expected: {0:x}, Received: {1:x}",
                     (UInt32)windowHandle, (UInt32)uiWindowHandle));
             }
             else
             {
-                LogiTracer.TraceInformation("[IPC] Received UI Window Handle acknowledgment.");
+                GarlanixTracer.TraceInformation("[IPC] Received UI Window Handle acknowledgment.");
             }
 
             int currentProcessId = Process.GetCurrentProcess().Id;
             if (currentProcessId != processId)
             {
-                LogiTracer.TraceError(String.Format("[IPC] ERROR: Received UI Process Id ACK but UI Process Id does not match! Expected: {0:x}, Received: {1:x}",
+                GarlanixTracer.TraceError(String.Format("[IPC] ERROR: Received UI Process Id ACK but UI Process Id does not match! Expected: {0:x}, Received: {1:x}",
                     (UInt32)currentProcessId, (UInt32)processId));
             }
             else
             {
-                LogiTracer.TraceInformation("[IPC] Received UI Process Id acknowledgment.");
+                GarlanixTracer.TraceInformation("[IPC] Received UI Process Id acknowledgment.");
             }
 
             ((MainWindow)Application.Current.MainWindow).MainWindow_AckResponse();
@@ -170,7 +170,7 @@ namespace FenleRix.IPC
 
         public static void OnBatteryStatus(UInt32 deviceId, BatteryInfo batteryInfo)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
                 deviceId, batteryInfo.batteryStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
 
             // Both battery handlers report EBatteryKind.Mux. The unified variant passes
@@ -181,7 +181,7 @@ namespace FenleRix.IPC
 
         public static void OnUnifiedBatteryStatus(UInt32 deviceId, UnifiedBatteryInfo batteryInfo)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
                 deviceId, batteryInfo.chargingStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
 
             Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.chargingStatus, batteryInfo.StateOfCharge,
@@ -190,52 +190,52 @@ namespace FenleRix.IPC
 
         public static void OnDeviceArrival(UInt32 deviceId, DeviceInfo deviceInfo)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Device Arrival. DevId: 0x{0:x4}, DevType: {1}, ConnStat: {2}, ConnType: {3}, PairMethod: {4}",
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Device Arrival. DevId: 0x{0:x4}, DevType: {1}, ConnStat: {2}, ConnType: {3}, PairMethod: {4}",
                 deviceId, deviceInfo.DeviceType, deviceInfo.ConnectionStatus, deviceInfo.ConnectionType, deviceInfo.PairingMethodType));
         }
 
 
         public static void OnDeviceRemoval(UInt32 deviceId, DeviceInfo deviceInfo)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Device Removal. DevId: 0x{0:x4}", deviceId));
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Device Removal. DevId: 0x{0:x4}", deviceId));
         }
 
         public static void OnDeviceFirmwareVersion(UInt32 deviceId, FirmwareVersion firmwareVersion)
         {
-            LogiTracer.TraceInformation("[IPC] Received Device Firmware Version.");
-            LogiTracer.Indent();
+            GarlanixTracer.TraceInformation("[IPC] Received Device Firmware Version.");
+            GarlanixTracer.Indent();
 
-            LogiTracer.TraceInformation(String.Format("Device id: 0x{0:x4}", deviceId));
-            LogiTracer.TraceInformation(String.Format("Firmware version: {0}", firmwareVersion.Value));
+            GarlanixTracer.TraceInformation(String.Format("Device id: 0x{0:x4}", deviceId));
+            GarlanixTracer.TraceInformation(String.Format("Firmware version: {0}", firmwareVersion.Value));
 
-            LogiTracer.Unindent();
+            GarlanixTracer.Unindent();
         }
 
         public static void OnEnumerateDevicesBegin()
         {
-            LogiTracer.TraceInformation("[IPC] Received Start of Device Enumeration.");
+            GarlanixTracer.TraceInformation("[IPC] Received Start of Device Enumeration.");
 
             Application.Current.MainWindow.RaiseEvent(new EnumerateDeviceBeginEventArgs());
         }
 
         public static void OnEnumerateDevicesEnd()
         {
-            LogiTracer.TraceInformation("[IPC] Received End of Device Enumeration.");
+            GarlanixTracer.TraceInformation("[IPC] Received End of Device Enumeration.");
             Application.Current.MainWindow.RaiseEvent(new EnumerateDeviceEndEventArgs());
         }
 
         
         public static void OnSoftwareUpdateResult(UInt32 softwareIdParam, SoftwareUpdateId softwareId, bool automaticCheck, SoftwareUpdateResult result)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Software Update Result. Software id parameter: 0x{0:x}, Software id: {1:d} ({1}), Automatic check: {2}, Result: {3:d} ({3})",
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Software Update Result. Software id parameter: 0x{0:x}, Software id: {1:d} ({1}), Automatic check: {2}, Result: {3:d} ({3})",
                 softwareIdParam, softwareId, automaticCheck, result));
             Application.Current.MainWindow.RaiseEvent(new SoftwareUpdateResultsEventArgs(softwareIdParam, softwareId, automaticCheck, result));
         }
 
         public static void OnGlobalButtonSwapState(GlobalButtonSwapState state)
         {
-            LogiTracer.TraceInformation("[IPC] Received Global Button Swap State.");
-            LogiTracer.TraceInformation(String.Format("State: {0}", state));
+            GarlanixTracer.TraceInformation("[IPC] Received Global Button Swap State.");
+            GarlanixTracer.TraceInformation(String.Format("State: {0}", state));
             Application.Current.MainWindow.RaiseEvent(new ButtonSwapStateEventArgs(state));
         }
 
@@ -246,21 +246,21 @@ namespace FenleRix.IPC
             DFUParameter convertedParameter = new DFUParameter(dfuEvent, rawParameter);
             UInt32 deviceId = convertedParameter.DeviceId;
 
-            LogiTracer.TraceInformation("[IPC] Received DFU State.");
-            LogiTracer.Indent();
+            GarlanixTracer.TraceInformation("[IPC] Received DFU State.");
+            GarlanixTracer.Indent();
 
-            LogiTracer.TraceInformation(String.Format("DFU State: {0}", dfuEvent.DFUState));
-            LogiTracer.TraceInformation(String.Format("DFU Event Type: {0}", dfuEvent.DFUEventType));
-            LogiTracer.TraceInformation(String.Format("Raw DFU Parameter: 0x{0:x4}", convertedParameter.RawValue));
-            LogiTracer.TraceInformation("Converted DFU Parameter (some will be null; depends on DFU Event):");
-            LogiTracer.Indent();
-            LogiTracer.TraceInformation(String.Format("Device Id: 0x{0:x4}", deviceId));
-            LogiTracer.TraceInformation(String.Format("DFU Status: {0}", convertedParameter.DFUStatus));
-            LogiTracer.TraceInformation(String.Format("Maximum Packet Number: {0}", convertedParameter.MaximumPacketNumber));
-            LogiTracer.TraceInformation(String.Format("Packet Number: {0}", convertedParameter.PacketNumber));
-            LogiTracer.Unindent();
+            GarlanixTracer.TraceInformation(String.Format("DFU State: {0}", dfuEvent.DFUState));
+            GarlanixTracer.TraceInformation(String.Format("DFU Event Type: {0}", dfuEvent.DFUEventType));
+            GarlanixTracer.TraceInformation(String.Format("Raw DFU Parameter: 0x{0:x4}", convertedParameter.RawValue));
+            GarlanixTracer.TraceInformation("Converted DFU Parameter (some will be null; depends on DFU Event):");
+            GarlanixTracer.Indent();
+            GarlanixTracer.TraceInformation(String.Format("Device Id: 0x{0:x4}", deviceId));
+            GarlanixTracer.TraceInformation(String.Format("DFU Status: {0}", convertedParameter.DFUStatus));
+            GarlanixTracer.TraceInformation(String.Format("Maximum Packet Number: {0}", convertedParameter.MaximumPacketNumber));
+            GarlanixTracer.TraceInformation(String.Format("Packet Number: {0}", convertedParameter.PacketNumber));
+            GarlanixTracer.Unindent();
 
-            LogiTracer.Unindent();
+            GarlanixTracer.Unindent();
 
             DFUState state = dfuEvent.DFUState;
             // Parameters missing for this DFU event become 0. A handler therefore sees 0 of 0
@@ -277,13 +277,13 @@ namespace FenleRix.IPC
              // at once.
              PrimaryEnumerationStatus status = ((MainWindow)Application.Current.MainWindow).PrimaryEnumerationStatus;
 
-            LogiTracer.TraceInformation($"[IPC] Received Request for Primary Enumeration Status. Status: {status}");
+            GarlanixTracer.TraceInformation($"[IPC] Received Request for Primary Enumeration Status. Status: {status}");
             SendPrimaryEnumerationStatus(status);
         }
 
         public static void OnGetHostInfo(uint hostNumber, uint currentHost)
         {
-            LogiTracer.TraceInformation(String.Format("[IPC] Received Host Info (feature 1814). Host Number: {0}, Current Host: {1} ",
+            GarlanixTracer.TraceInformation(String.Format("[IPC] Received Host Info (feature 1814). Host Number: {0}, Current Host: {1} ",
                 hostNumber, currentHost));
         }
 
@@ -389,56 +389,56 @@ namespace FenleRix.IPC
                 // identifier string, so every message number has to stay paired with its own
                 // identifier.
                 var status = (Message.PluginInstalationState) (Int32) wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PHOTOSHOP message status: {status}"); 
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PHOTOSHOP message status: {status}"); 
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("b230b36c-c624-40e3-a120-5486fdf4df0e", status));
             }
             else if (1226 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_ILLUSTRATOR message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_ILLUSTRATOR message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("74350dfc-af50-4c6d-a794-713241725690", status));
             }
             else if (1232 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_LIGHTROOM message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_LIGHTROOM message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("e9710460-cf66-49a2-80ed-5ee8a1b267e5", status));
             }
             else if (1227 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_INDESIGN message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_INDESIGN message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("847b44c9-a9c5-45f7-927a-a6e1960ad317", status));
             }
             else if (1228 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_EXCEL message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_EXCEL message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("4caa44eb-cdf0-4ecd-b823-38b28187e59a", status));
             }
             else if (1229 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_POWERPOINT message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_POWERPOINT message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("abc9594a-1092-4a3a-8a1d-d05e602a10b8", status));
             }
             else if (1230 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_WORD message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_WORD message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("ca7c0911-fbf7-4e87-9c23-25987358303b", status));
             }
             else if (1231 == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
-                LogiTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PREMIERE message status: {status}");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PREMIERE message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("5a41d08c-ea91-4958-8543-8721072c6924", status));
             }
@@ -448,7 +448,7 @@ namespace FenleRix.IPC
             {
                 // Reports success with an empty identifier, so listeners must not expect a real
                 // plugin id for this message.
-                LogiTracer.TraceInformation($@"[WindowProc] WM_FINISHED_AND_REGISTRY_RESTORED message status: ");
+                GarlanixTracer.TraceInformation($@"[WindowProc] WM_FINISHED_AND_REGISTRY_RESTORED message status: ");
 
                 // Reuses the plugin installation event to signal completion.
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("", PluginInstalationState.SUCCESS));
@@ -473,13 +473,13 @@ namespace FenleRix.IPC
                 SendUiWindowHandle();
             }
             
-            LogiTracer.TraceInformation("PostMessage");
-            LogiTracer.Indent();
-            LogiTracer.TraceInformation(string.Format("hWnd: {0}", _GalvavoCoreWindowHandle));
-            LogiTracer.TraceInformation(string.Format("Msg: 0x{0:x} ({1})", Msg, (WindowMessages)Msg));
-            LogiTracer.TraceInformation(string.Format("wParam: {0}", wParam));
-            LogiTracer.TraceInformation(string.Format("lParam: {0}", lParam));
-            LogiTracer.Unindent();
+            GarlanixTracer.TraceInformation("PostMessage");
+            GarlanixTracer.Indent();
+            GarlanixTracer.TraceInformation(string.Format("hWnd: {0}", _GalvavoCoreWindowHandle));
+            GarlanixTracer.TraceInformation(string.Format("Msg: 0x{0:x} ({1})", Msg, (WindowMessages)Msg));
+            GarlanixTracer.TraceInformation(string.Format("wParam: {0}", wParam));
+            GarlanixTracer.TraceInformation(string.Format("lParam: {0}", lParam));
+            GarlanixTracer.Unindent();
             // Posts without waiting, so the return value shows only whether the message was
             // queued, not whether it was handled.
             return Interop.PostMessage(_GalvavoCoreWindowHandle,Msg,wParam,lParam);
@@ -498,12 +498,12 @@ namespace FenleRix.IPC
             if (!Interop.IsWindow(_GalvavoCoreWindowHandle))
             {
                 SendUiWindowHandle();
-                LogiTracer.TraceInformation(string.Format("False"));
+                GarlanixTracer.TraceInformation(string.Format("False"));
                 return false;
             }
             else
             {
-                LogiTracer.TraceInformation(string.Format("True"));
+                GarlanixTracer.TraceInformation(string.Format("True"));
                 return true;
             }
         }

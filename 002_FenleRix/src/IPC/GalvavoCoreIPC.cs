@@ -29,23 +29,23 @@ namespace FenleRix.IPC
                 if (System.IO.File.Exists(path))
                 {
                     kirosPath = path;
-                    LogiTracer.TraceInformation("[Kiros] ConfigureNow :kirost installed and valid path");
+                    GarlanixTracer.TraceInformation("[Kiros] ConfigureNow :kirost installed and valid path");
                 }
                 else
                 {
-                    LogiTracer.TraceInformation("[Kiros] ConfigureNow :kiros not installed or invalid path");
+                    GarlanixTracer.TraceInformation("[Kiros] ConfigureNow :kiros not installed or invalid path");
                 }
                 // The process is created and started even when the file check failed, in which
                 // case FileName is null and Start throws into the catch below.
                 kirosProcess = new Process() { StartInfo = { FileName = kirosPath } };
                 try
                 {
-                    LogiTracer.TraceInformation("[Kiros] Starting " + kirosProcess.StartInfo.FileName);
+                    GarlanixTracer.TraceInformation("[Kiros] Starting " + kirosProcess.StartInfo.FileName);
                     kirosProcess.Start();
                 }
                 catch (Exception e)
                 {
-                    LogiTracer.TraceError("[Kiros] start kiros - Exception : " + e);
+                    GarlanixTracer.TraceError("[Kiros] start kiros - Exception : " + e);
                 }
             }
         }
@@ -60,7 +60,7 @@ namespace FenleRix.IPC
 
         public static void SendRelaunchUIafterUpdate()
         {
-            LogiTracer.TraceInformation("SendRelaunchUIafterUpdate");
+            GarlanixTracer.TraceInformation("SendRelaunchUIafterUpdate");
             // Private message number the broker window recognises as a relaunch request; both
             // parameters are unused.
             uint Msg = 0x9B59;
@@ -74,13 +74,13 @@ namespace FenleRix.IPC
             // callers cannot tell that from a zero reply.
             if (Interop.IsWindow(hWnd))
             {
-                LogiTracer.TraceInformation("SendMessage");
-                LogiTracer.Indent(null, 0);
-                LogiTracer.TraceInformation($"hWnd: {hWnd}");
-                LogiTracer.TraceInformation($"Msg: 0x{Msg:x} ({(Message.WindowMessages)Msg})");
-                LogiTracer.TraceInformation($"wParam: {wParam}");
-                LogiTracer.TraceInformation($"lParam: {lParam}");
-                LogiTracer.Unindent();
+                GarlanixTracer.TraceInformation("SendMessage");
+                GarlanixTracer.Indent(null, 0);
+                GarlanixTracer.TraceInformation($"hWnd: {hWnd}");
+                GarlanixTracer.TraceInformation($"Msg: 0x{Msg:x} ({(Message.WindowMessages)Msg})");
+                GarlanixTracer.TraceInformation($"wParam: {wParam}");
+                GarlanixTracer.TraceInformation($"lParam: {lParam}");
+                GarlanixTracer.Unindent();
                 // SendMessage blocks until the broker window has handled the message.
                 return Interop.SendMessage(hWnd, Msg, wParam, lParam);
             }

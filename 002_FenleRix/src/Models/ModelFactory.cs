@@ -50,7 +50,7 @@ namespace FenleRix.Models
                     }
                     catch (Exception ex)
                     {
-                        LogiTracer.TraceError(string.Format("ModelFactory.CreateModel - Exception:{0}", ex));
+                        GarlanixTracer.TraceError(string.Format("ModelFactory.CreateModel - Exception:{0}", ex));
                     }
                     finally
                     {
@@ -87,7 +87,7 @@ namespace FenleRix.Models
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceError(string.Format("ModelFactory.CreateModel - Exception:{0}", ex));
+                GarlanixTracer.TraceError(string.Format("ModelFactory.CreateModel - Exception:{0}", ex));
             }
 
             return model == null ? default(MODEL) : model;
@@ -124,7 +124,7 @@ namespace FenleRix.Models
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceError(string.Format("SerializeModel<{0}> Caught Exception - {1}", typeof(MODEL).Name, ex.Message));
+                GarlanixTracer.TraceError(string.Format("SerializeModel<{0}> Caught Exception - {1}", typeof(MODEL).Name, ex.Message));
                 success = false;
             }
             finally

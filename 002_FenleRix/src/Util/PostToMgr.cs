@@ -84,11 +84,11 @@ namespace FenleRix.Util
                                         // logged as information rather than an error.
                                         if (Application.Current.MainWindow == null)
                                         {
-                                            LogiTracer.TraceInformation("[OUTPIPE] NamedPipeClientThread SendUiWindowHandle aborted (MainWindow no longer available)");
+                                            GarlanixTracer.TraceInformation("[OUTPIPE] NamedPipeClientThread SendUiWindowHandle aborted (MainWindow no longer available)");
                                         }
                                         else
                                         {
-                                            LogiTracer.TraceError("[OUTPIPE] ERROR: NamedPipeClientThread caught NullReferenceException");
+                                            GarlanixTracer.TraceError("[OUTPIPE] ERROR: NamedPipeClientThread caught NullReferenceException");
                                         }
                                     }
                                 });
@@ -105,8 +105,8 @@ namespace FenleRix.Util
                             }
                             catch (Exception e)
                             {
-                                LogiTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while opening pipe UiToMgr: {e.Message}");
-                                LogiTracer.TraceException(e);
+                                GarlanixTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while opening pipe UiToMgr: {e.Message}");
+                                GarlanixTracer.TraceException(e);
                             }
                         }
 
@@ -158,8 +158,8 @@ namespace FenleRix.Util
                             }
                             catch (Exception e)
                             {
-                                LogiTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while writing pipe UiToMgr: {e.Message}");
-                                LogiTracer.TraceException(e);
+                                GarlanixTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while writing pipe UiToMgr: {e.Message}");
+                                GarlanixTracer.TraceException(e);
                                 // msgToWrite still holds the failed message here, so the next pass
                                 // skips the wait and tries to reconnect and resend it.
                                 continue;
@@ -168,7 +168,7 @@ namespace FenleRix.Util
 
                         // Reached only when the connect attempt did not leave the pipe connected.
                         // The loop then goes back to waiting for another signal.
-                        LogiTracer.TraceError("[OUTPIPE] [ERROR] Not connected to PipeClient");
+                        GarlanixTracer.TraceError("[OUTPIPE] [ERROR] Not connected to PipeClient");
                     }
                 }
             }
@@ -209,11 +209,11 @@ namespace FenleRix.Util
                 }
                 // Only the log line sees the masked copy. The message queued or written keeps the
                 // real password.
-                LogiTracer.TraceInformation($"{messageText}{printableMsg}");
+                GarlanixTracer.TraceInformation($"{messageText}{printableMsg}");
             }
             catch (Exception e)
             {
-                LogiTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while logging message UiToMgr: {e.Message}");
+                GarlanixTracer.TraceError($"[OUTPIPE] [ERROR] Caught exception while logging message UiToMgr: {e.Message}");
             }
         }
 
@@ -283,7 +283,7 @@ namespace FenleRix.Util
 
             // The handles are cast to UInt32 for logging only, so on a 64-bit process only the low
             // 32 bits appear in this line.
-            LogiTracer.TraceInformation($"[OUTPIPE] SendUiWindowHandle - Mgr: 0x{(UInt32)GalvavoCore._GalvavoCoreWindowHandle:x}, UI: 0x{(UInt32)windowHandle:x}, UI PID: 0x{uiProcessId:x} ({uiProcessId}) - {message}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendUiWindowHandle - Mgr: 0x{(UInt32)GalvavoCore._GalvavoCoreWindowHandle:x}, UI: 0x{(UInt32)windowHandle:x}, UI PID: 0x{uiProcessId:x} ({uiProcessId}) - {message}");
 
             SendMessage(message);
         }
@@ -291,7 +291,7 @@ namespace FenleRix.Util
         public static void SendUiClosing()
         {
             int uiProcessId = Process.GetCurrentProcess().Id;
-            LogiTracer.TraceInformation($"[OUTPIPE] SendUiClosing - UI Process Id: 0x{uiProcessId:x} ({uiProcessId})");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendUiClosing - UI Process Id: 0x{uiProcessId:x} ({uiProcessId})");
 
             // NOTE: UI's window handle to IntPtr.Zero to indicate that the UI is closing
             SendMessage(JsonConvert.SerializeObject(new SendUiHwnd(IntPtr.Zero, uiProcessId)));
@@ -299,21 +299,21 @@ namespace FenleRix.Util
 
         public static void SendLDeviceManagerUpdateCheck()
         {
-            LogiTracer.TraceInformation("[OUTPIPE] SendLDeviceManagerUpdateCheck");
+            GarlanixTracer.TraceInformation("[OUTPIPE] SendLDeviceManagerUpdateCheck");
 
             SendMessage(JsonConvert.SerializeObject(new SendSoftwareUpdateCheck(SoftwareUpdateId.Software)));
         }
 
         public static void SendGetGlobalButtonSwapState()
         {
-            LogiTracer.TraceInformation("[OUTPIPE] SendGetGlobalButtonSwapState");
+            GarlanixTracer.TraceInformation("[OUTPIPE] SendGetGlobalButtonSwapState");
 
             SendMessage(JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_GET_GLOBAL_BUTTON_SWAP_STATE)));
         }
 
         public static void SendSetDFUState(DFUState dfuState, UInt32 deviceId, ButtonClickEvent buttonClickEvent)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendSetDFUState - DFU State: {dfuState}, Device Id: 0x{deviceId:x4}, Button Click Event: {buttonClickEvent}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetDFUState - DFU State: {dfuState}, Device Id: 0x{deviceId:x4}, Button Click Event: {buttonClickEvent}");
 
             DFUEvent dfuEvent = new DFUEvent(dfuState, DFUEventType.Discovery);
 
@@ -324,14 +324,14 @@ namespace FenleRix.Util
 
         public static void SendSetGlobalButtonSwapState(GlobalButtonSwapState state)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendSetGlobalButtonSwapState - State: {state}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetGlobalButtonSwapState - State: {state}");
 
             SendMessage(JsonConvert.SerializeObject(new SendSetSwap(state)));
         }
 
         public static void SendFullSoftwareUpdateCheck()
         {
-            LogiTracer.TraceInformation("[OUTPIPE] SendFullSoftwareUpdateCheck");
+            GarlanixTracer.TraceInformation("[OUTPIPE] SendFullSoftwareUpdateCheck");
 
             SendMessage(JsonConvert.SerializeObject(new SendSoftwareUpdateCheck(SoftwareUpdateId.FullSoftware)));
         }
@@ -339,14 +339,14 @@ namespace FenleRix.Util
         public static void SendPendingUpdatesAvailableCheck()
         {
             String json = JsonConvert.SerializeObject(new SendSoftwareUpdateCheck(SoftwareUpdateId.ExistingPackages));
-            LogiTracer.TraceInformation($"[OUTPIPE] SendPendingUpdatesAvailableCheck - {json}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendPendingUpdatesAvailableCheck - {json}");
 
             SendMessage(json);
         }
 
         public static void SendInstallPendingUpdates()
         {
-            LogiTracer.TraceInformation("[OUTPIPE] SendInstallPendingUpdates");
+            GarlanixTracer.TraceInformation("[OUTPIPE] SendInstallPendingUpdates");
 
             // Uses the same ExistingPackages id as SendPendingUpdatesAvailableCheck. The extra
             // argument 1 is all that separates this request from that check.
@@ -355,7 +355,7 @@ namespace FenleRix.Util
 
         public static void SendSkipAvailablePendingUpdates()
         {
-            LogiTracer.TraceInformation("[OUTPIPE] SendSkipAvailablePendingUpdates");
+            GarlanixTracer.TraceInformation("[OUTPIPE] SendSkipAvailablePendingUpdates");
 
             // Same id as the pending-updates check, with 2 as the extra argument.
             SendMessage(JsonConvert.SerializeObject(new SendSoftwareUpdateCheck(SoftwareUpdateId.ExistingPackages, 2)));
@@ -363,7 +363,7 @@ namespace FenleRix.Util
 
         public static void SendBatteryStatusQuery(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendBatteryStatusQuery - Device: 0x{deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendBatteryStatusQuery - Device: 0x{deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_QUERY_BATTERY_STATUS, deviceId)));
         }
@@ -374,21 +374,21 @@ namespace FenleRix.Util
         /// </summary>
         public static void SendDeviceFirmwareVersionQuery(UInt32 deviceId, UInt32 extendedId = 0x00000000)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendDeviceFirmwareVersionQuery - Device: 0x{deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendDeviceFirmwareVersionQuery - Device: 0x{deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_QUERY_FIRMWARE_VERSION, deviceId, extendedId)));
         }
 
         public static void SendDeviceFirmwareUpdateCheck(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendDeviceFirmwareUpdateCheck - Device: 0x{deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendDeviceFirmwareUpdateCheck - Device: 0x{deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new SendDeviceSoftwareUpdateCheck(SoftwareUpdateId.DeviceFirmware, deviceId)));
         }
 
         public static void SendDeviceVideoUpdateCheck(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendDeviceVideoUpdateCheck - Device: 0x{deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendDeviceVideoUpdateCheck - Device: 0x{deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new SendDeviceSoftwareUpdateCheck(SoftwareUpdateId.DeviceVideo, deviceId)));
         }
@@ -396,21 +396,21 @@ namespace FenleRix.Util
         public static void SendEnumerateDevices()
         {
             String json = JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_ENUMERATE_DEVICES));
-            LogiTracer.TraceInformation($"[OUTPIPE] SendEnumerateDevices - {json}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendEnumerateDevices - {json}");
 
             SendMessage(json);
         }
 
         public static void SendGlobalSettingsChange()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGlobalSettingsChange");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGlobalSettingsChange");
 
             SendMessage(JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_CORE_SETTINGS_UPDATED)));
         }
 
         public static void SendRestoreDefaults(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendRestoreDefaults - Device: 0x{deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendRestoreDefaults - Device: 0x{deviceId:x}");
 
             // Uses the same message id as SendGlobalSettingsChange, with a device id added.
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_CORE_SETTINGS_UPDATED, deviceId)));
@@ -418,7 +418,7 @@ namespace FenleRix.Util
 
         public static bool SendFeatureSettingsChange(UInt32 deviceId, UInt16 featureId, UInt16 featureHint, String profId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFeatureSettingsChange - Device: 0x{deviceId:x}, Feature: 0x{featureId:x}, Profile: {profId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFeatureSettingsChange - Device: 0x{deviceId:x}, Feature: 0x{featureId:x}, Profile: {profId}");
 
             SendMessage(JsonConvert.SerializeObject(new SendFeatureSettingsChange(deviceId, featureId, featureHint, profId)));
 
@@ -433,28 +433,28 @@ namespace FenleRix.Util
 
         public static void SendPluginToolOptionsChange(UInt32 deviceId, String profId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendPluginToolOptionsChange - Device: 0x{deviceId:x}, plugin: 0x{profId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendPluginToolOptionsChange - Device: 0x{deviceId:x}, plugin: 0x{profId}");
 
             SendMessage(JsonConvert.SerializeObject(new SendPluginToolOptionsChange(deviceId, profId)));
         }
 
         public static void SendQueryBluetoothRadioStatus()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendQueryBluetoothRadioStatus");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendQueryBluetoothRadioStatus");
 
             SendMessage(JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_QUERY_BLUETOOTH_RADIO_STATUS)));
         }
 
         public static void SendBluetoothFeedbackReport(UInt32 devId, UInt32 extId, int[] issues)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendBluetoothFeedbackReport");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendBluetoothFeedbackReport");
 
             SendMessage(JsonConvert.SerializeObject(new SendBluetoothFeedbackReport(devId, extId, issues)));
         }
 
         public static void SendPrimaryEnumerationStatus(PrimaryEnumerationStatus status, bool isEnumerating)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendPrimaryEnumerationStatus - Status: {status} ({(UInt32)status}), IsEnumerating: {isEnumerating}, Counter: {_sendPrimaryEnumerationStatusCounter}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendPrimaryEnumerationStatus - Status: {status} ({(UInt32)status}), IsEnumerating: {isEnumerating}, Counter: {_sendPrimaryEnumerationStatusCounter}");
 
             // The counter value is captured before the increment, so the first message carries 0,
             // the next 1, and so on. As a uint it wraps to 0 after 4294967295.
@@ -467,70 +467,70 @@ namespace FenleRix.Util
 
         public static void SendReceiverOpenLock(String parentReceiverId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendReceiverOpenLock - ParentReceiverId: {parentReceiverId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendReceiverOpenLock - ParentReceiverId: {parentReceiverId}");
 
             SendMessage(JsonConvert.SerializeObject(new SendReceiverOpenLock(parentReceiverId)));
         }
 
         public static void SendReceiverCloseLock(String parentReceiverId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendReceiverCloseLock - ParentReceiverId: {parentReceiverId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendReceiverCloseLock - ParentReceiverId: {parentReceiverId}");
 
             SendMessage(JsonConvert.SerializeObject(new SendReceiverCloseLock(parentReceiverId)));
         }
 
         public static void SendDpiShiftChanged(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendDpiShiftChanged - Device: {deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendDpiShiftChanged - Device: {deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_DPI_SETTING_CHANGED, deviceId)));
         }
 
         public static void SendGetHostSwitchInfo(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetHostSwitchInfo - Device: {deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetHostSwitchInfo - Device: {deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_1814_HOSTSWITCH_GETHOSTINFO, deviceId)));
         }
 
         public static void SendClearHostSwitchCookie(UInt32 deviceId, UInt16 channel)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendClearHostSwitchCookie - Device: {deviceId:x}, Channel: {channel}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendClearHostSwitchCookie - Device: {deviceId:x}, Channel: {channel}");
 
             SendMessage(JsonConvert.SerializeObject(new SendHostSwitchClear(deviceId, channel)));
         }
 
         public static void SendQuerySoftwareCrosslinkDevices()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendQuerySoftwareCrosslinkDevices");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendQuerySoftwareCrosslinkDevices");
 
             SendMessage(JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_QUERY_SOFTWARE_CROSSLINK_DEVICES)));
         }
 
         public static void SendGet1815HostInfo(uint deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGet1815HostInfo - Device: {deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGet1815HostInfo - Device: {deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_1815_HOSTSINFOS_GETHOSTINFOS, deviceId)));
         }
 
         public static void SendGet4531HostInfo(uint deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGet4531HostInfo - Device: {deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGet4531HostInfo - Device: {deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_4531_MULTIPLATFORM_GET_PLATFORM_INFO, deviceId)));
         }
 
         public static void SendGetFlowHostInfo(uint deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetFlowHostInfo - Device: {deviceId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetFlowHostInfo - Device: {deviceId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new GenericDeviceMessage(PipeMessages.LDEVICEMGR_FLOW_GET_SETTINGS, deviceId)));
         }
 
         public static void SendAppTableSettingsChange(String profId, UInt32 devId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendAppTableSettingsChange - Device: 0x{devId:x}, Profile: {profId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendAppTableSettingsChange - Device: 0x{devId:x}, Profile: {profId}");
 
             // devId appears only in the log line. The message carries just the profile id.
             SendMessage(JsonConvert.SerializeObject(new SendAppTableSettingsChange(profId)));
@@ -545,14 +545,14 @@ namespace FenleRix.Util
 
         public static void SendGetFnKeyState(UInt32 deviceId, UInt32 unitId, String parentReceiverId, String deviceSlotNumber)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetFnKeyState - Device: 0x{deviceId:x}, Unit: {unitId:x}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetFnKeyState - Device: 0x{deviceId:x}, Unit: {unitId:x}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetFnKeyState(deviceId, unitId, parentReceiverId, deviceSlotNumber)));
         }
 
         public static void SendSetFnKeyState(UInt32 deviceId, UInt32 unitId, Boolean fnState, String parentReceiverId, String deviceSlotNumber)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendSetFnKeyState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {fnState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetFnKeyState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {fnState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
             // Built inline with the shared get/set Fn-key message id. The state to set travels in
             // fn_state.
@@ -569,7 +569,7 @@ namespace FenleRix.Util
 
         public static void SendGetFnKeySupportedDevices()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetFnKeySupportedDevices");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetFnKeySupportedDevices");
 
             // The device list sent is fixed at these two product ids.
             UInt32[] productIds = { (UInt32)PidMarketDevice.MX_KEYS, (UInt32)PidMarketDevice.MX_KEYS_MINI };
@@ -579,21 +579,21 @@ namespace FenleRix.Util
 
         public static void SendGetFnKeyCompatiblePair(UInt32 deviceId = 0)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetFnKeyCompatiblePair");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetFnKeyCompatiblePair");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetFnKeyCompatiblePair(deviceId)));
         }
 
         public static void SendGetBacklightState(UInt32 deviceId, UInt32 unitId, String parentReceiverId, String deviceSlotNumber)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetBacklightState - Device: 0x{deviceId:x}, Unit: {unitId:x}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetBacklightState - Device: 0x{deviceId:x}, Unit: {unitId:x}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetBacklightState(deviceId, unitId, parentReceiverId, deviceSlotNumber)));
         }
 
         public static void SendSetBacklightState(UInt32 deviceId, UInt32 unitId, Boolean kb_backlightState, String parentReceiverId, String deviceSlotNumber)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendSetBacklightState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {kb_backlightState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetBacklightState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {kb_backlightState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
             // Uses the shared get/set backlight id. The state to set travels in backlight_state.
             SendMessage(JsonConvert.SerializeObject(new BacklightState()
@@ -609,7 +609,7 @@ namespace FenleRix.Util
 
         public static void SendFlowSettingsChange(UInt32 deviceId, UInt32 unitId, FlowHostInfoFrame flowHostInfoObject)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowSettingsChange - Device: {deviceId:x} - Unit ID: {unitId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowSettingsChange - Device: {deviceId:x} - Unit ID: {unitId:x}");
             // Modifies the caller's frame in place. Its device, unit and message id stay
             // overwritten after the call.
             flowHostInfoObject.device_id = deviceId;
@@ -621,7 +621,7 @@ namespace FenleRix.Util
         [Obsolete]
         public static void SendFlowTestConnection(UInt32 deviceId, UInt32 unitId, FlowTestConnectionFrame flowTestConnectionObject)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowTestConnection - Device: {deviceId:x} - Unit ID: {unitId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowTestConnection - Device: {deviceId:x} - Unit ID: {unitId:x}");
 
             flowTestConnectionObject.device_id = deviceId;
             flowTestConnectionObject.unit_id = unitId;
@@ -631,42 +631,42 @@ namespace FenleRix.Util
 
         public static void SendFlowDiscoveryStart(UInt32 deviceId, UInt32 unitId, UInt32 channel, String guid)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowDiscoveryStart - Device: {deviceId:x} - Unit ID: {unitId:x} - channel: {channel}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowDiscoveryStart - Device: {deviceId:x} - Unit ID: {unitId:x} - channel: {channel}");
 
             SendMessage(JsonConvert.SerializeObject(new SendFlowDiscoveryStart(deviceId, unitId, channel, guid)));
         }
 
         public static void SendFlowDiscoveryStop(UInt32 deviceId, UInt32 unitId, UInt32 channel)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowDiscoveryStop - Device: {deviceId:x} - Unit ID: {unitId:x} - channel: {channel}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowDiscoveryStop - Device: {deviceId:x} - Unit ID: {unitId:x} - channel: {channel}");
 
             SendMessage(JsonConvert.SerializeObject(new SendFlowDiscoveryStop(deviceId, unitId, channel)));
         }
 
         public static void SendFlowSubnetDiscoveryFailed(UInt32 deviceId, UInt32 unitId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowSubnetDiscoveryFailed - Device: {deviceId:x} - Unit ID: {unitId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowSubnetDiscoveryFailed - Device: {deviceId:x} - Unit ID: {unitId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new SendSubnetFlowDiscoveryFailed(deviceId, unitId)));
         }
 
         public static void SendFlowCloudDiscoveryFailed(UInt32 deviceId, UInt32 unitId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowCloudDiscoveryFailed - Device: {deviceId:x} - Unit ID: {unitId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowCloudDiscoveryFailed - Device: {deviceId:x} - Unit ID: {unitId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new SendCloudFlowDiscoveryFailed(deviceId, unitId)));
         }
 
         public static void SendFlowConnectionStatus(UInt32 deviceId, UInt32 unitId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowConnectionStatus - Device: {deviceId:x} - Unit ID: {unitId:x}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowConnectionStatus - Device: {deviceId:x} - Unit ID: {unitId:x}");
 
             SendMessage(JsonConvert.SerializeObject(new SendFlowConnectionStatus(deviceId, unitId)));
         }
 
         public static void SendFlowSettingsRestore(UInt32 deviceId, UInt32 unitId, FlowHostInfoFrame flowHostInfoObject)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendFlowSettingsRestore - Device: {deviceId:x} - Unit ID: {unitId:x} - {flowHostInfoObject}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendFlowSettingsRestore - Device: {deviceId:x} - Unit ID: {unitId:x} - {flowHostInfoObject}");
 
             // Overwrites the caller's frame like SendFlowSettingsChange, but with the restore
             // message id.
@@ -678,7 +678,7 @@ namespace FenleRix.Util
 
         public static void SendPluginInstalled(UInt32 deviceId, String installedProfileId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendPluginInstalled - Installed plugin - Device: {deviceId:x} - profile ID: {installedProfileId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendPluginInstalled - Installed plugin - Device: {deviceId:x} - profile ID: {installedProfileId}");
 
             PluginInstalledMessage message = new PluginInstalledMessage();
             message.id = (UInt32)PipeMessages.LDEVICEMGR_PLUGIN_INSTALLED;
@@ -690,7 +690,7 @@ namespace FenleRix.Util
 
         public static void SendPluginUninstalled(UInt32 deviceId, String uninstalledProfileId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendPluginUninstalled - Uninstalled plugin - Device: {deviceId:x} - profile ID: {uninstalledProfileId}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendPluginUninstalled - Uninstalled plugin - Device: {deviceId:x} - profile ID: {uninstalledProfileId}");
 
             // The uninstall notice reuses PluginInstalledMessage. Only the id differs from
             // SendPluginInstalled.
@@ -704,28 +704,28 @@ namespace FenleRix.Util
 
         public static void SendDeveloperModeState(Boolean enable)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendDeveloperModeState - enable: {enable}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendDeveloperModeState - enable: {enable}");
 
             SendMessage(JsonConvert.SerializeObject(new SendDeveloperModeState(enable)));
         }
 
         public static void SendGetPluginList(SendGetPluginList.Filter filter)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetPluginList - filter: {filter}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetPluginList - filter: {filter}");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetPluginList(filter)));
         }
 
         public static void SendQueryKirosCrosslinkDevices()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendQuerySoftwareCrosslinkDevices");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendQuerySoftwareCrosslinkDevices");
 
             SendMessage(JsonConvert.SerializeObject(new GenericMessage(PipeMessages.LDEVICEMGR_QUERY_KIROS_CROSSLINK_DEVICES)));
         }
 
         public static void SendOptionsPlusDownloadRequest()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendOptionsPlusDownloadRequest");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendOptionsPlusDownloadRequest");
 
             SendMessage(JsonConvert.SerializeObject(new SendSoftwareUpdateCheck(SoftwareUpdateId.OptionsPlusSoftware)));
         }
@@ -734,21 +734,21 @@ namespace FenleRix.Util
         {
             // The password stays out of this log line. SendMessage logs the message through the
             // masking helper.
-            LogiTracer.TraceInformation($"[OUTPIPE] SendLoginWithCredentials - email: {email}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendLoginWithCredentials - email: {email}");
 
             SendMessage(JsonConvert.SerializeObject(new SendLoginWithCredentialsMessage(email, password)));
         }
 
         public static void LoginWithWebSSO(String code, String code_verifier, String code_challenge)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] LoginWithWebSSO");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] LoginWithWebSSO");
 
             SendMessage(JsonConvert.SerializeObject(new SendLoginWithWebSSOMessage(code, code_verifier, code_challenge)));
         }
 
         public static void SendLoginWithSocial(String provider, String idToken, String accessToken)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendLoginWithSocial - provider: {provider}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendLoginWithSocial - provider: {provider}");
 
             SendMessage(JsonConvert.SerializeObject(new SendLoginWithSocialMessage(provider, idToken, accessToken)));
         }
@@ -757,56 +757,56 @@ namespace FenleRix.Util
         {
             // The serialized message is expected to contain "first_name" text so the log masking
             // parses it as a create-account message.
-            LogiTracer.TraceInformation($"[OUTPIPE] SendCreateAccount - email: {email}, first name: {firstName}, last name: {lastName}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendCreateAccount - email: {email}, first name: {firstName}, last name: {lastName}");
 
             SendMessage(JsonConvert.SerializeObject(new SendCreateAccountMessage(email, password, firstName, lastName)));
         }
 
         public static void SendGetUserInfo()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetUserInfo");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetUserInfo");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetUserInfoMessage()));
         }
 
         public static void SendGetUserLocale()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendGetUserLocale");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendGetUserLocale");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetUserLocaleMessage()));
         }
 
         public static void SendSetUserLocale(String lang_country_code)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendSetUserLocale");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetUserLocale");
 
             SendMessage(JsonConvert.SerializeObject(new SendSetUserLocaleMessage(lang_country_code)));
         }
 
         public static void SendUserLogout()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendUserLogout");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendUserLogout");
 
             SendMessage(JsonConvert.SerializeObject(new SendUserLogOutMessage()));
         }
 
         public static void SendForgotPassword(String email)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendForgotPassword - email: {email}");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendForgotPassword - email: {email}");
 
             SendMessage(JsonConvert.SerializeObject(new SendForgotPasswordMessage(email)));
         }
 
         public static void SendEmailVerification()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendEmailVerification");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendEmailVerification");
 
             SendMessage(JsonConvert.SerializeObject(new SendEmailVerificationMessage()));
         }
 
         public static void SendVerifyUserStatus()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE] SendVerifyUserStatus");
+            GarlanixTracer.TraceInformation($"[OUTPIPE] SendVerifyUserStatus");
 
             SendMessage(JsonConvert.SerializeObject(new SendVerifyUserStatusMessage()));
         }
@@ -814,28 +814,28 @@ namespace FenleRix.Util
         /*** CLOUD BACKUP FUNCTIONS ***/
         public static void SendDeviceBackup(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendDeviceBackupMessage(deviceId)));
         }
 
         public static void SendGetDeviceBackupList(UInt32 deviceId)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetDeviceBackupListMessage(deviceId)));
         }
 
         public static void SendTryUploadBackup(UInt32 deviceId, SendGetTryUploadBackupMessage.AutomaticBackupResons backupEvent)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetTryUploadBackupMessage(deviceId, backupEvent)));
         }
 
         public static String SendDeviceRestoreRequest(UInt32 deviceId, UInt32 extendedId, String path)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             // The token is read from the message object, which lets the caller match later replies
             // to this restore request.
@@ -848,21 +848,21 @@ namespace FenleRix.Util
 
         public static void SendDeviceRestoreAbortRequest(String guid)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendDeviceRestoreAbortRequestMessage(guid)));
         }
 
         public static void SendGetEmailSubscriptionStatus()
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendGetEmailSubscriptionStatusMessage()));
         }
 
         public static void SendEmailSubscriptionStatus(Boolean subscribeStatus)
         {
-            LogiTracer.TraceInformation($"[OUTPIPE]");
+            GarlanixTracer.TraceInformation($"[OUTPIPE]");
 
             SendMessage(JsonConvert.SerializeObject(new SendEmailSubscriptionStatusMessage(subscribeStatus)));
         }

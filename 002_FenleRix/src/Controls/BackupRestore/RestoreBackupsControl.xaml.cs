@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Media.Animation;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.Models;
 using FenleRix.Util;
 using FenleRix.Util.MgrToUiMessages;
@@ -114,7 +114,7 @@ namespace FenleRix.Controls.BackupRestore
 
         public RestoreBackupsControl()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Set before InitializeComponent so the XAML bindings resolve against this control.
             DataContext = this;
@@ -147,7 +147,7 @@ namespace FenleRix.Controls.BackupRestore
         // Handler for when the restore layer closing animation is over
         private void RestoreTransitionOut_Completed(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             RestoreLayer.Visibility = Visibility.Collapsed;
             // Cleared only here, at the end of the fade, so the layer cannot be reopened while it
@@ -181,7 +181,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void CloseModal()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Starts the RestoreBackupsControl transition animation 
             _restoreTransitionOut?.Begin();
@@ -189,7 +189,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void HideAllViews()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Also re-enables the close button and detaches the timeout handler left over from a
             // previous session.
@@ -212,7 +212,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoreListView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Visible;
@@ -227,7 +227,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoreConfirmationView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Hidden;
@@ -240,7 +240,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoringView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Hidden;
@@ -253,7 +253,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoringErrorView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Hidden;
@@ -266,7 +266,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoringSuccessView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Hidden;
@@ -283,7 +283,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void GoToRestoringSuccessPartialView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Hide stuffs stuffs
             RestoreViewGrid.Visibility = Visibility.Hidden;
@@ -322,7 +322,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void StartRestoreProcess()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Send a restore request to the manager
             if (SelectedDeviceBackup != null)
@@ -373,7 +373,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void ShowSpinner(ButtonWithSpinner buttonWithSpinner)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // The layer cannot be closed while a restore is running. HideSpinner enables it again.
             CloseRestoreLayerButton.IsEnabled = false;
@@ -388,7 +388,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void HideSpinner()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             CloseRestoreLayerButton.IsEnabled = true;
             SpinnerControl.OnTimerExpiredStatusChanged -= SpinnerControl_OnTimerExpiredStatusChanged;
@@ -405,12 +405,12 @@ namespace FenleRix.Controls.BackupRestore
 
             GoToRestoringErrorView();
 
-            LogiTracer.TraceError("Spinner timeout happened for restoring a backup");
+            GarlanixTracer.TraceError("Spinner timeout happened for restoring a backup");
         }
 
         private void RestoredTransitionInStoryboard_OnCompleted(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             RestoringViewGrid.Visibility = Visibility.Hidden;
             // The fade-out waits 2 s (BeginTime), so the success page closes itself. The partial
@@ -423,7 +423,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void RestoredTransitionOutStoryboard_OnCompleted(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             RestoreSuccessViewGrid.Visibility = Visibility.Hidden;
             RestoreLayer.Visibility = Visibility.Collapsed;
@@ -433,7 +433,7 @@ namespace FenleRix.Controls.BackupRestore
 
         private void RestoredPartialTransitionInStoryboard_OnCompleted(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             RestoringViewGrid.Visibility = Visibility.Hidden;
 
@@ -448,7 +448,7 @@ namespace FenleRix.Controls.BackupRestore
 
         public void ShowRestoreScreen(uint deviceId, uint extendedId)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Return early if the RestoreUI is currently open
             if (IsRestoreBackupsControlOpen == true)
@@ -478,7 +478,7 @@ namespace FenleRix.Controls.BackupRestore
 
         public void GetDeviceBackupListResponse(DeviceBackupListResponseMessage deviceBackupListResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             switch (deviceBackupListResponseMessage.result)
             {
@@ -520,14 +520,14 @@ namespace FenleRix.Controls.BackupRestore
 
         public void DeviceBackupRestoredResponse(DeviceRestoreResponseMessage deviceRestoreResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Only the response for the latest request is handled. After a timeout the token is
             // set to "", so a late response for the aborted restore is ignored, and so is one for
             // an earlier attempt after a retry.
             if (_lastRestoreProcessToken != deviceRestoreResponseMessage.Token)
             {
-                LogiTracer.TraceInformation(
+                GarlanixTracer.TraceInformation(
                     $"Restore tokens don't match. Last token:{_lastRestoreProcessToken}, received token:{deviceRestoreResponseMessage.Token}, restore status:{deviceRestoreResponseMessage.RestoreResult}");
                 return;
             }
@@ -536,7 +536,7 @@ namespace FenleRix.Controls.BackupRestore
             // cancel the timeout of the restore in progress.
             HideSpinner();
 
-            LogiTracer.TraceInformation("Show the correct result page");
+            GarlanixTracer.TraceInformation("Show the correct result page");
 
             switch (deviceRestoreResponseMessage.RestoreResult)
             {
@@ -571,7 +571,7 @@ namespace FenleRix.Controls.BackupRestore
             {
                 // Exceptions here are logged and swallowed. The result page and plugin refresh
                 // above have already happened.
-                LogiTracer.TraceInformation("Report analytics");
+                GarlanixTracer.TraceInformation("Report analytics");
 
                 var apps = new System.Collections.Generic.List<Tuple<string, string, string>>();
 
@@ -623,15 +623,15 @@ namespace FenleRix.Controls.BackupRestore
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceError("Exception in reporting analytics for restore process");
-                LogiTracer.TraceException(ex);
+                GarlanixTracer.TraceError("Exception in reporting analytics for restore process");
+                GarlanixTracer.TraceException(ex);
             }
         }
 
         public void GetRestorePluginListResponse(
             RestorePluginListResponseMessage restorePluginListResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             if (restorePluginListResponseMessage.Token == _lastRestoreProcessToken)
             {

@@ -20,7 +20,7 @@ using FenleRix.Util;
 
 using Microsoft.Win32;
 
-using LogiAnalytics;
+using GarlanixAnalytics;
 using LanbeTro;
 using LanbeTro.Models;
 using LanbeTro.Helpers;
@@ -403,12 +403,12 @@ namespace FenleRix.Controls.Crown
                         {
                             if (useTask.MinimumOSVersion != null && osVersion < useTask.MinimumOSVersion)
                             {
-                                LogiTracer.TraceInformation(string.Format("Task ({0}) is not supported by the current OS version: {1}", useTask.Name, osVersion));
+                                GarlanixTracer.TraceInformation(string.Format("Task ({0}) is not supported by the current OS version: {1}", useTask.Name, osVersion));
                                 continue;
                             }
                             if (useTask.MaximumOSVersion != null && osVersion > useTask.MaximumOSVersion)
                             {
-                                LogiTracer.TraceInformation(string.Format("Task ({0}) is not supported by the current OS version: {1}", useTask.Name, osVersion));
+                                GarlanixTracer.TraceInformation(string.Format("Task ({0}) is not supported by the current OS version: {1}", useTask.Name, osVersion));
                                 continue;
                             }
                         }
@@ -1031,7 +1031,7 @@ namespace FenleRix.Controls.Crown
                     // positioning or height update happens for this selection.
                     if (!PluginHelper.ContainsToolsData(_parentView.CoreWindow.Actual.PluginManifestScanner.PluginDictionary, _profileGuid, _parentView.DeviceId))
                     {
-                        LogiTracer.TraceError(String.Format("Plugin tool data not found for plugin: {0} and device: {1}", _profileGuid, _parentView.DeviceId));
+                        GarlanixTracer.TraceError(String.Format("Plugin tool data not found for plugin: {0} and device: {1}", _profileGuid, _parentView.DeviceId));
                         return;
                     }
 
@@ -1599,7 +1599,7 @@ namespace FenleRix.Controls.Crown
             if (!PluginHelper.ContainsToolsData(
                 _parentView.CoreWindow.Actual.PluginManifestScanner.PluginDictionary, _profileGuid, _parentView.DeviceId))
             {
-                LogiTracer.TraceError(String.Format("Plugin tool data not found for plugin: {0} and device: {1}", _profileGuid, _parentView.DeviceId));
+                GarlanixTracer.TraceError(String.Format("Plugin tool data not found for plugin: {0} and device: {1}", _profileGuid, _parentView.DeviceId));
                 return;
             }
 
@@ -1869,7 +1869,7 @@ namespace FenleRix.Controls.Crown
             }
             catch (Exception e)
             {
-                LogiTracer.TraceError(String.Format("[Analytics] Error in adding event for SETTING_CROWN_LIGHTROOM_CONTEXTUAL. Error:{0}", e));
+                GarlanixTracer.TraceError(String.Format("[Analytics] Error in adding event for SETTING_CROWN_LIGHTROOM_CONTEXTUAL. Error:{0}", e));
             }
         }
 
@@ -2013,7 +2013,7 @@ namespace FenleRix.Controls.Crown
             }
             catch (Exception ex)
             {
-                LogiTracer.TraceError(String.Format("[Analytics] Error in adding event for crown remap. Error:{0}", ex));
+                GarlanixTracer.TraceError(String.Format("[Analytics] Error in adding event for crown remap. Error:{0}", ex));
             }
         }
 
@@ -2754,7 +2754,7 @@ namespace FenleRix.Controls.Crown
 
             if (tb.TextBoxText != _lastConfigurableValue && !string.IsNullOrWhiteSpace(tb.TextBoxText))
             {
-                LogiTracer.TraceInformation(string.Format("TASKSELECT TIMER TICK - Value changed: {0}", tb.TextBoxText));
+                GarlanixTracer.TraceInformation(string.Format("TASKSELECT TIMER TICK - Value changed: {0}", tb.TextBoxText));
 
                 _lastConfigurableValue = tb.TextBoxText;
 

@@ -6,12 +6,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LogiEmoji;
+using GarlanixEmoji;
 using Double = System.Double;
 
 namespace FenleRix.Controls.EmojiPicker
 {
-    using Emoji = LogiEmoji.EmojiData.Emoji;
+    using Emoji = GarlanixEmoji.EmojiData.Emoji;
 
     /// <summary>
     /// Interaction logic for EmojiSearchControl.xaml

@@ -3,11 +3,11 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using LogiEmoji.AppSpecific;
+using GarlanixEmoji.AppSpecific;
 using LanbeTro;
 using LanbeTro.Models;
 using Double = System.Double;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using FenleRix.Util;
 
 namespace FenleRix.Controls.EmojiPicker

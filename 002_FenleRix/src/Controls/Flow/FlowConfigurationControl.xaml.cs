@@ -61,9 +61,9 @@ namespace FenleRix.Controls.Flow
 
         private void AddFlowHostButton_Clicked(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.AddFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.AddFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
-            LogiAnalytics.UIToAnalytics.AddEvent("ui", "button_click", "add_flow_host", Util.AnalyticsStrings.GetUDID(_mouseDevice.DeviceId, "0"), _mouseDevice.DeviceId.ToString("x"));
+            GarlanixAnalytics.UIToAnalytics.AddEvent("ui", "button_click", "add_flow_host", Util.AnalyticsStrings.GetUDID(_mouseDevice.DeviceId, "0"), _mouseDevice.DeviceId.ToString("x"));
 
             // The search control opens only while at least one host slot is still unconfigured;
             // the button status is refreshed either way.
@@ -80,7 +80,7 @@ namespace FenleRix.Controls.Flow
 
         private void DisableFlowHostButton_Clicked(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.DisableFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.DisableFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             FrameworkElement senderButton = sender as FrameworkElement;
 
@@ -93,7 +93,7 @@ namespace FenleRix.Controls.Flow
                     // The event name is picked from the value before the toggle below, so
                     // "flow_host_enabled" is sent when the host was disabled and is now being
                     // enabled.
-                    LogiAnalytics.UIToAnalytics.AddEvent("settings", foundHost.DisableFlowMultipleMonitors ?
+                    GarlanixAnalytics.UIToAnalytics.AddEvent("settings", foundHost.DisableFlowMultipleMonitors ?
                             "flow_host_enabled" :
                             "flow_host_disabled",
                             _mouseDevice.DeviceId.ToString("x"));
@@ -134,7 +134,7 @@ namespace FenleRix.Controls.Flow
 
         private void RemoveFlowHostButton_Clicked(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.RemoveFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.RemoveFlowHostButton_Clicked() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             FrameworkElement senderButton = sender as FrameworkElement;
 
@@ -142,7 +142,7 @@ namespace FenleRix.Controls.Flow
             {
                 CustomHostInfoObject foundHost = senderButton.DataContext as CustomHostInfoObject;
 
-                LogiAnalytics.UIToAnalytics.AddEvent("ui", "button_click", "remove_flow_host", Util.AnalyticsStrings.GetUDID(_mouseDevice.DeviceId, "0"), _mouseDevice.DeviceId.ToString("x"));
+                GarlanixAnalytics.UIToAnalytics.AddEvent("ui", "button_click", "remove_flow_host", Util.AnalyticsStrings.GetUDID(_mouseDevice.DeviceId, "0"), _mouseDevice.DeviceId.ToString("x"));
 
                 // Removal itself is left to the modal, which receives both the device and the
                 // host; a sender without a host DataContext shows no modal but is still reported
@@ -166,7 +166,7 @@ namespace FenleRix.Controls.Flow
 
         void FlowStatusChanged(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.FlowStatusChanged() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.FlowStatusChanged() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             // Called on both transitions; discovery starts only when the setting is now on.
             _mouseDevice.IsFlowEnabledChange(_mouseDevice.GlobalFlowSettings.IsFlowEnabled);
@@ -179,7 +179,7 @@ namespace FenleRix.Controls.Flow
 
         void BridgeReadyChangedHandler(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.BridgeReadyChangedHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.BridgeReadyChangedHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             // Queued on the main window's dispatcher so the work runs after the current event has
             // finished routing; the same holds for the two handlers below.
@@ -191,7 +191,7 @@ namespace FenleRix.Controls.Flow
 
         void SaveBridgesEventHandler(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.SaveBridgesEventHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.SaveBridgesEventHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             _mouseDevice.CoreWindow.Actual.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -201,7 +201,7 @@ namespace FenleRix.Controls.Flow
 
         void HighlightScreenEdgeHandler(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.HighlightScreenEdgeHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.HighlightScreenEdgeHandler() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             _mouseDevice.CoreWindow.Actual.Dispatcher.BeginInvoke(new Action(() =>
             {
@@ -211,7 +211,7 @@ namespace FenleRix.Controls.Flow
 
         public void SelectedOptionChanged(CustomObjectOptionSelect option)
         {
-            LogiTracer.TraceInformation($"FlowConfigurationControl.SelectedOptionChanged() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.SelectedOptionChanged() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
             // Options with no selection are skipped, so clearing a selection never unlinks or
             // disables anything.
@@ -235,7 +235,7 @@ namespace FenleRix.Controls.Flow
                     _mouseDevice.GlobalFlowSettings.GlobalRevision++;
                     _mouseDevice.CoreWindow.Actual.MainWindow_FlowChangedKeyboardId(_mouseDevice.DeviceId, _mouseDevice.UnitId, _mouseDevice.GlobalFlowSettings.LinkedKeyboardDeviceId, _mouseDevice.GlobalFlowSettings.LinkedKeyboardUnitId);
 
-                    LogiAnalytics.UIToAnalytics.AddEvent(
+                    GarlanixAnalytics.UIToAnalytics.AddEvent(
                             "settings",
                             selectedId.DeviceId == 0 ? "keyboard_unlinked" : "keyboard_linked",
                             selectedId.DeviceId != 0 ? selectedId.DeviceId.ToString("x") : "",
@@ -254,7 +254,7 @@ namespace FenleRix.Controls.Flow
                 // numeric throws here.
                 if (_mouseDevice.GlobalFlowSettings.IsClipboardSync != Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)))
                 {
-                    LogiAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "copy_paste_enabled" : "copy_paste_disabled", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
+                    GarlanixAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "copy_paste_enabled" : "copy_paste_disabled", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
 
                     _mouseDevice.GlobalFlowSettings.IsClipboardSync = Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value));
                     _mouseDevice.GlobalFlowSettings.GlobalRevision++;
@@ -267,7 +267,7 @@ namespace FenleRix.Controls.Flow
             {
                 if (_mouseDevice.GlobalFlowSettings.IsHotCornersEnabled != Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)))
                 {
-                    LogiAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "screen_corners_allowed" : "screen_corners_blocked", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
+                    GarlanixAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "screen_corners_allowed" : "screen_corners_blocked", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
 
                     _mouseDevice.GlobalFlowSettings.IsHotCornersEnabled = Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value));
                     _mouseDevice.GlobalFlowSettings.GlobalRevision++;
@@ -280,7 +280,7 @@ namespace FenleRix.Controls.Flow
             {
                 if (_mouseDevice.GlobalFlowSettings.IsCtrlKeyEnabled != Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)))
                 {
-                    LogiAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "use_control_to_flow" : "use_control_to_flow_dont", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
+                    GarlanixAnalytics.UIToAnalytics.AddEvent("settings", Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)) ? "use_control_to_flow" : "use_control_to_flow_dont", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
 
                     _mouseDevice.GlobalFlowSettings.IsCtrlKeyEnabled = Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value));
                     _mouseDevice.GlobalFlowSettings.GlobalRevision++;
@@ -298,7 +298,7 @@ namespace FenleRix.Controls.Flow
             {
                 // IsChecked.Value throws on an indeterminate state; this handler only reports to
                 // analytics and changes nothing.
-                LogiAnalytics.UIToAnalytics.AddEvent("settings", senderTxt.IsChecked.Value ? "show_flow_icon" : "show_flow_icon_dont", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
+                GarlanixAnalytics.UIToAnalytics.AddEvent("settings", senderTxt.IsChecked.Value ? "show_flow_icon" : "show_flow_icon_dont", _mouseDevice.DeviceId.ToString("x"), "", "", "", new ExtIDDeviceExtraInfo(_mouseDevice.ExtendedId));
             }
         }
     }

@@ -93,7 +93,7 @@ namespace FenleRix.Controls.Flow
                         // don't call back here.
                         DeviceUI.CoreWindow.Actual.OnboardingCtl.OnboardingCommand -= HandleOnboardingCommands;
 
-                        LogiAnalytics.UIToAnalytics.AddEvent("onboarding_closed", DeviceUI.DeviceId.ToString("x"), "flow", "", "", "", new ExtIDDeviceExtraInfo(DeviceUI.ExtendedId));
+                        GarlanixAnalytics.UIToAnalytics.AddEvent("onboarding_closed", DeviceUI.DeviceId.ToString("x"), "flow", "", "", "", new ExtIDDeviceExtraInfo(DeviceUI.ExtendedId));
 
                         break;
                     }
@@ -105,7 +105,7 @@ namespace FenleRix.Controls.Flow
 
                         DeviceUI.CoreWindow.Actual.OnboardingCtl.OnboardingCommand -= HandleOnboardingCommands;
 
-                        LogiAnalytics.UIToAnalytics.AddEvent("onboarding_completed", DeviceUI.DeviceId.ToString("x"), "flow", "", "", "", new ExtIDDeviceExtraInfo(DeviceUI.ExtendedId));
+                        GarlanixAnalytics.UIToAnalytics.AddEvent("onboarding_completed", DeviceUI.DeviceId.ToString("x"), "flow", "", "", "", new ExtIDDeviceExtraInfo(DeviceUI.ExtendedId));
                         break;
                     }
             }

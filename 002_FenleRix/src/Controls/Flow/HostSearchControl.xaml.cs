@@ -10,7 +10,7 @@ namespace FenleRix.Controls.Flow
     using System.Windows.Media.Animation;
     using System.Windows.Threading;
     using LanbeTro;
-    using LogiAnalytics;
+    using GarlanixAnalytics;
     using FenleRix.Models;
     using FenleRix.Util;
     using System.Threading;
@@ -123,7 +123,7 @@ namespace FenleRix.Controls.Flow
 
         public void Open()
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl.Open() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -158,7 +158,7 @@ namespace FenleRix.Controls.Flow
             Int32 initialHostCount = SaveConfiguredHosts();
 
             _currentDiscoveryGUID = AnalyticsStrings.GenerateNewGuid();
-            LogiAnalytics.UIToAnalytics.AddEvent("ui", "discovery_started",
+            GarlanixAnalytics.UIToAnalytics.AddEvent("ui", "discovery_started",
                 DeviceUI.DeviceId.ToString("x"),
                 "",
                 initialConfiguredHosts.Count.ToString(),
@@ -171,7 +171,7 @@ namespace FenleRix.Controls.Flow
             // 2 matches CurrentHost 1. It is added only if it is not configured yet.
             if (me != null && !me.IsConfigured)
             {
-                LogiTracer.TraceInformation(string.Format("HostSearchControl.Open() - Adding myself to flow - for device id {0:x} unit id {1:x}", DeviceUI.Actual.DeviceId, DeviceUI.Actual.UnitId));
+                GarlanixTracer.TraceInformation(string.Format("HostSearchControl.Open() - Adding myself to flow - for device id {0:x} unit id {1:x}", DeviceUI.Actual.DeviceId, DeviceUI.Actual.UnitId));
                 me.IsConfigured = true;
                 DeviceUI.Actual.GlobalFlowSettings.IsCurrentHostRemoved = false;
             }
@@ -242,7 +242,7 @@ namespace FenleRix.Controls.Flow
 
         private void StartAutomaticDiscovery(String guid)
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl.StartAutomaticDiscovery() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -257,7 +257,7 @@ namespace FenleRix.Controls.Flow
 
         private void EndDiscovery()
         {
-            LanbeTro.LogiTracer.TraceInformation("[Flow] EndDiscovery()");
+            LanbeTro.GarlanixTracer.TraceInformation("[Flow] EndDiscovery()");
 
             FenleRix.Util.PostToMgr.SendFlowDiscoveryStop(
                  DeviceUI.Actual.DeviceId,
@@ -269,7 +269,7 @@ namespace FenleRix.Controls.Flow
 
         private void HostSearchControl_FlowHostInfo(object sender, FlowHostInfoEventArgs e)
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl_FlowHostInfo() for device id {0:x} unit id {1:x}",
                     e.Data.device_id,
                     e.Data.unit_id));
@@ -297,7 +297,7 @@ namespace FenleRix.Controls.Flow
 
         private void HostSearchControl_FlowStopped(object sender, FlowStoppedEventArgs e)
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl_FlowStopped() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -306,7 +306,7 @@ namespace FenleRix.Controls.Flow
             // shown and discovery is still stopped.
             try
             {
-                LogiAnalytics.UIToAnalytics.AddEvent("ui", "discovery_ended",
+                GarlanixAnalytics.UIToAnalytics.AddEvent("ui", "discovery_ended",
                 DeviceUI.DeviceId.ToString("x"),
                 "",
                 DeviceUI.Actual.HostInfoCollection.Where(x => x.IsConfigured).Count().ToString(),
@@ -314,7 +314,7 @@ namespace FenleRix.Controls.Flow
             }
             catch(Exception ex)
             {
-                LogiTracer.TraceError(string.Format("HostSearchControl_FlowStopped() - exception:{0}", ex));
+                GarlanixTracer.TraceError(string.Format("HostSearchControl_FlowStopped() - exception:{0}", ex));
             }
 
             if(WasDiscoverySuccessful())
@@ -336,7 +336,7 @@ namespace FenleRix.Controls.Flow
 
         public void VerifyHostDiscovery()
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl.VerifyHostDiscovery() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -356,7 +356,7 @@ namespace FenleRix.Controls.Flow
         /// </summary>
         public void ConnectionSucceeded(bool userCanceled = false)
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl.ConnectionSucceeded() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -397,7 +397,7 @@ namespace FenleRix.Controls.Flow
 
         public void CloseAndResetFlow()
         {
-            LanbeTro.LogiTracer.TraceInformation(
+            LanbeTro.GarlanixTracer.TraceInformation(
                 string.Format("HostSearchControl.CloseAndResetFlow() for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -497,17 +497,17 @@ namespace FenleRix.Controls.Flow
 
         private void SpinnerFadeIn_Completed(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("HostSearch SpinnerFadeIn_Completed()");
+            GarlanixTracer.TraceInformation("HostSearch SpinnerFadeIn_Completed()");
         }
 
         private void SpinnerFadeOut_Completed(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("SpinnerFadeOut_Completed()");
+            GarlanixTracer.TraceInformation("SpinnerFadeOut_Completed()");
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation(
+            GarlanixTracer.TraceInformation(
                 string.Format("CancelButton_Click for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));
@@ -572,7 +572,7 @@ namespace FenleRix.Controls.Flow
 
         private void SuccessButton_Click(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation(
+            GarlanixTracer.TraceInformation(
                 string.Format("SuccessButton_Click for device id {0:x} unit id {1:x}",
                     DeviceUI.Actual.DeviceId,
                     DeviceUI.Actual.UnitId));

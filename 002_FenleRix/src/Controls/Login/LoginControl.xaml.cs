@@ -13,7 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using FenleRix;
 using FenleRix.Util;
-using LogiAnalytics;
+using GarlanixAnalytics;
 using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.LipLogin;
@@ -154,7 +154,7 @@ namespace FenleRix.Controls.Login
 
         public LoginControl()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // The control is its own DataContext. The XAML bindings to IsSocialLoginVisible,
             // ErrorMessage, UserFirstName and UserEmail resolve against these dependency
@@ -202,7 +202,7 @@ namespace FenleRix.Controls.Login
 
         void Actual_GetEmailSubscriptionStatusUpdate(object sender, GetEmailSubscriptionStatusResponseEventArgs e)
         {
-            LogiTracer.TraceInformation($"Email Subscription status received with server result: {e.Data.result}, login control open status:{IsLoginControlOpen}");
+            GarlanixTracer.TraceInformation($"Email Subscription status received with server result: {e.Data.result}, login control open status:{IsLoginControlOpen}");
             // Answers that arrive while the control is closed are ignored. This keeps a late
             // response from reopening pages after the user has dismissed the panel.
             if (IsLoginControlOpen)
@@ -268,7 +268,7 @@ namespace FenleRix.Controls.Login
         void WebBrowser_Navigated(object sender, NavigationEventArgs e)
         {
             // Debug prints
-            LogiTracer.TraceInformation(
+            GarlanixTracer.TraceInformation(
                 "Navigating web view to: " + e.Uri.AbsolutePath);
             // End Debug
 
@@ -281,7 +281,7 @@ namespace FenleRix.Controls.Login
 
         void LoginTransitionOut_Completed(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             LoginLayer.Visibility = Visibility.Hidden;
             IsLoginControlOpen = false;
@@ -289,7 +289,7 @@ namespace FenleRix.Controls.Login
 
         void LogedInTransitionInStoryboard_OnCompleted(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             LogInViewGrid.Visibility = Visibility.Collapsed;
             // The fade-out storyboard has a BeginTime of 2 s and a duration of 0.3 s. The
@@ -300,7 +300,7 @@ namespace FenleRix.Controls.Login
 
         void LogedInTransitionOutStoryboard_OnCompleted(object sender, EventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             LogedInTransitionViewGrid.Visibility = Visibility.Collapsed;
             LoginLayer.Visibility = Visibility.Hidden;
@@ -314,7 +314,7 @@ namespace FenleRix.Controls.Login
 
         void LoginFinished()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             if (null != CoreUI)
             {
@@ -328,7 +328,7 @@ namespace FenleRix.Controls.Login
 
         void CreateAccountContinueButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             if (UserEmailSubscriptionStatusUnknown)
@@ -344,7 +344,7 @@ namespace FenleRix.Controls.Login
 
         void SubscriptionYesButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start ");
+            GarlanixTracer.TraceInformation("Start ");
 
             PostToMgr.SendEmailSubscriptionStatus(true);
             LoginFinished();
@@ -352,14 +352,14 @@ namespace FenleRix.Controls.Login
 
         void SubscriptionNoButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start ");
+            GarlanixTracer.TraceInformation("Start ");
             PostToMgr.SendEmailSubscriptionStatus(false);
             LoginFinished();
         }
 
         void LoginLayerClose_Click(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // Closing while the subscription question is showing is recorded as a "no" answer.
             if (SubscriptionViewGrid.IsVisible)
             {
@@ -389,7 +389,7 @@ namespace FenleRix.Controls.Login
 
         void Login_PrivacyPolicyButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             PrivacyLinkProcessing();
@@ -399,7 +399,7 @@ namespace FenleRix.Controls.Login
 
         void Signup_PrivacyPolicyButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             PrivacyLinkProcessing();
@@ -424,28 +424,28 @@ namespace FenleRix.Controls.Login
 
         void EmailLoginTextBlock_OnGotFocus(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
         }
 
         void TextBlock_TextChanged(object sender, TextChangedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
         }
 
         void Password_TextChanged(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
         }
 
         void ClearErrors()
         {
-            LogiTracer.TraceInformation(
+            GarlanixTracer.TraceInformation(
                 "Dismissing all error messages");
 
             ShowErrorMessage(LoginErrorStates.OK);
@@ -453,7 +453,7 @@ namespace FenleRix.Controls.Login
 
         private void ShowSpinner(ButtonWithSpinner buttonWithSpinner)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             if (null != CoreUI)
             {
@@ -468,7 +468,7 @@ namespace FenleRix.Controls.Login
 
         private void HideSpinner()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             if (null != CoreUI)
             {
@@ -496,13 +496,13 @@ namespace FenleRix.Controls.Login
                     ShowErrorMessage(LoginErrorStates.CUSTOM, 99, TryFindResource("SSO:Error:Generic") as string);
                     break;
             }
-            LogiTracer.TraceError(String.Format("Spinner timeout happened for login state :{0}",_loginPageState));
+            GarlanixTracer.TraceError(String.Format("Spinner timeout happened for login state :{0}",_loginPageState));
         }
 
 
         void ShowErrorMessage(LoginErrorStates errorState, int topMargin = 0, string message = "")
         {
-            LogiTracer.TraceInformation(
+            GarlanixTracer.TraceInformation(
                 $"Error state: {errorState}, margin: {topMargin}, message: {message}");
             // Every call hides the spinner, including ClearErrors. Submit handlers therefore call
             // ClearErrors first and ShowSpinner last. Reversing that order would hide the spinner
@@ -592,7 +592,7 @@ namespace FenleRix.Controls.Login
 
         void Signup_FaceBookSignInButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             FaceBookSignInButtonOnClick();
             UIToAnalytics.AddEvent("ui", "sso_signup_mode", "facebook");
@@ -600,7 +600,7 @@ namespace FenleRix.Controls.Login
 
         void Login_FaceBookSignInButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             FaceBookSignInButtonOnClick();
             UIToAnalytics.AddEvent("ui", "sso_login_mode", "facebook");
@@ -608,7 +608,7 @@ namespace FenleRix.Controls.Login
 
         void FaceBookSignInButtonOnClick()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -622,7 +622,7 @@ namespace FenleRix.Controls.Login
 
         void _facebookLogin_OnFacebookLoginStatusChanged(object sender, FacebookLoginStatusChangedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             if (e != null)
             {
@@ -642,7 +642,7 @@ namespace FenleRix.Controls.Login
 
         void Signup_GoogleSignInButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             GoogleButton_OnClick();
             UIToAnalytics.AddEvent("ui", "sso_signup_mode", "google");
@@ -650,7 +650,7 @@ namespace FenleRix.Controls.Login
 
         void Login_GoogleSignInButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             GoogleButton_OnClick();
             UIToAnalytics.AddEvent("ui", "sso_login_mode", "google");
@@ -658,7 +658,7 @@ namespace FenleRix.Controls.Login
 
         void GoogleButton_OnClick()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             _googleLogin.LoginAsync();
@@ -666,7 +666,7 @@ namespace FenleRix.Controls.Login
 
         void _googleLogin_OnGoogleLoginStatusChanged(object sender, GoogleLoginStatusChangedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // A null argument is ignored. Otherwise the tokens are sent without checking a status.
             if (e != null)
@@ -677,7 +677,7 @@ namespace FenleRix.Controls.Login
 
         void EmailCreateAccountButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -694,7 +694,7 @@ namespace FenleRix.Controls.Login
 
         void EmailLoginButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -711,7 +711,7 @@ namespace FenleRix.Controls.Login
 
         void ForgotPasswordButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -724,7 +724,7 @@ namespace FenleRix.Controls.Login
 
         void ForgotPasswordConfirmButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             ForgotPasswordConfirmPageEmail.Text = "";
@@ -737,7 +737,7 @@ namespace FenleRix.Controls.Login
 
         void EmailSignInButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
             string email = EmailLoginTextBlock.TextBoxText;
@@ -786,7 +786,7 @@ namespace FenleRix.Controls.Login
 
         void EmailSignUpButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -852,7 +852,7 @@ namespace FenleRix.Controls.Login
 
         void EmailForgotPasswordButtonOnClick(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearErrors();
 
@@ -893,14 +893,14 @@ namespace FenleRix.Controls.Login
 
         void WebLayerClose_Click(object sender, RoutedEventArgs e)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             HideWebView();
         }
 
         void HideWebView()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Each time the web view closes, the browser session and the Facebook user cookie are
             // cleared. The next social sign-in then starts without the previous account's session.
@@ -912,7 +912,7 @@ namespace FenleRix.Controls.Login
 
         void FocusOnCreateAccountPage()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // The password is cleared every time the page is shown. The other fields keep their
             // text, so focus goes to the first one still empty.
@@ -938,7 +938,7 @@ namespace FenleRix.Controls.Login
 
         void FocusOnLoginPage()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             PasswordLoginTextBlock.ClearPasswordText();
 
@@ -954,7 +954,7 @@ namespace FenleRix.Controls.Login
 
         void HideAllViews()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             HideSpinner();
 
@@ -983,7 +983,7 @@ namespace FenleRix.Controls.Login
         /// </summary>
         public void ShowLoginScreen(bool showCreateView = false)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Ignore if the Login Control is already shown
             if (IsLoginControlOpen)
@@ -1033,7 +1033,7 @@ namespace FenleRix.Controls.Login
         public void UserLoginWithEmailStatusResponse(
             MgrToUiMessages.UserLoginResponseMessage userLoginResponseMessage)
         {
-            LogiTracer.TraceInformation("Start"); 
+            GarlanixTracer.TraceInformation("Start"); 
 
 
             _loginPageState = LoginPageState.LOGIN;
@@ -1064,7 +1064,7 @@ namespace FenleRix.Controls.Login
                 default:
                     {
                         ShowErrorMessage(LoginErrorStates.CUSTOM, 0, TryFindResource("SSO:Error:LogIn") as string);
-                        LogiTracer.TraceError(String.Format("Login status error code: {0}",
+                        GarlanixTracer.TraceError(String.Format("Login status error code: {0}",
                                                             userLoginResponseMessage.result));
                         break;
                     }
@@ -1074,7 +1074,7 @@ namespace FenleRix.Controls.Login
         public void UserLoginWithSocialStatusResponse(
             MgrToUiMessages.GenericHttpResponseMessage genericHttpResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             _loginPageState = LoginPageState.LOGIN;
 
@@ -1085,7 +1085,7 @@ namespace FenleRix.Controls.Login
                 default:
                     {
                         ShowErrorMessage(LoginErrorStates.CUSTOM, 0, TryFindResource("SSO:Error:Generic") as string);
-                        LogiTracer.TraceError(String.Format("Login with social status error code: {0}",
+                        GarlanixTracer.TraceError(String.Format("Login with social status error code: {0}",
                                                             genericHttpResponseMessage.result));
                         break;
                     }
@@ -1095,7 +1095,7 @@ namespace FenleRix.Controls.Login
         public void GetUserInfoStatusResponse(
             MgrToUiMessages.UserInfoResponseMessage userInfoResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             switch (userInfoResponseMessage.result)
             {
@@ -1150,7 +1150,7 @@ namespace FenleRix.Controls.Login
                 // they are.
                 case Calbelia.HttpStatusCodes.NotFound:
                     {
-                        LogiTracer.TraceError(String.Format("GetUserInfo status error code: {0}",
+                        GarlanixTracer.TraceError(String.Format("GetUserInfo status error code: {0}",
                                                             userInfoResponseMessage.result));
                         break;
                     }
@@ -1160,7 +1160,7 @@ namespace FenleRix.Controls.Login
         public void UserCreateAccountStatusResponse(
             MgrToUiMessages.GenericHttpResponseMessage genericHttpResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             switch (genericHttpResponseMessage.result)
             {
@@ -1187,7 +1187,7 @@ namespace FenleRix.Controls.Login
                 default:
                     {
                         ShowErrorMessage(LoginErrorStates.CUSTOM, 0, TryFindResource("SSO:Error:CreateAccount") as string);
-                        LogiTracer.TraceError(String.Format("Create account status error code: {0}",
+                        GarlanixTracer.TraceError(String.Format("Create account status error code: {0}",
                                                             genericHttpResponseMessage.result));
                         break;
                     }
@@ -1197,7 +1197,7 @@ namespace FenleRix.Controls.Login
         public void ForgotPasswordStatusResponse(
             MgrToUiMessages.GenericHttpResponseMessage genericHttpResponseMessage)
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             HideSpinner();
 
@@ -1216,7 +1216,7 @@ namespace FenleRix.Controls.Login
                 default:
                     {
                         ShowErrorMessage(LoginErrorStates.CUSTOM, 99, TryFindResource("SSO:Error:Generic") as string);
-                        LogiTracer.TraceError(String.Format("Forgot password status error code: {0}",
+                        GarlanixTracer.TraceError(String.Format("Forgot password status error code: {0}",
                                                             genericHttpResponseMessage.result));
                         break;
                     }
@@ -1225,7 +1225,7 @@ namespace FenleRix.Controls.Login
 
         public void AbortAllThreads()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // Only the pending Google login is cancelled here.
             _googleLogin.AbortLoginAsync();
@@ -1233,7 +1233,7 @@ namespace FenleRix.Controls.Login
 
         public void LogoutEvent()
         {
-            LogiTracer.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // EndBrowserSession runs first. Any later failure is logged and swallowed, for example
             // _webBrowser still being null before the first ShowLoginScreen.
@@ -1249,9 +1249,9 @@ namespace FenleRix.Controls.Login
             }
             catch (Exception e)
             {
-                LogiTracer.TraceError(
+                GarlanixTracer.TraceError(
                     "Exception loading a blank page and clearing cookies.");
-                LogiTracer.TraceException(e);
+                GarlanixTracer.TraceException(e);
             }
         }
 
