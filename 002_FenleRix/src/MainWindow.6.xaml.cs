@@ -1,4 +1,3 @@
-using GarlanixEmoji.Wpf;
 using FenleRix.Controls;
 using FenleRix.Controls.Events;
 using FenleRix.Controls.Events.Analytics.Metrics;

@@ -1,5 +1,4 @@
 using GarlanixAnalytics;
-using GarlanixEmoji.Util;
 using FenleRix.IPC;
 using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;

@@ -603,21 +603,21 @@ namespace FenleRix.Controls.BackupRestore
                         UIToAnalytics.AddEvent("ui", "sso_restore_settings",
                             deviceRestoreResponseMessage.ServerResult.ToString(),
                             AnalyticsStrings.GetUDID(DeviceUI.DeviceId), "success", string.Empty,
-                            new AnalyticsMessages.RestoreAppInfo(apps));
+                            new GarlanixAnalytics.AnalyticsMessages.RestoreAppInfo(apps));
                         break;
 
                     case DeviceRestoreResponseMessage.RestoreResults.Partial:
                         UIToAnalytics.AddEvent("ui", "sso_restore_settings",
                             deviceRestoreResponseMessage.ServerResult.ToString(),
                             AnalyticsStrings.GetUDID(DeviceUI.DeviceId), "partial_success", string.Empty,
-                            new AnalyticsMessages.RestoreAppInfo(apps));
+                            new GarlanixAnalytics.AnalyticsMessages.RestoreAppInfo(apps));
                         break;
 
                     default:
                         UIToAnalytics.AddEvent("ui", "sso_restore_settings",
                             deviceRestoreResponseMessage.ServerResult.ToString(),
                             AnalyticsStrings.GetUDID(DeviceUI.DeviceId), "failure", string.Empty,
-                            new AnalyticsMessages.RestoreAppInfo(apps));
+                            new GarlanixAnalytics.AnalyticsMessages.RestoreAppInfo(apps));
                         break;
                 }
             }
