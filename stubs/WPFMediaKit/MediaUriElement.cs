@@ -20,11 +20,7 @@ namespace WPFMediaKit.DirectShow.Controls
         public static readonly RoutedEvent MediaOpenedEvent =
             EventManager.RegisterRoutedEvent("MediaOpened", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(MediaUriElement));
 
-        private readonly MediaElement _mediaElement = new MediaElement
-        {
-            LoadedBehavior = MediaState.Manual,
-            UnloadedBehavior = MediaState.Manual,
-        };
+        private readonly MediaElement _mediaElement = new MediaElement { LoadedBehavior = MediaState.Manual };
 
         public MediaUriElement()
         {
