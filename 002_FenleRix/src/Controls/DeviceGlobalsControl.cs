@@ -176,7 +176,7 @@ namespace FenleRix.Controls
                     // The system options file is loaded again for each missing name, up to four
                     // times per reset.
                     var options =
-                        LanbeTro.Models.ModelFactory<GlobalOptions>.CreateModel("options",
+                        Models.ModelFactory<GlobalOptions>.CreateModel("options",
                             new[] {SpecialFolder.SystemPath});
                     if (null != options)
                     {

@@ -491,7 +491,7 @@ namespace FenleRix.Controls
 
         private bool SetupTasks()
         {
-            double osVer = LanbeTro.Helpers.OsVersionHelper.getDoubleOsVersion();
+            double osVer = OsVersionHelper.getDoubleOsVersion();
 
             _featureList = new List<int>();
             _curFeature = null;

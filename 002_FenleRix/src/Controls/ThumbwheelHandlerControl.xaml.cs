@@ -280,7 +280,7 @@ namespace FenleRix.Controls
 
         private bool SetupTaskLists() {
 
-            double currentOsVersion = LanbeTro.Helpers.OsVersionHelper.getDoubleOsVersion();
+            double currentOsVersion = OsVersionHelper.getDoubleOsVersion();
 
             //retrieve the gesture we are setting up
             _curFeature = null;

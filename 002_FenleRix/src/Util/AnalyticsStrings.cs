@@ -625,7 +625,7 @@ namespace FenleRix.Util
         /// first. Without a cached entry the text "0" itself is hashed, which gives every device
         /// with the same device_id the same identifier.
         /// </summary>
-        static public string GetUDID(UInt32 device_id, string unit_id)
+        static public string GetUDID(this UInt32 device_id, string unit_id = "0")
         {
             // Lower-case hex with no padding or prefix, e.g. 255 becomes "ff". The same text names
             // the registry cache subkey, so the two must keep the same format.

@@ -49,6 +49,11 @@ namespace FenleRix.Util
             return GetUserGeoID(GeoClass.Nation);
         }
 
+        public static bool IsJapanRegion()
+        {
+            return GetUserGeoId() == GEOID.GEO_ID_JAPAN;
+        }
+
         #endregion
  
         #region Nested Enum
@@ -63,5 +68,13 @@ namespace FenleRix.Util
         }
 
         #endregion
+    }
+
+    /// <summary>
+    /// Windows geographical location ids (GEOID) the program checks for.
+    /// </summary>
+    public static class GEOID
+    {
+        public const int GEO_ID_JAPAN = 122;
     }
 }

@@ -15,7 +15,7 @@ using FenleRix.Util;
 using FenleRix.Util.MgrToUiMessages;
 using LanbeTro;
 using LanbeTro.Models;
-using LanbeTro.Calbelia;
+using Calbelia;
 
 #endregion
 

@@ -10,6 +10,7 @@ using System.Windows.Media.Animation;
 using BetaRegistrationCore;
 using FenleRix.Util;
 using Calbelia;
+using LanbeTro;
 using FenleRix.Models;
 using System.IO;
 

@@ -1,4 +1,4 @@
-using LanbeTro.Models;
+using Calbelia.ComponentModel;
 
 namespace FenleRix.Controls.Crown
 {
@@ -7,7 +7,7 @@ namespace FenleRix.Controls.Crown
     /// raises a change notice even when the value is unchanged, so bound views refresh on every
     /// assignment.
     /// </summary>
-    public class CrownActionsViewModel : NotifyPropertyChangedObject
+    public class CrownActionsViewModel : ObservableObject
     {
         private string _currentRotateAction;
         private string _currentPressAction;

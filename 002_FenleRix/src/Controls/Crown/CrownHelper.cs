@@ -1,3 +1,4 @@
+using Calbelia.ComponentModel;
 using FenleRix.Util;
 using Microsoft.Win32;
 using System;
@@ -8,7 +9,7 @@ namespace FenleRix.Controls.Crown
     /// Keeps crown tutorial and profile state as values directly under the FenleRix key in HKCU,
     /// opened through the 64-bit registry view.
     /// </summary>
-    public class CrownHelper : NotifyPropertyChangedObject
+    public class CrownHelper : ObservableObject
     {
         private const string CROWN_TUTORIAL_VIEWED_REGISTRY_PATH = "SOFTWARE\\Calbelia\\FenleRix";
         private const string CROWN_TUTORIAL_VIEWED_REGISTRY_KEY = "RotateTutorialViewed";

@@ -8,7 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
-using LanbeTro.Calbelia;
+using Calbelia;
 using GarvoNor;
 using System.Threading;
 using IndianaTest;
