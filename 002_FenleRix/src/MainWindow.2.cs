@@ -20,7 +20,6 @@ using FenleRix.Controls.Login;
 using FenleRix.Controls.DialogueUI;
 using GarlanixAnalytics;
 using FenleRix.Controls.BackupRestore;
-using LanbeTro.Logging;
 using FenleRix.Controls.Onboarding;
 using System.Net.NetworkInformation;
 

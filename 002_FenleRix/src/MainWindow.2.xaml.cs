@@ -18,14 +18,10 @@ using Calbelia;
 using FenleRix.Controls;
 using FenleRix.Models;
 using FenleRix.Util;
-using LogiUtil = LanbeTro.Helpers.UtilHelpers;
 using LogiRegistry = LanbeTro.Helpers.RegistryHelper;
 using LanbeTro;
 using LanbeTro.Helpers;
-using LanbeTro.Managers;
-using LanbeTro.Util;
 using GarlanixAnalytics;
-using UtilHelpers = LanbeTro.Helpers.UtilHelpers;
 
 namespace FenleRix
 {

@@ -13,7 +13,6 @@ using CefSharp;
 using System.Web;
 using LanbeTro;
 using LanbeTro.LipLogin;
-using LanbeTro.LipMessages;
 using FenleRix.Models;
 using FenleRix.Controls;
 using FenleRix.Controls.Login;

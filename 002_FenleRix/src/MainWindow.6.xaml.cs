@@ -17,7 +17,6 @@ using FenleRix.Util;
 using FenleRix.Windows;
 using FenleRix.Windows.Base;
 using LanbeTro.Models;
-using LanbeTro.Services;
 using MouSense.Device.Surface;
 using Settings;
 using System;

@@ -11,8 +11,6 @@ using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.Models;
 using Calbelia;
-using Calbelia.Config;
-using Calbelia.Mouse;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;

@@ -18,7 +18,6 @@ using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.LipLogin;
 using System.Windows.Controls.Primitives;
-using Calbelia = LanbeTro.Calbelia;
 
 namespace FenleRix.Controls.Login
 {
