@@ -30,6 +30,15 @@ namespace FenleRix.Tests
             Assert.Equal(expected, text.TryParseGenericStringToInt32());
         }
 
+        [Theory]
+        [InlineData("user@mail.example", true)]
+        [InlineData("User <user@mail.example>", false)]
+        [InlineData("user.mail.example", false)]
+        public void EmailMustBeOnePlainAddress(string text, bool expected)
+        {
+            Assert.Equal(expected, text.IsValidEmail());
+        }
+
         [Fact]
         public void Sha256IsLowercaseHex()
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Net.Mail;
 
 namespace FenleRix.Util
 {
@@ -25,6 +26,27 @@ namespace FenleRix.Util
             }
 
             return int.TryParse(trimmed, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : 0;
+        }
+
+        /// <summary>
+        /// True when the text is one plain email address ("name@host"), with no display name
+        /// and no surrounding blanks.
+        /// </summary>
+        public static bool IsValidEmail(this string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return false;
+            }
+
+            try
+            {
+                return new MailAddress(text).Address == text;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
     }
 }
