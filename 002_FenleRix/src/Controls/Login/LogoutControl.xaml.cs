@@ -196,12 +196,12 @@ namespace FenleRix.Controls.Login
             subscriptionStatusChangeTimer.Elapsed += GlobalSettingsChangeTimer_Elapsed;
             subscriptionStatusChangeTimer.AutoReset = false;
             this.Loaded += LogoutControl_Loaded;
-            ValdeZa.TraceInformation("Constructor completed");
+            GarlanixTracer.TraceInformation("Constructor completed");
         }
 
         private void LogoutControl_Loaded(object sender, RoutedEventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // The panel starts collapsed and fully transparent, so the transition-in storyboard
             // can fade it from 0 to 1.
@@ -232,12 +232,12 @@ namespace FenleRix.Controls.Login
 
         private void Actual_GetEmailSubscriptionStatusResponseUpdate(object sender, MainWindow.GetEmailSubscriptionStatusResponseEventArgs e)
         {
-            ValdeZa.TraceInformation(string.Format("Email Subscription status received with server result: {0}, login control open status:{1}", e.Data != null ? (object)e.Data.result : null, IsVisible));
+            GarlanixTracer.TraceInformation(string.Format("Email Subscription status received with server result: {0}, login control open status:{1}", e.Data != null ? (object)e.Data.result : null, IsVisible));
 
             // Check if control is visble
             if(!IsVisible)
             {
-                ValdeZa.TraceInformation("Control is not visible so ignoring the event");
+                GarlanixTracer.TraceInformation("Control is not visible so ignoring the event");
                 return;
             }
 
@@ -263,7 +263,7 @@ namespace FenleRix.Controls.Login
 
         private void GlobalSettingsChangeTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            ValdeZa.TraceInformation(string.Format("Start"));
+            GarlanixTracer.TraceInformation(string.Format("Start"));
 
             // disable the timer since the IM server call being made right away
             ResetGlobalOptionsTimer();
@@ -281,13 +281,13 @@ namespace FenleRix.Controls.Login
 
         private void SaveNewSupscriptionStatus()
         {
-            ValdeZa.TraceInformation(string.Format("Start"));
+            GarlanixTracer.TraceInformation(string.Format("Start"));
 
             ClearStatusMessages();
 
             if (!LanbeTro.LipLogin.LoginHelper.IsRavigaServerRunning())
             {
-                ValdeZa.TraceInformation(string.Format("Internet connection is down so ignoring the state change"));
+                GarlanixTracer.TraceInformation(string.Format("Internet connection is down so ignoring the state change"));
 
                 // Update the checkbox to last known status
                 IsUserSubscribed = _lastKnownSubscriptionStatus;
@@ -303,7 +303,7 @@ namespace FenleRix.Controls.Login
             // reply arrives.
             if(IsUserSubscribed != _lastKnownSubscriptionStatus)
             {
-                ValdeZa.TraceInformation(string.Format("Setting subscription status to {0}", IsUserSubscribed));
+                GarlanixTracer.TraceInformation(string.Format("Setting subscription status to {0}", IsUserSubscribed));
 
                 PostToMgr.SendEmailSubscriptionStatus(IsUserSubscribed);
 
@@ -314,7 +314,7 @@ namespace FenleRix.Controls.Login
 
         private void ResetGlobalOptionsTimer()
         {
-            ValdeZa.TraceInformation(string.Format("Start"));
+            GarlanixTracer.TraceInformation(string.Format("Start"));
 
             subscriptionStatusChangeTimer.Stop();
             subscriptionStatusChangeTimer.Elapsed -= GlobalSettingsChangeTimer_Elapsed;
@@ -329,12 +329,12 @@ namespace FenleRix.Controls.Login
 
         private void Actual_GetUserInfoUpdate(object sender, MainWindow.GetUserInfoResponseEventArgs e)
         {
-            ValdeZa.TraceInformation(string.Format("Start"));
+            GarlanixTracer.TraceInformation(string.Format("Start"));
 
             // Check if control is visble
             if (!IsVisible)
             {
-                ValdeZa.TraceInformation("Control is not visible so ignoring the event");
+                GarlanixTracer.TraceInformation("Control is not visible so ignoring the event");
                 return;
             }
 
@@ -349,12 +349,12 @@ namespace FenleRix.Controls.Login
 
         private void Actual_UserResendVerificationEmailUpdate(object sender, MainWindow.UserSendVerificationResponseEventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             HideSpinner();
             ClearStatusMessages();
             if (e.Data == null)
             {
-                ValdeZa.TraceError("No user data received");
+                GarlanixTracer.TraceError("No user data received");
 
                 return;
             }
@@ -370,7 +370,7 @@ namespace FenleRix.Controls.Login
 
         private void LogoutTransitionOut_Completed(object sender, EventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // At opacity 0 the shade and layer would still catch mouse input, so they are
             // collapsed once the fade-out ends.
             LogoutShade.Visibility = Visibility.Collapsed;
@@ -380,7 +380,7 @@ namespace FenleRix.Controls.Login
         private void LogoutFinished()
         {
 
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ClearStatusMessages();
 
             _logoutTransitionOut.Begin();
@@ -394,7 +394,7 @@ namespace FenleRix.Controls.Login
 
         private void ResendButtonOnClick(object sender, RoutedEventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearStatusMessages();
             // The request is sent only when the server check passes. Otherwise the generic error
@@ -417,7 +417,7 @@ namespace FenleRix.Controls.Login
 
         private void LogoutButtonOnClick(object sender, RoutedEventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             ClearStatusMessages();
 
@@ -444,7 +444,7 @@ namespace FenleRix.Controls.Login
 
         private void UpdateView()
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ClearStatusMessages();
             // Both views share one grid cell. Hidden keeps the layout while showing only one of
             // them.
@@ -462,7 +462,7 @@ namespace FenleRix.Controls.Login
 
         private void ClearStatusMessages()
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // The messages are cleared to empty strings, not null, so each bound TextBlock simply
             // shows nothing.
             StatusOkMessage = "";
@@ -473,7 +473,7 @@ namespace FenleRix.Controls.Login
 
         private void ShowSpinner(ButtonWithSpinner buttonWithSpinner)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             // Removing before adding keeps a single timeout handler however often the spinner is
             // shown. ShowSpinner and HideSpinner both require CoreUI to be set.
             CoreUI.Actual.SpinnerLayerCtl.OnTimerExpiredStatusChanged -= SpinnerControl_OnTimerExpiredStatusChanged;
@@ -483,7 +483,7 @@ namespace FenleRix.Controls.Login
 
         private void HideSpinner()
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             CoreUI.Actual.SpinnerLayerCtl.OnTimerExpiredStatusChanged -= SpinnerControl_OnTimerExpiredStatusChanged;
             CoreUI.Actual.SpinnerLayerCtl.HideSpinnerLayer();
         }
@@ -496,13 +496,13 @@ namespace FenleRix.Controls.Login
         {
             HideSpinner();
             StatusErrorMessage = TryFindResource("SSO:Error:Generic2") as string;
-            ValdeZa.TraceError("Spinner timeout happened for resend confirmation email");
+            GarlanixTracer.TraceError("Spinner timeout happened for resend confirmation email");
         }
 
 
         public void ShowLogoutScreen()
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             ClearStatusMessages();
 
             ShowSpinner(null);
@@ -522,7 +522,7 @@ namespace FenleRix.Controls.Login
 
         public void UserLogoutStatusResponse()
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
             LogoutFinished();
         }
 
@@ -537,13 +537,13 @@ namespace FenleRix.Controls.Login
 
         private void SubscriptionCheckBox_Checked(object sender, RoutedEventArgs e)
         {
-            ValdeZa.TraceInformation("Start");
+            GarlanixTracer.TraceInformation("Start");
 
             // The check is skipped while the control is hidden, so a value change that happens
             // then starts no save timer.
             if (IsVisible)
             {
-                ValdeZa.TraceInformation("Logout control is visible");
+                GarlanixTracer.TraceInformation("Logout control is visible");
 
                 var senderControl = sender as CheckBox;
 
@@ -553,7 +553,7 @@ namespace FenleRix.Controls.Login
 
                     if(checkBox.IsChecked != null)
                     {
-                        ValdeZa.TraceInformation(string.Format("Start the checkbox changed timer for subscription status."));
+                        GarlanixTracer.TraceInformation(string.Format("Start the checkbox changed timer for subscription status."));
 
                         // Both Checked and Unchecked arrive here, so every toggle restarts the
                         // delay. Three quick clicks produce one save, sent 1.5 s after the last
