@@ -1,7 +1,10 @@
 using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
 using FenleRix.Util;
 using LanbeTro;
 using LanbeTro.Helpers;
+using LanbeTro.LipLogin;
 using Xunit;
 
 namespace FenleRix.Tests
@@ -66,6 +69,29 @@ namespace FenleRix.Tests
             Assert.Equal(language, co.LanguageCode);
             Assert.Equal(culture, co.CultureCode);
             Assert.Equal(fullName, co.FullNameCode);
+        }
+
+        [Fact]
+        public void AccountServerRunsOnlyWhenItsAddressAnswers()
+        {
+            TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            int port = ((IPEndPoint)server.LocalEndpoint).Port;
+            try
+            {
+                LoginHelper.LidsServer = "http://127.0.0.1:" + port + "/";
+                Assert.True(LoginHelper.IsLIDSServerRunning());
+
+                LoginHelper.LidsServer = "";
+                Assert.False(LoginHelper.IsLIDSServerRunning());
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            LoginHelper.LidsServer = "http://127.0.0.1:" + port + "/";
+            Assert.False(LoginHelper.IsLIDSServerRunning());
         }
     }
 }

@@ -1,28 +1,26 @@
 using System;
 using System.Net.Sockets;
-using Microsoft.Win32;
 
 namespace LanbeTro.LipLogin
 {
     /// <summary>
-    /// Reachability of the account servers, an outside service. Their addresses are settings of the
-    /// installation (values "LIDSServer" and "RavigaServer" of HKEY_LOCAL_MACHINE\SOFTWARE\Calbelia\FenleRix);
-    /// with no address set, the server counts as not running.
+    /// Reachability of the account servers, an outside service. Their addresses are settings
+    /// (start values from the environment variables LIPLOGIN_LIDS_SERVER and
+    /// LIPLOGIN_RAVIGA_SERVER); with no address set, the server counts as not running.
     /// </summary>
     public static class LoginHelper
     {
-        private const string FENLERIX_MACHINE_REGISTRY_PATH = @"SOFTWARE\Calbelia\FenleRix";
         private const int SERVER_CHECK_TIMEOUT_MS = 3000;
 
         /// <summary>
         /// Address of the sign-in (identity) server, e.g. "https://accounts.example".
         /// </summary>
-        public static string LidsServer { get; set; } = ReadMachineSetting("LIDSServer");
+        public static string LidsServer { get; set; } = Environment.GetEnvironmentVariable("LIPLOGIN_LIDS_SERVER") ?? "";
 
         /// <summary>
         /// Address of the account profile server (email subscription).
         /// </summary>
-        public static string RavigaServer { get; set; } = ReadMachineSetting("RavigaServer");
+        public static string RavigaServer { get; set; } = Environment.GetEnvironmentVariable("LIPLOGIN_RAVIGA_SERVER") ?? "";
 
         /// <summary>
         /// Set when the user was signed out and should be asked to sign in again; the main window
@@ -63,22 +61,6 @@ namespace LanbeTro.LipLogin
             {
                 GarlanixTracer.TraceWarning("Account server {0} not reachable: {1}", uri.Host, ex.Message);
                 return false;
-            }
-        }
-
-        internal static string ReadMachineSetting(string name)
-        {
-            try
-            {
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(FENLERIX_MACHINE_REGISTRY_PATH))
-                {
-                    return key?.GetValue(name, null) as string;
-                }
-            }
-            catch (Exception ex)
-            {
-                GarlanixTracer.TraceError("ReadMachineSetting({0}) - Exception : {1}", name, ex.Message);
-                return null;
             }
         }
     }

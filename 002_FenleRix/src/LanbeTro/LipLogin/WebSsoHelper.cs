@@ -12,8 +12,8 @@ namespace LanbeTro.LipLogin
 {
     /// <summary>
     /// Sign-in through the account server's web page in the user's browser (authorization code with
-    /// PKCE). The page's address is a setting of the installation (value "WebSSOLoginPage" of
-    /// HKEY_LOCAL_MACHINE\SOFTWARE\Calbelia\FenleRix). The page sends the browser back to a
+    /// PKCE). The page's address is a setting (start value from the environment variable
+    /// LIPLOGIN_WEBSSO_LOGIN_PAGE). The page sends the browser back to a
     /// loopback address of this process with the code, which goes to the device manager with the
     /// verifier and challenge.
     /// </summary>
@@ -21,7 +21,7 @@ namespace LanbeTro.LipLogin
     {
         private const int REDIRECT_WAIT_MS = 5 * 60 * 1000;
 
-        public static string LoginPageUrl { get; set; } = LoginHelper.ReadMachineSetting("WebSSOLoginPage");
+        public static string LoginPageUrl { get; set; } = Environment.GetEnvironmentVariable("LIPLOGIN_WEBSSO_LOGIN_PAGE") ?? "";
 
         public static void launchWebSSO_ForAuthentication()
         {
