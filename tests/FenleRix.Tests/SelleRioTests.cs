@@ -90,12 +90,18 @@ namespace FenleRix.Tests
 
         static List<JObject> Events(string category, long unit) => Events(category).Where(e => (long)e["Unit_ID"] == unit).ToList();
 
-        /// <summary>Waits up to ms for the unit's count-th event of the category.</summary>
+        /// <summary>Waits up to ms for the unit's count-th event of the category (a timer thread may be writing).</summary>
         static List<JObject> WaitFor(string category, long unit, int count, int ms)
         {
             for (DateTime end = DateTime.Now.AddMilliseconds(ms); DateTime.Now < end; Thread.Sleep(100))
-                if (Events(category, unit).Count >= count)
-                    break;
+            {
+                try
+                {
+                    if (Events(category, unit).Count >= count)
+                        break;
+                }
+                catch (Exception e) when (e is IOException || e is Newtonsoft.Json.JsonException) { }
+            }
             return Events(category, unit);
         }
 
