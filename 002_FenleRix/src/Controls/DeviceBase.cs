@@ -1039,13 +1039,15 @@ namespace FenleRix.Controls
             {
                 return;
             }
+            // The slide form keeps the strip's height automatic; the instant form would size it
+            // from a panel that has not been measured yet while the strip is closed.
             if (IsAppProfilesEnabled)
             {
-                BaseAppProfStripPanel.ShowAppSelectPanel(BaseAppProfStripPanel.IsFirstVisit);
+                BaseAppProfStripPanel.ShowAppSelectPanel(false);
             }
             else
             {
-                BaseAppProfStripPanel.ShowAppDisabledPanel(BaseAppProfStripPanel.IsFirstVisit);
+                BaseAppProfStripPanel.ShowAppDisabledPanel(false);
             }
         }
 
