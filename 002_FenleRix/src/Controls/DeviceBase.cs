@@ -49,6 +49,7 @@ namespace FenleRix.Controls
 
         // The assignment panel that is open on the page, with its close and key-feed entries.
         private FrameworkElement _activeTaskSelect = null;
+        private ToggleButton _taskSelectSource = null;
         private Action _killActiveTask = null;
         private Action<int, bool, bool, bool, bool, bool> _feedActiveTask = null;
 
@@ -100,6 +101,8 @@ namespace FenleRix.Controls
             DependencyProperty.Register("IsBatterySavingMode", typeof(bool), typeof(DeviceBase), new PropertyMetadata(false));
         public static readonly DependencyProperty DeviceOnboardingStateProperty =
             DependencyProperty.Register("DeviceOnboardingState", typeof(PluginOnboardingInstallerStates), typeof(DeviceBase), new PropertyMetadata(PluginOnboardingInstallerStates.CLOSED));
+        public static readonly DependencyProperty CanAddFlowHostProperty =
+            DependencyProperty.Register("CanAddFlowHost", typeof(bool), typeof(DeviceBase), new PropertyMetadata(false));
 
         #endregion Dependency properties
 
@@ -692,7 +695,7 @@ namespace FenleRix.Controls
             {
                 return;
             }
-            // The picture's buttons are toggles; the open panel marks the control, not the toggle.
+            // The picture's buttons are toggles: a button stays checked while its panel is open.
             source.IsChecked = false;
             e.Handled = true;
             string controlId = source.Tag.ToString();
@@ -761,6 +764,11 @@ namespace FenleRix.Controls
                 return;
             }
             _activeTaskSelect = panel;
+            _taskSelectSource = source as ToggleButton;
+            if (_taskSelectSource != null)
+            {
+                _taskSelectSource.IsChecked = true;
+            }
             _killActiveTask = kill;
             _feedActiveTask = feeder;
             if (host is Grid)
@@ -790,7 +798,12 @@ namespace FenleRix.Controls
                     host.Children.Remove(_activeTaskSelect);
                 }
             }
+            if (_taskSelectSource != null)
+            {
+                _taskSelectSource.IsChecked = false;
+            }
             _activeTaskSelect = null;
+            _taskSelectSource = null;
             _killActiveTask = null;
             _feedActiveTask = null;
             if (BaseDeviceTabShade != null)
@@ -1355,7 +1368,11 @@ namespace FenleRix.Controls
         /// <summary>
         /// A computer can be added while a host slot is free.
         /// </summary>
-        public bool CanAddFlowHost { get; private set; }
+        public bool CanAddFlowHost
+        {
+            get { return (bool)GetValue(CanAddFlowHostProperty); }
+            private set { SetValue(CanAddFlowHostProperty, value); }
+        }
 
         public void UpdateAddFlowHostButtonStatus()
         {
