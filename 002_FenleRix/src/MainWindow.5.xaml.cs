@@ -25,7 +25,7 @@ using FenleRix.Controls.Onboarding;
 using FenleRix.Util;
 using GarlanixAnalytics;
 using static FenleRix.Controls.Onboarding.OnboardingCtl;
-using static FenleRix.Util.MgrToUiMessages;
+using FenleRix.Util.MgrToUiMessages;
 using FenleRix.IPC.Message;
 
 namespace FenleRix
@@ -523,7 +523,7 @@ namespace FenleRix
                 }
                 else
                 {
-                    foreach (DeviceInfo di in e.FnDeviceList.device_infos)
+                    foreach (DeviceIdNamePair di in e.FnDeviceList.device_infos)
                     {
                         DeviceInfoSimple simpleDevice = new DeviceInfoSimple(di.device_id, di.device_name);
                         deviceInfoList.Add(simpleDevice);

@@ -173,8 +173,7 @@ namespace FenleRix.IPC
             GarlanixTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
                 deviceId, batteryInfo.batteryStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
 
-            // Both battery handlers report EBatteryKind.Mux. The unified variant passes
-            // StateOfCharge as the level and also as the extra argument, instead of BatteryLevel.
+            // Both battery handlers report EBatteryKind.Mux.
             Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.batteryStatus, batteryInfo.BatteryLevel,
                 batteryInfo.NumberofBatteryLevels, true));
         }
@@ -184,7 +183,7 @@ namespace FenleRix.IPC
             GarlanixTracer.TraceInformation(String.Format("[IPC] Received Battery Status Changed. DevId: 0x{0:x4}, BattStat: {1}, BattLev: {2}, BattNumberofLev: {3}",
                 deviceId, batteryInfo.chargingStatus, batteryInfo.BatteryLevel, batteryInfo.NumberofBatteryLevels));
 
-            Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.chargingStatus, batteryInfo.StateOfCharge,
+            Application.Current.MainWindow.RaiseEvent(new BatteryStatusChangedEventArgs(null, deviceId, EBatteryKind.Mux, batteryInfo.chargingStatus, batteryInfo.BatteryLevel,
                 batteryInfo.NumberofBatteryLevels, batteryInfo.StateOfCharge, true));
         }
 

@@ -75,7 +75,7 @@ namespace FenleRix.IPC
             if (Interop.IsWindow(hWnd))
             {
                 GarlanixTracer.TraceInformation("SendMessage");
-                GarlanixTracer.Indent(null, 0);
+                GarlanixTracer.Indent();
                 GarlanixTracer.TraceInformation($"hWnd: {hWnd}");
                 GarlanixTracer.TraceInformation($"Msg: 0x{Msg:x} ({(Message.WindowMessages)Msg})");
                 GarlanixTracer.TraceInformation($"wParam: {wParam}");

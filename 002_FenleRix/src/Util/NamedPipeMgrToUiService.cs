@@ -191,7 +191,7 @@ namespace FenleRix.Util
             uint msgType = msgBase.id;
             switch (msgType)
             {
-                case (uint)PipeMgr.NullPipeInfo.DeviceArrival:
+                case (uint)PipeMessages.LDEVICEMGR_DEVICE_ARRIVAL:
                     // Retrieve device arrival parameters and notify MainWindow
                     {
                         MgrToUiMessages.DeviceArrival msgDeviceArrival = JsonConvert.DeserializeObject<MgrToUiMessages.DeviceArrival>(msg);
@@ -199,13 +199,13 @@ namespace FenleRix.Util
                             (DeviceType)msgDeviceArrival.device_type, msgDeviceArrival.connection_status,
                             (ConnectionType)msgDeviceArrival.connection_type, (PairingMethodType)msgDeviceArrival.pairing_method, (BatteryStatus)msgDeviceArrival.battery_status, msgDeviceArrival.battery_level,
                             msgDeviceArrival.battery_numberoflevels, msgDeviceArrival.device_name, msgDeviceArrival.device_support_type, msgDeviceArrival.parent_receiver_id,
-                            msgDeviceArrival.slot_number, msgDeviceArrival.duolink_supported, msgDeviceArrival.battery_status, msgDeviceArrival.state_of_charge, msgDeviceArrival.serial_number);
+                            msgDeviceArrival.slot_number, msgDeviceArrival.duolink_supported, msgDeviceArrival.charging_status, msgDeviceArrival.state_of_charge, msgDeviceArrival.serial_number);
                         GarlanixTracer.TraceInformation(string.Format("[PIPEIPC] Received Device Arrival. DevId: 0x{0:x4}, ExtId: 0x{1:x4} DevType: {2}, ConnStat: {3}, ConnType: {4}, PairMethod: {5}, BatteryStatus: {6}, ChargeLevel: {7}, NumberofLevels; {8}, DeviceName: {9}, DeviceSupported: {10}, ParentReceiverId: {11}, SlotNumber: {12}", e.DeviceId, e.ExtendedId, e.DeviceType, e.ConnectivityStatus, e.ConnectivityType, e.PairingType, e.BatteryStatus, e.ChargeLevel, e.NumberofLevels, e.DeviceName, e.DeviceSupported, e.ParentReceiverId, e.SlotNumber));
                         Application.Current.MainWindow.RaiseEvent(e);
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.DeviceRemoval:
+                case (uint)PipeMessages.LDEVICEMGR_DEVICE_REMOVAL:
                     // Retrieve device removal parameters and notify MainWindow
                     {
                         MgrToUiMessages.DeviceRemoval msgDeviceRemoval = JsonConvert.DeserializeObject<MgrToUiMessages.DeviceRemoval>(msg);
@@ -218,7 +218,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.EnumerateDeviceBegin:
+                case (uint)PipeMessages.LDEVICEMGR_ENUMERATE_DEVICES_BEGIN:
                     // Notify MainWindow device enumeration has started
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received Start of Device Enumeration.");
@@ -226,7 +226,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.EnumerateDeviceEnd:
+                case (uint)PipeMessages.LDEVICEMGR_ENUMERATE_DEVICES_END:
                     // Notify MainWindow device enumeration has completed
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received End of Device Enumeration.");
@@ -234,7 +234,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.BatteryStatusChanged:
+                case (uint)PipeMessages.LDEVICEMGR_BATTERY_STATUS:
                     // Retrieve battery status changed parameters and notify MainWindow
                     {
                         MgrToUiMessages.BatteryStat msgBatteryStat = JsonConvert.DeserializeObject<MgrToUiMessages.BatteryStat>(msg);
@@ -245,7 +245,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.UnifiedBatteryStatusChanged:
+                case (uint)PipeMessages.LDEVICEMGR_UNIFIED_BATTERY_STATUS:
                     // Retrieve battery status changed parameters and notify MainWindow
                     {
                         MgrToUiMessages.BatteryStat msgBatteryStat = JsonConvert.DeserializeObject<MgrToUiMessages.BatteryStat>(msg);
@@ -256,7 +256,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.UiWindowHandle:
+                case (uint)PipeMessages.LDEVICEMGR_UI_HWND_ACK:
                     // MgrToUiMessages.HwndAck acknowledgment of our setting IPC server window handle
                     {
                         MgrToUiMessages.HwndAck msgAck = JsonConvert.DeserializeObject<MgrToUiMessages.HwndAck>(msg);
@@ -284,7 +284,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.ConnectivityStatusChanged:
+                case (uint)PipeMessages.LDEVICEMGR_CONNECTION_STATUS:
                     // Retrieve connectivity changed parameters and notify MainWindow
                     {
                         MgrToUiMessages.ConnectivityStat msgConnectivityStat = JsonConvert.DeserializeObject<MgrToUiMessages.ConnectivityStat>(msg);
@@ -296,7 +296,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.FirmwareVersionChanged:
+                case (uint)PipeMessages.LDEVICEMGR_FIRMWARE_VERSION:
                     // Retrieve device firmware version parameters and notify MainWindow
                     {
                         MgrToUiMessages.FirmwareVer msgFirmwareVer = JsonConvert.DeserializeObject<MgrToUiMessages.FirmwareVer>(msg);
@@ -308,7 +308,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.SoftwareUpdateResult:
+                case (uint)PipeMessages.LDEVICEMGR_SOFTWARE_UPDATE_RESULT:
                     // Retrieve results of software update result parameters and notify MainWindow 
                     {
                         MgrToUiMessages.SwUpdate msgSwResult = JsonConvert.DeserializeObject<MgrToUiMessages.SwUpdate>(msg);
@@ -319,7 +319,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.ButtonSwapState:
+                case (uint)PipeMessages.LDEVICEMGR_GET_GLOBAL_BUTTON_SWAP_STATE:
                     // Retrieve device Button Swap State and notify MainWindow
                     {
                         MgrToUiMessages.SwapStat msgGlobalButtonSwapState = JsonConvert.DeserializeObject<MgrToUiMessages.SwapStat>(msg);
@@ -329,7 +329,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.BluetoothRadioStatus:
+                case (uint)PipeMessages.LDEVICEMGR_BLUETOOTH_RADIO_STATUS:
                     // Retrieve Bluetooth Radio Status and notify MainWindow
                     {
                         MgrToUiMessages.BlueToothRadioStat msgBluetoothRadioStat = JsonConvert.DeserializeObject<MgrToUiMessages.BlueToothRadioStat>(msg);
@@ -339,7 +339,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.HostInfo:
+                case (uint)PipeMessages.LDEVICEMGR_1814_HOSTSWITCH_GETHOSTINFO:
                     // Feature 1814 - Host Switching
                     {
                         MgrToUiMessages.HostInfo msgHostSwitchUpdate = JsonConvert.DeserializeObject<MgrToUiMessages.HostInfo>(msg);
@@ -352,7 +352,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.EnumerateDeviceInfo:
+                case (uint)PipeMessages.LDEVICEMGR_PRIMARY_ENUMERATION_STATUS:
                     // Query for the mgr primary enumeration status
                     {
                         PrimaryEnumerationStatus primaryEnumerationStatus = ((MainWindow)Application.Current.MainWindow).PrimaryEnumerationStatus;
@@ -362,7 +362,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.OpenLockState:
+                case (uint)PipeMessages.LDEVICEMGR_RECEIVER_OPEN_LOCK_ERROR:
                     // Retrieve device Open Lock Status and notify MainWindow
                     {
                         MgrToUiMessages.OpenLockStatus msgOpenLockStatus = JsonConvert.DeserializeObject<MgrToUiMessages.OpenLockStatus>(msg);
@@ -372,7 +372,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.DPIInfo:
+                case (uint)PipeMessages.LDEVICEMGR_DPI_SETTING_CHANGED:
                     //Feature 2201 Dpi shift
                     {
                         MgrToUiMessages.DPIInfo DpiRawEvntValue = JsonConvert.DeserializeObject<MgrToUiMessages.DPIInfo>(msg);
@@ -383,7 +383,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.CrosslinkDevices:
+                case (uint)PipeMessages.LDEVICEMGR_SOFTWARE_CROSSLINK_DEVICES:
                     // Retrieve unifying crosslink devices
                     {
                         MgrToUiMessages.CrosslinkDevices msgCrosslinkDevices = JsonConvert.DeserializeObject<MgrToUiMessages.CrosslinkDevices>(msg);
@@ -392,7 +392,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(e);
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.CoreSettingsUpdated:
+                case (uint)PipeMessages.LDEVICEMGR_CORE_SETTINGS_UPDATED:
                     // Process any Core Settings update messages
                     {
                         MgrToUiMessages.CoreSettingsUpdated msgConfigUpdated = JsonConvert.DeserializeObject<MgrToUiMessages.CoreSettingsUpdated>(msg);
@@ -400,7 +400,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(new CoreSettingsUpdatedEventArgs(msgConfigUpdated.device_id, msgConfigUpdated.profile_id));
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.HostInfo1815:
+                case (uint)PipeMessages.LDEVICEMGR_1815_HOSTSINFOS_GETHOSTINFOS:
                     // processing receipt of 1815 frame
                     {
                         MgrToUiMessages.HostInfo1815Frame msgHostInfo1815Frame = JsonConvert.DeserializeObject<MgrToUiMessages.HostInfo1815Frame>(msg);
@@ -412,7 +412,7 @@ namespace FenleRix.Util
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.HostInfo4531:
+                case (uint)PipeMessages.LDEVICEMGR_4531_MULTIPLATFORM_GET_PLATFORM_INFO:
                     // processing receipt of 4531 frame
                     {
                         MgrToUiMessages.HostInfo4531Frame msgHostInfo4531Frame = JsonConvert.DeserializeObject<MgrToUiMessages.HostInfo4531Frame>(msg);
@@ -427,7 +427,7 @@ namespace FenleRix.Util
 
                 // This will raise to flow
                 // Below is new IPC messages for Flow
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_FLOW_SUBNET_DISCOVERY_STOP:
+                case (uint)PipeMessages.LDEVICEMGR_FLOW_DISCOVERY_STOP:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received 1007 LDEVICEMGR_FLOW_SUBNET_DISCOVERY_STOP");
                         MgrToUiMessages.FlowStoppedStatus message = JsonConvert.DeserializeObject<MgrToUiMessages.FlowStoppedStatus>(msg);
@@ -439,29 +439,29 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrRequestBatteryStatus:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrRegisterIpcEvents:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrSetSoftwareId:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrUnRegisterIpcEvents:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrQueryButtonSwapState:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrSetButtonSwapState:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrDynamicFeatureSupport:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrRegisterForPipeStatusChanges:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrQueryFirmwareVersion:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrUnRegisterForPipeStatusChanges:
-                case (uint)PipeMgr.NullPipeInfo.UiToMgrFlowHostInfo:
+                case (uint)PipeMessages.LDEVICEMGR_QUERY_BATTERY_STATUS:
+                case (uint)PipeMessages.UiToMgrRegisterIpcEvents:
+                case (uint)PipeMessages.UiToMgrSetSoftwareId:
+                case (uint)PipeMessages.UiToMgrUnRegisterIpcEvents:
+                case (uint)PipeMessages.UiToMgrQueryButtonSwapState:
+                case (uint)PipeMessages.LDEVICEMGR_SET_GLOBAL_BUTTON_SWAP_STATE:
+                case (uint)PipeMessages.UiToMgrDynamicFeatureSupport:
+                case (uint)PipeMessages.UiToMgrRegisterForPipeStatusChanges:
+                case (uint)PipeMessages.LDEVICEMGR_QUERY_FIRMWARE_VERSION:
+                case (uint)PipeMessages.UiToMgrUnRegisterForPipeStatusChanges:
+                case (uint)PipeMessages.UiToMgrFlowHostInfo:
                     GarlanixTracer.TraceInformation(string.Format("[PIPEIPC] ERROR: Received UI to Mgr message on UI listener! Message ID: {0} (0x{0:x})", msgBase.id));
                     break;
 
                 // unsupported messages
-                case (uint)PipeMgr.NullPipeInfo.GetVersionInfo2:
-                case (uint)PipeMgr.NullPipeInfo.GetVersionInfo3:
-                case (uint)PipeMgr.NullPipeInfo.GetVersionInfo4:
+                case (uint)PipeMessages.GetVersionInfo2:
+                case (uint)PipeMessages.GetVersionInfo3:
+                case (uint)PipeMessages.GetVersionInfo4:
                     GarlanixTracer.TraceInformation(string.Format("[PIPEIPC] ERROR: Received unsupported message on UI listener! Message ID: {0} (0x{0:x})", msgBase.id));
                     break;
 
                 // new code for flow
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_FLOW_GET_SETTINGS:
+                case (uint)PipeMessages.LDEVICEMGR_FLOW_GET_SETTINGS:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_FLOW_GET_SETTINGS  Info message");  // don't print the packet, there'll be too many for the logger
                         MgrToUiMessages.FlowHostInfoFrame msgHostInfoFrame = JsonConvert.DeserializeObject<MgrToUiMessages.FlowHostInfoFrame>(msg);
@@ -473,7 +473,7 @@ namespace FenleRix.Util
                     }
                     break;
 
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_FLOW_TEST_CONNECTION:  // rd some page keep checking if connection established  
+                case (uint)PipeMessages.LDEVICEMGR_FLOW_TEST_CONNECTION:  // rd some page keep checking if connection established  
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_FLOW_TEST_CONNECTION  Info message");
                         MgrToUiMessages.FlowTestConnectionStatus message = JsonConvert.DeserializeObject<MgrToUiMessages.FlowTestConnectionStatus>(msg);
@@ -484,7 +484,7 @@ namespace FenleRix.Util
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_FLOW_DISCOVERY_STATUS:  // mgr sends the discovery
+                case (uint)PipeMessages.LDEVICEMGR_FLOW_DISCOVERY_STATUS:  // mgr sends the discovery
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_FLOW_DISCOVERY_STATUS  Info message");
                         MgrToUiMessages.FlowDiscoveryStatus message = JsonConvert.DeserializeObject<MgrToUiMessages.FlowDiscoveryStatus>(msg);
@@ -495,7 +495,7 @@ namespace FenleRix.Util
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_FLOW_HOST_CONNECTION_STATUS:  // UI checking if receiver connected? 
+                case (uint)PipeMessages.LDEVICEMGR_FLOW_HOST_CONNECTION_STATUS:  // UI checking if receiver connected? 
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_FLOW_HOST_CONNECTION_STATUS  Info message");
                         try
@@ -514,8 +514,8 @@ namespace FenleRix.Util
                     }
                     break;
                 // fn key ToggleOption
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SET_FNKEY_STATE: // this is ui send settings to mgr
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_GET_FNKEY_STATE: // mgr send settings and status to ui 
+                case (uint)PipeMessages.LDEVICEMGR_SET_FNKEY_STATE: // this is ui send settings to mgr
+                case (uint)PipeMessages.LDEVICEMGR_GET_FNKEY_STATE: // mgr send settings and status to ui 
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SET_FNKEY_STATE or LDEVICEMGR_GET_FNKEY_STATE Info message");
                         MgrToUiMessages.FnKeyState message = JsonConvert.DeserializeObject<MgrToUiMessages.FnKeyState>(msg);
@@ -526,7 +526,7 @@ namespace FenleRix.Util
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SET_FNKEY_SUPPORTED_DEVICES: // this is ui send settings to mgr
+                case (uint)PipeMessages.LDEVICEMGR_SET_FNKEY_SUPPORTED_DEVICES: // this is ui send settings to mgr
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SET_FNKEY_SUPPORTED_DEVICES Info message");
                         MgrToUiMessages.FnDeviceList message = JsonConvert.DeserializeObject<MgrToUiMessages.FnDeviceList>(msg);
@@ -534,7 +534,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SET_FNKEY_COMPATIBLE_PAIR: // this is ui send settings to mgr
+                case (uint)PipeMessages.LDEVICEMGR_SET_FNKEY_COMPATIBLE_PAIR: // this is ui send settings to mgr
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SET_FNKEY_COMPATIBLE_PAIR Info message");
                         MgrToUiMessages.FnKeyCompatibility message = JsonConvert.DeserializeObject<MgrToUiMessages.FnKeyCompatibility>(msg);
@@ -542,8 +542,8 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SET_BACKLIGHT_STATE:
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_GET_BACKLIGHT_STATE:
+                case (uint)PipeMessages.LDEVICEMGR_SET_BACKLIGHT_STATE:
+                case (uint)PipeMessages.LDEVICEMGR_GET_BACKLIGHT_STATE:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SET_BACKLIGHT_STATE or LDEVICEMGR_GET_BACKLIGHT_STATE Info message");
                         MgrToUiMessages.BacklightState message = JsonConvert.DeserializeObject<MgrToUiMessages.BacklightState>(msg);
@@ -554,7 +554,7 @@ namespace FenleRix.Util
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_PLUGIN_NOT_INSTALLED_CLICK: // send confirmation whether or not plugin installed 
+                case (uint)PipeMessages.LDEVICEMGR_PLUGIN_NOT_INSTALLED_CLICK: // send confirmation whether or not plugin installed 
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_PLUGIN_NOT_INSTALLED_CLICK Info message");
                         MgrToUiMessages.PluginNotInstalledClicked msgPluginNotInstalledClicked = JsonConvert.DeserializeObject<MgrToUiMessages.PluginNotInstalledClicked>(msg);
@@ -562,7 +562,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_GET_PLUGIN_LIST: // notify using this packet to update plugin object in UI as onPluginListChanged is triggered in MGR
+                case (uint)PipeMessages.LDEVICEMGR_GET_PLUGIN_LIST: // notify using this packet to update plugin object in UI as onPluginListChanged is triggered in MGR
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_GET_PLUGIN_LIST message");
                         PluginList pluginList = JsonConvert.DeserializeObject<PluginList>(msg);
@@ -570,7 +570,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_LOGIN_CREDENTIALS:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_LOGIN_CREDENTIALS:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_LOGIN_CREDENTIALS Info message");
                         MgrToUiMessages.UserLoginResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.UserLoginResponseMessage>(msg);
@@ -578,7 +578,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_LOGIN_SOCIAL:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_LOGIN_SOCIAL:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_LOGIN_SOCIAL Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -586,7 +586,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_CREATE_ACCOUNT:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_CREATE_ACCOUNT:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_CREATE_ACCOUNT Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -594,7 +594,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_GET_USER_LOCALE:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_GET_USER_LOCALE:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_GET_USER_LOCALE Info message");
                         MgrToUiMessages.UserLocaleResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.UserLocaleResponseMessage>(msg);
@@ -602,7 +602,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_GET_USER_INFO:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_GET_USER_INFO:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_GET_USER_INFO Info message");
                         MgrToUiMessages.UserInfoResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.UserInfoResponseMessage>(msg);
@@ -610,7 +610,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_LOGOUT:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_LOGOUT:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_LOGOUT Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -618,7 +618,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_FORGOT_PASSWORD:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_FORGOT_PASSWORD:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_FORGOT_PASSWORD Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -626,7 +626,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_RESEND_VERIFICATION:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_RESEND_VERIFICATION:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_RESEND_VERIFICATION Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -634,7 +634,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_VERIFY_USER_STATUS:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_VERIFY_USER_STATUS:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_VERIFY_USER_STATUS Info message");
                         MgrToUiMessages.UserVerifyStatusResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.UserVerifyStatusResponseMessage>(msg);
@@ -642,7 +642,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_STORE_DEVICE_BACKUP:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_STORE_DEVICE_BACKUP:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_STORE_DEVICE_BACKUP Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
@@ -650,7 +650,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_GET_BACKUPS_LIST:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_GET_BACKUPS_LIST:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_GET_BACKUPS_LIST Info message");
                         MgrToUiMessages.DeviceBackupListResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.DeviceBackupListResponseMessage>(msg);
@@ -658,7 +658,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_FETCH_BACKUP:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_FETCH_BACKUP:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_FETCH_BACKUP Info message");
                         MgrToUiMessages.DeviceRestoreResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.DeviceRestoreResponseMessage>(msg);
@@ -666,7 +666,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_GET_EMAIL_SUBSCRIPTION_STATUS:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_GET_EMAIL_SUBSCRIPTION_STATUS:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_GET_EMAIL_SUBSCRIPTION_STATUS Info message");
                         MgrToUiMessages.EmailSubscriptionStatusResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.EmailSubscriptionStatusResponseMessage>(msg);
@@ -674,7 +674,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_SSO_RESTORE_PLUGINS_LIST:
+                case (uint)PipeMessages.LDEVICEMGR_SSO_RESTORE_PLUGINS_LIST:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_RESTORE_PLUGINS_LIST Info message");
                         MgrToUiMessages.RestorePluginListResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.RestorePluginListResponseMessage>(msg);
@@ -682,7 +682,7 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_KIROS_DEVICE_ARRIVAL:
+                case (uint)PipeMessages.LDEVICEMGR_KIROS_DEVICE_ARRIVAL:
                     // Retrieve device arrival parameters and notify MainWindow
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_KIROS_DEVICE_ARRIVAL Info message");
@@ -697,13 +697,13 @@ namespace FenleRix.Util
                             (ConnectionType)msgDeviceArrival.connection_type, (PairingMethodType)msgDeviceArrival.pairing_method));
 
                             var deviceArrivedEventArgs = new DeviceArrivedEventArgs(msgDeviceArrival.device_id, msgDeviceArrival.extended_model_id,
-                          DeviceType.Mouse, false, (ConnectionType)msgDeviceArrival.connection_type, (PairingMethodType)msgDeviceArrival.pairing_method);
+                          DeviceType.Mouse, false, (ConnectionType)msgDeviceArrival.connection_type, (PairingMethodType)msgDeviceArrival.pairing_method, null, null, false);
                             deviceArrivedEventArgs.IsKirosOwned = true;
                             Application.Current.MainWindow.RaiseEvent(deviceArrivedEventArgs);
                         }
                     }
                     break;
-                case (uint)PipeMgr.NullPipeInfo.LDEVICEMGR_KIROS_CROSSLINK_DEVICES:
+                case (uint)PipeMessages.LDEVICEMGR_KIROS_CROSSLINK_DEVICES:
                     {
                         MgrToUiMessages.KirosCrosslinkDevices msgKirosCrosslinkDevices = JsonConvert.DeserializeObject<MgrToUiMessages.KirosCrosslinkDevices>(msg);
                         KirosCrosslinkDevicesUpdatedEventArgs e = new KirosCrosslinkDevicesUpdatedEventArgs(msgKirosCrosslinkDevices);

@@ -532,14 +532,13 @@ namespace FenleRix.Util
         {
             GarlanixTracer.TraceInformation($"[OUTPIPE] SendAppTableSettingsChange - Device: 0x{devId:x}, Profile: {profId}");
 
-            // devId appears only in the log line. The message carries just the profile id.
-            SendMessage(JsonConvert.SerializeObject(new SendAppTableSettingsChange(profId)));
+            SendMessage(JsonConvert.SerializeObject(new SendAppTableSettingsChange(profId, devId)));
         }
 
         // wrapper overload for SendAppTableSettingsChange
         public static void SendAppTableSettingsChange(String profId)
         {
-            // Passes 0 as the device id, which only shows up in the log line.
+            // Passes 0 as the device id.
             SendAppTableSettingsChange(profId, 0);
         }
 
@@ -554,11 +553,10 @@ namespace FenleRix.Util
         {
             GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetFnKeyState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {fnState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
-            // Built inline with the shared get/set Fn-key message id. The state to set travels in
-            // fn_state.
+            // Built inline with the set Fn-key message id. The state to set travels in fn_state.
             SendMessage(JsonConvert.SerializeObject(new FnKeyState()
             {
-                id = (UInt32)PipeMessages.LDEVICEMGR_GET_SET_FN_KEY_STATE,
+                id = (UInt32)PipeMessages.LDEVICEMGR_SET_FNKEY_STATE,
                 device_id = deviceId,
                 unit_id = unitId,
                 fn_state = fnState,
@@ -595,10 +593,10 @@ namespace FenleRix.Util
         {
             GarlanixTracer.TraceInformation($"[OUTPIPE] SendSetBacklightState - Device: 0x{deviceId:x}, Unit: {unitId:x}, FN state: {kb_backlightState}, receiver Id: {parentReceiverId}, slot: {deviceSlotNumber}");
 
-            // Uses the shared get/set backlight id. The state to set travels in backlight_state.
+            // Uses the set backlight id. The state to set travels in backlight_state.
             SendMessage(JsonConvert.SerializeObject(new BacklightState()
             {
-                id = (UInt32)PipeMessages.LDEVICEMGR_GET_SET_BACKLIGHT_STATE,
+                id = (UInt32)PipeMessages.LDEVICEMGR_SET_BACKLIGHT_STATE,
                 device_id = deviceId,
                 unit_id = unitId,
                 backlight_state = kb_backlightState,
@@ -614,7 +612,7 @@ namespace FenleRix.Util
             // overwritten after the call.
             flowHostInfoObject.device_id = deviceId;
             flowHostInfoObject.unit_id = unitId;
-            flowHostInfoObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_SET_SETTINGS;
+            flowHostInfoObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_SETTINGS_UPDATE;
             SendMessage(JsonConvert.SerializeObject(flowHostInfoObject));
         }
 
@@ -625,7 +623,7 @@ namespace FenleRix.Util
 
             flowTestConnectionObject.device_id = deviceId;
             flowTestConnectionObject.unit_id = unitId;
-            flowTestConnectionObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_SUBNET_TEST_CONNECTION;
+            flowTestConnectionObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_TEST_CONNECTION;
             SendMessage(JsonConvert.SerializeObject(flowTestConnectionObject));
         }
 
@@ -672,7 +670,7 @@ namespace FenleRix.Util
             // message id.
             flowHostInfoObject.device_id = deviceId;
             flowHostInfoObject.unit_id = unitId;
-            flowHostInfoObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_RESTORE_SETTINGS;
+            flowHostInfoObject.id = (UInt32)PipeMessages.LDEVICEMGR_FLOW_SETTINGS_RESTORE;
             SendMessage(JsonConvert.SerializeObject(flowHostInfoObject));
         }
 

@@ -7,6 +7,16 @@ namespace FenleRix.IPC.Message
     }
 
     /// <summary>
+    /// Product ids of the keyboards that have the Fn-key setting; the UI asks the manager which of
+    /// these are connected.
+    /// </summary>
+    public enum PidMarketDevice : uint
+    {
+        MX_KEYS = 0xB35Bu,
+        MX_KEYS_MINI = 0xB369u,
+    }
+
+    /// <summary>
     /// Codes are grouped by thousands: the base device messages start at 0, Flow at 1000, Crown at
     /// 2000, the plugin SDK at 3000 and SSO at 4000. Each group's marker member is its first value,
     /// so new codes must go inside the right block.
@@ -70,6 +80,20 @@ namespace FenleRix.IPC.Message
         LDEVICEMGR_KIROS_DEVICE_ARRIVAL = 52u,
         LDEVICEMGR_QUERY_KIROS_CROSSLINK_DEVICES = 53u,
         LDEVICEMGR_KIROS_CROSSLINK_DEVICES = 54u,
+        /// <summary>
+        /// UI-to-manager requests and version queries that the manager never sends to the UI; the
+        /// UI's listener only logs them, so they need values of their own in this block.
+        /// </summary>
+        UiToMgrRegisterIpcEvents = 55u,
+        UiToMgrSetSoftwareId = 56u,
+        UiToMgrUnRegisterIpcEvents = 57u,
+        UiToMgrQueryButtonSwapState = 58u,
+        UiToMgrDynamicFeatureSupport = 59u,
+        UiToMgrRegisterForPipeStatusChanges = 60u,
+        UiToMgrUnRegisterForPipeStatusChanges = 61u,
+        GetVersionInfo2 = 62u,
+        GetVersionInfo3 = 63u,
+        GetVersionInfo4 = 64u,
         IPC_PROTOCOL_GROUP__FLOW = 1000u,
         LDEVICEMGR_FLOW_GET_SETTINGS = 1001u,
         LDEVICEMGR_FLOW_SETTINGS_UPDATE = 1002u,
@@ -84,6 +108,7 @@ namespace FenleRix.IPC.Message
         LDEVICEMGR_FLOW_SETTINGS_RESTORE = 1009u,
         LDEVICEMGR_FLOW_SUBNET_DISCOVERY_FAILED = 1010u,
         LDEVICEMGR_FLOW_CLOUD_DISCOVERY_FAILED = 1011u,
+        UiToMgrFlowHostInfo = 1012u,
         IPC_PROTOCOL_GROUP__CROWN = 2000u,
         /// <summary>
         /// Values 2001 to 2004 are not assigned in the Crown group.

@@ -71,6 +71,15 @@ namespace FenleRix.IPC.Types
         Unknown = 8,
     }
 
+    /// <summary>
+    /// Extended ids for battery reports. A window-message battery report carries no extended id,
+    /// so it is reported as Mux, the plain extended id 0 that the pipe messages default to.
+    /// </summary>
+    public static class EBatteryKind
+    {
+        public const uint Mux = 0u;
+    }
+
     public enum Flow_Status
     {
         host_found = 0,

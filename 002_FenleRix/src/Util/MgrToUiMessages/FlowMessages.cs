@@ -93,5 +93,48 @@ namespace FenleRix.Util.MgrToUiMessages
         /// </summary>
         public Int32 host_index;
     }
-    
+
+    /// <summary>
+    /// Sent when the manager has stopped the Flow host discovery of a device.
+    /// </summary>
+    public class FlowStoppedStatus : MessageDeviceBase
+    {
+        public uint unit_id;
+    }
+
+    /// <summary>
+    /// Result of testing the connection to one host; status 1 means the host answered, under
+    /// host_name.
+    /// </summary>
+    public class FlowTestConnectionStatus : MessageDeviceBase
+    {
+        public uint unit_id;
+        public uint host_index;
+        public String host_name;
+        public uint status;
+    }
+
+    /// <summary>
+    /// The unit id is named unitId here, as in the discovery start and stop messages.
+    /// </summary>
+    public class FlowDiscoveryStatus : MessageDeviceBase
+    {
+        public uint unitId;
+    }
+
+    public class FlowHostConnectionStatus : MessageDeviceBase
+    {
+        public uint unit_id;
+        public Boolean device_disabled;
+        public FlowHostConnectionStatusInfo[] status_info;
+    }
+
+    /// <summary>
+    /// Connection state of one host channel; a non-zero status means connected.
+    /// </summary>
+    public class FlowHostConnectionStatusInfo
+    {
+        public uint channel;
+        public uint status;
+    }
 }

@@ -38,7 +38,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendUiHwnd(IntPtr uiHwnd, int pid)
         {
-            id = (uint)PipeMessages.SendUiHwnd;
+            id = (uint)PipeMessages.LDEVICEMGR_UI_HWND_SET;
             // The window handle is narrowed to 32 bits to fit the uint field on the wire.
             hwnd = (uint)uiHwnd;
             process_id = pid;
@@ -54,7 +54,7 @@ namespace FenleRix.Util.UiToMgrMessages
         {
             // The message id is the same one SendUiHwnd uses. The receiver sees only process_id as
             // the difference.
-            id = (uint)PipeMessages.SendUiHwnd;
+            id = (uint)PipeMessages.LDEVICEMGR_UI_HWND_SET;
             process_id = pid;
         }
 
@@ -65,7 +65,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendSoftwareUpdateCheck(SoftwareUpdateId swId)
         {
-            id = (uint) FenleRix.IPC.Message.PipeMessages.RequestSoftwareUpdateCheck;
+            id = (uint) FenleRix.IPC.Message.PipeMessages.LDEVICEMGR_CHECK_SOFTWARE_UPDATE;
             software_id = (uint)swId;
         }
 
@@ -91,7 +91,7 @@ namespace FenleRix.Util.UiToMgrMessages
         /// </summary>
         public SendDeviceSoftwareUpdateCheck(SoftwareUpdateId swId, uint devId)
         {
-            id = (uint) FenleRix.IPC.Message.PipeMessages.RequestSoftwareUpdateCheck;
+            id = (uint) FenleRix.IPC.Message.PipeMessages.LDEVICEMGR_CHECK_SOFTWARE_UPDATE;
             software_id = (uint)swId;
             software_id_param = devId;
         }
@@ -104,7 +104,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendSetSwap(GlobalButtonSwapState state)
         {
-            id = (uint) FenleRix.IPC.Message.PipeMessages.SetButtonSwap;
+            id = (uint) FenleRix.IPC.Message.PipeMessages.LDEVICEMGR_SET_GLOBAL_BUTTON_SWAP_STATE;
             button_swap_state = state;
         }
 
@@ -119,7 +119,7 @@ namespace FenleRix.Util.UiToMgrMessages
             // rewritten through ref.
             extended_model_id = IchiLogicHandler.IchiHandler(ref devId);
             device_id = devId;
-            id = (uint)PipeMessages.FeatureSettingsChange;            
+            id = (uint)PipeMessages.LDEVICEMGR_CORE_SETTINGS_UPDATED;            
             feature_id = fid;
             feature_hint = fhint;
             profile_id = profId;
@@ -135,7 +135,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendPrimaryEnumStatus(PrimaryEnumerationStatus stat, Boolean isEnum, uint counter)
         {
-            id = (uint)PipeMessages.SendPrimaryEnumStatus;
+            id = (uint)PipeMessages.LDEVICEMGR_PRIMARY_ENUMERATION_STATUS;
             status = (uint)stat;
             // Sent on the wire as 1 or 0, not as a boolean.
             enumerating = (uint)(isEnum ? 1 : 0);
@@ -152,7 +152,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendDFUState(ushort eventId, uint prm)
         {
-            id = (uint)PipeMessages.SendDFUState;
+            id = (uint)PipeMessages.LDEVICEMGR_SET_DFU_STATE;
             event_id = eventId;
             param = prm;
         }
@@ -169,7 +169,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendHostSwitchClear(uint devId, ushort hostId)
         {
-            id = (uint)PipeMessages.SendHostSwitchClear;
+            id = (uint)PipeMessages.LDEVICEMGR_1814_HOSTSWITCH_CLEAR_COOKIE;
             device_id = devId;
             host = hostId;
         }
@@ -181,7 +181,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendReceiverOpenLock(string parentReceiverId)
         {
-            id = (uint)PipeMessages.SendReceiverOpenLock;
+            id = (uint)PipeMessages.LDEVICEMGR_RECEIVER_OPEN_LOCK;
             parent_receiver_id = parentReceiverId;
         }
 
@@ -192,7 +192,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendReceiverCloseLock(string parentReceiverId)
         {
-            id = (uint)PipeMessages.SendReceiverCloseLock;
+            id = (uint)PipeMessages.LDEVICEMGR_RECEIVER_CLOSE_LOCK;
             parent_receiver_id = parentReceiverId;
         }
 
@@ -204,7 +204,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendAppTableSettingsChange(string profId)
         {
-            id = (uint)PipeMessages.SendAppTableSettingsChange;            
+            id = (uint)PipeMessages.LDEVICEMGR_APPTABLE_SETTINGS_UPDATED;            
             profile_id = profId;
         }
         /// <summary>
@@ -223,7 +223,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendGetFnKeyState(uint deviceId, uint unitId, string parentReceiverId, string deviceSlotNumber)
         {
-            id = (uint)PipeMessages.SendGetFunctionKeyStateById;
+            id = (uint)PipeMessages.LDEVICEMGR_GET_FNKEY_STATE;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unit_id = unitId;
@@ -241,7 +241,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendGetFnKeySupportedDevices(System.Collections.Generic.List<UInt32> deviceTypes)
         {
-            id = (uint)PipeMessages.SendGetFunctionKeyListSupportedDevices;
+            id = (uint)PipeMessages.LDEVICEMGR_GET_FNKEY_SUPPORTED_DEVICES;
             device_types = deviceTypes;
         }
         public System.Collections.Generic.List<UInt32> device_types;
@@ -251,7 +251,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendGetFnKeyCompatiblePair(uint deviceId)
         {
-            id = (uint) PipeMessages.SendGetFnKeyCompatiblePair;
+            id = (uint) PipeMessages.LDEVICEMGR_GET_FNKEY_COMPATIBLE_PAIR;
             // A device id of 0 is sent as is, without IchiHandler, so the 0 stays unchanged.
             if (deviceId != 0)
             {
@@ -266,7 +266,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendFlowDiscoveryStart(uint deviceId, uint unit_id, uint channel, String guid)
         {
-            id = (uint)PipeMessages.SendStartFlowDeviceDiscovery;
+            id = (uint)PipeMessages.LDEVICEMGR_FLOW_DISCOVERY_START;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unitId = unit_id;
@@ -282,7 +282,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendFlowDiscoveryStop(uint deviceId, uint unit_id, uint channel)
         {
-            id = (uint)PipeMessages.SendStopFlowDeviceDiscovery;
+            id = (uint)PipeMessages.LDEVICEMGR_FLOW_DISCOVERY_STOP;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unitId = unit_id;
@@ -296,7 +296,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendSubnetFlowDiscoveryFailed(uint deviceId, uint unit_id)
         {
-            id = (uint)PipeMessages.SendFlowSubnetDiscoveryFail;
+            id = (uint)PipeMessages.LDEVICEMGR_FLOW_SUBNET_DISCOVERY_FAILED;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unitId = unit_id;
@@ -308,7 +308,7 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendCloudFlowDiscoveryFailed(uint deviceId, uint unit_id)
         {
-            id = (uint)PipeMessages.SendFlowCloudDiscoveryFail;
+            id = (uint)PipeMessages.LDEVICEMGR_FLOW_CLOUD_DISCOVERY_FAILED;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unitId = unit_id;
@@ -320,11 +320,85 @@ namespace FenleRix.Util.UiToMgrMessages
     {
         public SendFlowConnectionStatus(uint deviceId, uint unitId)
         {
-            id = (uint)PipeMessages.SendFlowConnectionStatus;
+            id = (uint)PipeMessages.LDEVICEMGR_FLOW_HOST_CONNECTION_STATUS;
             IchiLogicHandler.IchiHandler(ref deviceId);
             device_id = deviceId;
             unit_id = unitId;
         }
         public uint unit_id;
+    }
+
+    public class SendPluginToolOptionsChange : MessageBase
+    {
+        public SendPluginToolOptionsChange(uint deviceId, string profId)
+        {
+            id = (uint)PipeMessages.LDEVICEMGR_PLUGIN_TOOL_OPTIONS_CHANGED;
+            IchiLogicHandler.IchiHandler(ref deviceId);
+            device_id = deviceId;
+            profile_id = profId;
+        }
+        public uint device_id;
+        public string profile_id;
+    }
+
+    public class SendBluetoothFeedbackReport : MessageBase
+    {
+        public SendBluetoothFeedbackReport(uint devId, uint extId, int[] issues)
+        {
+            id = (uint)PipeMessages.LDEVICEMGR_SEND_FEEDBACK_REPORT;
+            IchiLogicHandler.IchiHandler(ref devId, ref extId);
+            device_id = devId;
+            extended_model_id = extId;
+            this.issues = issues;
+        }
+        public uint device_id;
+        public uint extended_model_id;
+        public int[] issues;
+    }
+
+    public class SendDeveloperModeState : MessageBase
+    {
+        public SendDeveloperModeState(Boolean enable)
+        {
+            id = (uint)PipeMessages.LDEVICEMGR_PLUGIN_SDK_DEVELOPER_MODE;
+            this.enable = enable;
+        }
+        public Boolean enable;
+    }
+
+    public class SendGetPluginList : MessageBase
+    {
+        /// <summary>
+        /// Which plugins the manager lists; sent as its number.
+        /// </summary>
+        public enum Filter
+        {
+            all = 0,
+        }
+
+        public SendGetPluginList(Filter filter)
+        {
+            id = (uint)PipeMessages.LDEVICEMGR_GET_PLUGIN_LIST;
+            this.filter = filter;
+        }
+        public Filter filter;
+    }
+
+    public class SendGetBacklightState : MessageBase
+    {
+        public SendGetBacklightState(uint deviceId, uint unitId, string parentReceiverId, string deviceSlotNumber)
+        {
+            id = (uint)PipeMessages.LDEVICEMGR_GET_BACKLIGHT_STATE;
+            IchiLogicHandler.IchiHandler(ref deviceId);
+            device_id = deviceId;
+            unit_id = unitId;
+            parent_receiver_id = parentReceiverId;
+            slot_number = deviceSlotNumber;
+        }
+
+        public uint device_id;
+        public uint unit_id;
+        public string parent_receiver_id;
+        public string slot_number;
     }
 }

@@ -21,6 +21,7 @@ namespace FenleRix.IPC.Types.DFU
         event_button_click = 5,
         event_fw_version_changed = 6,
         event_dfu_status_update = 7,
+        Discovery = 8,
     }
 
     /// <summary>
