@@ -70,6 +70,8 @@ namespace FenleRix.Tests
         [InlineData(typeof(FlowHostConnectionStatus), "{'id':1008,'device_id':438307,'unit_id':7,'device_disabled':false,'status_info':[{'channel':1,'status':1}]}")]
         [InlineData(typeof(FnKeyState), "{'id':40,'device_id':438307,'unit_id':7,'fn_state':true}")]
         [InlineData(typeof(FnDeviceList), "{'id':43,'device_infos':[{'device_id':438307,'device_name':'K'}]}")]
+        [InlineData(typeof(UserLoginResponseMessage), "{'id':4001,'result':200}")]
+        [InlineData(typeof(DeviceRestoreResponseMessage), "{'id':4011,'Token':'t1','RestoreResult':1,'ServerResult':200,'ProfilesResults':[{'ProfileId':'p1','Type':0,'Result':0}]}")]
         public void IncomingMessageFieldsAreReadUnderTheMgrsNames(Type type, string json)
         {
             var sent = JObject.Parse(json.Replace('\'', '"'));
