@@ -45,9 +45,11 @@ namespace Calbelia
         public static string UserPath { get; set; } = GetFolderPath(SpecialFolderId.AppUserSettings);
 
         /// <summary>
-        /// Folder of the user's device files.
+        /// Folder of the user's device files, the changed copies of the factory device files
+        /// (SpecialFolderId.CommonApplicationData).
         /// </summary>
-        public static string UserDevicePath { get; set; } = GetFolderPath(SpecialFolderId.UserDevicesLocation);
+        public static string UserDevicePath { get; set; } = String.Format("{0}\\LorviNo\\FenleRix\\Devices",
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
 
         /// <summary>
         /// Stands for the plugin folder at the start of a stored path, so the path survives a move
@@ -125,8 +127,7 @@ namespace Calbelia
                     path = String.Format("{0}\\Devices", SystemPath);
                     break;
                 case SpecialFolderId.CommonApplicationData:
-                    path = String.Format("{0}\\LorviNo\\FenleRix\\Devices",
-                        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
+                    path = UserDevicePath;
                     break;
                 case SpecialFolderId.CommonAppData:
                     path = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);

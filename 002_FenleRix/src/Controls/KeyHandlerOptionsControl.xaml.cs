@@ -1340,11 +1340,11 @@ namespace FenleRix.Controls
             // the tracked value into the matching slider.
             UpdateSelectedDpiChannel(_profileGuid);
 
-            if (DeviceType.Mouse == _model.DeviceType)
+            if (DeviceType.Mouse == (DeviceType)_model.DeviceType)
             {
                 DpiShiftText.Text = _parentView.Actual.TryFindResource("TaskSelect:DpiShift") as string;
             }
-            else if (DeviceType.Trackball == _model.DeviceType)
+            else if (DeviceType.Trackball == (DeviceType)_model.DeviceType)
             {
                 DpiShiftText.Text = _parentView.Actual.TryFindResource("TaskSelect:DpiShiftTrackball") as string;
             }

@@ -7,8 +7,6 @@ using FenleRix.IPC.Types;
 using FenleRix.Models.Assignments;
 using FenleRix.Models.Common.Description;
 using FenleRix.Models.Common.Options;
-using FenleRix.Models.Device.Priority;
-using FenleRix.Models.Device.Settings;
 using LanbeTro;
 using LanbeTro.Models;
 using Newtonsoft.Json.Linq;

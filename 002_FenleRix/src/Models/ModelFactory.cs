@@ -138,5 +138,19 @@ namespace FenleRix.Models
 
             return success;
         }
+
+        /// <summary>
+        /// Same as SerializeModel(model, name, basePath), except that a backup file is written as
+        /// "&lt;name&gt;.bak.xml" beside the model file, which it leaves as it is.
+        /// </summary>
+        /// <param name="model"></param>
+        /// <param name="name"></param>
+        /// <param name="basePath"></param>
+        /// <param name="isBackupFile"></param>
+        /// <returns></returns>
+        public static bool SerializeModel(MODEL model, string name, string basePath, bool isBackupFile)
+        {
+            return SerializeModel(model, isBackupFile ? name + ".bak" : name, basePath);
+        }
     }
 }

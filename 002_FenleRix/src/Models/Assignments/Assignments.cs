@@ -183,16 +183,14 @@ namespace FenleRix.Models.Assignments
         public string Name { get; set; }
 
         /// <summary>
-        /// Copies the typed values and deep-copies TaskParameters. The OptionalAttributes array
-        /// itself is shared, so a later change to an optional value on either task is seen by both.
+        /// Copies the typed values and deep-copies TaskParameters and the optional attributes, so
+        /// a later change to an optional value on either task is not seen by the other.
         /// </summary>
         public Task Copy()
         {
             Task copy_task = new Task();
 
-            // These assignments run while copy_task.OptionalAttributes is still null, so they
-            // change nothing; the optional values reach the copy only through the shared array
-            // assigned below.
+            copy_task.OptionalAttributes = this.OptionalAttributes == null ? null : Array.ConvertAll(this.OptionalAttributes, a => (XmlAttribute)a.Clone());
             copy_task.DeviceType = this.DeviceType;
             copy_task.Divert = this.Divert;
             copy_task.Duplicate = this.Duplicate;
@@ -202,7 +200,6 @@ namespace FenleRix.Models.Assignments
             copy_task.TaskClass = this.TaskClass;
             copy_task.TaskHandler = this.TaskHandler;
             copy_task.TaskIdAsHexString = this.TaskIdAsHexString;
-            copy_task.OptionalAttributes = this.OptionalAttributes;
 
             if (this.TaskParameters != null)
             {

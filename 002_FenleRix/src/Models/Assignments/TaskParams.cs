@@ -949,11 +949,11 @@ namespace FenleRix.Models.Assignments {
         /// properties. OtherAttributesDictionary is assigned by reference, not duplicated, so
         /// additions to it on either instance show up in both. HorScrollMin, HorScrollMax,
         /// HorScrollInt, HorScrollVal, ExtKey, RightExtKey and FeatureId are copied as typed
-        /// values. LeftScroll, OpenFile and OpenFolder are copied through their string forms except
-        /// LeftScroll, which is not copied at all, and ActionId is not copied either.
+        /// values.
         /// </summary>
         public TaskParams Copy() {
             return new TaskParams {
+                ActionId = this.ActionId,
                 AltKeyAsNullableBoolean = this.AltKeyAsNullableBoolean,
                 RightAltKeyAsNullableBoolean = this.RightAltKeyAsNullableBoolean,
                 CanThumbwheelInvertAsString = this.CanThumbwheelInvertAsString,
@@ -979,6 +979,7 @@ namespace FenleRix.Models.Assignments {
                 HorScrollInt = this.HorScrollInt,
                 HorScrollVal = this.HorScrollVal,
                 IsThumbwheelInvertedAsString = this.IsThumbwheelInvertedAsString,
+                LeftScrollAsNullableBoolean = this.LeftScrollAsNullableBoolean,
                 LookUpPathAsNullableBoolean = this.LookUpPathAsNullableBoolean,
                 Name = this.Name,
                 OpenFileAsNullableBoolean = this.OpenFileAsNullableBoolean,
