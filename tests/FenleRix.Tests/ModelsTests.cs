@@ -19,7 +19,7 @@ namespace FenleRix.Tests
     /// The model layer against the data files shipped in the output's Data folder; the user's
     /// copies go to a fresh folder per test.
     /// </summary>
-    public class ModelsTests
+    public class ModelsTests : IDisposable
     {
         private const uint DeviceId = 0x44051;
         private const string PluginGuid = "6f1c2a90-0b1e-4c55-9d2e-44051a000001";
@@ -36,6 +36,14 @@ namespace FenleRix.Tests
             SpecialFolder.SystemPath = Path.Combine(baseFolder, "Data");
             SpecialFolder.UserPath = _userFolder;
             SpecialFolder.UserDevicePath = Path.Combine(_userFolder, "Devices");
+        }
+
+        public void Dispose()
+        {
+            if (Directory.Exists(_userFolder))
+            {
+                Directory.Delete(_userFolder, true);
+            }
         }
 
         private static ControlId Control(Device device, int controlId)
