@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using Calbelia;
 using FenleRix.Models.Assignments;
+using LanbeTro.Helpers;
 using Newtonsoft.Json;
 
 namespace LanbeTro.Models
@@ -105,20 +105,13 @@ namespace LanbeTro.Models
         /// </summary>
         public Task GetTaskFromCoreDefaults(List<Task> coreTasks, PluginTask pluginTask)
         {
-            if (coreTasks == null || pluginTask == null || string.IsNullOrEmpty(pluginTask.WinId))
+            if (coreTasks == null || pluginTask == null)
             {
                 return null;
             }
 
-            string hex = pluginTask.WinId.StartsWith("0x") ? pluginTask.WinId.Substring(2) : pluginTask.WinId;
-            int taskId;
-            if (!int.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out taskId))
-            {
-                GarlanixTracer.TraceWarning(string.Format("PluginApplicationScanner - task {0} has no valid WinId: {1}", pluginTask.Name, pluginTask.WinId));
-                return null;
-            }
-
-            return coreTasks.Find(t => t.TaskId == taskId);
+            uint taskId = NumberHelper.ConvertHexStringToUint(pluginTask.WinId);
+            return coreTasks.Find(t => (uint)t.TaskId == taskId);
         }
 
         /// <summary>
