@@ -99,6 +99,8 @@ namespace FenleRix.Controls
         Control = 1,
         GestureAction = 2,
         ControlAction = 3,
+        Gesture = 4,
+        DirectedGesture = 5,
     }
 
     /// <summary>

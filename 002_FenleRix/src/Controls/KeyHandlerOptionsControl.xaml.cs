@@ -46,7 +46,7 @@ namespace FenleRix.Controls
         }
 
         public static readonly DependencyProperty IsOfficiumSupportedProperty =
-            DependencyProperty.RegisterAttached("IsOfficiumSupported", typeof(Boolean), typeof(KeyHandlerOptionsControl), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("IsOfficiumSupported", typeof(Boolean), typeof(KeyHandlerOptionsControl), new PropertyMetadata(false));
         public static bool GetIsOfficiumSupported(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsOfficiumSupportedProperty);
@@ -57,7 +57,7 @@ namespace FenleRix.Controls
         }
 
         public static readonly DependencyProperty IsExculdeDoNothingProperty =
-            DependencyProperty.RegisterAttached("IsExculdeDoNothing", typeof(Boolean), typeof(KeyHandlerOptionsControl), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("IsExculdeDoNothing", typeof(Boolean), typeof(KeyHandlerOptionsControl), new PropertyMetadata(false));
         public static bool GetIsExculdeDoNothing(DependencyObject obj)
         {
             return (bool)obj.GetValue(IsExculdeDoNothingProperty);
@@ -377,9 +377,9 @@ namespace FenleRix.Controls
             }
 
             IsError = !SetupTasks();
-            // Host switch information is requested only from devices that have feature 0x1804. The
+            // Host switch information is requested only from devices that have feature 0x1814. The
             // reply arrives through TaskHostInfoUpdate.
-            if (_featureList.Contains(0x1804)) { PostToMgr.SendGetHostSwitchInfo(_parentView.DeviceId); }
+            if (_featureList.Contains(0x1814)) { PostToMgr.SendGetHostSwitchInfo(_parentView.DeviceId); }
 
             // The DPI sliders report changes only on devices with one of the DPI features. The
             // tilt sliders are always watched and filter their first update in
@@ -2194,6 +2194,7 @@ namespace FenleRix.Controls
 
         private void KeystrokeTextbox_PreviewKeyUp(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void KeystrokeTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -2209,6 +2210,7 @@ namespace FenleRix.Controls
             // together with the modifiers held at that moment.
             if (ignoreModKeys.Contains(realKey))
             {
+                if (realKey == Key.LWin || realKey == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 

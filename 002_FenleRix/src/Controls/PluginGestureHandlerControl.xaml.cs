@@ -21,7 +21,6 @@ using FenleRix.Util;
 using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.Models;
-using FenleRix.Properties;
 using CefSharp;
 using System.Text.RegularExpressions;
 using GarlanixAnalytics;
@@ -3500,7 +3499,7 @@ namespace FenleRix.Controls
 
 		private void OtherTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
-			TextBox tb = sender as TextBox;
+			GalvavoTextBox tb = sender as GalvavoTextBox;
 			if (tb == null)
 			{
 				return;

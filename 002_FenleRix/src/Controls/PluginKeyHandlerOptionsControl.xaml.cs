@@ -93,7 +93,7 @@ namespace FenleRix.Controls
         public static Brush GetMouseImageBrush(DependencyObject obj) { return (Brush)obj.GetValue(MouseImageBrushProperty); }
 
         public static readonly DependencyProperty ClickPlacementProperty =
-            DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(PluginKeyHandlerOptionsControl), new PropertyMetadata(null));
+            DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(PluginKeyHandlerOptionsControl), new PropertyMetadata(default(Thickness)));
         public static void SetClickPlacement(DependencyObject obj, Thickness value) { obj.SetValue(ClickPlacementProperty, value); }
         public static Thickness GetClickPlacement(DependencyObject obj) { return (Thickness)obj.GetValue(ClickPlacementProperty); }
 
@@ -291,7 +291,7 @@ namespace FenleRix.Controls
             set { SetValue(OutlineBrushProperty, value); }
         }
 
-        public static readonly DependencyProperty ClickMarginProperty = DependencyProperty.Register("ClickMargin", typeof(Thickness), typeof(PluginKeyHandlerOptionsControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty ClickMarginProperty = DependencyProperty.Register("ClickMargin", typeof(Thickness), typeof(PluginKeyHandlerOptionsControl), new PropertyMetadata(default(Thickness)));
         public Thickness ClickMargin
         {
             get { return (Thickness)GetValue(ClickMarginProperty); }
@@ -570,6 +570,25 @@ namespace FenleRix.Controls
                 if (f.FeatureId == _controlFeatureId)
                 {
                     _curFeature = f;
+                }
+
+                // The current DPI is read as KeyHandlerOptionsControl reads it: "cur" as an
+                // attribute of 0x2201's parameters or as a 0x2205 parameter. "Apply to all
+                // profiles" hands it on.
+                if (0x2201 == f.FeatureId || 0x2205 == f.FeatureId)
+                {
+                    foreach (Parameter p in f.Parameters)
+                    {
+                        int iCur;
+                        if (0x2205 == f.FeatureId && p.Name == "cur" && Int32.TryParse(p.Value, out iCur)) { _curDpi = (uint)iCur; }
+                        if (0x2201 == f.FeatureId && p.OptionalAttributes != null)
+                        {
+                            foreach (System.Xml.XmlAttribute att in p.OptionalAttributes)
+                            {
+                                if (att.Name == "cur" && Int32.TryParse(att.Value, out iCur)) { _curDpi = (uint)iCur; }
+                            }
+                        }
+                    }
                 }
             }
 
@@ -2494,7 +2513,7 @@ namespace FenleRix.Controls
 
         private void OtherTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            TextBox tb = sender as TextBox;
+            GalvavoTextBox tb = sender as GalvavoTextBox;
             if (null == tb || Key.Return != e.Key)
             {
                 return;

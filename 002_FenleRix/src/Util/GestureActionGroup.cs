@@ -1,5 +1,6 @@
 using FenleRix.Models.Common.Description;
 using FenleRix.Models.Device.Gestures;
+using LanbeTro.Models;
 using System.Windows;
 
 namespace FenleRix.Util

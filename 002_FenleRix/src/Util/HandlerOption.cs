@@ -36,6 +36,43 @@ namespace FenleRix.Util
         /// </summary>
         public Task AssociatedTask;
 
+        /// <summary>
+        /// Which settings area the task's class opens in the panels. A keystroke task is only
+        /// configurable when its parameters say so (configure="1"); a fixed keystroke (Copy,
+        /// Paste...) has none, as has any class not named here.
+        /// </summary>
+        public ConfigurableOptions ConfigurableOption
+        {
+            get
+            {
+                if (AssociatedTask == null || AssociatedTask.TaskClass == null)
+                {
+                    return ConfigurableOptions.None;
+                }
+                TaskParams parms = AssociatedTask.TaskParameters;
+                switch (AssociatedTask.TaskClass)
+                {
+                    case "virtualkey":
+                        return (parms != null && parms.Configure == true) ? ConfigurableOptions.KeySelect : ConfigurableOptions.None;
+                    case "openwebpage": return ConfigurableOptions.WebLaunch;
+                    case "filelauncher": return ConfigurableOptions.FileLaunch;
+                    case "folderlauncher": return ConfigurableOptions.FolderLaunch;
+                    case "dpiadjustment": return ConfigurableOptions.DpiAdjustment;
+                    case "dpishift": return ConfigurableOptions.DpiShift;
+                    case "hostswitch": return ConfigurableOptions.EasySwitch;
+                    case "hscroll":
+                        return (parms != null && parms.LeftScroll == true) ? ConfigurableOptions.TiltLeftSpeed : ConfigurableOptions.TiltRightSpeed;
+                    case "advancekey": return ConfigurableOptions.AdvancedClick;
+                    case "modkeys": return ConfigurableOptions.ModifierKeys;
+                    case "crowncustomkeyleftright": return ConfigurableOptions.LeftRightKeystroke;
+                    case "crowncustomactions": return ConfigurableOptions.CrownCustomActions;
+                    case "emoji": return ConfigurableOptions.Emoji;
+                    case "emojiwechat": return ConfigurableOptions.EmojiWeChat;
+                    default: return ConfigurableOptions.None;
+                }
+            }
+        }
+
         public string DisplayName
         {
             get

@@ -10,6 +10,87 @@ using FenleRix.Models.Assignments;
 namespace FenleRix.Util
 {
     /// <summary>
+    /// Formats the keystroke of a task as localized text: modifiers first, each followed by the
+    /// joiner, then the key name. The left twin of RightTaskParamKeystrokeToStringConverter, reading
+    /// the task's own (left) keystroke parameters.
+    /// </summary>
+    public class TaskParamKeystrokeToStringConverter : IValueConverter
+    {
+        [DllImport("user32.dll", EntryPoint = "GetKeyNameTextW", CharSet = CharSet.Unicode, SetLastError = true)]
+        private static extern int GetKeyNameTextW(uint lParam, StringBuilder lpString, int nSize);
+
+        [DllImport("user32.dll", EntryPoint = "MapVirtualKey")]
+        private static extern uint MapVirtualKey(uint uCode, uint uMapType);
+
+        /// <summary>
+        /// Returns an empty string for anything that is not a TaskParams. A null VirtualKey shows the
+        /// converter parameter in place of a key name.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            TaskParams taskParams = value as TaskParams;
+            if (taskParams == null)
+            {
+                return string.Empty;
+            }
+
+            StringBuilder result = new StringBuilder();
+            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
+
+            if (taskParams.CtrlKey.HasValue && taskParams.CtrlKey.Value)
+            {
+                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyCtl"));
+            }
+            if (taskParams.AltKey.HasValue && taskParams.AltKey.Value)
+            {
+                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyAlt"));
+            }
+            if (taskParams.WinKey.HasValue && taskParams.WinKey.Value)
+            {
+                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyWin"));
+            }
+            if (taskParams.ShiftKey.HasValue && taskParams.ShiftKey.Value)
+            {
+                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyShf"));
+            }
+
+            if (!taskParams.VirtualKey.HasValue)
+            {
+                result.Append(parameter == null ? string.Empty : parameter.ToString());
+            }
+            else
+            {
+                // The same lParam layout as the right twin: scan code in bits 16-23, extended flag
+                // in bit 24, bit 25 to ignore left/right distinctions.
+                uint extended = (taskParams.ExtKey.HasValue && taskParams.ExtKey.Value) ? 1u : 0u;
+                StringBuilder keyName = new StringBuilder(240);
+                uint scanCode = MapVirtualKey((uint)taskParams.VirtualKey.Value, RightTaskParamKeystrokeToStringConverter.MAPVK_VK_TO_VSC);
+                if (GetKeyNameTextW(scanCode << 16 | extended << 24 | 0x2000000u, keyName, 240) > 0)
+                {
+                    result.Append(keyName);
+                }
+                else if (taskParams.VirtualKey == 0)
+                {
+                    result.Append(parameter);
+                }
+                else
+                {
+                    result.Append(KeyInterop.KeyFromVirtualKey(taskParams.VirtualKey.Value))
+                          .Append(" ")
+                          .Append(string.Format("0x{0:x4}", taskParams.VirtualKey));
+                }
+            }
+
+            return result.ToString();
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
     /// Formats the right-hand keystroke of a task as localized text: modifiers first, each followed
     /// by the joiner, then the key name.
     /// </summary>
