@@ -11,6 +11,7 @@ namespace FenleRix.Controls
     using FenleRix.Models.Device;
     using FenleRix.Models.Device.Features;
     using FenleRix.Util;
+    using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
     using Microsoft.Win32;
     using System;
     using System.Collections.Generic;
@@ -1353,10 +1354,10 @@ namespace FenleRix.Controls
 
         private void PositionElement(bool initialPositioning)
         {
-            // The source element's attached strategy wins unless it is Unspecified, in which case
+            // The source element's attached strategy wins unless it is Unknown (unset), in which case
             // this control's own value is used (default RightTopInner).
             PositioningStrategy strategy = KeyHandlerOptionsControl.GetPositionStrategy(_source);
-            if (strategy == PositioningStrategy.Unspecified)
+            if (strategy == PositioningStrategy.Unknown)
             {
                 strategy = (PositioningStrategy)this.GetValue(KeyHandlerOptionsControl.PositionStrategyProperty);
             }

@@ -18,6 +18,7 @@ using FenleRix.Models.Device.Features;
 using FenleRix.Models.Device.Gestures;
 using FenleRix.Models.Common.Description;
 using FenleRix.Util;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.Models;
@@ -2000,7 +2001,7 @@ namespace FenleRix.Controls
 		private void PositionElement(bool initialPositioning)
 		{
 			PositioningStrategy strategy = GetPositionStrategy(_source);
-			if (strategy == PositioningStrategy.Unset)
+			if (strategy == PositioningStrategy.Unknown)
 				strategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
 			Thickness distance = GetPositionDistance(_source);
 

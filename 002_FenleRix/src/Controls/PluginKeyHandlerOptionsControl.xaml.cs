@@ -14,6 +14,7 @@ using System.ComponentModel;
 using System.Text.RegularExpressions;
 using System.Windows.Interop;
 using FenleRix.Util;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 using FenleRix.Models;
 using FenleRix.Models.Device;
 using FenleRix.Models.Assignments;
@@ -1604,9 +1605,9 @@ namespace FenleRix.Controls
 
         private void PositionElement(bool initialPositioning)
         {
-            PositioningStrategy pStrat = PositioningStrategy.None;
+            PositioningStrategy pStrat = PositioningStrategy.Unknown;
             pStrat = GetPositionStrategy(_source);
-            if (pStrat == PositioningStrategy.None)
+            if (pStrat == PositioningStrategy.Unknown)
             {
                 pStrat = (PositioningStrategy)this.GetValue(PositionStrategyProperty);
             }
