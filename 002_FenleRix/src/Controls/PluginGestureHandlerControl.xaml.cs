@@ -702,8 +702,8 @@ namespace FenleRix.Controls
             // The || short-circuits: if SetupTasks fails, the gestures are never set up and
             // IsError is true.
             IsError = (!SetupTasks() || !SetupGestures());
-            // Host switch information is requested only when feature 0x1812 is present.
-            if (_featureList.Contains(0x1812))
+            // Host switch information is requested only when feature 0x1814 is present.
+            if (_featureList.Contains(0x1814))
             {
                 PostToMgr.SendGetHostSwitchInfo(_parentView.DeviceId);
             }
