@@ -233,6 +233,8 @@ namespace FenleRix.Controls
         /// </summary>
         public void ExternalKeyFeeder(int vkCode, bool shift, bool control, bool alt, bool win, bool ext)
         {
+            // Only a capture this control started (its keystroke box focused) is taken.
+            if (!IsKeystrokeBoxFocused) { return; }
             ((App)Application.Current).KeyHookDisable();
             IsKeystrokeBoxFocused = false;
 
