@@ -301,9 +301,9 @@ namespace FenleRix.Controls
                 if (item.FeatureId == ScrollableThumbwheelFeatureId && item.Configuration.Global != null)
                 {
                     string scrolldirection;
-                    // Any option other than the one named exactly "Default" counts as inverted, so
-                    // with two options the second name is free text.
-                    if (SelectedOption.AttributeName == "Default")
+                    // The option's value (not its display text) decides: any value other than the
+                    // standard direction counts as inverted.
+                    if (SelectedOption.AttributeValue == (int)ScrollDir.StandardScroll)
                     {
                         item.Configuration.Global.InvDir = (int)ScrollDir.StandardScroll;
                         scrolldirection = "thumbwheel_regular";

@@ -21,7 +21,7 @@ namespace FenleRix.Controls
                 typeof(FnKeyDeviceListControl),
                 new PropertyMetadata(PositioningStrategy.RightTopInner));
 
-        [AttachedPropertyBrowsableForDescendants(IncludeDescendantTypes = true)]
+        [AttachedPropertyBrowsableForChildren(IncludeDescendants = true)]
         public static PositioningStrategy GetPositionStrategy(DependencyObject obj)
         {
             object value = obj.GetValue(FnKeyDeviceListControl.PositionStrategyProperty);
@@ -43,7 +43,7 @@ namespace FenleRix.Controls
                 typeof(FnKeyDeviceListControl),
                 new PropertyMetadata(new Thickness(20.0, -68.0, 0.0, 0.0)));
 
-        [AttachedPropertyBrowsableForDescendants(IncludeDescendantTypes = true)]
+        [AttachedPropertyBrowsableForChildren(IncludeDescendants = true)]
         public static Thickness GetPositionDistance(DependencyObject obj)
         {
             object value = obj.GetValue(FnKeyDeviceListControl.PositionDistanceProperty);

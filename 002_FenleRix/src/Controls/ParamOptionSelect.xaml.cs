@@ -7,6 +7,7 @@ using LanbeTro.Models;
 using Calbelia.Windows.Media;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -364,9 +365,9 @@ namespace FenleRix.Controls
                     // "1", and "duration" is enabled only when proximity is "0".
                     if (parameter.Value == "-1")
                     {
-                        foreach (ParamOptionSelect additionalOption in _parent.Actual.AdditionalOptions)
+                        foreach (ParamOptionSelect additionalOption in _parent.Actual.AdditionalOptions.OfType<ParamOptionSelect>())
                         {
-                            if (additionalOption.Name.Equals("duration", StringComparison.InvariantCultureIgnoreCase))
+                            if (additionalOption.ParamName.Equals("duration", StringComparison.InvariantCultureIgnoreCase))
                             {
                                 foreach (Parameter backlightParameter in feature.Parameters)
                                 {
@@ -380,9 +381,9 @@ namespace FenleRix.Controls
                         }
                         break;
                     }
-                    foreach (ParamOptionSelect durationOption in _parent.Actual.AdditionalOptions)
+                    foreach (ParamOptionSelect durationOption in _parent.Actual.AdditionalOptions.OfType<ParamOptionSelect>())
                     {
-                        if (durationOption.Name.Equals("duration", StringComparison.InvariantCultureIgnoreCase))
+                        if (durationOption.ParamName.Equals("duration", StringComparison.InvariantCultureIgnoreCase))
                         {
                             if (parameter.Value == "0")
                             {

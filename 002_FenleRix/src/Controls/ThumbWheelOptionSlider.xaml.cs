@@ -9,7 +9,6 @@ using FenleRix.Util;
 using FenleRix.Models.Device.Features;
 using System.Windows.Input;
 using FenleRix.Models.Device;
-using FenleRix.Models.Device.Interface;
 
 namespace FenleRix.Controls
 {

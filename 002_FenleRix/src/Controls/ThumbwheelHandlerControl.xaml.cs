@@ -431,6 +431,12 @@ namespace FenleRix.Controls
                 }
             }
 
+            // The first group waits for the last one to be placed; when the last never comes
+            // (a single group, or the last filtered out by OS version) it still goes on top.
+            if (firstActionGroup != null && !ProgressiveOptions.Contains(firstActionGroup)) {
+                ProgressiveOptions.Insert(0, firstActionGroup);
+            }
+
             if(ProgressiveOptions.Count < 1){
                 return false;
             }
@@ -882,10 +888,10 @@ namespace FenleRix.Controls
 
         private void PositionElement(bool initialPositioning)
         {
-            // Legacy on the source element means the source has no preference of its own, so the
+            // Unknown on the source element means the source has no preference of its own, so the
             // control's own attached value is used instead.
             PositioningStrategy positioningStrategy = GetPositionStrategy(_source);
-            if (positioningStrategy == PositioningStrategy.Legacy)
+            if (positioningStrategy == PositioningStrategy.Unknown)
             {
                 positioningStrategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
             }

@@ -24,6 +24,6 @@ namespace FenleRix.Controls.Crown
 
         public static Thickness GetClickPlacement(DependencyObject obj) { return (Thickness)obj.GetValue(ClickPlacementProperty); }
         public static void SetClickPlacement(DependencyObject obj, Thickness value) { obj.SetValue(ClickPlacementProperty, value); }
-        public static readonly DependencyProperty ClickPlacementProperty = DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(CrownHandlerControl), new PropertyMetadata(null));
+        public static readonly DependencyProperty ClickPlacementProperty = DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(CrownHandlerControl), new PropertyMetadata(new Thickness()));
     }
 }

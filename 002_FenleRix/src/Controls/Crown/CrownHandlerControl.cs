@@ -1785,10 +1785,10 @@ namespace FenleRix.Controls.Crown
             RightKeystrokeTextbox.RemoveHandler(
                 UIElement.PreviewKeyUpEvent, new KeyEventHandler(RightKeystrokeTextbox_PreviewKeyUp));
 
-            RightKeystrokeTextbox.RemoveHandler(
-                                UIElement.PreviewKeyDownEvent, new KeyEventHandler(RightKeystrokeTextbox_PreviewKeyDown));
-            RightKeystrokeTextbox.RemoveHandler(
-                UIElement.PreviewKeyUpEvent, new KeyEventHandler(RightKeystrokeTextbox_PreviewKeyUp));
+            LeftKeystrokeTextbox.RemoveHandler(
+                UIElement.PreviewKeyDownEvent, new KeyEventHandler(LeftKeystrokeTextbox_PreviewKeyDown));
+            LeftKeystrokeTextbox.RemoveHandler(
+                UIElement.PreviewKeyUpEvent, new KeyEventHandler(LeftKeystrokeTextbox_PreviewKeyUp));
 
             (System.Windows.Application.Current as App).KeyHookDisable();
 

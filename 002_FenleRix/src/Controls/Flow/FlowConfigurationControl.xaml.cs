@@ -118,7 +118,7 @@ namespace FenleRix.Controls.Flow
                 ListBox lb = e.Source as ListBox;
                 if (lb != null)
                 {
-                    foreach (CustomObjectOptionSelect selected in lb.Items)
+                    foreach (ParamOptionSelect selected in lb.Items)
                     {
                         SelectedOptionChanged(selected);
                     }
@@ -209,7 +209,7 @@ namespace FenleRix.Controls.Flow
             }));
         }
 
-        public void SelectedOptionChanged(CustomObjectOptionSelect option)
+        public void SelectedOptionChanged(ParamOptionSelect option)
         {
             GarlanixTracer.TraceInformation($"FlowConfigurationControl.SelectedOptionChanged() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
 
