@@ -1532,6 +1532,7 @@ namespace FenleRix.Controls
 
         private void KeystrokeTextbox_PreviewKeyUp(object sender, KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void KeystrokeTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -1560,7 +1561,7 @@ namespace FenleRix.Controls
                                 };
             // A modifier pressed on its own does not end capture. The handler keeps waiting for
             // the key that completes the combination.
-            if (modKeys.Contains(key)) { return; }
+            if (modKeys.Contains(key)) { if (key == Key.LWin || key == Key.RWin) { _isWinPressed = true; } return; }
 
             // We are done capturing user input - continue the program logic
             KeystrokeTextbox.RemoveHandler(UIElement.PreviewKeyDownEvent, new KeyEventHandler(KeystrokeTextbox_PreviewKeyDown));
@@ -1873,7 +1874,7 @@ namespace FenleRix.Controls
 
         private void RightKeystrokeTextbox_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void RightKeystrokeTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -1898,7 +1899,7 @@ namespace FenleRix.Controls
                                     Key.RWin,
                                     Key.System
                                 };
-            if (modKeys.Contains(key)) { return; }
+            if (modKeys.Contains(key)) { if (key == Key.LWin || key == Key.RWin) { _isWinPressed = true; } return; }
 
             // We are done capturing user input - continue the program logic
             RightKeystrokeTextbox.RemoveHandler(UIElement.PreviewKeyDownEvent, new KeyEventHandler(RightKeystrokeTextbox_PreviewKeyDown));
@@ -2024,7 +2025,7 @@ namespace FenleRix.Controls
 
         private void LeftKeystrokeTextbox_PreviewKeyUp(object sender, KeyEventArgs e)
         {
-
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void LeftKeystrokeTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -2049,7 +2050,7 @@ namespace FenleRix.Controls
                                     Key.RWin,
                                     Key.System
                                 };
-            if (modKeys.Contains(key)) { return; }
+            if (modKeys.Contains(key)) { if (key == Key.LWin || key == Key.RWin) { _isWinPressed = true; } return; }
 
             // We are done capturing user input - continue the program logic
             LeftKeystrokeTextbox.RemoveHandler(UIElement.PreviewKeyDownEvent, new KeyEventHandler(LeftKeystrokeTextbox_PreviewKeyDown));

@@ -1478,6 +1478,7 @@ namespace FenleRix.Controls
 
         private void KeystrokeTextbox_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void KeystrokeTextbox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -1506,6 +1507,7 @@ namespace FenleRix.Controls
             // with the modifiers held at that moment.
             if (listKeys.Contains(k))
             {
+                if (k == Key.LWin || k == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 

@@ -2199,6 +2199,7 @@ namespace FenleRix.Controls.Crown
             object sender,
             KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void KeystrokeTextbox_PreviewKeyDown(
@@ -2224,6 +2225,7 @@ namespace FenleRix.Controls.Crown
             // when the main key arrives.
             if (noKeys.Contains(targetKey))
             {
+                if (targetKey == Key.LWin || targetKey == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 
@@ -2445,6 +2447,7 @@ namespace FenleRix.Controls.Crown
             object sender,
             KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void RightKeystrokeTextbox_PreviewKeyDown(
@@ -2465,6 +2468,7 @@ namespace FenleRix.Controls.Crown
             };
             if (noKeys.Contains(targetKey))
             {
+                if (targetKey == Key.LWin || targetKey == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 
@@ -2608,6 +2612,7 @@ namespace FenleRix.Controls.Crown
             object sender,
             KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void LeftKeystrokeTextbox_PreviewKeyDown(
@@ -2628,6 +2633,7 @@ namespace FenleRix.Controls.Crown
             };
             if (noKeys.Contains(targetKey))
             {
+                if (targetKey == Key.LWin || targetKey == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 
