@@ -431,6 +431,12 @@ namespace FenleRix.Controls
                 }
             }
 
+            // The first group waits for the last one to be placed; when the last never comes
+            // (a single group, or the last filtered out by OS version) it still goes on top.
+            if (firstActionGroup != null && !ProgressiveOptions.Contains(firstActionGroup)) {
+                ProgressiveOptions.Insert(0, firstActionGroup);
+            }
+
             if(ProgressiveOptions.Count < 1){
                 return false;
             }
@@ -882,10 +888,10 @@ namespace FenleRix.Controls
 
         private void PositionElement(bool initialPositioning)
         {
-            // Legacy on the source element means the source has no preference of its own, so the
+            // Unknown on the source element means the source has no preference of its own, so the
             // control's own attached value is used instead.
             PositioningStrategy positioningStrategy = GetPositionStrategy(_source);
-            if (positioningStrategy == PositioningStrategy.Legacy)
+            if (positioningStrategy == PositioningStrategy.Unknown)
             {
                 positioningStrategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
             }
@@ -1472,6 +1478,7 @@ namespace FenleRix.Controls
 
         private void KeystrokeTextbox_PreviewKeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
+            if (e.Key == Key.LWin || e.Key == Key.RWin) { _isWinPressed = false; }
         }
 
         private void KeystrokeTextbox_PreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -1500,6 +1507,7 @@ namespace FenleRix.Controls
             // with the modifiers held at that moment.
             if (listKeys.Contains(k))
             {
+                if (k == Key.LWin || k == Key.RWin) { _isWinPressed = true; }
                 return;
             }
 
