@@ -788,7 +788,7 @@ namespace FenleRix
     }
 
     //--------------------------------------------------------------------------
-    public event ConnectivityStatusEventHandler FnDeviceArrived
+    public event FnDeviceArrivedEventHandler FnDeviceArrived
     //--------------------------------------------------------------------------
     {
       add { AddHandler(FnDeviceArrivedEvent, value); }
@@ -796,7 +796,7 @@ namespace FenleRix
     }
 
     //--------------------------------------------------------------------------
-    public event ConnectivityStatusEventHandler DeviceArrived
+    public event DeviceArrivedEventHandler DeviceArrived
     //--------------------------------------------------------------------------
     {
       add { AddHandler(DeviceArrivedEvent, value); }

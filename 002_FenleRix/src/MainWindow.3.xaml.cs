@@ -109,7 +109,6 @@ namespace FenleRix
 
         #region EnumerateDeviceBeginEvent
 
-        public delegate void EnumerateDeviceBeginEventHandler(object sender, EnumerateDeviceBeginEventArgs effortAchieved);
 
         public event EnumerateDeviceBeginEventHandler EnumerateDeviceBegin
         {
@@ -256,7 +255,6 @@ namespace FenleRix
 
         #region EnumerateDeviceEndEvent
 
-        public delegate void EnumerateDeviceEndEventHandler(object sender, EnumerateDeviceEndEventArgs effortAchieved);
 
         public event EnumerateDeviceEndEventHandler EnumerateDeviceEnd
         {
@@ -309,7 +307,6 @@ namespace FenleRix
 
         #region HostSwitchUpdatedEvent
 
-        public delegate void HostSwitchUpdatedEventHandler(object sender, HostSwitchUpdatedEventArgs effortAchieved);
 
         public event HostSwitchUpdatedEventHandler HostSwitchUpdated
         {
@@ -362,7 +359,6 @@ namespace FenleRix
         }
 
         #region DpiShiftUpdatedEvent
-        public delegate void DpiShiftUpdatedEventHandler(object sender, DpiShiftUpdatedEventArgs effortAchieved);
         public event DpiShiftUpdatedEventHandler DpiShiftUpdated
         {
             add { AddHandler(DpiShiftUpdatedEvent, value); }
@@ -379,8 +375,6 @@ namespace FenleRix
 
         #region Receiver Open Lock Error Changed
 
-        public delegate void ReceiverOpenLockErrorEventHandler(object sender,
-        ReceiverOpenLockErrorEventArgs effortAchieved);
 
         public event ReceiverOpenLockErrorEventHandler ReceiverOpenLockError
         {
@@ -439,7 +433,6 @@ namespace FenleRix
 
         #region CrosslinkDevicesUpdatedEvent
 
-        public delegate void CrosslinkDevicesEventHandler(object sender, CrosslinkDevicesUpdatedEventArgs crosslinkDevicesUpdated);
 
         public event CrosslinkDevicesEventHandler CrosslinkDevicesUpdated
         {
@@ -499,7 +492,6 @@ namespace FenleRix
 
         #region KirosCrosslinkDevicesUpdatedEvent
 
-        public delegate void KirosCrosslinkDevicesEventHandler(object sender, KirosCrosslinkDevicesUpdatedEventArgs kirosCrosslinkDevicesUpdated);
 
         public event KirosCrosslinkDevicesEventHandler KirosCrosslinkDevicesUpdated
         {
@@ -556,7 +548,6 @@ namespace FenleRix
         /// This is raised when core has changed global settings,
         /// including efficacies.
         /// </summary>
-        public delegate void CoreSettingsUpdatedEventHandler(object sender, CoreSettingsUpdatedEventArgs coreSettingsUpdated);
 
         public event CoreSettingsUpdatedEventHandler GlobalSettingsUpdated
         {
@@ -612,7 +603,6 @@ namespace FenleRix
 
         #region HostInfo1815UpdatedEvent
 
-        public delegate void HostInfo1815EventHandler(object sender, HostInfo1815EventArgs effortAchieved);
 
         public event HostInfo1815EventHandler HostInfo1815
         {
@@ -664,7 +654,6 @@ namespace FenleRix
 
         #region HostInfo4531UpdatedEvent
 
-        public delegate void HostInfo4531EventHandler(object sender, HostInfo4531EventArgs effortAchieved);
 
         public event HostInfo4531EventHandler HostInfo4531
         {
@@ -730,7 +719,6 @@ namespace FenleRix
 
         #region HostInfoFlowUpdatedEvent
 
-        public delegate void FlowHostInfoEventHandler(object sender, FlowHostInfoEventArgs effortAchieved);
 
         public event FlowHostInfoEventHandler FlowHostInfo
         {
@@ -748,7 +736,6 @@ namespace FenleRix
 
         #region FlowStopped
 
-        public delegate void FlowStoppedEventHandler(object sender, FlowStoppedEventArgs effortAchieved);
 
         public event FlowStoppedEventHandler FlowStopped
         {
@@ -804,7 +791,6 @@ namespace FenleRix
 
         #region FlowTestConnectionEvent
 
-        public delegate void FlowTestConnectionEventHandler(object sender, FlowTestConnectionStatusEventArgs effortAchieved);
 
         public event FlowTestConnectionEventHandler FlowTestConnection
         {
@@ -832,7 +818,6 @@ namespace FenleRix
 
         #region FlowDiscoveryStatusUpdatedEvent
 
-        public delegate void FlowDiscoveryStatusEventHandler(object sender, FlowDiscoveryStatusEventArgs eventArgs);
 
         public event FlowDiscoveryStatusEventHandler FlowDiscoveryStatus
         {
@@ -885,10 +870,7 @@ namespace FenleRix
 
         #region FlowHostConnectionStatusEvent
 
-        /// <summary>
-        /// This event uses the discovery-status handler type, not a connection-status type.
-        /// </summary>
-        public event FlowDiscoveryStatusEventHandler FlowHostConnectionStatus
+        public event FlowHostConnectionStatusEventHandler FlowHostConnectionStatus
         {
             add { AddHandler(FlowHostConnectionStatusEvent, value); }
             remove { RemoveHandler(FlowHostConnectionStatusEvent, value); }

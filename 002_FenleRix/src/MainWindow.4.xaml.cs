@@ -45,7 +45,6 @@ namespace FenleRix
         /// </summary>
         /// <param name="sender">Object calling this event</param>
         /// <param name="e">Event arguments</param>
-        public delegate void SoftwareUpdateResultsEventHandler(object sender, SoftwareUpdateResultsEventArgs e);
 
         /// <summary>
         /// Implements the custom event SoftwareUpdateResults
@@ -88,7 +87,6 @@ namespace FenleRix
         /// </summary>
         /// <param name="sender">Object calling this event</param>
         /// <param name="e">Event arguments</param>
-        public delegate void FirmwareUpdateStatusEventHandler(object sender, FirmwareUpdateStatusEventArgs e);
 
         /// <summary>
         /// Implements the custom event FirmwareUpdateStatus
@@ -288,7 +286,6 @@ namespace FenleRix
         /// </summary>
         /// <param name="sender">Object calling this event</param>
         /// <param name="e">Event arguments</param>
-        public delegate void ButtonSwapStateEventHandler(object sender, ButtonSwapStateEventArgs e);
 
         /// <summary>
         /// Implements the custom event ButtonSwapState
@@ -332,7 +329,6 @@ namespace FenleRix
         /// </summary>
         /// <param name="sender">Object calling this event</param>
         /// <param name="e">Event arguments</param>
-        public delegate void BluetoothRadioStatusEventHandler(object sender, BluetoothRadioStatusEventArgs e);
 
         /// <summary>
         /// Implements the custom event BluetoothRadioStatus
@@ -781,124 +777,5 @@ namespace FenleRix
         #endregion
     } // End class MainWindow
 
-    #region Custom Events
-    /// <summary>
-    /// Defines the SoftwareUpdateResultsEvent arguments sent to the UI by the Manager.
-    /// </summary>
-    public class SoftwareUpdateResultsEventArgs : RoutedEventArgs
-    {
-        uint _devId;
-        SoftwareUpdateId _swId;
-        bool _automaticCheck;
-        SoftwareUpdateResult _res;
-
-        /// <summary>
-        /// Defines the public read-only access to this event's data
-        /// </summary>
-        public uint DeviceId { get { return _devId; } }
-        public SoftwareUpdateId SwId { get { return _swId; } }
-        public bool AutomaticCheck { get { return _automaticCheck; } }
-        public SoftwareUpdateResult Result { get { return _res; } }
-
-        /// <summary>
-        /// Constructor which stores the results of the Software Updater
-        /// </summary>
-        public SoftwareUpdateResultsEventArgs(
-            uint devId,
-            SoftwareUpdateId swId,
-            bool automaticCheck,
-            SoftwareUpdateResult res)
-        {
-            _devId = devId;
-            _swId = swId;
-            _automaticCheck = automaticCheck;
-            _res = res;
-        }
-    }
-
-    /// <summary>
-    /// Defines the FirmwareUpdateStatusEvent arguments sent to the UI by the Firmware Updater.
-    /// </summary>
-    public class FirmwareUpdateStatusEventArgs : RoutedEventArgs
-    {
-        /// <summary>
-        /// These values are set once in the constructor and exposed only through read-only
-        /// properties.
-        /// </summary>
-        uint _devId;
-        DFUState _state;
-        int _max;
-        int _cur;
-
-        /// <summary>
-        /// Defines the public read-only access to this event's data
-        /// </summary>
-        public uint DeviceId { get { return _devId; } }
-        public DFUState State { get { return _state; } }
-        public int MaxPacketCount { get { return _max;  } }
-        public int CurPacketCount { get { return _cur; } }
-
-        /// <summary>
-        /// Constructor which stores the status of the Firmware Updater
-        /// </summary>
-        public FirmwareUpdateStatusEventArgs(
-            uint devId,
-            DFUState state,
-            int max,
-            int cur)
-        {
-            _devId = devId;
-            _state = state;
-            _max = max;
-            _cur = cur;
-        }
-    }
-
-    /// <summary>
-    /// Define the ButtonSwapStateEvent arguments sent to the UI by the Manager.
-    /// </summary>
-    public class ButtonSwapStateEventArgs : RoutedEventArgs
-    {
-        GlobalButtonSwapState _state;
-
-        /// <summary>
-        /// Define the public read-only access to this event's data
-        /// </summary>
-        public GlobalButtonSwapState State { get { return _state; } }
-
-        /// <summary>
-        /// Constructor
-        /// </summary>
-        /// <param name="state">the new GlobalButtonSwapState</param>
-        public ButtonSwapStateEventArgs(GlobalButtonSwapState state)
-        {
-            _state = state;
-        }
-    }
-
-    /// <summary>
-    /// Defines the BluetoothRadioStatusEvent arguments sent to the UI by the Manager.
-    /// </summary>
-    public class BluetoothRadioStatusEventArgs : RoutedEventArgs
-    {
-        bool _available;
-        bool _isBLESupported;
-
-        /// <summary>
-        /// Defines the public read-only access to this event's data
-        /// </summary>
-        public bool Available { get { return _available; } }
-        public bool BLE_Supported { get { return _isBLESupported; } }
-
-        /// <summary>
-        /// Constructor which stores the Bluetooth radio status
-        /// </summary>
-        public BluetoothRadioStatusEventArgs(bool available, bool isBLESupported)
-        {
-            _available = available;
-            _isBLESupported = isBLESupported;
-        }
-    }
-    #endregion
 
 } // End namespace FenleRix

@@ -192,12 +192,8 @@ namespace FenleRix
             DependencyProperty.Register("IsAdpWrlsButtonShowing", typeof(bool), typeof(MainWindow), new PropertyMetadata(true));
         public static readonly DependencyProperty IsAdpAdvButtonShowingProperty =
             DependencyProperty.Register("IsAdpAdvButtonShowing", typeof(bool), typeof(MainWindow), new PropertyMetadata(true));
-        /// <summary>
-        /// The property is registered as "UnifyingAvailable", not "IsUnifyingAvailable", so XAML
-        /// bindings and any CLR wrapper must use that name.
-        /// </summary>
         public static readonly DependencyProperty IsUnifyingAvailableProperty =
-            DependencyProperty.Register("UnifyingAvailable", typeof(bool), typeof(MainWindow), new PropertyMetadata(false));
+            DependencyProperty.Register("IsUnifyingAvailable", typeof(bool), typeof(MainWindow), new PropertyMetadata(false));
         /// <summary>
         /// The device and receiver collections default to null, which is shared by every instance;
         /// each must be given its own collection before XAML binds to it or before items are added.
@@ -310,7 +306,7 @@ namespace FenleRix
             RoutingStrategy.Tunnel, typeof(CrosslinkDevicesEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent KirosCrosslinkDevicesUpdatedEvent = EventManager.RegisterRoutedEvent("KirosCrosslinkDevicesUpdated",
             RoutingStrategy.Tunnel, typeof(KirosCrosslinkDevicesEventHandler), typeof(MainWindow));
-        public static readonly RoutedEvent CoreSettingsUpdatedEvent = EventManager.RegisterRoutedEvent("CoreSettingsUpdated",
+        public static readonly RoutedEvent CoreSettingsUpdatedEvent = EventManager.RegisterRoutedEvent("GlobalSettingsUpdated",
             RoutingStrategy.Tunnel, typeof(CoreSettingsUpdatedEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent HostInfo1815Event = EventManager.RegisterRoutedEvent("HostInfo1815",
             RoutingStrategy.Tunnel, typeof(HostInfo1815EventHandler), typeof(MainWindow));
@@ -318,7 +314,7 @@ namespace FenleRix
             RoutingStrategy.Tunnel, typeof(HostInfo4531EventHandler), typeof(MainWindow));
         public static readonly RoutedEvent FlowHostInfoEvent = EventManager.RegisterRoutedEvent("FlowHostInfo",
             RoutingStrategy.Tunnel, typeof(FlowHostInfoEventHandler), typeof(MainWindow));
-        public static readonly RoutedEvent FlowStoppedInfoEvent = EventManager.RegisterRoutedEvent("FlowStoppedInfo",
+        public static readonly RoutedEvent FlowStoppedInfoEvent = EventManager.RegisterRoutedEvent("FlowStopped",
             RoutingStrategy.Tunnel, typeof(FlowStoppedEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent FlowTestConnectionEvent = EventManager.RegisterRoutedEvent("FlowTestConnection",
             RoutingStrategy.Tunnel, typeof(FlowTestConnectionEventHandler), typeof(MainWindow));
