@@ -277,6 +277,19 @@ namespace FenleRix
       ShowModal(ModalTypes.ClearHostChannel, TryFindResource("Modal:ClearHostChannel") as string, "");
     }
 
+    /// <summary>
+    /// Highlights of the four edges of the screen, created by InitializeFlow.
+    /// </summary>
+    private FenleRix.Controls.Flow.FlowScreenEdgeHighlightWindow bottomEdgeHighlight;
+    private FenleRix.Controls.Flow.FlowScreenEdgeHighlightWindow topEdgeHighlight;
+    private FenleRix.Controls.Flow.FlowScreenEdgeHighlightWindow leftEdgeHighlight;
+    private FenleRix.Controls.Flow.FlowScreenEdgeHighlightWindow rightEdgeHighlight;
+
+    /// <summary>
+    /// Thickness in pixels of a screen edge highlight.
+    /// </summary>
+    private const int FlowScreenEdgeSize = 5;
+
     //--------------------------------------------------------------------------
     public void MainWindow_ShowScreenEdge(DeviceBase devBase, uint deviceId)
     //--------------------------------------------------------------------------

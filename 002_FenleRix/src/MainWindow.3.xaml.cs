@@ -717,6 +717,33 @@ namespace FenleRix
             }
         }
 
+        /// <summary>
+        /// Joins the Flow jobs to the window: the manager's Flow messages reach their handlers and
+        /// the four screen edge highlights are created (hidden). Called once from the constructor.
+        /// </summary>
+        private void InitializeFlow()
+        {
+            GarlanixTracer.TraceInformation("MainWindow.InitializeFlow()");
+            FlowHostInfo += MainWindow_FlowHostInfo;
+            FlowTestConnection += MainWindow_FlowTestConnection;
+            FlowDiscoveryStatus += MainWindow_FlowDiscoveryStatus;
+            FlowHostConnectionStatus += MainWindow_FlowHostConnectionStatus;
+
+            bottomEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Bottom, FlowScreenEdgeSize);
+            topEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Top, FlowScreenEdgeSize);
+            leftEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Left, FlowScreenEdgeSize);
+            rightEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Right, FlowScreenEdgeSize);
+            // The highlights are windows of their own: they close with this window so they don't
+            // keep the program running.
+            Closed += (sender, e) =>
+            {
+                bottomEdgeHighlight.Close();
+                topEdgeHighlight.Close();
+                leftEdgeHighlight.Close();
+                rightEdgeHighlight.Close();
+            };
+        }
+
         #region HostInfoFlowUpdatedEvent
 
 
@@ -878,7 +905,7 @@ namespace FenleRix
 
         public void RaiseFlowHostConnectionStatusEvent()
         {
-            var eventArgs = new MainWindow.FlowHostConnectionStatusEventArgs();
+            var eventArgs = new FlowHostConnectionStatusEventArgs();
             RaiseEvent(eventArgs);
         }
 

@@ -600,7 +600,7 @@ namespace FenleRix
         {
             GarlanixTracer.TraceInformation($"MainWindow_FlowChangedKeyboardId() for device id {deviceId:x} unit id {unitId:x} set to keyboard Id: {keyboardDeviceId} and keyboard unit Id: {keyboardUnitId}");
             string flow_id = GenerateFlowId(deviceId, unitId);
-            if (FlowHostInfoDict != null && flow_id.Length > 0)
+            if (FlowHostInfoDict != null && flow_id.Length > 0 && FlowHostInfoDict.ContainsKey(flow_id))
             {
                 // Both linked keyboard ids are compared. A change to either one bumps the revision
                 // once and sends a single save.
@@ -631,7 +631,7 @@ namespace FenleRix
         {
             GarlanixTracer.TraceInformation($"MainWindow_FlowChangedClipboardSync() for device id {deviceId:x} unit id {unitId:x} set to: {clipboardSync}");
             string flow_id = GenerateFlowId(deviceId, unitId);
-            if (FlowHostInfoDict != null && flow_id.Length > 0)
+            if (FlowHostInfoDict != null && flow_id.Length > 0 && FlowHostInfoDict.ContainsKey(flow_id))
             {
                 // Same rule as the other flow flags: the value is stored as 1 or 0, and only a
                 // real change bumps the revision and sends a save.
@@ -660,7 +660,7 @@ namespace FenleRix
         {
             GarlanixTracer.TraceInformation($"MainWindow_FlowChangedHotCorners() for device id {deviceId:x} unit id {unitId:x} set to: {isHotCornersEnabled}");
             string flow_id = GenerateFlowId(deviceId, unitId);
-            if (FlowHostInfoDict != null && flow_id.Length > 0)
+            if (FlowHostInfoDict != null && flow_id.Length > 0 && FlowHostInfoDict.ContainsKey(flow_id))
             {
                 // Same rule as the other flow flags: the value is stored as 1 or 0, and only a
                 // real change bumps the revision and sends a save.
@@ -689,7 +689,7 @@ namespace FenleRix
         {
             GarlanixTracer.TraceInformation($"MainWindow_FlowChangedCtrlKey() for device id {deviceId:x} unit id {unitId:x} set to: {isCtrlKeyEnabled}");
             string flow_id = GenerateFlowId(deviceId, unitId);
-            if (FlowHostInfoDict != null && flow_id.Length > 0)
+            if (FlowHostInfoDict != null && flow_id.Length > 0 && FlowHostInfoDict.ContainsKey(flow_id))
             {
                 // Same rule as the other flow flags: the value is stored as 1 or 0, and only a
                 // real change bumps the revision and sends a save.
@@ -719,7 +719,7 @@ namespace FenleRix
             string flow_id = GenerateFlowId(devBase.DeviceId, devBase.UnitId);
             bool settingsChanged = false;
 
-            if (FlowHostInfoDict == null)
+            if (FlowHostInfoDict == null || !FlowHostInfoDict.ContainsKey(flow_id))
             {
                 GarlanixTracer.TraceError($"MainWindow_UpdateAndSaveHostInfoJsonObject() - FlowHostInfoDict is not available for Device : {devBase.DeviceId:x} and unit : {devBase.UnitId:x}");
                 return;
@@ -764,7 +764,7 @@ namespace FenleRix
             string flow_id = GenerateFlowId(deviceId, unitId);
             // The whole dictionary entry for this device and unit is sent to the manager, not just
             // the field that changed.
-            if (FlowHostInfoDict != null && flow_id.Length > 0)
+            if (FlowHostInfoDict != null && flow_id.Length > 0 && FlowHostInfoDict.ContainsKey(flow_id))
             {
                 GarlanixTracer.TraceInformation($"MainWindow_SaveFlowSettings() - Settings change request sent to mgr for Device : {deviceId:x} and unit : {unitId:x}");
                 PostToMgr.SendFlowSettingsChange(deviceId, unitId, FlowHostInfoDict[flow_id]);

@@ -49,7 +49,7 @@ namespace FenleRix.Controls.Flow
                 {
                     // Each bridge is watched for a SwitchEdge change, which moves its highlight to
                     // the new side.
-                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, (b, c) => SwitchEdges(bridge));
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, SwitchEdgeChanged);
                 }
             }
         }
@@ -69,7 +69,7 @@ namespace FenleRix.Controls.Flow
             {
                 foreach (var bridge in e.NewItems)
                 {
-                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, (b, c) => SwitchEdges((BridgeObject)bridge));
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, SwitchEdgeChanged);
                 }
             }
 
@@ -77,11 +77,14 @@ namespace FenleRix.Controls.Flow
             {
                 foreach (var bridge in e.OldItems)
                 {
-                    // This lambda is a new delegate, so it does not match the one added on Add,
-                    // and the original handler stays attached.
-                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).RemoveValueChanged(bridge, (b, c) => SwitchEdges((BridgeObject)bridge));
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).RemoveValueChanged(bridge, SwitchEdgeChanged);
                 }
             }
+        }
+
+        private void SwitchEdgeChanged(object sender, EventArgs e)
+        {
+            SwitchEdges((BridgeObject)sender);
         }
         
         private void SwitchEdges(BridgeObject bridge)

@@ -7,14 +7,11 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using FenleRix;
-using FenleRix.Core.Serialization;
 using FenleRix.Models;
 
 using LanbeTro;
 using FenleRix.Util;
-using FenleRix.Core.WindowsUtilities;
 
-using Resources = FenleRix.Properties.Resources;
 
 
 namespace FenleRix.Controls.Flow
@@ -40,7 +37,36 @@ namespace FenleRix.Controls.Flow
             // device in place rather than clearing it.
             DeviceMouseBase dmb = DataContext as DeviceMouseBase;
             if (dmb != null)
+            {
                 _mouseDevice = dmb;
+                FlowTutorial.DeviceUI = dmb;
+            }
+        }
+
+        private void FlowConfigurationControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            // The Flow tour plays when the page is shown until a discovery has succeeded once
+            // (HostSearchControl.ConnectionSucceeded clears ShowFlowTutorial).
+            if (IsVisible && _mouseDevice != null && _mouseDevice.GlobalFlowSettings != null
+                && _mouseDevice.GlobalFlowSettings.ShowFlowTutorial && !_mouseDevice.GlobalFlowSettings.IsFlowEnabled)
+            {
+                FlowTutorial.StartTutorial();
+            }
+        }
+
+        private void FlowIntroduction_EnableFlow(object sender, RoutedEventArgs e)
+        {
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.FlowIntroduction_EnableFlow() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+
+            _mouseDevice.IsFlowEnabledChange(true);
+        }
+
+        private void RestoreFlowDefaults_Click(object sender, RoutedEventArgs e)
+        {
+            GarlanixTracer.TraceInformation($"FlowConfigurationControl.RestoreFlowDefaults_Click() for device id {_mouseDevice.DeviceId:x} unit id {_mouseDevice.UnitId:x}");
+
+            // Continue in the modal reaches the page's RestoreFlowDefaults.
+            _mouseDevice.CoreWindow.Actual.ShowModal(ModalTypes.RestoreFlowDefaults, TryFindResource("Flow:RestoreFlowDefaults") as string);
         }
 
         private void DebugButton_Click(object sender, RoutedEventArgs e)
@@ -110,12 +136,11 @@ namespace FenleRix.Controls.Flow
 
         private void KeyboardLinkList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // Only ListBox sources are handled; a ComboBox passes this check but yields a null lb
-            // and is ignored. Every item in the list is re-applied, not just the newly selected
-            // one.
+            // A change in the list or in an option's ComboBox re-applies every option of the list
+            // (the ListBox this handler is attached to), not just the newly selected one.
             if (e.Source is ListBox || e.Source is ComboBox)
             {
-                ListBox lb = e.Source as ListBox;
+                ListBox lb = sender as ListBox;
                 if (lb != null)
                 {
                     foreach (CustomObjectOptionSelect selected in lb.Items)

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using FenleRix.Controls.Onboarding;
 using FenleRix.Util;
 using System.ServiceModel.PeerResolvers;
-using FenleRix.Core;
 using System.Linq.Expressions;
 
 namespace FenleRix.Controls.Flow
@@ -132,7 +131,7 @@ namespace FenleRix.Controls.Flow
             DeviceUI.CoreWindow.Actual.OnboardingCtl.OnboardingCommand -= HandleOnboardingCommands;
             DeviceUI.CoreWindow.Actual.OnboardingCtl.OnboardingCommand += HandleOnboardingCommands;
 
-            DeviceUI.CoreWindow.MainWindow_ShowOnboarding(Onboarding.Common.OnboardingTutorials.Flow, DeviceUI.DeviceId, DeviceUI.ExtendedId);
+            DeviceUI.CoreWindow.MainWindow_ShowOnboarding(OnboardingTutorials.Flow, DeviceUI.DeviceId, DeviceUI.ExtendedId);
         }
 
         private void EnableFlowButton_Click(object sender, RoutedEventArgs e)

@@ -103,7 +103,7 @@ namespace FenleRix.Controls.Flow
         {
             // Sets the grid's own opacity to the value the fade-in ends at, so the base value and
             // the animated value agree once it completes.
-            ColorGrid.Opacity = FlowScreenEdgeHighlightWindow._defaultOpacity;
+            ColorGrid.Opacity = ((System.Windows.Media.Animation.DoubleAnimation)_fadeInStoryboard.Children[0]).To.Value;
         }
 
         private void InitializeGridSize(FenleRix.Models.Side edge, int edgeSize)
@@ -168,6 +168,7 @@ namespace FenleRix.Controls.Flow
         {
             // The window is brought to the front before the highlight appears.
             this.ShowOnTop();
+            ((System.Windows.Media.Animation.DoubleAnimation)_fadeInStoryboard.Children[0]).To = opacity;
             _fadeInStoryboard.Begin();
         }
 

@@ -278,15 +278,11 @@ namespace FenleRix.Controls.Flow
                 WasDiscoverySuccessful())
             {
                 // _currHostSearchControlScreen changes only when a screen storyboard completes. A
-                // host arriving after the failed screen has shown switches to the success screen;
-                // in any other state only the spinner text is updated.
+                // host arriving after the failed screen has shown succeeds the connection (success
+                // screen, Flow on); in any other state only the spinner text is updated.
                 if (_currHostSearchControlScreen == HostSearchControlScreen_State.Failed)
                 {
-                    if (_showScanningSucceededContainerStoryboard != null)
-                    {
-                        _showScanningSucceededContainerStoryboard.Begin();
-                        return;
-                    }
+                    this.ConnectionSucceeded();
                 }
                 else
                 {
