@@ -833,13 +833,20 @@ namespace FenleRix
 
         #endregion
 
-        // HOST25 - added empty method since it was previously not present
+        // HOST25 - discovery status of a unit: the loaded page refreshes its Flow hosts
         private void MainWindow_FlowDiscoveryStatus(object sender, FlowDiscoveryStatusEventArgs e)
         {
-            GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowDiscoveryStatus() - EMPTY method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unitId));
+            GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowDiscoveryStatus() - method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unitId));
             if (!_isIpcAvailable)
             {
                 RespondToIpcAvailable();
+            }
+
+            if (LoadedDevice != null
+                && LoadedDevice is IDeviceHostInfoUpdate
+                && LoadedDevice.DeviceId == e.Data.device_id)
+            {
+                (LoadedDevice as IDeviceHostInfoUpdate).DeviceHostFlowInfoUpdate(e.Data.device_id, e.Data.unitId);
             }
         }
 

@@ -46,11 +46,12 @@ namespace FenleRix.Controls.Flow
         private void FlowConfigurationControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // The Flow tour plays when the page is shown until a discovery has succeeded once
-            // (HostSearchControl.ConnectionSucceeded clears ShowFlowTutorial).
+            // (HostSearchControl.ConnectionSucceeded clears ShowFlowTutorial). It starts after
+            // the tour control has loaded its storyboards.
             if (IsVisible && _mouseDevice != null && _mouseDevice.GlobalFlowSettings != null
                 && _mouseDevice.GlobalFlowSettings.ShowFlowTutorial && !_mouseDevice.GlobalFlowSettings.IsFlowEnabled)
             {
-                FlowTutorial.StartTutorial();
+                Dispatcher.BeginInvoke(new Action(FlowTutorial.StartTutorial), DispatcherPriority.Background);
             }
         }
 
