@@ -109,7 +109,6 @@ namespace FenleRix
 
         #region EnumerateDeviceBeginEvent
 
-        public delegate void EnumerateDeviceBeginEventHandler(object sender, EnumerateDeviceBeginEventArgs effortAchieved);
 
         public event EnumerateDeviceBeginEventHandler EnumerateDeviceBegin
         {
@@ -256,7 +255,6 @@ namespace FenleRix
 
         #region EnumerateDeviceEndEvent
 
-        public delegate void EnumerateDeviceEndEventHandler(object sender, EnumerateDeviceEndEventArgs effortAchieved);
 
         public event EnumerateDeviceEndEventHandler EnumerateDeviceEnd
         {
@@ -309,7 +307,6 @@ namespace FenleRix
 
         #region HostSwitchUpdatedEvent
 
-        public delegate void HostSwitchUpdatedEventHandler(object sender, HostSwitchUpdatedEventArgs effortAchieved);
 
         public event HostSwitchUpdatedEventHandler HostSwitchUpdated
         {
@@ -362,7 +359,6 @@ namespace FenleRix
         }
 
         #region DpiShiftUpdatedEvent
-        public delegate void DpiShiftUpdatedEventHandler(object sender, DpiShiftUpdatedEventArgs effortAchieved);
         public event DpiShiftUpdatedEventHandler DpiShiftUpdated
         {
             add { AddHandler(DpiShiftUpdatedEvent, value); }
@@ -379,8 +375,6 @@ namespace FenleRix
 
         #region Receiver Open Lock Error Changed
 
-        public delegate void ReceiverOpenLockErrorEventHandler(object sender,
-        ReceiverOpenLockErrorEventArgs effortAchieved);
 
         public event ReceiverOpenLockErrorEventHandler ReceiverOpenLockError
         {
@@ -439,7 +433,6 @@ namespace FenleRix
 
         #region CrosslinkDevicesUpdatedEvent
 
-        public delegate void CrosslinkDevicesEventHandler(object sender, CrosslinkDevicesUpdatedEventArgs crosslinkDevicesUpdated);
 
         public event CrosslinkDevicesEventHandler CrosslinkDevicesUpdated
         {
@@ -499,7 +492,6 @@ namespace FenleRix
 
         #region KirosCrosslinkDevicesUpdatedEvent
 
-        public delegate void KirosCrosslinkDevicesEventHandler(object sender, KirosCrosslinkDevicesUpdatedEventArgs kirosCrosslinkDevicesUpdated);
 
         public event KirosCrosslinkDevicesEventHandler KirosCrosslinkDevicesUpdated
         {
@@ -556,7 +548,6 @@ namespace FenleRix
         /// This is raised when core has changed global settings,
         /// including efficacies.
         /// </summary>
-        public delegate void CoreSettingsUpdatedEventHandler(object sender, CoreSettingsUpdatedEventArgs coreSettingsUpdated);
 
         public event CoreSettingsUpdatedEventHandler GlobalSettingsUpdated
         {
@@ -612,7 +603,6 @@ namespace FenleRix
 
         #region HostInfo1815UpdatedEvent
 
-        public delegate void HostInfo1815EventHandler(object sender, HostInfo1815EventArgs effortAchieved);
 
         public event HostInfo1815EventHandler HostInfo1815
         {
@@ -664,7 +654,6 @@ namespace FenleRix
 
         #region HostInfo4531UpdatedEvent
 
-        public delegate void HostInfo4531EventHandler(object sender, HostInfo4531EventArgs effortAchieved);
 
         public event HostInfo4531EventHandler HostInfo4531
         {
@@ -728,9 +717,35 @@ namespace FenleRix
             }
         }
 
+        /// <summary>
+        /// Joins the Flow jobs to the window: the manager's Flow messages reach their handlers and
+        /// the four screen edge highlights are created (hidden). Called once from the constructor.
+        /// </summary>
+        private void InitializeFlow()
+        {
+            GarlanixTracer.TraceInformation("MainWindow.InitializeFlow()");
+            FlowHostInfo += MainWindow_FlowHostInfo;
+            FlowTestConnection += MainWindow_FlowTestConnection;
+            FlowDiscoveryStatus += MainWindow_FlowDiscoveryStatus;
+            FlowHostConnectionStatus += MainWindow_FlowHostConnectionStatus;
+
+            bottomEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Bottom, FlowScreenEdgeSize);
+            topEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Top, FlowScreenEdgeSize);
+            leftEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Left, FlowScreenEdgeSize);
+            rightEdgeHighlight = new Controls.Flow.FlowScreenEdgeHighlightWindow(Side.Right, FlowScreenEdgeSize);
+            // The highlights are windows of their own: they close with this window so they don't
+            // keep the program running.
+            Closed += (sender, e) =>
+            {
+                bottomEdgeHighlight.Close();
+                topEdgeHighlight.Close();
+                leftEdgeHighlight.Close();
+                rightEdgeHighlight.Close();
+            };
+        }
+
         #region HostInfoFlowUpdatedEvent
 
-        public delegate void FlowHostInfoEventHandler(object sender, FlowHostInfoEventArgs effortAchieved);
 
         public event FlowHostInfoEventHandler FlowHostInfo
         {
@@ -748,7 +763,6 @@ namespace FenleRix
 
         #region FlowStopped
 
-        public delegate void FlowStoppedEventHandler(object sender, FlowStoppedEventArgs effortAchieved);
 
         public event FlowStoppedEventHandler FlowStopped
         {
@@ -804,7 +818,6 @@ namespace FenleRix
 
         #region FlowTestConnectionEvent
 
-        public delegate void FlowTestConnectionEventHandler(object sender, FlowTestConnectionStatusEventArgs effortAchieved);
 
         public event FlowTestConnectionEventHandler FlowTestConnection
         {
@@ -820,19 +833,25 @@ namespace FenleRix
 
         #endregion
 
-        // HOST25 - added empty method since it was previously not present
+        // HOST25 - discovery status of a unit: the loaded page refreshes its Flow hosts
         private void MainWindow_FlowDiscoveryStatus(object sender, FlowDiscoveryStatusEventArgs e)
         {
-            GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowDiscoveryStatus() - EMPTY method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unitId));
+            GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowDiscoveryStatus() - method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unitId));
             if (!_isIpcAvailable)
             {
                 RespondToIpcAvailable();
+            }
+
+            if (LoadedDevice != null
+                && LoadedDevice is IDeviceHostInfoUpdate
+                && LoadedDevice.DeviceId == e.Data.device_id)
+            {
+                (LoadedDevice as IDeviceHostInfoUpdate).DeviceHostFlowInfoUpdate(e.Data.device_id, e.Data.unitId);
             }
         }
 
         #region FlowDiscoveryStatusUpdatedEvent
 
-        public delegate void FlowDiscoveryStatusEventHandler(object sender, FlowDiscoveryStatusEventArgs eventArgs);
 
         public event FlowDiscoveryStatusEventHandler FlowDiscoveryStatus
         {
@@ -885,10 +904,7 @@ namespace FenleRix
 
         #region FlowHostConnectionStatusEvent
 
-        /// <summary>
-        /// This event uses the discovery-status handler type, not a connection-status type.
-        /// </summary>
-        public event FlowDiscoveryStatusEventHandler FlowHostConnectionStatus
+        public event FlowHostConnectionStatusEventHandler FlowHostConnectionStatus
         {
             add { AddHandler(FlowHostConnectionStatusEvent, value); }
             remove { RemoveHandler(FlowHostConnectionStatusEvent, value); }
@@ -896,7 +912,7 @@ namespace FenleRix
 
         public void RaiseFlowHostConnectionStatusEvent()
         {
-            var eventArgs = new MainWindow.FlowHostConnectionStatusEventArgs();
+            var eventArgs = new FlowHostConnectionStatusEventArgs();
             RaiseEvent(eventArgs);
         }
 
