@@ -13,7 +13,7 @@ namespace FenleRix.Controls
             DependencyProperty.Register("UniqueId", typeof(string), typeof(AppProfileComboItem), new PropertyMetadata(String.Empty));
 
         public static readonly DependencyProperty TypeProperty =
-            DependencyProperty.Register("Type", typeof(ItemType), typeof(AppProfileComboItem), new PropertyMetadata(ItemType.Default));
+            DependencyProperty.Register("Type", typeof(AppProfileItemType), typeof(AppProfileComboItem), new PropertyMetadata(AppProfileItemType.Default));
 
         public static readonly DependencyProperty HasProfileProperty =
             DependencyProperty.Register("HasProfile", typeof(bool), typeof(AppProfileComboItem), new PropertyMetadata(false));
@@ -29,9 +29,9 @@ namespace FenleRix.Controls
             set { SetValue(UniqueIdProperty, value); }
         }
 
-        public ItemType Type
+        public AppProfileItemType Type
         {
-            get { return (ItemType)GetValue(TypeProperty); }
+            get { return (AppProfileItemType)GetValue(TypeProperty); }
             set { SetValue(TypeProperty, value); }
         }
 
@@ -56,7 +56,7 @@ namespace FenleRix.Controls
             this.InitializeComponent();
         }
 
-        public AppProfileComboItem(DeviceBase dev, ItemType type, string appName, bool hasProfile) 
+        public AppProfileComboItem(DeviceBase dev, AppProfileItemType type, string appName, bool hasProfile) 
             : this()
         {
             this.Loaded += AppProfileComboItem_Loaded;
@@ -69,7 +69,7 @@ namespace FenleRix.Controls
             Random rnd = new Random();
             // Add and Default items get fixed ids; any other type gets a random double as text,
             // such as "0.5381...".
-            UniqueId = type == ItemType.Add ? "addapp" : type == ItemType.Default ? "default" : String.Format("{0}", rnd.NextDouble());
+            UniqueId = type == AppProfileItemType.Add ? "addapp" : type == AppProfileItemType.Default ? "default" : String.Format("{0}", rnd.NextDouble());
 
         }
 
@@ -79,13 +79,13 @@ namespace FenleRix.Controls
         /// </summary>
         void AppProfileComboItem_Loaded(object sender, RoutedEventArgs e)
         {
-            if (ItemType.Custom == this.Type)
+            if (AppProfileItemType.Custom == this.Type)
             {
                 AppDetailBlock.Visibility = System.Windows.Visibility.Visible;
                 return;
             }
             
-            if (ItemType.Add == this.Type)
+            if (AppProfileItemType.Add == this.Type)
             {
                 AddAppButton.Visibility = System.Windows.Visibility.Visible;
                 return;

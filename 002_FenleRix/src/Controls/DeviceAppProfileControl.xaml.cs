@@ -10,13 +10,6 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using LanbeTro.Models;
 using LanbeTro.Helpers;
-using FenleRix.PluginLayoutEditor;
-using FenleRix.PluginLayoutEditor.Controls;
-using FenleRix.PluginLayoutEditor.Models;
-using FenleRix.PluginLayoutEditor.Models.PluginLayout;
-using FenleRix.PluginLayoutEditor.Properties;
-using FenleRix.PluginLayoutEditor.Protocol;
-using Newtonsoft.Json.Linq;
 using PlacementMode = System.Windows.Controls.Primitives.PlacementMode;
 
 namespace FenleRix.Controls
