@@ -5,10 +5,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using FenleRix.IPC.LoadingService;
 using LanbeTro;
-using FenleRix.ViewModels;
-using FenleRix.Resources;
 
 namespace FenleRix.Views
 {
@@ -25,7 +22,7 @@ namespace FenleRix.Views
         }
 
         public Device44051View(ICoreUI parent, uint devId, uint extId)
-            : base(parent, DEVICE_ID, DeviceType.Mouse, 0)
+            : base(parent, DEVICE_ID, DeviceType.Mouse, extId)
         {
             GarlanixTracer.TraceInformation($"{DEVICE_ID:x} : {extId} ctor - Initialize");
 

@@ -138,6 +138,23 @@ namespace FenleRix.Controls
             _deviceBase.AppProfileAdd(item, true, false);
         }
 
+        /// <summary>
+        /// Any application can be given a profile: its executable is chosen in a file dialog.
+        /// </summary>
+        public void AppProfileBrowse_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Applications (*.exe)|*.exe";
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+            ShortcutItem item = new ShortcutItem(dialog.FileName);
+            GarlanixAnalytics.UIToAnalytics.AddEvent("settings", "application_profile_added", _deviceBase.Actual.DeviceId.ToString("x"), "", item.Name.ToString(), "", new GarlanixAnalytics.AnalyticsMessages.BasicAppInfo(item.FullPath));
+
+            _deviceBase.AppProfileAdd(item, true, false);
+        }
+
         #endregion Handlers
 
         #region AppProfPanelSlide_Completed

@@ -33,11 +33,13 @@ namespace FenleRix.Controls
     public class DeviceBase : UserControl, IDeviceUI, IDeviceHostInfoUpdate
     {
         /// <summary>
-        /// Feature of the reprogrammable controls, the gesture feature and the crown feature.
+        /// Feature of the reprogrammable controls, the gesture feature, the crown feature and the
+        /// thumbwheel feature.
         /// </summary>
         protected const ushort FEATURE_CONTROLS = 0x1B04;
         protected const ushort FEATURE_GESTURES = 0x6501;
         protected const ushort FEATURE_CROWN = 0x4600;
+        protected const ushort FEATURE_THUMBWHEEL = 0x2150;
 
         private ICoreUI _coreWindow = null;
         private uint _deviceId = 0;
@@ -62,7 +64,6 @@ namespace FenleRix.Controls
         private Grid _basePresentationGrid = null;
         private Border _baseDeviceTabShade = null;
         private TabControl _baseDeviceTabControl = null;
-        private Grid _baseFirstTabContent = null;
         private CheckBox _baseGlobalButtonSwapCheckbox = null;
 
         #region Dependency properties
@@ -210,25 +211,11 @@ namespace FenleRix.Controls
         public TabItem BaseSecondTabItem { get; set; }
 
         /// <summary>
-        /// Content of the first tab: the device picture's control buttons. A click on a button
-        /// whose Tag holds a control id opens the assignment panel for that control.
+        /// Content of the first tab: the device picture's control buttons (NonZoomButtons whose
+        /// Tag holds a control id and whose Click is DeviceButton_Click); their labels are
+        /// placed here.
         /// </summary>
-        public Grid BaseFirstTabContent
-        {
-            get { return _baseFirstTabContent; }
-            set
-            {
-                if (_baseFirstTabContent != null)
-                {
-                    _baseFirstTabContent.RemoveHandler(ButtonBase.ClickEvent, new RoutedEventHandler(DeviceButton_Click));
-                }
-                _baseFirstTabContent = value;
-                if (_baseFirstTabContent != null)
-                {
-                    _baseFirstTabContent.AddHandler(ButtonBase.ClickEvent, new RoutedEventHandler(DeviceButton_Click));
-                }
-            }
-        }
+        public Grid BaseFirstTabContent { get; set; }
 
         public Grid BaseSecondTabContent { get; set; }
 
@@ -473,6 +460,7 @@ namespace FenleRix.Controls
             EnableAppProfile();
             LoadAdditionalOptions();
             RefreshPointers();
+            UpdateDeviceImage();
         }
 
         public virtual void SetVideoInfo(VideoInfo vInfo)
@@ -669,7 +657,21 @@ namespace FenleRix.Controls
         /// </summary>
         protected void UpdateDeviceImage()
         {
-            BitmapImage img = (BaseProductImage == null) ? null : BaseProductImage.Source as BitmapImage;
+            if (BaseProductImage == null)
+            {
+                return;
+            }
+            // A page without a picture of its own shows the image the device file names, from
+            // the device's folder.
+            if (BaseProductImage.Source == null && _deviceModel != null && _deviceModel.Device != null && !string.IsNullOrEmpty(_deviceModel.Device.DeviceImage))
+            {
+                string path = string.Format(@"{0}\{1:x}\{2}", SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesCommon), DeviceId, _deviceModel.Device.DeviceImage);
+                if (File.Exists(path))
+                {
+                    BaseProductImage.Source = new BitmapImage(new Uri(path, UriKind.Absolute));
+                }
+            }
+            BitmapImage img = BaseProductImage.Source as BitmapImage;
             if (img == null)
             {
                 return;
@@ -690,13 +692,13 @@ namespace FenleRix.Controls
         /// </summary>
         public void DeviceButton_Click(object sender, RoutedEventArgs e)
         {
-            NonZoomButton source = e.OriginalSource as NonZoomButton;
+            NonZoomButton source = sender as NonZoomButton;
             if (source == null || source.Tag == null)
             {
                 return;
             }
             // The picture's buttons are toggles: a button stays checked while its panel is open.
-            source.IsChecked = false;
+            source.IsChecked = (source == _taskSelectSource);
             e.Handled = true;
             string controlId = source.Tag.ToString();
             GarlanixTracer.TraceInformation($"DeviceBase.DeviceButton_Click() - Device {DeviceId:x}, control {controlId}");
@@ -894,7 +896,8 @@ namespace FenleRix.Controls
 
         /// <summary>
         /// Fills AdditionalOptions for the selected profile: a slider row for each feature whose
-        /// parameters hold a "cur"/"min"/"max" range. A page adds its select rows by overriding.
+        /// parameters hold a "cur"/"min"/"max" range and the thumbwheel's scroll direction row. A
+        /// page adds its select rows by overriding.
         /// </summary>
         protected virtual void LoadAdditionalOptions()
         {
@@ -924,6 +927,14 @@ namespace FenleRix.Controls
                     string name = (TryFindResource("Option:" + f.FeatureIdAsHexString) as string) ?? f.FeatureIdAsHexString;
                     AdditionalOptions.Add(new ParamOptionSlider(this, f.FeatureId, name, guid, f.Parameters));
                 }
+            }
+            // The thumbwheel's scroll direction is an attribute of its global configuration.
+            Feature wheel = model.Features.FirstOrDefault(x => x.FeatureId == FEATURE_THUMBWHEEL && x.Configuration != null && x.Configuration.Global != null);
+            if (wheel != null)
+            {
+                string name = (TryFindResource("Option:" + wheel.FeatureIdAsHexString) as string) ?? wheel.FeatureIdAsHexString;
+                List<string> names = new List<string>() { "Default", (TryFindResource("Option:Inverted") as string) ?? "Inverted" };
+                AdditionalOptions.Add(new AttributeOptionSelect(this, wheel.FeatureId, wheel.Configuration.Global.InvDir, name, guid, names, new List<int>() { 0, 1 }));
             }
         }
 
@@ -977,6 +988,61 @@ namespace FenleRix.Controls
                     break;
             }
             EnableAreas();
+        }
+
+        /// <summary>
+        /// The answer Continue of the ApplyTaskToAllProfiles modal: the task of the panel's
+        /// control (or the wheel's action) goes to the same control of the default profile and of
+        /// every application profile, each is saved and the manager is told; the page then shows
+        /// the new assignments.
+        /// </summary>
+        public void ApplyTaskToAllProfiles(ApplyAllButtonParameters parameters)
+        {
+            GarlanixTracer.TraceInformation($"DeviceBase.ApplyTaskToAllProfiles() - Device {parameters.DeviceId:x}, feature {parameters.FeatureId:x}");
+            if (_deviceModel == null || parameters.DeviceId != DeviceId)
+            {
+                return;
+            }
+            Dictionary<string, DeviceModelData> profiles = new Dictionary<string, DeviceModelData>() { { string.Empty, _deviceModel.Device } };
+            foreach (KeyValuePair<string, DeviceModelData> ap in _deviceModel.AppProfileDict)
+            {
+                profiles[ap.Key] = ap.Value;
+            }
+            foreach (KeyValuePair<string, DeviceModelData> profile in profiles)
+            {
+                Feature f = (profile.Value == null) ? null : profile.Value.Features.FirstOrDefault(x => x.FeatureId == parameters.FeatureId);
+                if (f == null || profile.Value == parameters.DeviceModel)
+                {
+                    continue;
+                }
+                ushort controlId = 0;
+                if (parameters.ControlId != null)
+                {
+                    ControlId target = parameters.IsFnGesture ? f.GetFnControlById(parameters.ControlId.IdAsHexString) : f.GetControlById(parameters.ControlId.IdAsHexString);
+                    if (target == null || parameters.ControlId.Task == null)
+                    {
+                        continue;
+                    }
+                    target.Task = parameters.ControlId.Task.Copy();
+                    controlId = (ushort)target.Id;
+                }
+                else if (parameters.ApplyGestureAction != null && f.Configuration != null)
+                {
+                    ConfigurationBase target = parameters.IsFnGesture ? f.Configuration.Duolink : f.Configuration.Standard;
+                    if (target == null)
+                    {
+                        continue;
+                    }
+                    target.ActionGroup = parameters.ApplyGestureAction.Copy();
+                }
+                else
+                {
+                    continue;
+                }
+                DeviceFactory.SerializeDevice(profile.Value, profile.Key);
+                PostToMgr.SendFeatureSettingsChange(DeviceId, parameters.FeatureId, controlId, profile.Key);
+            }
+            RefreshPointers();
         }
 
         public virtual void ManualUpdateStarted()
