@@ -755,12 +755,13 @@ namespace FenleRix.Controls
         }
 
         /// <summary>
-        /// Places an assignment panel in the panel that holds its source and keeps its close and
+        /// Places an assignment panel on top of the page (over the shade; the panels place
+        /// themselves beside their source from its margin in the page) and keeps its close and
         /// key-feed entries until the panel reports TaskSelectKilled.
         /// </summary>
         protected void ShowTaskSelect(FrameworkElement panel, FrameworkElement source, Action kill, Action<int, bool, bool, bool, bool, bool> feeder)
         {
-            Panel host = (source.Parent as Panel) ?? BasePresentationGrid;
+            Panel host = (Panel)BasePresentationGrid ?? (source.Parent as Panel);
             if (host == null)
             {
                 return;
@@ -1150,7 +1151,8 @@ namespace FenleRix.Controls
                 CoreWindow.CoreModel.SerializeApplicationTable();
             }
 
-            if (!_deviceModel.AppProfileDict.ContainsKey(entry.Id))
+            // The model keeps a null entry for an application whose profile file could not be read.
+            if (GetProfileModel(entry.Id) == null)
             {
                 DeviceModelData profile = DeviceFactory.CreateDevice(DeviceId);
                 if (profile == null)
@@ -1211,7 +1213,7 @@ namespace FenleRix.Controls
             {
                 foreach (AppTableEntry entry in CoreWindow.CoreModel.AppTable.AppEntries)
                 {
-                    if (_deviceModel.AppProfileDict.ContainsKey(entry.Id))
+                    if (GetProfileModel(entry.Id) != null)
                     {
                         AppProfileCollection.Add(new AppProfileItem() { Type = AppProfileItemType.Custom, UniqueId = entry.Id, Name = entry.Name });
                     }
