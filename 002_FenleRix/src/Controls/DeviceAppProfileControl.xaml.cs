@@ -10,13 +10,6 @@ using System.Windows.Media.Animation;
 using System.Collections.Generic;
 using LanbeTro.Models;
 using LanbeTro.Helpers;
-using FenleRix.PluginLayoutEditor;
-using FenleRix.PluginLayoutEditor.Controls;
-using FenleRix.PluginLayoutEditor.Models;
-using FenleRix.PluginLayoutEditor.Models.PluginLayout;
-using FenleRix.PluginLayoutEditor.Properties;
-using FenleRix.PluginLayoutEditor.Protocol;
-using Newtonsoft.Json.Linq;
 using PlacementMode = System.Windows.Controls.Primitives.PlacementMode;
 
 namespace FenleRix.Controls
@@ -140,6 +133,23 @@ namespace FenleRix.Controls
             }
             
             // The device id is logged in lowercase hexadecimal, for example 0x1A2B becomes "1a2b".
+            GarlanixAnalytics.UIToAnalytics.AddEvent("settings", "application_profile_added", _deviceBase.Actual.DeviceId.ToString("x"), "", item.Name.ToString(), "", new GarlanixAnalytics.AnalyticsMessages.BasicAppInfo(item.FullPath));
+
+            _deviceBase.AppProfileAdd(item, true, false);
+        }
+
+        /// <summary>
+        /// Any application can be given a profile: its executable is chosen in a file dialog.
+        /// </summary>
+        public void AppProfileBrowse_Click(object sender, RoutedEventArgs e)
+        {
+            Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
+            dialog.Filter = "Applications (*.exe)|*.exe";
+            if (dialog.ShowDialog() != true)
+            {
+                return;
+            }
+            ShortcutItem item = new ShortcutItem(dialog.FileName);
             GarlanixAnalytics.UIToAnalytics.AddEvent("settings", "application_profile_added", _deviceBase.Actual.DeviceId.ToString("x"), "", item.Name.ToString(), "", new GarlanixAnalytics.AnalyticsMessages.BasicAppInfo(item.FullPath));
 
             _deviceBase.AppProfileAdd(item, true, false);
