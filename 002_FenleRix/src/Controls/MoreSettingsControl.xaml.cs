@@ -3,7 +3,6 @@ using FenleRix.IPC.Types;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
 using FenleRix.Models.Device.Gestures;
-using FenleRix.Models.Item;
 using FenleRix.Util;
 using LanbeTro;
 using LanbeTro.Helpers;
@@ -374,20 +373,20 @@ namespace FenleRix.Controls
 
             // These id checks only ever clear the Bluetooth and battery flags; nothing here sets
             // them back to true.
-            if (DeviceUI.DeviceId == 573587u)
+            if (DeviceUI != null && DeviceUI.DeviceId == 573587u)
             {
                 IsBluetoothFeatureSupported = false;
                 IsBatteryFeatureSupported = false;
             }
 
-            if (DeviceUI.DeviceId == 278676u)
+            if (DeviceUI != null && DeviceUI.DeviceId == 278676u)
             {
                 IsBluetoothFeatureSupported = false;
             }
 
             // For these two device ids a Mac extended id overrides the device link chosen above.
-            if ((DeviceUI.DeviceId == 438307u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))
-                || (DeviceUI.DeviceId == 176168u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId)))
+            if (DeviceUI != null && ((DeviceUI.DeviceId == 438307u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))
+                || (DeviceUI.DeviceId == 176168u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))))
                 DeviceBrowserButton.Content = baseUrl + DeviceUI.Actual.TryFindResource("URL:MacDevice");
 
             // for a default, do not show the content
