@@ -374,12 +374,50 @@ namespace FenleRix
         public void ShowRestoreScreen(uint deviceId, uint extendedId)
         {
             GarlanixTracer.TraceInformation("Start");
+            // The manager's replies (backup list 4010, restore result 4011, plugin list) are
+            // relayed to the restore layer; removing before adding keeps one subscription each.
+            RemoveHandler(GetDeviceBackupListUpdateEvent, new GetDeviceBackupListUpdateEventHandler(MainWindow_GetDeviceBackupListUpdate));
+            AddHandler(GetDeviceBackupListUpdateEvent, new GetDeviceBackupListUpdateEventHandler(MainWindow_GetDeviceBackupListUpdate));
+            RemoveHandler(GetRestoreDeviceResponseUpdateEvent, new GetRestoreDeviceResponseUpdateEventHandler(MainWindow_GetRestoreDeviceResponseUpdate));
+            AddHandler(GetRestoreDeviceResponseUpdateEvent, new GetRestoreDeviceResponseUpdateEventHandler(MainWindow_GetRestoreDeviceResponseUpdate));
+            RemoveHandler(GetRestorePluginListResponseUpdateEvent, new GetRestorePluginListResponseUpdateEventHandler(MainWindow_GetRestorePluginListResponseUpdate));
+            AddHandler(GetRestorePluginListResponseUpdateEvent, new GetRestorePluginListResponseUpdateEventHandler(MainWindow_GetRestorePluginListResponseUpdate));
+
             // The backup list is requested before the screen opens so the reply can fill the
             // restore view.
             PostToMgr.SendGetDeviceBackupList(deviceId);
             ExpandWindow();
             RestoreControlLayer.Visibility = Visibility.Visible;
+            // The restore layer reports analytics for, and closes the More settings of, this page.
+            RestoreControlLayer.DeviceUI = LoadedDevice;
             RestoreControlLayer.ShowRestoreScreen(deviceId, extendedId);
+        }
+
+        /// <summary>
+        /// Relays the backup list (reply 4010) to the restore layer.
+        /// </summary>
+        private void MainWindow_GetDeviceBackupListUpdate(object sender, GetDeviceBackupListResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            RestoreControlLayer.GetDeviceBackupListResponse(e.Data);
+        }
+
+        /// <summary>
+        /// Relays the restore result (reply 4011) to the restore layer, which checks its token.
+        /// </summary>
+        private void MainWindow_GetRestoreDeviceResponseUpdate(object sender, GetRestoreDeviceResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            RestoreControlLayer.DeviceBackupRestoredResponse(e.Data);
+        }
+
+        /// <summary>
+        /// Relays the list of plugins being restored, which lengthens the restore spinner's timeout.
+        /// </summary>
+        private void MainWindow_GetRestorePluginListResponseUpdate(object sender, GetRestorePluginListResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            RestoreControlLayer.GetRestorePluginListResponse(e.Data);
         }
 
         private void ShowUserDataCommand()

@@ -130,7 +130,8 @@ namespace FenleRix.Controls
 
         private void BluetoothGlobalsControl_Loaded(object sender, RoutedEventArgs e)
         {
-
+            // Send starts disabled until an issue is checked.
+            Enable_DisableBugReportButton();
         }
 
         /// <summary>

@@ -1262,6 +1262,12 @@ namespace FenleRix.Controls
 
         public virtual void FirmwareChanged(FirmwareVersionChangedEventArgs e)
         {
+            // The answer to More settings' firmware query (SendDeviceFirmwareVersionQuery in Open).
+            if (MoreSettingsCtl != null)
+            {
+                MoreSettingsCtl.setDeviceFirmwareVersion(e.Version);
+                MoreSettingsCtl.SetDeviceSerialNumber(e.SerialNumber);
+            }
         }
 
         public virtual void DeviceArrived(DeviceArrivedEventArgs e)

@@ -345,6 +345,18 @@ namespace FenleRix.Controls
 
         public void Reset()
         {
+            // The hosted controls work from the same window and device page as this one.
+            DeviceGlobalsCtl.CoreUI = CoreUI;
+            BluetoothGlobalsCtl.DeviceUI = DeviceUI;
+            AnalyticsInfoCtl.DeviceUI = DeviceUI;
+            AnalyticsInfoCtl.CoreUI = CoreUI;
+            LoggingInfoCtl.CoreUI = CoreUI;
+            LoggingInfoCtl.DeviceUI = DeviceUI;
+            SoftwareInfoCtl.CoreUI = CoreUI;
+            SoftwareInfoCtl.DeviceUI = DeviceUI;
+            BackupInfoCtl.CoreUI = CoreUI;
+            BackupInfoCtl.DeviceUI = DeviceUI;
+
             // determine hyperlink rules
             var baseUrl = CoreUI == null ? null : CoreUI.Actual.TryFindResource("UrlBase") as string;
 

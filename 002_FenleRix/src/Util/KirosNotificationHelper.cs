@@ -67,11 +67,11 @@ namespace FenleRix.Util
                     {
                         if (subKey != null)
                         {
-                            object value = subKey.GetValue(KIROS_PUBLIC_CAMPAIGN_NAME, null);
+                            object value = subKey.GetValue(KIROS_PUBLIC_CAMPAIGN_STSTUS, null);
                             if (value != null)
                             {
-                                CampaignName = Convert.ToString(value);
-                                return true;
+                                CampaignStatus = Convert.ToString(value);
+                                return IsNotificationStatusActive();
                             }
                         }
                     }
@@ -96,11 +96,11 @@ namespace FenleRix.Util
                     {
                         if (subKey != null)
                         {
-                            object value = subKey.GetValue(KIROS_PUBLIC_CAMPAIGN_STSTUS, null);
+                            object value = subKey.GetValue(KIROS_PUBLIC_CAMPAIGN_NAME, null);
                             if (value != null)
                             {
-                                CampaignStatus = Convert.ToString(value);
-                                return true;
+                                CampaignName = Convert.ToString(value);
+                                return IsNotificationCampaignActive();
                             }
                         }
                     }
