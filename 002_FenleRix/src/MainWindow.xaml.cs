@@ -717,6 +717,15 @@ namespace FenleRix
                 LoadedDevice.DisableAreas();
             }
 
+            // While the panel is open the first available Unifying receiver is held open for
+            // pairing; AddDeviceClose_Click closes the lock recorded here.
+            ReceiverStatus unifyingReceiver = CoreReceiverStatusCollection.FirstOrDefault(r => ConnectionType.Unifying == r.ConnectivityType && r.IsAvailable);
+            if (_openedLock == null && unifyingReceiver != null)
+            {
+                _openedLock = unifyingReceiver.UniqueId;
+                PostToMgr.SendReceiverOpenLock(_openedLock);
+            }
+
             // Begin animation
             AddRemoveDeviceShade.Visibility = Visibility.Visible;
             AddRemoveDeviceLayer.Visibility = Visibility.Visible;

@@ -356,6 +356,9 @@ namespace FenleRix.Controls
             SoftwareInfoCtl.DeviceUI = DeviceUI;
             BackupInfoCtl.CoreUI = CoreUI;
             BackupInfoCtl.DeviceUI = DeviceUI;
+            // DeviceUI first: setting CoreUI runs the connection check, which needs both.
+            ConnectivityCtl.DeviceUI = DeviceUI;
+            ConnectivityCtl.CoreUI = CoreUI;
 
             // determine hyperlink rules
             var baseUrl = CoreUI == null ? null : CoreUI.Actual.TryFindResource("UrlBase") as string;
