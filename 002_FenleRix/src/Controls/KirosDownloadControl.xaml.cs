@@ -26,6 +26,17 @@ namespace FenleRix.Controls
             if(dataContext != null)
             {
                 _deviceBase = dataContext;
+
+                // The link shows only while a campaign is on for this device; its dialog opens by
+                // itself the first time the device is shown during that campaign.
+                KirosNotificationHelper helper = KirosNotificationHelper.Instance;
+                bool isOffered = helper.ReadKirosConfigData() && helper.IsDeviceSupportedByKiros(_deviceBase.DeviceId);
+                Visibility = isOffered ? Visibility.Visible : Visibility.Collapsed;
+                if (isOffered && !KirosNotificationHelper.HasSeenKirosAvailableDialog(_deviceBase.DeviceId, helper.CurrentCampaignName()))
+                {
+                    KirosNotificationHelper.HasSeenKirosAvailableDialog(_deviceBase.DeviceId, helper.CurrentCampaignName(), true);
+                    InfoIconControl_MouseDown(this, null);
+                }
             }
         }
 
