@@ -481,12 +481,21 @@ namespace FenleRix.Controls
                     BacklightingCheckBox.Visibility = Visibility.Visible;
                     ShowExtraKeyboardFeatures = true;
 
+                    // The backlight box is checked while the backlight is off ("0"), as its
+                    // handler writes it.
+                    Parameter backlight = f.Parameters.FirstOrDefault(x => x.Name.Equals("enableBacklight"));
+                    if (backlight != null)
+                    {
+                        BacklightingCheckBox.IsChecked = backlight.Value.Equals("0");
+                    }
+
                     // The battery-saving row appears only when the backlight feature carries a
                     // powerSave parameter.
                     Parameter p = f.Parameters.FirstOrDefault(x => x.Name.Equals("powerSave"));
                     if (p != null)
                     {
                         ShowBatterySavingFeature = true;
+                        BatterySavingModeCheckBox.IsChecked = p.Value.Equals("1");
                     }
 
                     // also add low light adjustments for certain devices
