@@ -583,7 +583,7 @@ namespace FenleRix.Controls.BackupRestore
                     foreach (var item in deviceRestoreResponseMessage.ProfilesResults.Where(app =>
                         !string.IsNullOrWhiteSpace(app.ProfileId)))
                     {
-                        if (item.Result != MgrToUiMessages.ProfilesResult.ResultCodes.NotInInstalledList)
+                        if (item.Result != ProfilesResult.ResultCodes.NotInInstalledList)
                         {
                             if (DeviceUI.CoreWindow.CoreModel.AppTable.AppEntries.Find(x => x.Id == item.ProfileId) !=
                                 null)
