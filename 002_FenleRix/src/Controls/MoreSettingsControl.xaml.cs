@@ -3,7 +3,6 @@ using FenleRix.IPC.Types;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
 using FenleRix.Models.Device.Gestures;
-using FenleRix.Models.Item;
 using FenleRix.Util;
 using LanbeTro;
 using LanbeTro.Helpers;
@@ -346,6 +345,21 @@ namespace FenleRix.Controls
 
         public void Reset()
         {
+            // The hosted controls work from the same window and device page as this one.
+            DeviceGlobalsCtl.CoreUI = CoreUI;
+            BluetoothGlobalsCtl.DeviceUI = DeviceUI;
+            AnalyticsInfoCtl.DeviceUI = DeviceUI;
+            AnalyticsInfoCtl.CoreUI = CoreUI;
+            LoggingInfoCtl.CoreUI = CoreUI;
+            LoggingInfoCtl.DeviceUI = DeviceUI;
+            SoftwareInfoCtl.CoreUI = CoreUI;
+            SoftwareInfoCtl.DeviceUI = DeviceUI;
+            BackupInfoCtl.CoreUI = CoreUI;
+            BackupInfoCtl.DeviceUI = DeviceUI;
+            // DeviceUI first: setting CoreUI runs the connection check, which needs both.
+            ConnectivityCtl.DeviceUI = DeviceUI;
+            ConnectivityCtl.CoreUI = CoreUI;
+
             // determine hyperlink rules
             var baseUrl = CoreUI == null ? null : CoreUI.Actual.TryFindResource("UrlBase") as string;
 
@@ -374,20 +388,20 @@ namespace FenleRix.Controls
 
             // These id checks only ever clear the Bluetooth and battery flags; nothing here sets
             // them back to true.
-            if (DeviceUI.DeviceId == 573587u)
+            if (DeviceUI != null && DeviceUI.DeviceId == 573587u)
             {
                 IsBluetoothFeatureSupported = false;
                 IsBatteryFeatureSupported = false;
             }
 
-            if (DeviceUI.DeviceId == 278676u)
+            if (DeviceUI != null && DeviceUI.DeviceId == 278676u)
             {
                 IsBluetoothFeatureSupported = false;
             }
 
             // For these two device ids a Mac extended id overrides the device link chosen above.
-            if ((DeviceUI.DeviceId == 438307u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))
-                || (DeviceUI.DeviceId == 176168u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId)))
+            if (DeviceUI != null && ((DeviceUI.DeviceId == 438307u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))
+                || (DeviceUI.DeviceId == 176168u && Herzog_Mac_ExtendedID.Contains(DeviceUI.ExtendedId))))
                 DeviceBrowserButton.Content = baseUrl + DeviceUI.Actual.TryFindResource("URL:MacDevice");
 
             // for a default, do not show the content
@@ -467,12 +481,21 @@ namespace FenleRix.Controls
                     BacklightingCheckBox.Visibility = Visibility.Visible;
                     ShowExtraKeyboardFeatures = true;
 
+                    // The backlight box is checked while the backlight is off ("0"), as its
+                    // handler writes it.
+                    Parameter backlight = f.Parameters.FirstOrDefault(x => x.Name.Equals("enableBacklight"));
+                    if (backlight != null)
+                    {
+                        BacklightingCheckBox.IsChecked = backlight.Value.Equals("0");
+                    }
+
                     // The battery-saving row appears only when the backlight feature carries a
                     // powerSave parameter.
                     Parameter p = f.Parameters.FirstOrDefault(x => x.Name.Equals("powerSave"));
                     if (p != null)
                     {
                         ShowBatterySavingFeature = true;
+                        BatterySavingModeCheckBox.IsChecked = p.Value.Equals("1");
                     }
 
                     // also add low light adjustments for certain devices
