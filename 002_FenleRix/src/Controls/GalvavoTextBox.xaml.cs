@@ -55,7 +55,7 @@ namespace FenleRix.Controls
             set { SetValue(TextWrappingProperty, value); }
         }
 
-        public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(System.Windows.TextWrapping), typeof(GalvavoTextBox), new PropertyMetadata(null));
+        public static readonly DependencyProperty TextWrappingProperty = DependencyProperty.Register("TextWrapping", typeof(System.Windows.TextWrapping), typeof(GalvavoTextBox), new PropertyMetadata(System.Windows.TextWrapping.NoWrap));
        
 
         // Using a DependencyProperty as the backing store for MaxLength.  This enables animation, styling, binding, etc...
@@ -65,7 +65,7 @@ namespace FenleRix.Controls
             set { SetValue(MaxLengthProperty, value); }
         }
 
-        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(GalvavoTextBox), new PropertyMetadata(null));
+        public static readonly DependencyProperty MaxLengthProperty = DependencyProperty.Register("MaxLength", typeof(int), typeof(GalvavoTextBox), new PropertyMetadata(0));
 
 
         /// <summary>

@@ -15,12 +15,8 @@ namespace FenleRix.Models
             set { SetValue(IsBetaRegisteredProperty, value); }
         }
 
-        /// <summary>
-        /// This is registered as "BetaEmailProperty", not "BetaEmail". Lookups by registered name
-        /// must use that string.
-        /// </summary>
         public static readonly DependencyProperty BetaEmailProperty =
-            DependencyProperty.Register("BetaEmailProperty", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
+            DependencyProperty.Register("BetaEmail", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
 
         public string BetaEmail
         {
@@ -28,16 +24,13 @@ namespace FenleRix.Models
             set { SetValue(BetaEmailProperty, value); }
         }
 
-        /// <summary>
-        /// This is registered as "BetaName", although the field is NameProperty.
-        /// </summary>
-        public static readonly DependencyProperty NameProperty =
+        public static readonly DependencyProperty BetaNameProperty =
             DependencyProperty.Register("BetaName", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
 
         public string BetaName
         {
-            get { return (string)GetValue(NameProperty); }
-            set { SetValue(NameProperty, value); }
+            get { return (string)GetValue(BetaNameProperty); }
+            set { SetValue(BetaNameProperty, value); }
         }
 
         public static readonly DependencyProperty BetaIDProperty =

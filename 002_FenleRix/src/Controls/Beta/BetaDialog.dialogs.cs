@@ -5,8 +5,6 @@ using System.ServiceModel;
 using System.ServiceModel.Description;
 using FenleRix.Util;
 using FenleRix.Models;
-using FenleRix.Models.Common.Actions;
-using FenleRix.Models.Common.RemapTable;
 using FenleRix.Models.Common.Options;
 using System.Xml.Serialization;
 using Newtonsoft.Json;

@@ -13,6 +13,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using FenleRix;
 using FenleRix.Util;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 using GarlanixAnalytics;
 using LanbeTro;
 using LanbeTro.Helpers;

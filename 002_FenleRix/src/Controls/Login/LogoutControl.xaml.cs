@@ -1,6 +1,5 @@
 using FenleRix.Util;
 using Emoji.Wpf;
-using NorreDex;
 using LanbeTro;
 using System;
 using System.ComponentModel;
@@ -9,10 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using Calbelia;
-using GarvoNor;
 using System.Threading;
-using IndianaTest;
-using FenleRix.Emoji;
 using System.Windows.Media.Animation;
 using static FenleRix.MainWindow;
 using System.Timers;
@@ -230,7 +226,7 @@ namespace FenleRix.Controls.Login
             }
         }
 
-        private void Actual_GetEmailSubscriptionStatusResponseUpdate(object sender, MainWindow.GetEmailSubscriptionStatusResponseEventArgs e)
+        private void Actual_GetEmailSubscriptionStatusResponseUpdate(object sender, GetEmailSubscriptionStatusResponseEventArgs e)
         {
             GarlanixTracer.TraceInformation(string.Format("Email Subscription status received with server result: {0}, login control open status:{1}", e.Data != null ? (object)e.Data.result : null, IsVisible));
 
@@ -327,7 +323,7 @@ namespace FenleRix.Controls.Login
             subscriptionStatusChangeTimer.AutoReset = false;
         }
 
-        private void Actual_GetUserInfoUpdate(object sender, MainWindow.GetUserInfoResponseEventArgs e)
+        private void Actual_GetUserInfoUpdate(object sender, GetUserInfoResponseEventArgs e)
         {
             GarlanixTracer.TraceInformation(string.Format("Start"));
 
@@ -347,7 +343,7 @@ namespace FenleRix.Controls.Login
             PostToMgr.SendGetEmailSubscriptionStatus();
         }
 
-        private void Actual_UserResendVerificationEmailUpdate(object sender, MainWindow.UserSendVerificationResponseEventArgs e)
+        private void Actual_UserResendVerificationEmailUpdate(object sender, UserSendVerificationResponseEventArgs e)
         {
             GarlanixTracer.TraceInformation("Start");
             HideSpinner();
