@@ -628,12 +628,17 @@ namespace FenleRix
             // Every result code is sent to analytics, including the ones not handled below.
             int resultCode = Convert.ToInt32(e.Data.result);
             UIToAnalytics.AddEvent("ui", "sso_login_result", resultCode.ToString());
-            // Only 200 and 403 get a response. Any other code is silently ignored beyond
-            // analytics.
             if ((int)e.Data.result == 200)
             {
                 // successfully logged in on backend, get user info
                 PostToMgr.SendGetUserInfo();
+            }
+
+            // The open login panel shows every result itself (and ends its spinner); without it,
+            // only 403 asks the user to sign in.
+            if (UserLoginLayer.IsLoginControlOpen)
+            {
+                UserLoginLayer.UserLoginWithEmailStatusResponse(e.Data);
             }
             else if ((int)e.Data.result == 403)
             {
@@ -682,6 +687,130 @@ namespace FenleRix
         {
             UserLoginWithSocialResponseEventArgs newEventArgs = new UserLoginWithSocialResponseEventArgs(genericHttpResponseMessage);
             RaiseEvent(newEventArgs);
+        }
+        #endregion
+
+        #region Account replies
+        // The replies to the account requests (4003-4008, 4014) are routed events raised on this
+        // window; these relays hand them to the login and logout panels.
+        public event GetUserInfoUpdateEventHandler GetUserInfoUpdate
+        {
+            add { AddHandler(GetUserInfoUpdateEvent, value); }
+            remove { RemoveHandler(GetUserInfoUpdateEvent, value); }
+        }
+
+        public event UserCreateAccountUpdateEventHandler UserCreateAccountUpdate
+        {
+            add { AddHandler(UserCreateAccountUpdateEvent, value); }
+            remove { RemoveHandler(UserCreateAccountUpdateEvent, value); }
+        }
+
+        public event UserForgotPasswordUpdateEventHandler UserForgotPasswordUpdate
+        {
+            add { AddHandler(UserForgotPasswordUpdateEvent, value); }
+            remove { RemoveHandler(UserForgotPasswordUpdateEvent, value); }
+        }
+
+        public event UserLogoutUpdateEventHandler UserLogoutUpdate
+        {
+            add { AddHandler(UserLogoutUpdateEvent, value); }
+            remove { RemoveHandler(UserLogoutUpdateEvent, value); }
+        }
+
+        public event UserResendVerificationEmailUpdateEventHandler UserResendVerificationEmailUpdate
+        {
+            add { AddHandler(UserResendVerificationEmailUpdateEvent, value); }
+            remove { RemoveHandler(UserResendVerificationEmailUpdateEvent, value); }
+        }
+
+        public event ValidateUserUpdateEventHandler ValidateUserUpdate
+        {
+            add { AddHandler(ValidateUserUpdateEvent, value); }
+            remove { RemoveHandler(ValidateUserUpdateEvent, value); }
+        }
+
+        public event GetEmailSubscriptionStatusResponseUpdateEventHandler GetEmailSubscriptionStatusResponseUpdate
+        {
+            add { AddHandler(GetEmailSubscriptionStatusResponseUpdateEvent, value); }
+            remove { RemoveHandler(GetEmailSubscriptionStatusResponseUpdateEvent, value); }
+        }
+
+        private void MainWindow_GetUserInfoUpdateEvent(object sender, GetUserInfoResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            if (e.Data == null)
+            {
+                return;
+            }
+
+            // The signed-in user fills the profile panel before the panel's own handler of this
+            // event refreshes its view.
+            if ((int)e.Data.result == 200 && e.Data.UserInfo != null)
+            {
+                UserLogoutLayer.UserFirstName = e.Data.UserInfo.GivenName;
+                UserLogoutLayer.UserEmail = e.Data.UserInfo.Email;
+                UserLogoutLayer.IsUserLoggedIn = true;
+            }
+
+            if (UserLoginLayer.IsLoginControlOpen)
+            {
+                UserLoginLayer.GetUserInfoStatusResponse(e.Data);
+            }
+        }
+
+        private void MainWindow_UserCreateAccountUpdateEvent(object sender, UserCreateAccountResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            if (e.Data == null)
+            {
+                return;
+            }
+            if ((int)e.Data.result == 200)
+            {
+                // account created and signed in on backend, get user info
+                PostToMgr.SendGetUserInfo();
+            }
+            if (UserLoginLayer.IsLoginControlOpen)
+            {
+                UserLoginLayer.UserCreateAccountStatusResponse(e.Data);
+            }
+        }
+
+        private void MainWindow_UserForgotPasswordUpdateEvent(object sender, UserForgotPasswordResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            if (e.Data != null && UserLoginLayer.IsLoginControlOpen)
+            {
+                UserLoginLayer.ForgotPasswordStatusResponse(e.Data);
+            }
+        }
+
+        private void MainWindow_UserLogoutUpdateEvent(object sender, UserLogoutResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            if (e.Data != null && (int)e.Data.result == 200)
+            {
+                UserLogoutLayer.IsUserLoggedIn = false;
+                UserLogoutLayer.IsUserVerified = false;
+                UserLogoutLayer.UserFirstName = string.Empty;
+                UserLogoutLayer.UserEmail = string.Empty;
+                // The browser session of a social sign-in ends with the account's.
+                UserLoginLayer.LogoutEvent();
+            }
+            UserLogoutLayer.UserLogoutStatusResponse();
+        }
+
+        private void MainWindow_ValidateUserUpdateEvent(object sender, ValidateUserResponseEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            if (e.Data == null)
+            {
+                return;
+            }
+            UserLogoutLayer.IsUserVerified = ((int)e.Data.result == 200);
+            // The profile panel waits for the user info after the verify status (its spinner
+            // ends when that arrives).
+            PostToMgr.SendGetUserInfo();
         }
         #endregion
     }

@@ -34,11 +34,11 @@ namespace FenleRix.Models
         }
 
         public static readonly DependencyProperty BetaIDProperty =
-            DependencyProperty.Register("BetaID", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
+            DependencyProperty.Register("BetaID", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata("0"));
 
         /// <summary>
-        /// The ID is stored as text, empty by default. BetaFeedbackDialog converts it to int on
-        /// load.
+        /// The ID is stored as text, "0" by default (a number, so that BetaFeedbackDialog's
+        /// conversion to int on load makes the beta service client).
         /// </summary>
         public string BetaID
         {

@@ -163,8 +163,8 @@ namespace FenleRix.Controls.Beta
 
         private void tb_EnterCode_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Gives 1 for any non-empty text and 0 for empty text.
-            AccessCodeOkay = Convert.ToInt32(!string.IsNullOrEmpty(tb_EnterCode.TextBoxText) || !string.IsNullOrWhiteSpace(tb_EnterCode.TextBoxText));
+            // Gives 1 for text with a non-blank character and 0 for empty or blank text.
+            AccessCodeOkay = Convert.ToInt32(!string.IsNullOrEmpty(tb_EnterCode.TextBoxText) && !string.IsNullOrWhiteSpace(tb_EnterCode.TextBoxText));
         }
 
         #endregion

@@ -96,13 +96,13 @@ namespace FenleRix.Controls.Beta
             _HideSpinner = LandingContainerGrid.TryFindResource("HideSpinner") as Storyboard;
 
             // Changes to EmailOkay and NameOkay recolour the matching text box.
-            DependencyPropertyDescriptor emailDp = DependencyPropertyDescriptor.FromProperty(EmailOkayProperty, typeof(BetaRegistrationEnterCode));
+            DependencyPropertyDescriptor emailDp = DependencyPropertyDescriptor.FromProperty(EmailOkayProperty, typeof(BetaRegistrationRegister));
             emailDp.AddValueChanged(this, delegate
             {
                 EmailOkayPropertyChanged();
             });
 
-            DependencyPropertyDescriptor nameDp = DependencyPropertyDescriptor.FromProperty(NameOkayProperty, typeof(BetaRegistrationEnterCode));
+            DependencyPropertyDescriptor nameDp = DependencyPropertyDescriptor.FromProperty(NameOkayProperty, typeof(BetaRegistrationRegister));
             nameDp.AddValueChanged(this, delegate
             {
                 NameOkayPropertyChanged();
@@ -212,7 +212,7 @@ namespace FenleRix.Controls.Beta
         private void tb_Email_LostFocus(object sender, RoutedEventArgs e)
         {
             // If email is in ExistingEmail this means that email has already tried to register
-            if (ExistingEmail.Contains(tb_Email.TextBoxText))
+            if (ExistingEmail.Contains(tb_Email.TextBoxText.ToLower()))
             {
                 EmailExists(tb_Email.TextBoxText);
             }

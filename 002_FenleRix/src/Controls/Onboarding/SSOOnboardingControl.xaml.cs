@@ -148,7 +148,7 @@ namespace FenleRix.Controls.Onboarding
             if (_animateArrow != null)
             {
                 // release animation for next time
-                _animateArrow.Stop();
+                _animateArrow.Stop(this);
             }
 
             this.Visibility = Visibility.Collapsed;
@@ -166,7 +166,7 @@ namespace FenleRix.Controls.Onboarding
             GarlanixTracer.TraceInformation("Start");
             if (_onboardingTransitionOut != null)
             {
-                _onboardingTransitionOut.Begin();
+                _onboardingTransitionOut.Begin(this);
             }
 
             //This needs to happen after the transition out
@@ -187,7 +187,7 @@ namespace FenleRix.Controls.Onboarding
             {
                 // A second click during the fade restarts it and raises OnboardingCommand again,
                 // so hosts can receive the same choice twice.
-                _onboardingTransitionOut.Begin();
+                _onboardingTransitionOut.Begin(this);
             }
 
             //This needs to happen after the transition out
@@ -230,11 +230,11 @@ namespace FenleRix.Controls.Onboarding
             this.Visibility = Visibility.Visible;
             if (_onboardingTransitionIn != null)
             {
-                _onboardingTransitionIn.Begin();
+                _onboardingTransitionIn.Begin(this);
             }
             if (_animateArrow != null)
             {
-                _animateArrow.Begin();
+                _animateArrow.Begin(this, true);
             }
             IsOnboardingOpen = true;
         }

@@ -12,11 +12,10 @@ namespace FenleRix.Models.Common.Options
     public class GlobalBetaOptions : DependencyObject
     {
         /// <summary>
-        /// This is registered as "BetaOptions" but exposed as BetaOptionList. The default is null,
-        /// so readers must handle a missing list.
+        /// The default is null, so readers must handle a missing list.
         /// </summary>
         public static readonly DependencyProperty BetaOptionsProperty =
-            DependencyProperty.Register("BetaOptions", typeof(List<BetaOption>), typeof(GlobalBetaOptions), new PropertyMetadata(null));
+            DependencyProperty.Register("BetaOptionList", typeof(List<BetaOption>), typeof(GlobalBetaOptions), new PropertyMetadata(null));
 
         [XmlElement("betaoption")]
         public List<BetaOption> BetaOptionList
