@@ -15,7 +15,7 @@ namespace FenleRix.Controls.Beta
         private void OK_Click(object sender, RoutedEventArgs e)
         {
             // This screen closes only through the BetaDialogControl this lookup returns.
-            var beta = this.FindParentByType<BetaDialogControl>();
+            var beta = Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this);
             beta.CloseTryBeta(true);
         } 
         #endregion

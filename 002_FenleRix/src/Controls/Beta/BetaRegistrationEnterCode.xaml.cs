@@ -145,7 +145,7 @@ namespace FenleRix.Controls.Beta
         /// </summary>
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
-            BetaDialogControl parentControl = this.FindParentByType<BetaDialogControl>() as BetaDialogControl;
+            BetaDialogControl parentControl = Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this) as BetaDialogControl;
             parentControl.Close(true, false);
 
             if(this.Spinner.Visibility == System.Windows.Visibility.Visible && _HideSpinner!=null)
@@ -240,7 +240,7 @@ namespace FenleRix.Controls.Beta
                         uint result = CoreUI.Actual.Beta.ActivateTester();
                         if (result == 0)
                         {
-                            BetaDialogControl parentControl = this.FindParentByType<BetaDialogControl>() as BetaDialogControl;
+                            BetaDialogControl parentControl = Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this) as BetaDialogControl;
                             // CloseTryBeta returns without effect if the dialog is already marked
                             // closed.
                             parentControl.CloseTryBeta(true);

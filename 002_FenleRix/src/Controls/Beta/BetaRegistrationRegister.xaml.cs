@@ -137,7 +137,7 @@ namespace FenleRix.Controls.Beta
             CoreUI.Actual.GlobalBetaSettings.BetaEmail = tb_Email.TextBoxText;
             // The name comes from the tester profile, not from tb_Name.
             CoreUI.Actual.GlobalBetaSettings.BetaName = CoreUI.Actual.Beta.TesterRoot.tester.profile.first_name;
-            this.FindParentByType<BetaDialogControl>().NavigateToEnterCode();
+            Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this).NavigateToEnterCode();
         }
 
         private void NDA_Click(object sender, MouseButtonEventArgs e)
@@ -185,7 +185,7 @@ namespace FenleRix.Controls.Beta
         private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             // Closes the dialog and hides the spinner in case a submission left it showing.
-            this.FindParentByType<BetaDialogControl>().Close(true, false);
+            Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this).Close(true, false);
             if (_HideSpinner != null) _HideSpinner.Begin();
         }
         #endregion
@@ -280,7 +280,7 @@ namespace FenleRix.Controls.Beta
                 // 0 means the application was accepted.
                 if (result == 0)
                 {
-                    this.FindParentByType<BetaDialogControl>().TransitionToAllDone();
+                    Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this).TransitionToAllDone();
                 }
                 else
                 {

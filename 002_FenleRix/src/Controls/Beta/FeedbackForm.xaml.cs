@@ -124,7 +124,7 @@ namespace FenleRix.Controls.Beta
 				{
 					// With no thank-you animation the dialog closes at once and the form is not
 					// reset.
-					this.FindParentByType<BetaFeedbackDialog>().Close();
+					Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaFeedbackDialog>(this).Close();
 				}
 			}
 			else
@@ -136,7 +136,7 @@ namespace FenleRix.Controls.Beta
 
 		private void Cancel_Click(object sender, RoutedEventArgs e)
 		{
-			this.FindParentByType<BetaFeedbackDialog>().Close();
+			Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaFeedbackDialog>(this).Close();
 			btn_Submit.IsEnabled = true;
 		}
 
@@ -149,7 +149,7 @@ namespace FenleRix.Controls.Beta
 		/// </summary>
 		private void ThankYouStoryboard_Completed(object sender, EventArgs e)
 		{
-			this.FindParentByType<BetaFeedbackDialog>().Close();
+			Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaFeedbackDialog>(this).Close();
 			btn_Submit.IsEnabled = true;
 			tb_Title.TextBoxText = string.Empty;
 			tb_Description.TextBoxText = string.Empty;

@@ -40,7 +40,7 @@ namespace FenleRix.Controls.Beta
         /// </summary>
         private void btn_Later_Click(object sender, RoutedEventArgs e)
         {
-            BetaDialogControl parentControl = this.FindParentByType<BetaDialogControl>() as BetaDialogControl;
+            BetaDialogControl parentControl = Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this) as BetaDialogControl;
             parentControl.CloseTryBeta(false);
         }
 
@@ -65,7 +65,7 @@ namespace FenleRix.Controls.Beta
 
             }
 
-            BetaDialogControl parentControl = this.FindParentByType<BetaDialogControl>() as BetaDialogControl;
+            BetaDialogControl parentControl = Calbelia.Windows.Media.VisualTreeServices.GetFirstAncestorOfType<BetaDialogControl>(this) as BetaDialogControl;
             parentControl.TryBetaClick(register);
         }
 

@@ -1,6 +1,6 @@
 using FenleRix.Util;
-using Emoji.Wpf;
 using LanbeTro;
+using GarlanixAnalytics;
 using System;
 using System.ComponentModel;
 using System.Windows;
