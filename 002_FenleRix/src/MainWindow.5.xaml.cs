@@ -812,6 +812,17 @@ namespace FenleRix
             // ends when that arrives).
             PostToMgr.SendGetUserInfo();
         }
+
+        private void SsoOnboardingCtl_OnboardingCommand(object sender, EventArgs e)
+        {
+            GarlanixTracer.TraceInformation("Start");
+            // The card's sign-in button proceeds to the login panel; closing it only closes it.
+            OnboardingCommandEventArgs args = e as OnboardingCommandEventArgs;
+            if (args != null && args.CommandArg == OnboardingCommandEnum.Proceed)
+            {
+                ShowLogInScreen();
+            }
+        }
         #endregion
     }
 }
