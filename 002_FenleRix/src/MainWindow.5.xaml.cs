@@ -614,6 +614,32 @@ namespace FenleRix
         }
         #endregion
 
+        ////////////////Plugin list from the manager (2010)///////
+        //PluginListChange
+
+        #region routed event
+
+        /// <summary>
+        /// Keeps the manager's plugin list in the core model and scans the plugin manifests again,
+        /// so the pages, which read them through PluginManifestScanner, see installed and removed plugins.
+        /// </summary>
+        private void MainWindow_PluginListChanged(object sender, PluginListChangeEventArgs e)
+        {
+            GarlanixTracer.TraceInformation("MainWindow_PluginListChanged()");
+            if (e.PluginList != null)
+            {
+                CoreModel.PluginList = e.PluginList;
+            }
+            PluginManifestScanner = new LanbeTro.Models.PluginApplicationScanner(DirectoryHelper.GetPluginDirectory());
+        }
+
+        public event PluginListChangeEventHandler PluginListChange
+        {
+            add { AddHandler(PluginListChangeEvent, value); }
+            remove { RemoveHandler(PluginListChangeEvent, value); }
+        }
+        #endregion
+
         #region Login Control
         //USER LOGIN WITH EMAIL
         #region routed event

@@ -158,6 +158,8 @@ namespace FenleRix.Controls
 
         public void CloseWindow(Controls.Onboarding.OnboardingCommandEnum onboardingClosingParameter = Controls.Onboarding.OnboardingCommandEnum.None)
         {
+            // Its Completed handler, FadeOut_Completed, clears IsOnboardingOpen.
+            (TryFindResource("FadeOutStoryboard") as System.Windows.Media.Animation.Storyboard)?.Begin();
             try
             {
                 // Any exception, whether thrown by a handler or caused by having no subscriber, is

@@ -9,7 +9,6 @@ using System.Windows.Media.Effects;
 using System.IO;
 
 using FenleRix.Util;
-using FenleRix.Windows;
 
 namespace FenleRix.Controls.Duolink
 {
@@ -21,8 +20,8 @@ namespace FenleRix.Controls.Duolink
         public static readonly DependencyProperty DeviceUIProperty =
             DependencyProperty.Register("DeviceUI", typeof(FenleRix.Util.IDeviceUI), typeof(DuolinkTutorialControl), new PropertyMetadata(null));
 
-        public static readonly DependencyProperty IsFlowTutorialOpenProperty =
-            DependencyProperty.Register("IsFlowTutorialOpen", typeof(bool), typeof(DuolinkTutorialControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsDuolinkTutorialOpenProperty =
+            DependencyProperty.Register("IsDuolinkTutorialOpen", typeof(bool), typeof(DuolinkTutorialControl), new PropertyMetadata(false));
 
         private const string _videoFileName = "duolink_tutorial.wmv";
         private const string _defaultImageFileName = "duolink_default.png";
@@ -41,8 +40,8 @@ namespace FenleRix.Controls.Duolink
 
         public bool IsDuolinkTutorialOpen
         {
-            get { return (bool)GetValue(IsFlowTutorialOpenProperty); }
-            set { SetValue(IsFlowTutorialOpenProperty, value); }
+            get { return (bool)GetValue(IsDuolinkTutorialOpenProperty); }
+            set { SetValue(IsDuolinkTutorialOpenProperty, value); }
         }
 
         public DuolinkTutorialControl()
@@ -200,7 +199,7 @@ namespace FenleRix.Controls.Duolink
             }
 
             // The tutorial is recorded as seen every time it opens.
-            this.DeviceUI.CoreWindow.Actual.HasSeenDuolinkTutorial(true);
+            Onboarding.OnboardingCtl.HasSeenDuolinkTutorial(true);
         }
 
         public void CloseTutorial()
@@ -224,7 +223,8 @@ namespace FenleRix.Controls.Duolink
         {
             this.VideoTutorial.Visibility = System.Windows.Visibility.Visible;
             // MediaEnded is subscribed only after the media has opened, so looping begins with the
-            // first successful load.
+            // first successful load; removing first keeps one handler however often it opens.
+            this.VideoTutorial.MediaEnded -= VideoTutorial_MediaEnded;
             this.VideoTutorial.MediaEnded += VideoTutorial_MediaEnded;
             // The video replaces the default image only when it reports a positive duration.
             if(this.VideoTutorial.NaturalDuration.TimeSpan.TotalSeconds > 0.0)

@@ -54,6 +54,9 @@ namespace FenleRix.Controls.EmojiPicker
         public EmojiSearchControl()
         {
             InitializeComponent();
+            SearchBox.TextChanged += SearchBox_TextChanged;
+            SearchBox.GotFocus += SearchBox_GotFocus;
+            SearchBox.LostFocus += SearchBox_LostFocus;
         }
 
         /// <summary>

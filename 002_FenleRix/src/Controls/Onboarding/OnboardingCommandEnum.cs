@@ -11,5 +11,6 @@ namespace FenleRix.Controls.Onboarding
         Navigate = 3,
         Back = 4,
         Proceed = 5,
+        Settings = 6,
     }
 }

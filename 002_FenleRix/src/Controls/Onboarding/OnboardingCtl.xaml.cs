@@ -1,7 +1,6 @@
 using CefSharp;
 using CefSharp.Wpf;
 using FenleRix.Models;
-using FenleRix.Support;
 using FenleRix.Util;
 using LanbeTro;
 using Calbelia;
@@ -783,6 +782,8 @@ namespace FenleRix.Controls.Onboarding
                     // Queued items are reloaded as non-optional. The queue object holds no
                     // optional flag and no device name.
                     LoadOnboardingTutorial(item.Type, item.DeviceId, item.DeviceExtendedId, false,true, item.CustomPath);
+                    // The closing tutorial is still open; cleared so Open() runs for the next one.
+                    IsOnboardingOpen = false;
                     Open();
                 }));
                 return true;

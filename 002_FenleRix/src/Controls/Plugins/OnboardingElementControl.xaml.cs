@@ -129,14 +129,15 @@ namespace FenleRix.Controls.Plugins
         /// </summary>
         private void MainButton_Click(object sender, RoutedEventArgs e)
         {
-            // An empty tag, which is the default, means the click is not counted.
+            // An empty tag, which is the default, or one without a device field means the click
+            // is not counted.
             if (MainButtonTag != "")
             {
                 // The tag has the form "action,deviceuid". For example, "plugin_install,3" gives
                 // action "plugin_install" and device 3. The second field is read as an unsigned
                 // 32-bit decimal and is also sent unchanged as the last event field.
                 string[] input = MainButtonTag.Split(',');
-                if (input.Length > 0)
+                if (input.Length > 1)
                 {
                     string action = input[0];
                     UInt32 deviceuid = Convert.ToUInt32(input[1]);
@@ -165,7 +166,7 @@ namespace FenleRix.Controls.Plugins
             if (SecondButtonTag != "")
             {
                 string[] input = SecondButtonTag.Split(',');
-                if (input.Length > 0)
+                if (input.Length > 1)
                 {
                     string action = input[0];
                     UInt32 deviceuid = Convert.ToUInt32(input[1]);
