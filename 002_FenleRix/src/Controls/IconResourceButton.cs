@@ -40,7 +40,7 @@ namespace FenleRix.Controls
             }
             else if (button.IsEmojiStyled)
             {
-                button.Content = new Emoji.Wpf.TextBlock { Text = text };
+                button.Content = new global::Emoji.Wpf.TextBlock { Text = text };
             }
             else
             {
