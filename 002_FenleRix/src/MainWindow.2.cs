@@ -17,7 +17,6 @@ using LanbeTro.Helpers;
 using Emoji.Wpf;
 using FenleRix.Util;
 using FenleRix.Controls.Login;
-using FenleRix.Controls.DialogueUI;
 using GarlanixAnalytics;
 using FenleRix.Controls.BackupRestore;
 using FenleRix.Controls.Onboarding;

@@ -2,10 +2,7 @@ using Emoji;
 using GarlanixEmoji;
 using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;
-using FenleRix.IPC.Utils;
-using FenleRix.Managers;
 using FenleRix.Models;
-using FenleRix.Properties;
 using FenleRix.Util;
 using LanbeTro;
 using System;
@@ -22,7 +19,6 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using FenleRix.AntiSpam;
 using FenleRix.Controls;
 using Interactivity = System.Windows.Interactivity;
 using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
@@ -878,7 +874,7 @@ namespace FenleRix
 
         public void RaiseFlowHostConnectionStatusEvent()
         {
-            var eventArgs = new MainWindow.FlowHostConnectionStatusEventArgs();
+            var eventArgs = new FlowHostConnectionStatusEventArgs();
             RaiseEvent(eventArgs);
         }
 

@@ -1,23 +1,10 @@
 using FenleRix.Controls;
-using FenleRix.Controls.Events;
-using FenleRix.Controls.Events.Analytics.Metrics;
-using FenleRix.Controls.Events.Options;
 using FenleRix.Controls.Onboarding;
-using FenleRix.Controls.Onboarding.Tabs;
-using FenleRix.Controls.Options;
-using FenleRix.Controls.Options.Surface;
-using FenleRix.Device.Surface;
-using FenleRix.Device.Surface.Panels;
 using FenleRix.Models;
 using FenleRix.Models.Common;
 using FenleRix.Models.Device.VideoInfo;
-using FenleRix.Models.DeviceInfo;
 using FenleRix.Util;
-using FenleRix.Windows;
-using FenleRix.Windows.Base;
 using LanbeTro.Models;
-using MouSense.Device.Surface;
-using Settings;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -31,7 +18,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using WPMedia;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 
 namespace FenleRix
 {
@@ -96,6 +83,7 @@ namespace FenleRix
         public delegate void GetRestoreDeviceResponseUpdateEventHandler(object sender, GetRestoreDeviceResponseEventArgs e);
         public delegate void GetRestorePluginListResponseUpdateEventHandler(object sender, GetRestorePluginListResponseEventArgs e);
         public delegate void GetEmailSubscriptionStatusResponseUpdateEventHandler(object sender, GetEmailSubscriptionStatusResponseEventArgs e);
+        public delegate void UserLocaleUpdateEventHandler(object sender, UserLocaleResponseEventArgs e);
         
         /// <summary>
         /// Signatures for device loading steps that hand their results back to the window, passed
@@ -134,11 +122,11 @@ namespace FenleRix
                 ModalQueueObject otherObj = obj as ModalQueueObject;
                 if (otherObj == null) { return false; }
                 // Equality compares only Type and Message; Title is ignored, so two queued modals
-                // that differ only in title count as the same entry. Message must not be null on
-                // the instance Equals is called on, or it throws NullReferenceException.
+                // that differ only in title count as the same entry. A null message equals only
+                // another null message.
                 // GetHashCode is not overridden to match, so hash-based collections will not treat
                 // equal objects as the same key.
-                return otherObj.Type == this.Type && otherObj.Message.Equals(this.Message);
+                return otherObj.Type == this.Type && string.Equals(otherObj.Message, this.Message);
             }
         }
 
@@ -374,6 +362,8 @@ namespace FenleRix
         /// </summary>
         public static readonly RoutedEvent GetEmailSubscriptionStatusResponseUpdateEvent = EventManager.RegisterRoutedEvent("GetEmailSubscriptionStatusResponseUpdateEvent",
             RoutingStrategy.Tunnel, typeof(GetEmailSubscriptionStatusResponseUpdateEventHandler), typeof(MainWindow));
+        public static readonly RoutedEvent UserLocaleUpdateEvent = EventManager.RegisterRoutedEvent("UserLocaleUpdate",
+            RoutingStrategy.Tunnel, typeof(UserLocaleUpdateEventHandler), typeof(MainWindow));
         #endregion
     }
 
