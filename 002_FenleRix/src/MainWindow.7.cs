@@ -1,10 +1,10 @@
 using FenleRix.Controls;
-using FenleRix.Controls.Flow;
 using FenleRix.IPC;
 using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;
 using FenleRix.IPC.Types.DFU;
 using FenleRix.Models;
+using FenleRix.Models.Common.Options;
 using FenleRix.Models.Device.VideoInfo;
 using FenleRix.Util;
 using Calbelia;
@@ -13,6 +13,7 @@ using LanbeTro.Helpers;
 using LanbeTro.Models;
 using Microsoft.Win32;
 using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
+using DeviceFactory = FenleRix.Models.Device.DeviceFactory;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -85,16 +86,10 @@ namespace FenleRix
         private AnimCompDelegate _postSpinnerCall;
         private List<uint> _freshDevices = new List<uint>();
         private HostInfoModel _lastHostInfoModel;
+        private Storyboard _cloneStoryboard;
+        private string _openedLock;
         private MgrToUiMessages.CrosslinkDevices _xlinkDevices;
         private MgrToUiMessages.KirosCrosslinkDevices _xkirosLinkDevices;
-
-        /// <summary>
-        /// The four screen-edge highlights Flow shows around the current host's screen.
-        /// </summary>
-        private FlowScreenEdgeHighlightWindow bottomEdgeHighlight;
-        private FlowScreenEdgeHighlightWindow topEdgeHighlight;
-        private FlowScreenEdgeHighlightWindow leftEdgeHighlight;
-        private FlowScreenEdgeHighlightWindow rightEdgeHighlight;
 
         #endregion
 
@@ -133,12 +128,8 @@ namespace FenleRix
             _modalAdditionalIn = ModalLayer.TryFindResource("ModalAdditionalInStoryboard") as Storyboard;
             _modalAdditionalWideIn = ModalLayer.TryFindResource("ModalAdditionalWideInStoryboard") as Storyboard;
 
-            bottomEdgeHighlight = new FlowScreenEdgeHighlightWindow(Side.Bottom, FlowEdgeSize);
-            topEdgeHighlight = new FlowScreenEdgeHighlightWindow(Side.Top, FlowEdgeSize);
-            leftEdgeHighlight = new FlowScreenEdgeHighlightWindow(Side.Left, FlowEdgeSize);
-            rightEdgeHighlight = new FlowScreenEdgeHighlightWindow(Side.Right, FlowEdgeSize);
-
             AttachMessageHandlers();
+            InitializeFlow();
 
             SourceInitialized += MainWindow_SourceInitialized;
             Closing += MainWindow_Closing;
@@ -149,13 +140,8 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// Thickness in pixels of Flow's screen-edge highlights.
-        /// </summary>
-        private const int FlowEdgeSize = 6;
-
-        /// <summary>
         /// Every manager message reaches the window as a routed event; each handler of the partial
-        /// files is attached to the event it handles.
+        /// files is attached to the event it handles (the Flow ones by InitializeFlow).
         /// </summary>
         private void AttachMessageHandlers()
         {
@@ -173,10 +159,6 @@ namespace FenleRix
             AddHandler(CoreSettingsUpdatedEvent, new CoreSettingsUpdatedEventHandler(MainWindow_CoreSettingsUpdated));
             AddHandler(HostInfo1815Event, new HostInfo1815EventHandler(MainWindow_HostInfo1815));
             AddHandler(HostInfo4531Event, new HostInfo4531EventHandler(MainWindow_HostInfo4531));
-            AddHandler(FlowHostInfoEvent, new FlowHostInfoEventHandler(MainWindow_FlowHostInfo));
-            AddHandler(FlowTestConnectionEvent, new FlowTestConnectionEventHandler(MainWindow_FlowTestConnection));
-            AddHandler(FlowDiscoveryStatusEvent, new FlowDiscoveryStatusEventHandler(MainWindow_FlowDiscoveryStatus));
-            AddHandler(FlowHostConnectionStatusEvent, new FlowHostConnectionStatusEventHandler(MainWindow_FlowHostConnectionStatus));
             AddHandler(SoftwareUpdateResultsEvent, new SoftwareUpdateResultsEventHandler(MainWindow_SoftwareUpdateResults));
             AddHandler(FirmwareUpdateStatusEvent, new FirmwareUpdateStatusEventHandler(MainWindow_FirmwareUpdateStatus));
             AddHandler(ButtonSwapStateEvent, new ButtonSwapStateEventHandler(MainWindow_ButtonSwapStateChanged));
@@ -215,8 +197,7 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// The manager is told the UI is closing and the pipe server stops; the edge highlights
-        /// close with the window.
+        /// The manager is told the UI is closing and the pipe server stops.
         /// </summary>
         private void MainWindow_Closing(object sender, CancelEventArgs e)
         {
@@ -231,11 +212,6 @@ namespace FenleRix
             {
                 _hwndSource.RemoveHook(WndProc);
             }
-
-            bottomEdgeHighlight.Close();
-            topEdgeHighlight.Close();
-            leftEdgeHighlight.Close();
-            rightEdgeHighlight.Close();
         }
 
         /// <summary>
@@ -284,6 +260,22 @@ namespace FenleRix
         public BetaRegistrationCore.Beta Beta { get; set; }
 
         public BetaGlobalSettings GlobalBetaSettings { get; private set; }
+
+        /// <summary>
+        /// Sets one beta option (email, name, registered) and saves the options.
+        /// </summary>
+        public void UpdateBetaOption(string name, string value)
+        {
+            GarlanixTracer.TraceInformation($"UpdateBetaOption({name})");
+            BetaOption option = CoreModel.BetaOptions.BetaOptionList.FirstOrDefault(x => x.Name == name);
+            if (option == null)
+            {
+                option = new BetaOption() { Name = name };
+                CoreModel.BetaOptions.BetaOptionList.Add(option);
+            }
+            option.Value = value;
+            CoreModel.SerializeBetaOptions();
+        }
 
         public bool IsEnumerating
         {
@@ -525,28 +517,6 @@ namespace FenleRix
 
         #endregion
 
-        #region Account events
-
-        public event GetUserInfoUpdateEventHandler GetUserInfoUpdate
-        {
-            add { AddHandler(GetUserInfoUpdateEvent, value); }
-            remove { RemoveHandler(GetUserInfoUpdateEvent, value); }
-        }
-
-        public event UserResendVerificationEmailUpdateEventHandler UserResendVerificationEmailUpdate
-        {
-            add { AddHandler(UserResendVerificationEmailUpdateEvent, value); }
-            remove { RemoveHandler(UserResendVerificationEmailUpdateEvent, value); }
-        }
-
-        public event GetEmailSubscriptionStatusResponseUpdateEventHandler GetEmailSubscriptionStatusResponseUpdate
-        {
-            add { AddHandler(GetEmailSubscriptionStatusResponseUpdateEvent, value); }
-            remove { RemoveHandler(GetEmailSubscriptionStatusResponseUpdateEvent, value); }
-        }
-
-        #endregion
-
         #region Logging
 
         /// <summary>
@@ -556,7 +526,7 @@ namespace FenleRix
         {
             try
             {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(SpecialFolder.GetRegistryKeyPath(SpecialFolder.RegistryKeyId.UIDebug)))
+                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryUserKeys.GetRegistryKeyPath(RegistryUserKeys.RegistryKeyId.UIDebug)))
                 {
                     if (key == null) return;
                     _uIDebugRegistry = true;
@@ -585,7 +555,7 @@ namespace FenleRix
             DateTime until = enable ? DateTime.Now + duration : DateTime.MinValue;
             try
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SpecialFolder.GetRegistryKeyPath(SpecialFolder.RegistryKeyId.UIDebug)))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(RegistryUserKeys.GetRegistryKeyPath(RegistryUserKeys.RegistryKeyId.UIDebug)))
                 {
                     key.SetValue("LoggingEnabledUntil", until.ToString("o", CultureInfo.InvariantCulture));
                 }
@@ -605,11 +575,11 @@ namespace FenleRix
         #region Device list
 
         /// <summary>
-        /// The devices that are present now.
+        /// The supported devices that are present now.
         /// </summary>
-        public List<UniqueDeviceStatus> GetActiveDeviceList()
+        public List<SharedDeviceStatus> GetActiveDeviceList()
         {
-            return CoreDeviceStatusCollection.Where(x => x.IsAvailable).ToList();
+            return SharedDeviceStatusCollection.Where(x => x.IsAvailable).ToList();
         }
 
         public ConnectionType GetDeviceConnectionTypeById(uint devId)
@@ -707,7 +677,7 @@ namespace FenleRix
         /// Flow keys a device's hosts by device and unit, e.g. device 0xb023 unit 0x1a2b3c4d gives
         /// "b023_1a2b3c4d".
         /// </summary>
-        public static string GenerateFlowId(uint deviceId, uint unitId)
+        public string GenerateFlowId(uint deviceId, uint unitId)
         {
             return string.Format("{0:x}_{1:x}", deviceId, unitId);
         }
@@ -1118,6 +1088,17 @@ namespace FenleRix
                     case ModalTypes.KirosWarning:
                         if (button == ButtonTypes.AddDvice) ShowAddRemoveDeviceModal();
                         break;
+                    case ModalTypes.DownloadBolt:
+                        if (button == ButtonTypes.Download)
+                        {
+                            string urlBase = TryFindResource("UrlBase") as string;
+                            Process.Start(urlBase != null ? urlBase + "bolt" : "http://www.vendor.example/bolt");
+                        }
+                        break;
+                    case ModalTypes.KirosAvailable:
+                    case ModalTypes.KirosReleaseAvailable:
+                        if (button == ButtonTypes.Download) PostToMgr.SendOptionsPlusDownloadRequest();
+                        break;
                     case ModalTypes.KirosNPICrosslinkDevices:
                         if (button == ButtonTypes.LaunchOptionsPlus) PostToMgr.SendOptionsPlusDownloadRequest();
                         break;
@@ -1244,14 +1225,27 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// A receiver arrived after the start: the add-device choices open.
+        /// A receiver arrived after the start: without the Bolt app the user is offered its download.
         /// </summary>
         private void ShowLogiWebConnectModal()
         {
-            if (!_isAddDeviceOpen)
+            if (isBoltAppInstalled()) return;
+            ShowModal(ModalTypes.DownloadBolt, TryFindResource("Modal:DownloadBolt") as string, DownloadBoltIcons.GarlanixBolt,
+                TryFindResource("Modal:DownloadBoltTitle") as string ?? string.Empty);
+        }
+
+        /// <summary>
+        /// The Bolt app starts when it is installed, else its download is offered.
+        /// </summary>
+        private void LaunchLogiWebConnect()
+        {
+            if (isBoltAppInstalled())
             {
-                ShowAddRemoveDeviceModal();
+                Process.Start(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.CommonAppData) + "\\" +
+                    SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.LogiWebConnect));
+                return;
             }
+            ShowLogiWebConnectModal();
         }
 
         /// <summary>

@@ -347,10 +347,10 @@ namespace FenleRix
                         var modalparam = (DownloadBoltIcons)Enum.ToObject(typeof(DownloadBoltIcons), _modalDialogParameter);
                         switch (modalparam)
                         {
-                            case DownloadBoltIcons.Bolt:
+                            case DownloadBoltIcons.GarlanixBolt:
                                 BoltLogoModal.Visibility = Visibility.Visible;
                                 break;
-                            case DownloadBoltIcons.LogiUnifying:
+                            case DownloadBoltIcons.GarlanixUnifying:
                                 UnifyingLogoModal.Visibility = Visibility.Visible;
                                 break;
                         }

@@ -231,7 +231,7 @@ namespace FenleRix
                         {
                             brushKey = "Battery_Low";
                         }
-                        else if (layerCnt == BatteryLevel.Empty)
+                        else if (layerCnt == BatteryLevel.Critical)
                         {
                             brushKey = "Battery_Empty";
                         }
@@ -341,7 +341,7 @@ namespace FenleRix
                         {
                             toolTipKey = "Tooltip:BatteryLow";
                         }
-                        else if (layerCnt == BatteryLevel.Empty)
+                        else if (layerCnt == BatteryLevel.Critical)
                         {
                             toolTipKey = "Tooltip:BatteryCritical";
                         }
@@ -406,7 +406,7 @@ namespace FenleRix
             // use the enum name as the prefix, so each needs a matching resource or the result is
             // null.
             brushKey.Append((ConnectionType.Unifying == e.ConnectivityType && PairingMethodType.UnifyingReady == e.PairingType) ? "Dagger"
-                                  : ((ConnectionType.Unifying == e.ConnectivityType && PairingMethodType.BluetoothSupport == e.PairingType) ? "BlePro"
+                                  : ((ConnectionType.Unifying == e.ConnectivityType && PairingMethodType.BlePro == e.PairingType) ? "BlePro"
                                         : ((ConnectionType.BLE == e.ConnectivityType || ConnectionType.BleOverHid == e.ConnectivityType) ? "Bluetooth" : e.ConnectivityType.ToString())));
             brushKey.Append(e.Status ? "IconConnectedBrush" : "IconDisconnectedBrush");
             GarlanixTracer.TraceInformation(String.Format("Set Connectivity Icon to {0} for device {1:x}", brushKey.ToString(), e.DeviceId));
@@ -499,7 +499,7 @@ namespace FenleRix
         public void ToggleGlobalButtonSwapState()
         {
             IsGlobalButtonSwapEnabled = !IsGlobalButtonSwapEnabled;
-            PostToMgr.SendSetGlobalButtonSwapState(IsGlobalButtonSwapEnabled ? GlobalButtonSwapState.SwapEnabled : GlobalButtonSwapState.SwapDisabled);
+            PostToMgr.SendSetGlobalButtonSwapState(IsGlobalButtonSwapEnabled ? GlobalButtonSwapState.Swapped : GlobalButtonSwapState.Original);
             PostToMgr.SendGetGlobalButtonSwapState();
         }
 

@@ -24,6 +24,7 @@ namespace FenleRix.Models
         private GlobalOptions _globalOptions;
         private ApplicationTable _appTable;
         private PluginList _pluginList;
+        private GlobalBetaOptions _betaOptions;
 
         /// <summary>
         /// Keyed by the task's hex id string. A later task with the same id overwrites the earlier
@@ -136,6 +137,34 @@ namespace FenleRix.Models
             // previous options are lost and false is returned.
             _globalOptions = ModelFactory<GlobalOptions>.CreateModel("options", SpecialFolder.UserPath, SpecialFolder.SystemPath);
             return null != _globalOptions;
+        }
+
+        /// <summary>
+        /// The beta programme's options (email, name, registered), read from the user's betaoptions
+        /// file when first asked for.
+        /// </summary>
+        public GlobalBetaOptions BetaOptions
+        {
+            get
+            {
+                if (_betaOptions == null)
+                {
+                    _betaOptions = ModelFactory<GlobalBetaOptions>.CreateModel("betaoptions", SpecialFolder.UserPath) ?? new GlobalBetaOptions();
+                    if (_betaOptions.BetaOptionList == null)
+                    {
+                        _betaOptions.BetaOptionList = new List<BetaOption>();
+                    }
+                }
+                return _betaOptions;
+            }
+        }
+
+        /// <summary>
+        /// Save the beta options to the user's betaoptions file.
+        /// </summary>
+        public bool SerializeBetaOptions()
+        {
+            return ModelFactory<GlobalBetaOptions>.SerializeModel(BetaOptions, "betaoptions", SpecialFolder.UserPath);
         }
 
         /// <summary>
