@@ -19,6 +19,7 @@ using FenleRix.Controls;
 using FenleRix.Models;
 using FenleRix.Util;
 using LogiRegistry = LanbeTro.Helpers.RegistryHelper;
+using UiToMgrMessages = FenleRix.Util.UiToMgrMessages;
 using LanbeTro;
 using LanbeTro.Helpers;
 using GarlanixAnalytics;
