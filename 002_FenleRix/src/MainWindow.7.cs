@@ -760,6 +760,8 @@ namespace FenleRix
             DeviceDetailLayer.Children.Clear();
             DeviceDetailLayer.Visibility = Visibility.Collapsed;
             DeviceListGrid.Visibility = Visibility.Visible;
+            // A fade left on the list is taken off, so it shows at full opacity.
+            DeviceListGrid.BeginAnimation(OpacityProperty, null);
             DeviceListGrid.Opacity = 1;
             NoDevicesPanel.Visibility = DisplayDeviceStatusCollection.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
             _isInDevSelView = true;
@@ -769,6 +771,38 @@ namespace FenleRix
             {
                 Storyboard fadeIn = DeviceListGrid.TryFindResource("FadeInStoryboard") as Storyboard;
                 if (fadeIn != null) fadeIn.Begin();
+            }
+        }
+
+        /// <summary>
+        /// The list has faded out: when devices changed meanwhile (bounce) it is rebuilt and fades in.
+        /// </summary>
+        private void DeviceListFadeOut_Completed(object sender, EventArgs e)
+        {
+            _isDevListFading = false;
+            if (_bounceDeviceList)
+            {
+                _bounceDeviceList = false;
+                ShowDeviceListView(true, false);
+            }
+        }
+
+        /// <summary>
+        /// The spinner has faded: the layer goes, then the call waiting for it runs (the pending
+        /// update dialog), or else the device list shows again.
+        /// </summary>
+        private void SpinnerFadeOut_Completed(object sender, EventArgs e)
+        {
+            SpinnerLayer.Visibility = Visibility.Collapsed;
+            if (_postSpinnerCall != null)
+            {
+                AnimCompDelegate call = _postSpinnerCall;
+                _postSpinnerCall = null;
+                call();
+            }
+            else if (_isFullLoadComplete && _isInDevSelView)
+            {
+                ShowDeviceListView(true, true);
             }
         }
 
@@ -784,10 +818,15 @@ namespace FenleRix
             {
                 GarlanixTracer.TraceWarning($"ShowDevice() - no page for device {devId:x}, staying in the list");
                 DeviceListGrid.Visibility = Visibility.Visible;
+                DeviceListGrid.BeginAnimation(OpacityProperty, null);
                 DeviceListGrid.Opacity = 1;
                 return;
             }
 
+            if (LoadedDevice == shared.DeviceInstance && !_isInDevSelView && DeviceDetailLayer.Visibility == Visibility.Visible)
+            {
+                return;
+            }
             if (LoadedDevice != null && LoadedDevice != shared.DeviceInstance)
             {
                 LoadedDevice.RemovedFromView();

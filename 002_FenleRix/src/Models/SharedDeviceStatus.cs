@@ -352,12 +352,8 @@ namespace FenleRix.Models
         public static readonly DependencyProperty BatteryStatusTooltipStringProperty =
             DependencyProperty.Register("BatteryStatusTooltipString", typeof(string), typeof(SharedDeviceStatus), new PropertyMetadata(string.Empty));
 
-        /// <summary>
-        /// The default is null for a bool property. A null default for a value type is rejected
-        /// when the property is registered, which happens when the class is first used.
-        /// </summary>
         public static readonly DependencyProperty IsConnectedProperty =
-            DependencyProperty.Register("IsConnected", typeof(bool), typeof(SharedDeviceStatus), new PropertyMetadata(null));
+            DependencyProperty.Register("IsConnected", typeof(bool), typeof(SharedDeviceStatus), new PropertyMetadata(false));
 
         public static readonly DependencyProperty ConnectivityStatusBrushProperty =
             DependencyProperty.Register("ConnectivityStatusBrush", typeof(Brush), typeof(SharedDeviceStatus), new PropertyMetadata(null));
