@@ -870,7 +870,7 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// A device page tells the window it has loaded.
+        /// A device page has its model (the window calls it when the model has loaded).
         /// </summary>
         public void DeviceFullLoadComplete(uint devId)
         {
@@ -883,8 +883,8 @@ namespace FenleRix
             }
             if (_devLoadCount > 0) _devLoadCount--;
 
-            // A device that arrived while the list showed no device is opened once its page is there.
-            if (_isFullLoadComplete && _isInDevSelView && !IsEnumerating && NoDevicesPanel.Visibility == Visibility.Visible)
+            // The list is shown again once the page is there, so a single device opens.
+            if (_isFullLoadComplete && _isInDevSelView && !IsEnumerating && DisplayDeviceStatusCollection.Count <= 1)
             {
                 ShowDeviceListView(false, true);
             }

@@ -479,6 +479,10 @@ namespace FenleRix
                 // Reached even after the entry was removed for a null device, so the instance
                 // still receives the model.
                 shared.DeviceInstance.SetDeviceModel(model);
+                if (shared.DeviceInstance.IsFullLoadComplete)
+                {
+                    DeviceFullLoadComplete(devId);
+                }
         }
 
         public void LoadVideoCompleted(VideoInfo vInfo, uint devId)
