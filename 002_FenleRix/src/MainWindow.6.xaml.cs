@@ -112,6 +112,10 @@ namespace FenleRix
             public ModalTypes Type;
             public string Message;
             public string Title;
+            /// <summary>
+            /// The object a modal opened with a parameter hands back to its continue action.
+            /// </summary>
+            public object Parameter;
             public ModalQueueObject(ModalTypes type, string msg, string title) { this.Type = type; this.Message = msg; this.Title = title; }
             /// <summary>
             /// Called through obj as ModalQueueObject, so null or any other type is simply not

@@ -1050,8 +1050,21 @@ namespace FenleRix
 
         #region Modal
 
+        /// <summary>
+        /// A modal whose continue action needs an object (the flow host to remove, the task to apply
+        /// to all profiles, the logo to show). Queued like any modal, with its object.
+        /// </summary>
         public void ShowModal(ModalTypes type, string message, object parameter, string title = "")
         {
+            if (_curModalType != ModalTypes.None && type != ModalTypes.KirosWarning)
+            {
+                ModalQueueObject newModal = new ModalQueueObject(type, message, title) { Parameter = parameter };
+                if (!newModal.Equals(new ModalQueueObject(_curModalType, ModalText, ModalTitleText)) && !ModalQueue.Contains(newModal))
+                {
+                    ModalQueue.Enqueue(newModal);
+                    return;
+                }
+            }
             _modalDialogParameter = parameter;
             ShowModal(type, message, title);
         }
@@ -1154,7 +1167,14 @@ namespace FenleRix
             if (ModalQueue.Count > 0)
             {
                 ModalQueueObject next = ModalQueue.Dequeue();
-                ShowModal(next.Type, next.Message, next.Title);
+                if (next.Parameter != null)
+                {
+                    ShowModal(next.Type, next.Message, next.Parameter, next.Title);
+                }
+                else
+                {
+                    ShowModal(next.Type, next.Message, next.Title);
+                }
             }
         }
 
