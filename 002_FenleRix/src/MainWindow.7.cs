@@ -119,6 +119,7 @@ namespace FenleRix
             _coreModel = new CoreViewModel(CultureHelper.Instance.CultureObject.LanguageCode, "en");
             PluginManifestScanner = new PluginApplicationScanner(DirectoryHelper.GetPluginDirectory());
             GlobalBetaSettings = new BetaGlobalSettings();
+            LoadIchitaroShortcut();
 
             InitializeComponent();
 
