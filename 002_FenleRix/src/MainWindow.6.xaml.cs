@@ -1,23 +1,10 @@
 using FenleRix.Controls;
-using FenleRix.Controls.Events;
-using FenleRix.Controls.Events.Analytics.Metrics;
-using FenleRix.Controls.Events.Options;
 using FenleRix.Controls.Onboarding;
-using FenleRix.Controls.Onboarding.Tabs;
-using FenleRix.Controls.Options;
-using FenleRix.Controls.Options.Surface;
-using FenleRix.Device.Surface;
-using FenleRix.Device.Surface.Panels;
 using FenleRix.Models;
 using FenleRix.Models.Common;
 using FenleRix.Models.Device.VideoInfo;
-using FenleRix.Models.DeviceInfo;
 using FenleRix.Util;
-using FenleRix.Windows;
-using FenleRix.Windows.Base;
 using LanbeTro.Models;
-using MouSense.Device.Surface;
-using Settings;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -31,7 +18,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using WPMedia;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 
 namespace FenleRix
 {
@@ -96,6 +83,7 @@ namespace FenleRix
         public delegate void GetRestoreDeviceResponseUpdateEventHandler(object sender, GetRestoreDeviceResponseEventArgs e);
         public delegate void GetRestorePluginListResponseUpdateEventHandler(object sender, GetRestorePluginListResponseEventArgs e);
         public delegate void GetEmailSubscriptionStatusResponseUpdateEventHandler(object sender, GetEmailSubscriptionStatusResponseEventArgs e);
+        public delegate void UserLocaleUpdateEventHandler(object sender, UserLocaleResponseEventArgs e);
         
         /// <summary>
         /// Signatures for device loading steps that hand their results back to the window, passed
@@ -124,6 +112,10 @@ namespace FenleRix
             public ModalTypes Type;
             public string Message;
             public string Title;
+            /// <summary>
+            /// The object a modal opened with a parameter hands back to its continue action.
+            /// </summary>
+            public object Parameter;
             public ModalQueueObject(ModalTypes type, string msg, string title) { this.Type = type; this.Message = msg; this.Title = title; }
             /// <summary>
             /// Called through obj as ModalQueueObject, so null or any other type is simply not
@@ -134,11 +126,11 @@ namespace FenleRix
                 ModalQueueObject otherObj = obj as ModalQueueObject;
                 if (otherObj == null) { return false; }
                 // Equality compares only Type and Message; Title is ignored, so two queued modals
-                // that differ only in title count as the same entry. Message must not be null on
-                // the instance Equals is called on, or it throws NullReferenceException.
+                // that differ only in title count as the same entry. A null message equals only
+                // another null message.
                 // GetHashCode is not overridden to match, so hash-based collections will not treat
                 // equal objects as the same key.
-                return otherObj.Type == this.Type && otherObj.Message.Equals(this.Message);
+                return otherObj.Type == this.Type && string.Equals(otherObj.Message, this.Message);
             }
         }
 
@@ -192,12 +184,8 @@ namespace FenleRix
             DependencyProperty.Register("IsAdpWrlsButtonShowing", typeof(bool), typeof(MainWindow), new PropertyMetadata(true));
         public static readonly DependencyProperty IsAdpAdvButtonShowingProperty =
             DependencyProperty.Register("IsAdpAdvButtonShowing", typeof(bool), typeof(MainWindow), new PropertyMetadata(true));
-        /// <summary>
-        /// The property is registered as "UnifyingAvailable", not "IsUnifyingAvailable", so XAML
-        /// bindings and any CLR wrapper must use that name.
-        /// </summary>
         public static readonly DependencyProperty IsUnifyingAvailableProperty =
-            DependencyProperty.Register("UnifyingAvailable", typeof(bool), typeof(MainWindow), new PropertyMetadata(false));
+            DependencyProperty.Register("IsUnifyingAvailable", typeof(bool), typeof(MainWindow), new PropertyMetadata(false));
         /// <summary>
         /// The device and receiver collections default to null, which is shared by every instance;
         /// each must be given its own collection before XAML binds to it or before items are added.
@@ -310,7 +298,7 @@ namespace FenleRix
             RoutingStrategy.Tunnel, typeof(CrosslinkDevicesEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent KirosCrosslinkDevicesUpdatedEvent = EventManager.RegisterRoutedEvent("KirosCrosslinkDevicesUpdated",
             RoutingStrategy.Tunnel, typeof(KirosCrosslinkDevicesEventHandler), typeof(MainWindow));
-        public static readonly RoutedEvent CoreSettingsUpdatedEvent = EventManager.RegisterRoutedEvent("CoreSettingsUpdated",
+        public static readonly RoutedEvent CoreSettingsUpdatedEvent = EventManager.RegisterRoutedEvent("GlobalSettingsUpdated",
             RoutingStrategy.Tunnel, typeof(CoreSettingsUpdatedEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent HostInfo1815Event = EventManager.RegisterRoutedEvent("HostInfo1815",
             RoutingStrategy.Tunnel, typeof(HostInfo1815EventHandler), typeof(MainWindow));
@@ -318,7 +306,7 @@ namespace FenleRix
             RoutingStrategy.Tunnel, typeof(HostInfo4531EventHandler), typeof(MainWindow));
         public static readonly RoutedEvent FlowHostInfoEvent = EventManager.RegisterRoutedEvent("FlowHostInfo",
             RoutingStrategy.Tunnel, typeof(FlowHostInfoEventHandler), typeof(MainWindow));
-        public static readonly RoutedEvent FlowStoppedInfoEvent = EventManager.RegisterRoutedEvent("FlowStoppedInfo",
+        public static readonly RoutedEvent FlowStoppedInfoEvent = EventManager.RegisterRoutedEvent("FlowStopped",
             RoutingStrategy.Tunnel, typeof(FlowStoppedEventHandler), typeof(MainWindow));
         public static readonly RoutedEvent FlowTestConnectionEvent = EventManager.RegisterRoutedEvent("FlowTestConnection",
             RoutingStrategy.Tunnel, typeof(FlowTestConnectionEventHandler), typeof(MainWindow));
@@ -378,6 +366,8 @@ namespace FenleRix
         /// </summary>
         public static readonly RoutedEvent GetEmailSubscriptionStatusResponseUpdateEvent = EventManager.RegisterRoutedEvent("GetEmailSubscriptionStatusResponseUpdateEvent",
             RoutingStrategy.Tunnel, typeof(GetEmailSubscriptionStatusResponseUpdateEventHandler), typeof(MainWindow));
+        public static readonly RoutedEvent UserLocaleUpdateEvent = EventManager.RegisterRoutedEvent("UserLocaleUpdate",
+            RoutingStrategy.Tunnel, typeof(UserLocaleUpdateEventHandler), typeof(MainWindow));
         #endregion
     }
 

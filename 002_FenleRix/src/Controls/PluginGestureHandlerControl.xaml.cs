@@ -18,10 +18,10 @@ using FenleRix.Models.Device.Features;
 using FenleRix.Models.Device.Gestures;
 using FenleRix.Models.Common.Description;
 using FenleRix.Util;
+using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
 using LanbeTro;
 using LanbeTro.Helpers;
 using LanbeTro.Models;
-using FenleRix.Properties;
 using CefSharp;
 using System.Text.RegularExpressions;
 using GarlanixAnalytics;
@@ -702,8 +702,8 @@ namespace FenleRix.Controls
             // The || short-circuits: if SetupTasks fails, the gestures are never set up and
             // IsError is true.
             IsError = (!SetupTasks() || !SetupGestures());
-            // Host switch information is requested only when feature 0x1812 is present.
-            if (_featureList.Contains(0x1812))
+            // Host switch information is requested only when feature 0x1814 is present.
+            if (_featureList.Contains(0x1814))
             {
                 PostToMgr.SendGetHostSwitchInfo(_parentView.DeviceId);
             }
@@ -2001,7 +2001,7 @@ namespace FenleRix.Controls
 		private void PositionElement(bool initialPositioning)
 		{
 			PositioningStrategy strategy = GetPositionStrategy(_source);
-			if (strategy == PositioningStrategy.Unset)
+			if (strategy == PositioningStrategy.Unknown)
 				strategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
 			Thickness distance = GetPositionDistance(_source);
 
@@ -3500,7 +3500,7 @@ namespace FenleRix.Controls
 
 		private void OtherTextbox_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
-			TextBox tb = sender as TextBox;
+			GalvavoTextBox tb = sender as GalvavoTextBox;
 			if (tb == null)
 			{
 				return;

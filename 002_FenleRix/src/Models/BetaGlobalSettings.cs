@@ -15,12 +15,8 @@ namespace FenleRix.Models
             set { SetValue(IsBetaRegisteredProperty, value); }
         }
 
-        /// <summary>
-        /// This is registered as "BetaEmailProperty", not "BetaEmail". Lookups by registered name
-        /// must use that string.
-        /// </summary>
         public static readonly DependencyProperty BetaEmailProperty =
-            DependencyProperty.Register("BetaEmailProperty", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
+            DependencyProperty.Register("BetaEmail", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
 
         public string BetaEmail
         {
@@ -28,24 +24,21 @@ namespace FenleRix.Models
             set { SetValue(BetaEmailProperty, value); }
         }
 
-        /// <summary>
-        /// This is registered as "BetaName", although the field is NameProperty.
-        /// </summary>
-        public static readonly DependencyProperty NameProperty =
+        public static readonly DependencyProperty BetaNameProperty =
             DependencyProperty.Register("BetaName", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
 
         public string BetaName
         {
-            get { return (string)GetValue(NameProperty); }
-            set { SetValue(NameProperty, value); }
+            get { return (string)GetValue(BetaNameProperty); }
+            set { SetValue(BetaNameProperty, value); }
         }
 
         public static readonly DependencyProperty BetaIDProperty =
-            DependencyProperty.Register("BetaID", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata(""));
+            DependencyProperty.Register("BetaID", typeof(string), typeof(BetaGlobalSettings), new PropertyMetadata("0"));
 
         /// <summary>
-        /// The ID is stored as text, empty by default. BetaFeedbackDialog converts it to int on
-        /// load.
+        /// The ID is stored as text, "0" by default (a number, so that BetaFeedbackDialog's
+        /// conversion to int on load makes the beta service client).
         /// </summary>
         public string BetaID
         {
