@@ -142,7 +142,8 @@ namespace FenleRix
 
         /// <summary>
         /// Every manager message reaches the window as a routed event; each handler of the partial
-        /// files is attached to the event it handles (the Flow ones by InitializeFlow).
+        /// files is attached to the event it handles (the Flow ones by InitializeFlow, the restore
+        /// replies by ShowRestoreScreen).
         /// </summary>
         private void AttachMessageHandlers()
         {
@@ -172,6 +173,13 @@ namespace FenleRix
             AddHandler(PluginInstalationStateEvent, new PluginInstalationStateEventHandler(MainWindow_PluginInstalationStateChanged));
             AddHandler(UserLoginWithEmailUpdateEvent, new UserLoginWithEmailUpdateEventHandler(MainWindow_UserLoginWithEmailUpdateEvent));
             AddHandler(UserLoginWithSocialUpdateEvent, new UserLoginWithSocialUpdateEventHandler(MainWindow_UserLoginWithSocialUpdateEvent));
+            AddHandler(GetUserInfoUpdateEvent, new GetUserInfoUpdateEventHandler(MainWindow_GetUserInfoUpdateEvent));
+            AddHandler(UserCreateAccountUpdateEvent, new UserCreateAccountUpdateEventHandler(MainWindow_UserCreateAccountUpdateEvent));
+            AddHandler(UserForgotPasswordUpdateEvent, new UserForgotPasswordUpdateEventHandler(MainWindow_UserForgotPasswordUpdateEvent));
+            AddHandler(UserLogoutUpdateEvent, new UserLogoutUpdateEventHandler(MainWindow_UserLogoutUpdateEvent));
+            AddHandler(ValidateUserUpdateEvent, new ValidateUserUpdateEventHandler(MainWindow_ValidateUserUpdateEvent));
+            AddHandler(PluginListChangeEvent, new PluginListChangeEventHandler(MainWindow_PluginListChanged));
+            ssoOnboardingCtl.OnboardingCommand += SsoOnboardingCtl_OnboardingCommand;
         }
 
         /// <summary>
