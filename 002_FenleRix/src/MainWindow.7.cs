@@ -13,7 +13,6 @@ using LanbeTro.Helpers;
 using LanbeTro.Models;
 using Microsoft.Win32;
 using MgrToUiMessages = FenleRix.Util.MgrToUiMessages;
-using DeviceFactory = FenleRix.Models.Device.DeviceFactory;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -1122,9 +1121,9 @@ namespace FenleRix
                         _lastHostInfoModel = null;
                         break;
                     case ModalTypes.ApplyTaskToAllProfiles:
-                        if (isContinue && LoadedDevice != null)
+                        if (isContinue && LoadedDevice != null && parameter is ApplyAllButtonParameters)
                         {
-                            ApplyTaskToAllProfiles(parameter as ApplyAllButtonParameters);
+                            LoadedDevice.Actual.ApplyTaskToAllProfiles((ApplyAllButtonParameters)parameter);
                         }
                         break;
                     case ModalTypes.InstallUpdates:
@@ -1188,63 +1187,6 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// The assignment of one button (or one gesture action) goes into the device's main file and
-        /// every application profile of it; the loaded page's model rereads the profiles.
-        /// </summary>
-        private void ApplyTaskToAllProfiles(ApplyAllButtonParameters parameters)
-        {
-            if (parameters == null) return;
-            GarlanixTracer.TraceInformation($"ApplyTaskToAllProfiles() - device {parameters.DeviceId:x}, feature {parameters.FeatureId:x}");
-
-            List<string> guids = GetAppProfileGuids(parameters.DeviceId);
-            List<string> targets = new List<string> { string.Empty };
-            targets.AddRange(guids);
-            foreach (string guid in targets)
-            {
-                Models.Device.Device device = string.IsNullOrEmpty(guid)
-                    ? DeviceFactory.CreateDevice(parameters.DeviceId)
-                    : DeviceFactory.CreateDevice(parameters.DeviceId, guid);
-                Models.Device.Features.Feature feature = device?.Features?.FirstOrDefault(x => x.FeatureId == parameters.FeatureId);
-                if (feature == null) continue;
-
-                if (parameters.ApplyGestureAction != null)
-                {
-                    IEnumerable<Models.Device.Gestures.Gesture> gestures = parameters.IsFnGesture
-                        ? (feature.FnGestures ?? new List<Models.Device.Gestures.FnGesture>()).Cast<Models.Device.Gestures.Gesture>()
-                        : (feature.Gestures ?? new List<Models.Device.Gestures.Gesture>());
-                    foreach (Models.Device.Gestures.Gesture gesture in gestures.Where(x => x.Actions != null))
-                    {
-                        foreach (Models.Device.Gestures.GestureAction action in gesture.Actions.Where(x => x.Id == parameters.ApplyGestureAction.Id))
-                        {
-                            action.Task = parameters.ApplyGestureAction.Task;
-                        }
-                    }
-                }
-                else if (parameters.ControlId != null)
-                {
-                    IEnumerable<Models.Device.Features.ControlId> controls = parameters.IsFnGesture
-                        ? (feature.FnControlIds ?? new List<Models.Device.Features.FnControlId>()).Cast<Models.Device.Features.ControlId>()
-                        : (feature.ControlIds ?? new List<Models.Device.Features.ControlId>());
-                    foreach (Models.Device.Features.ControlId control in controls.Where(x => x.Id == parameters.ControlId.Id))
-                    {
-                        control.Task = parameters.ControlId.Task;
-                    }
-                }
-                DeviceFactory.SerializeDevice(device, guid);
-            }
-
-            if (LoadedDevice != null && LoadedDevice.DeviceId == parameters.DeviceId && LoadedDevice.DeviceModel != null)
-            {
-                LoadedDevice.DeviceModel.ReloadDevice();
-                foreach (string guid in guids)
-                {
-                    LoadedDevice.DeviceModel.ReloadAppProfile(guid);
-                }
-                LoadedDevice.OptionChanged();
-            }
-        }
-
-        /// <summary>
         /// The firmware-update modal: MainWindow_FirmwareUpdateStatus fills its text, progress and
         /// buttons by state.
         /// </summary>
@@ -1259,22 +1201,7 @@ namespace FenleRix
             ModalTitleText = TryFindResource("DFUState:Title") as string ?? string.Empty;
             ModalTitleTextblock.Visibility = string.IsNullOrWhiteSpace(ModalTitleText) ? Visibility.Collapsed : Visibility.Visible;
             ModalTextblock.Visibility = Visibility.Collapsed;
-            CrosslinkDevicePanel.Visibility =
-                CancelContinueSkipButtons.Visibility =
-                CancelContinueButtons.Visibility =
-                InstallLaterContinueButtons.Visibility =
-                ContinueButton.Visibility =
-                OkayButton.Visibility =
-                CancelLoginButtons.Visibility =
-                OkayLearnMoreButtons.Visibility =
-                ConfigureNowButton.Visibility =
-                CancelDownloadButtons.Visibility =
-                ConfigureNowAddDeviceButtons.Visibility =
-                BoltCancelDownloadButtons.Visibility =
-                KirosNPICrosslinkDevicePanel.Visibility =
-                CancelLaunchOptionsPlusButtons.Visibility =
-                DismissDownloadButtons.Visibility = Visibility.Collapsed;
-            BoltLogoModal.Visibility = UnifyingLogoModal.Visibility = BodyDialogImage.Visibility = ModalLinkTextblock.Visibility = Visibility.Hidden;
+            HideModalButtonsAndImages();
 
             ModalShade.Visibility = Visibility.Visible;
             ModalLayer.Visibility = Visibility.Visible;

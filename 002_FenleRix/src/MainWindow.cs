@@ -81,28 +81,7 @@ namespace FenleRix
              */
 
             // Collapse every button panel; each modal type shows its own below
-            CrosslinkDevicePanel.Visibility =
-                CancelContinueSkipButtons.Visibility =
-                CancelContinueButtons.Visibility =
-                InstallLaterContinueButtons.Visibility =
-                ContinueButton.Visibility =
-                OkayButton.Visibility =
-                CancelLoginButtons.Visibility =
-                OkayLearnMoreButtons.Visibility =
-                ConfigureNowButton.Visibility =
-                CancelDownloadButtons.Visibility =
-                ConfigureNowAddDeviceButtons.Visibility =
-                BoltCancelDownloadButtons.Visibility =
-                KirosNPICrosslinkDevicePanel.Visibility =
-                CancelLaunchOptionsPlusButtons.Visibility =
-                DismissDownloadButtons.Visibility = Visibility.Collapsed;
-
-            // Hidden rather than Collapsed keeps the layout space of logos and images, so the
-            // modal keeps its size across types.
-            BoltLogoModal.Visibility = Visibility.Hidden;
-            UnifyingLogoModal.Visibility = Visibility.Hidden;
-            BodyDialogImage.Visibility = Visibility.Hidden;
-            ModalLinkTextblock.Visibility = Visibility.Hidden;
+            HideModalButtonsAndImages();
 
             switch (type)
             {
@@ -409,6 +388,36 @@ namespace FenleRix
                         break;
                     }
             }
+        }
+
+        /// <summary>
+        /// Collapses every button panel and hides the logos, image and link of the modal; each
+        /// modal type then shows what it needs.
+        /// </summary>
+        private void HideModalButtonsAndImages()
+        {
+            CrosslinkDevicePanel.Visibility =
+                CancelContinueSkipButtons.Visibility =
+                CancelContinueButtons.Visibility =
+                InstallLaterContinueButtons.Visibility =
+                ContinueButton.Visibility =
+                OkayButton.Visibility =
+                CancelLoginButtons.Visibility =
+                OkayLearnMoreButtons.Visibility =
+                ConfigureNowButton.Visibility =
+                CancelDownloadButtons.Visibility =
+                ConfigureNowAddDeviceButtons.Visibility =
+                BoltCancelDownloadButtons.Visibility =
+                KirosNPICrosslinkDevicePanel.Visibility =
+                CancelLaunchOptionsPlusButtons.Visibility =
+                DismissDownloadButtons.Visibility = Visibility.Collapsed;
+
+            // Hidden rather than Collapsed keeps the layout space of logos and images, so the
+            // modal keeps its size across types.
+            BoltLogoModal.Visibility = Visibility.Hidden;
+            UnifyingLogoModal.Visibility = Visibility.Hidden;
+            BodyDialogImage.Visibility = Visibility.Hidden;
+            ModalLinkTextblock.Visibility = Visibility.Hidden;
         }
 
         private void ModalButton_Click(object sender, RoutedEventArgs e)
