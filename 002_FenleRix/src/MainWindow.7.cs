@@ -590,11 +590,6 @@ namespace FenleRix
             return SharedDeviceStatusCollection.Where(x => x.IsAvailable).ToList();
         }
 
-        public ConnectionType GetDeviceConnectionTypeById(uint devId)
-        {
-            return GetDeviceCurrentConnectionTypeById(devId);
-        }
-
         /// <summary>
         /// The add-device lists: the present devices connected through a Unifying receiver and those
         /// connected by Bluetooth.
@@ -969,23 +964,19 @@ namespace FenleRix
 
         private void LoadDeviceLibComplete(Type tInfo, uint devId)
         {
+            // A device with no page stays in the list without one (LoadDeviceComplete with no page).
             SharedDeviceStatus shared = SharedDeviceStatusCollection.FirstOrDefault(x => x.DeviceId == devId);
-            if (tInfo == null || shared == null)
-            {
-                // A device with no page stays in the list without one.
-                if (shared != null) shared.IsLoading = false;
-                if (_devLoadCount > 0) _devLoadCount--;
-                return;
-            }
-
             IDeviceUI devUI = null;
-            try
+            if (tInfo != null && shared != null)
             {
-                devUI = (IDeviceUI)Activator.CreateInstance(tInfo, new object[] { (ICoreUI)this, devId, shared.ExtendedId });
-            }
-            catch (Exception ex)
-            {
-                GarlanixTracer.TraceError($"LoadDeviceLibComplete({devId:x}) - {ex}");
+                try
+                {
+                    devUI = (IDeviceUI)Activator.CreateInstance(tInfo, new object[] { (ICoreUI)this, devId, shared.ExtendedId });
+                }
+                catch (Exception ex)
+                {
+                    GarlanixTracer.TraceError($"LoadDeviceLibComplete({devId:x}) - {ex}");
+                }
             }
             LoadDeviceComplete(devUI, devId);
         }

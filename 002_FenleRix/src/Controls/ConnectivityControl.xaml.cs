@@ -83,7 +83,7 @@ namespace FenleRix.Controls
 
                 // Every type not listed below, including any added later, falls through to
                 // DaggerPanel.
-                var connType = core.Actual.GetDeviceConnectionTypeById(device.DeviceId);
+                var connType = core.Actual.GetDeviceCurrentConnectionTypeById(device.DeviceId);
                 switch (connType)
                 {
                     case ConnectionType.Unifying:
