@@ -12,6 +12,7 @@ using System.Windows.Media.Imaging;
 using Calbelia;
 using FenleRix.Controls.Crown;
 using FenleRix.Controls.Flow;
+using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;
 using FenleRix.Models;
 using FenleRix.Models.Device;
@@ -115,6 +116,7 @@ namespace FenleRix.Controls
             AvailableApps = new ObservableCollection<ShortcutItem>();
             AdditionalOptions = new ObservableCollection<UserControl>();
             HostInfoCollection = new ObservableCollection<CustomHostInfoObject>();
+            FlowOptions = new ObservableCollection<ParamOptionSelect>();
             FnMouseDeviceList = new List<DeviceInfoSimple>();
             BaseDictionaries = new List<ResourceDictionary>();
         }
@@ -128,8 +130,11 @@ namespace FenleRix.Controls
             _deviceType = devType;
             _extendedId = extId;
 
+            BottomBarCtl = new DeviceBottomBarControl();
+            AddYourDevicesBtn = new AddYourDevicesButton(parent, this) { HorizontalAlignment = HorizontalAlignment.Left, VerticalAlignment = VerticalAlignment.Top };
             HostSearchCtl = new HostSearchControl(parent, this);
             MoreSettingsCtl = new MoreSettingsControl(parent, this);
+            MoreSettingsCtl.SetDeviceType(devType);
         }
 
         #endregion Constructors
@@ -142,7 +147,8 @@ namespace FenleRix.Controls
         public List<ResourceDictionary> BaseDictionaries { get; private set; }
 
         /// <summary>
-        /// The page's root grid; the More settings and Flow host search layers are placed over it.
+        /// The page's root grid; the bottom bar (More, Restore, new software), the add/your devices
+        /// button and, over them, the More settings and Flow host search layers are placed on it.
         /// </summary>
         public Grid BasePresentationGrid
         {
@@ -154,7 +160,7 @@ namespace FenleRix.Controls
                 {
                     return;
                 }
-                foreach (UIElement layer in new UIElement[] { MoreSettingsCtl, HostSearchCtl })
+                foreach (UIElement layer in new UIElement[] { BottomBarCtl, AddYourDevicesBtn, MoreSettingsCtl, HostSearchCtl })
                 {
                     if (layer != null && VisualTreeHelper.GetParent(layer) == null)
                     {
@@ -355,6 +361,8 @@ namespace FenleRix.Controls
 
         public HostSearchControl HostSearchCtl { get; private set; }
         public MoreSettingsControl MoreSettingsCtl { get; private set; }
+        public DeviceBottomBarControl BottomBarCtl { get; private set; }
+        public AddYourDevicesButton AddYourDevicesBtn { get; private set; }
 
         /// <summary>
         /// Applications that can be given a profile, offered by the add panel of the profile strip.
@@ -371,6 +379,13 @@ namespace FenleRix.Controls
         /// Flow hosts of the device's unit, from the manager's Flow frame.
         /// </summary>
         public ObservableCollection<CustomHostInfoObject> HostInfoCollection { get; private set; }
+
+        /// <summary>
+        /// Option rows of the Flow page (FlowConfigurationControl reads each row's FeatureId and
+        /// SelectedOption.Value): linked keyboard 616400, copy and paste 616401, screen corners
+        /// 616402, Ctrl key 616403.
+        /// </summary>
+        public ObservableCollection<ParamOptionSelect> FlowOptions { get; private set; }
 
         public FlowGlobalSettings GlobalFlowSettings
         {
@@ -461,6 +476,7 @@ namespace FenleRix.Controls
             LoadAdditionalOptions();
             RefreshPointers();
             UpdateDeviceImage();
+            UpdateFlowOptions();
         }
 
         public virtual void SetVideoInfo(VideoInfo vInfo)
@@ -571,6 +587,8 @@ namespace FenleRix.Controls
             }
             BaseGlobalButtonSwapCheckboxUpdate();
             UpdateDeviceImage();
+            // The button measures its two faces once it is on screen.
+            AddYourDevicesBtn.SetButtonState(true);
         }
 
         public void NavigateToTab(int tabIndex)
@@ -640,14 +658,15 @@ namespace FenleRix.Controls
             {
                 return;
             }
-            bool second = BaseSecondTabItem != null && BaseDeviceTabControl.SelectedItem == BaseSecondTabItem;
+            // A tab of the TabControl's own (the Flow page) shows neither.
+            object selected = BaseDeviceTabControl.SelectedItem;
             if (BaseFirstTabContent != null)
             {
-                BaseFirstTabContent.Visibility = second ? Visibility.Collapsed : Visibility.Visible;
+                BaseFirstTabContent.Visibility = (selected == BaseFirstTabItem) ? Visibility.Visible : Visibility.Collapsed;
             }
             if (BaseSecondTabContent != null)
             {
-                BaseSecondTabContent.Visibility = second ? Visibility.Visible : Visibility.Collapsed;
+                BaseSecondTabContent.Visibility = (selected == BaseSecondTabItem) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 
@@ -720,7 +739,7 @@ namespace FenleRix.Controls
             Feature gestures = model.Features.FirstOrDefault(x => x.FeatureId == FEATURE_GESTURES);
             ControlId control = (controls == null || controls.ControlIds == null) ? null : controls.GetControlById(controlId);
 
-            if (crown != null && crown.ControlIds != null && crown.GetControlById(controlId) != null)
+            if (crown != null && crown.EventIds != null && crown.EventIds.Any(x => x.Id.Equals(controlId, StringComparison.InvariantCultureIgnoreCase)))
             {
                 CrownHandlerControl panel = new CrownHandlerControl(this, source, guid);
                 if (!panel.IsError)
@@ -1316,6 +1335,7 @@ namespace FenleRix.Controls
                 BatteryStatusBrush = shared.BatteryStatusBrush;
                 BatteryStatusTooltip = shared.BatteryStatusTooltipString;
                 BatteryStatusVisibility = shared.BatteryStatusVisibility;
+                MoreSettingsCtl.SetBatteryAvailability(shared.BatteryStatusVisibility == Visibility.Visible);
             }
         }
 
@@ -1344,6 +1364,7 @@ namespace FenleRix.Controls
             {
                 EnableAreas();
             }
+            AddYourDevicesBtn.CheckDeviceButtonState();
         }
 
         /// <summary>
@@ -1355,6 +1376,7 @@ namespace FenleRix.Controls
             {
                 _killActiveTask();
             }
+            AddYourDevicesBtn.CheckDeviceButtonState();
         }
 
         public virtual void EnumerateDeviceBegin(EnumerateDeviceBeginEventArgs e)
@@ -1363,10 +1385,34 @@ namespace FenleRix.Controls
 
         public virtual void EnumerateDeviceEnd(EnumerateDeviceEndEventArgs e)
         {
+            AddYourDevicesBtn.CheckDeviceButtonState();
         }
 
+        /// <summary>
+        /// The result of a software update check shows in More settings, failures in red.
+        /// </summary>
         public virtual void SoftwareUpdates(SoftwareUpdateResultsEventArgs e)
         {
+            if (e.SwId != SoftwareUpdateId.Software && e.SwId != SoftwareUpdateId.FullSoftware)
+            {
+                return;
+            }
+            string text;
+            switch (e.Result)
+            {
+                case SoftwareUpdateResult.NoUpdateAvailable: text = "Your software is up to date."; break;
+                case SoftwareUpdateResult.NoInternetConnection: text = "No internet connection."; break;
+                case SoftwareUpdateResult.DownloadFailure:
+                case SoftwareUpdateResult.InstallFailure: text = "The update failed."; break;
+                case SoftwareUpdateResult.DownloadInProgress:
+                case SoftwareUpdateResult.InstallInProgress: text = "Updating..."; break;
+                case SoftwareUpdateResult.ReadyForInstallation: text = "An update is ready to install."; break;
+                case SoftwareUpdateResult.InstallSuccess: text = "The update is installed."; break;
+                default: return;
+            }
+            bool failed = e.Result == SoftwareUpdateResult.NoInternetConnection || e.Result == SoftwareUpdateResult.DownloadFailure || e.Result == SoftwareUpdateResult.InstallFailure;
+            MoreSettingsCtl.SetSoftwareUpdateText(text);
+            MoreSettingsCtl.SetSoftwareUpdateBrush(failed ? Brushes.Red : (TryFindResource("GalvavoDefaultFontBrush") as SolidColorBrush));
         }
 
         public virtual void PluginInstallationStateResults(PluginInstalationStateEventArgs e)
@@ -1493,7 +1539,7 @@ namespace FenleRix.Controls
             }
             UnitId = unitId;
             Util.MgrToUiMessages.FlowHostInfoFrame frame = CoreWindow.Actual.FlowHostInfoDict[flowId];
-            GlobalFlowSettings = new FlowGlobalSettings(frame.global_settings, frame.current_host);
+            GlobalFlowSettings = new FlowGlobalSettings(frame.global_settings, frame.current_host) { ShowFlowTutorial = GetAppSetting("showFlowTutorial") != "0" };
             HostInfoCollection.Clear();
             if (frame.hostsinfos != null)
             {
@@ -1506,6 +1552,59 @@ namespace FenleRix.Controls
                 }
             }
             UpdateAddFlowHostButtonStatus();
+            UpdateFlowOptions();
+            ShowFlowPage();
+        }
+
+        /// <summary>
+        /// The manager reports Flow for the device's unit: a page that has a Flow page shows it.
+        /// </summary>
+        protected virtual void ShowFlowPage()
+        {
+        }
+
+        /// <summary>
+        /// Rebuilds FlowOptions from the Flow settings. The keyboard-link value is one decimal
+        /// number, device id << 32 | unit id; "0" links no keyboard. The keyboards offered are
+        /// those the hosts report, and the linked one.
+        /// </summary>
+        private void UpdateFlowOptions()
+        {
+            foreach (ParamOptionSelect option in FlowOptions)
+            {
+                option.CleanUp();
+            }
+            FlowOptions.Clear();
+            if (_deviceModel == null || GlobalFlowSettings == null)
+            {
+                return;
+            }
+            FlowGlobalSettings settings = GlobalFlowSettings;
+            KeyboardLinkObject linked = new KeyboardLinkObject() { DeviceId = settings.LinkedKeyboardDeviceId, UnitId = settings.LinkedKeyboardUnitId };
+            List<string> names = new List<string>() { "None" };
+            List<string> values = new List<string>() { "0" };
+            foreach (KeyboardLinkObject keyboard in HostInfoCollection.SelectMany(x => x.KeyboardDeviceCollection).Concat(new[] { linked }))
+            {
+                string value = (((ulong)keyboard.DeviceId << 32) | keyboard.UnitId).ToString();
+                if (keyboard.DeviceId == 0 || values.Contains(value))
+                {
+                    continue;
+                }
+                SharedDeviceStatus shared = CoreWindow.Actual.SharedDeviceStatusCollection == null ? null : CoreWindow.Actual.SharedDeviceStatusCollection.FirstOrDefault(x => x.DeviceId == keyboard.DeviceId);
+                names.Add((shared == null || string.IsNullOrEmpty(shared.DeviceName)) ? keyboard.DeviceId.ToString("x") : shared.DeviceName);
+                values.Add(value);
+            }
+            string linkedValue = linked.DeviceId == 0 ? "0" : (((ulong)linked.DeviceId << 32) | linked.UnitId).ToString();
+            AddFlowOption(616400, "Link keyboard", linkedValue, names, values);
+            AddFlowOption(616401, "Copy and paste", settings.IsClipboardSync ? "1" : "0", null, null);
+            AddFlowOption(616402, "Screen corners", settings.IsHotCornersEnabled ? "1" : "0", null, null);
+            AddFlowOption(616403, "Use Ctrl key to switch", settings.IsCtrlKeyEnabled ? "1" : "0", null, null);
+        }
+
+        private void AddFlowOption(int featureId, string name, string value, List<string> names, List<string> values)
+        {
+            FlowOptions.Add(new ParamOptionSelect(this, featureId, new Parameter(featureId.ToString(), value), name, string.Empty,
+                names ?? new List<string>() { "Off", "On" }, values ?? new List<string>() { "0", "1" }));
         }
 
         /// <summary>

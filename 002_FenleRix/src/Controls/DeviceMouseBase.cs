@@ -1,3 +1,5 @@
+using System.Windows.Controls;
+using FenleRix.Controls.Flow;
 using FenleRix.IPC.Message;
 using FenleRix.IPC.Types;
 using FenleRix.Util;
@@ -11,6 +13,8 @@ namespace FenleRix.Controls
     /// </summary>
     public class DeviceMouseBase : DeviceBase, IMouseUI
     {
+        private TabItem _flowTabItem = null;
+
         public DeviceMouseBase()
             : base()
         {
@@ -54,6 +58,20 @@ namespace FenleRix.Controls
             }
             LoadAdditionalOptions();
             RefreshPointers();
+        }
+
+        /// <summary>
+        /// The mouse's unit works with Flow (the manager sent its Flow frame): the Flow page,
+        /// on this page as its DataContext, becomes the last tab.
+        /// </summary>
+        protected override void ShowFlowPage()
+        {
+            if (_flowTabItem != null || BaseDeviceTabControl == null)
+            {
+                return;
+            }
+            _flowTabItem = new TabItem() { Header = "Flow", Content = new FlowConfigurationControl() { DataContext = this } };
+            BaseDeviceTabControl.Items.Add(_flowTabItem);
         }
     }
 }
