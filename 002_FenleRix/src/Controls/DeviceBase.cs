@@ -1397,21 +1397,22 @@ namespace FenleRix.Controls
             {
                 return;
             }
+            // The text is the key of the result's string resource.
             string text;
             switch (e.Result)
             {
-                case SoftwareUpdateResult.NoUpdateAvailable: text = "Your software is up to date."; break;
-                case SoftwareUpdateResult.NoInternetConnection: text = "No internet connection."; break;
+                case SoftwareUpdateResult.NoUpdateAvailable: text = "More:UpdateUpToDate"; break;
+                case SoftwareUpdateResult.NoInternetConnection: text = "More:UpdateNoInternet"; break;
                 case SoftwareUpdateResult.DownloadFailure:
-                case SoftwareUpdateResult.InstallFailure: text = "The update failed."; break;
+                case SoftwareUpdateResult.InstallFailure: text = "More:UpdateFailed"; break;
                 case SoftwareUpdateResult.DownloadInProgress:
-                case SoftwareUpdateResult.InstallInProgress: text = "Updating..."; break;
-                case SoftwareUpdateResult.ReadyForInstallation: text = "An update is ready to install."; break;
-                case SoftwareUpdateResult.InstallSuccess: text = "The update is installed."; break;
+                case SoftwareUpdateResult.InstallInProgress: text = "More:UpdateInProgress"; break;
+                case SoftwareUpdateResult.ReadyForInstallation: text = "More:UpdateReady"; break;
+                case SoftwareUpdateResult.InstallSuccess: text = "More:UpdateInstalled"; break;
                 default: return;
             }
             bool failed = e.Result == SoftwareUpdateResult.NoInternetConnection || e.Result == SoftwareUpdateResult.DownloadFailure || e.Result == SoftwareUpdateResult.InstallFailure;
-            MoreSettingsCtl.SetSoftwareUpdateText(text);
+            MoreSettingsCtl.SetSoftwareUpdateText(TryFindResource(text) as string ?? string.Empty);
             MoreSettingsCtl.SetSoftwareUpdateBrush(failed ? Brushes.Red : (TryFindResource("GalvavoDefaultFontBrush") as SolidColorBrush));
         }
 
@@ -1581,7 +1582,7 @@ namespace FenleRix.Controls
             }
             FlowGlobalSettings settings = GlobalFlowSettings;
             KeyboardLinkObject linked = new KeyboardLinkObject() { DeviceId = settings.LinkedKeyboardDeviceId, UnitId = settings.LinkedKeyboardUnitId };
-            List<string> names = new List<string>() { "None" };
+            List<string> names = new List<string>() { TryFindResource("Flow:OptionNone") as string };
             List<string> values = new List<string>() { "0" };
             foreach (KeyboardLinkObject keyboard in HostInfoCollection.SelectMany(x => x.KeyboardDeviceCollection).Concat(new[] { linked }))
             {
@@ -1595,16 +1596,16 @@ namespace FenleRix.Controls
                 values.Add(value);
             }
             string linkedValue = linked.DeviceId == 0 ? "0" : (((ulong)linked.DeviceId << 32) | linked.UnitId).ToString();
-            AddFlowOption(616400, "Link keyboard", linkedValue, names, values);
-            AddFlowOption(616401, "Copy and paste", settings.IsClipboardSync ? "1" : "0", null, null);
-            AddFlowOption(616402, "Screen corners", settings.IsHotCornersEnabled ? "1" : "0", null, null);
-            AddFlowOption(616403, "Use Ctrl key to switch", settings.IsCtrlKeyEnabled ? "1" : "0", null, null);
+            AddFlowOption(616400, TryFindResource("Flow:LinkKeyboard") as string, linkedValue, names, values);
+            AddFlowOption(616401, TryFindResource("Flow:CopyAndPaste") as string, settings.IsClipboardSync ? "1" : "0", null, null);
+            AddFlowOption(616402, TryFindResource("Flow:ScreenCorners") as string, settings.IsHotCornersEnabled ? "1" : "0", null, null);
+            AddFlowOption(616403, TryFindResource("Flow:CtrlKey") as string, settings.IsCtrlKeyEnabled ? "1" : "0", null, null);
         }
 
         private void AddFlowOption(int featureId, string name, string value, List<string> names, List<string> values)
         {
             FlowOptions.Add(new ParamOptionSelect(this, featureId, new Parameter(featureId.ToString(), value), name, string.Empty,
-                names ?? new List<string>() { "Off", "On" }, values ?? new List<string>() { "0", "1" }));
+                names ?? new List<string>() { TryFindResource("Flow:OptionOff") as string, TryFindResource("Flow:OptionOn") as string }, values ?? new List<string>() { "0", "1" }));
         }
 
         /// <summary>

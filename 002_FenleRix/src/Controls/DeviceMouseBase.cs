@@ -70,7 +70,7 @@ namespace FenleRix.Controls
             {
                 return;
             }
-            _flowTabItem = new TabItem() { Header = "Flow", Content = new FlowConfigurationControl() { DataContext = this } };
+            _flowTabItem = new TabItem() { Header = TryFindResource("Flow:Tab"), Content = new FlowConfigurationControl() { DataContext = this } };
             BaseDeviceTabControl.Items.Add(_flowTabItem);
         }
     }

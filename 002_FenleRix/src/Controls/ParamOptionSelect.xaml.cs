@@ -293,6 +293,12 @@ namespace FenleRix.Controls
             {
                 return;
             }
+            // A row whose id is no feature of the device (the Flow options 616400-616403) has
+            // nothing to save here: FlowConfigurationControl sends its change.
+            if (!_model.Features.Exists(f => f.FeatureId == _featureId))
+            {
+                return;
+            }
             foreach (Feature feature in _model.Features)
             {
                 if (_featureId != feature.FeatureId)
