@@ -19,31 +19,18 @@ namespace FenleRix.Tests
     /// The model layer against the data files shipped in the output's Data folder; the user's
     /// copies go to a fresh folder per test.
     /// </summary>
-    public class ModelsTests : IDisposable
+    public class ModelsTests : UserFolderTest
     {
         private const uint DeviceId = 0x44051;
         private const string PluginGuid = "6f1c2a90-0b1e-4c55-9d2e-44051a000001";
         private const string ProfileGuid = "0c6a4f0e-5d2b-4f7e-8a31-2f9d0e1b7c44";
 
-        private readonly string _userFolder;
         private readonly string _pluginFolder;
 
         public ModelsTests()
+            : base("models")
         {
-            string baseFolder = AppDomain.CurrentDomain.BaseDirectory;
-            _userFolder = Path.Combine(Path.GetTempPath(), "models-" + Guid.NewGuid().ToString("N"));
-            _pluginFolder = Path.Combine(baseFolder, "Data", "Models", "plugins");
-            SpecialFolder.SystemPath = Path.Combine(baseFolder, "Data");
-            SpecialFolder.UserPath = _userFolder;
-            SpecialFolder.UserDevicePath = Path.Combine(_userFolder, "Devices");
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(_userFolder))
-            {
-                Directory.Delete(_userFolder, true);
-            }
+            _pluginFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Models", "plugins");
         }
 
         private static ControlId Control(Device device, int controlId)

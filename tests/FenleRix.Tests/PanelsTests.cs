@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using Calbelia;
 using FenleRix.Models;
 using FenleRix.Models.Assignments;
 using FenleRix.Models.Device;
@@ -14,26 +12,13 @@ namespace FenleRix.Tests
     /// The task parameters the assignment panels build for a button (keystroke, launchers), saved
     /// with SerializeDevice as the panels' SetControlTask does and read back from the user's file.
     /// </summary>
-    public class PanelsTests : IDisposable
+    public class PanelsTests : UserFolderTest
     {
         private const uint DeviceId = 0x44051;
-        private readonly string _userFolder;
 
         public PanelsTests()
+            : base("panels")
         {
-            string baseFolder = AppDomain.CurrentDomain.BaseDirectory;
-            _userFolder = Path.Combine(Path.GetTempPath(), "panels-" + Guid.NewGuid().ToString("N"));
-            SpecialFolder.SystemPath = Path.Combine(baseFolder, "Data");
-            SpecialFolder.UserPath = _userFolder;
-            SpecialFolder.UserDevicePath = Path.Combine(_userFolder, "Devices");
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(_userFolder))
-            {
-                Directory.Delete(_userFolder, true);
-            }
         }
 
         private static ControlId Control(Device device)

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Calbelia;
 using FenleRix.Models;
 using FenleRix.Models.Assignments;
 using FenleRix.Models.Device;
@@ -17,26 +15,14 @@ namespace FenleRix.Tests
     /// (direction, horizontal speed) and its chosen action group with the task, written by
     /// SerializeDevice and read back as the panels read them.
     /// </summary>
-    public class WheelsTests : IDisposable
+    public class WheelsTests : UserFolderTest
     {
         private const uint DeviceId = 0x44051;
 
-        private readonly string _userFolder;
 
         public WheelsTests()
+            : base("wheels")
         {
-            _userFolder = Path.Combine(Path.GetTempPath(), "wheels-" + Guid.NewGuid().ToString("N"));
-            SpecialFolder.SystemPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
-            SpecialFolder.UserPath = _userFolder;
-            SpecialFolder.UserDevicePath = Path.Combine(_userFolder, "Devices");
-        }
-
-        public void Dispose()
-        {
-            if (Directory.Exists(_userFolder))
-            {
-                Directory.Delete(_userFolder, true);
-            }
         }
 
         [Fact]
