@@ -125,7 +125,7 @@ namespace FenleRix.Controls
             set { SetValue(IsKeyWinDisabledProperty, value); OnPropertyChanged("IsKeyWinDisabled"); }
         }
 
-        public static readonly DependencyProperty IsKeyNumDisabledProperty = DependencyProperty.Register("IsKeyNUmDisabled", typeof(bool), typeof(MoreSettingsControl), new PropertyMetadata(false));
+        public static readonly DependencyProperty IsKeyNumDisabledProperty = DependencyProperty.Register("IsKeyNumDisabled", typeof(bool), typeof(MoreSettingsControl), new PropertyMetadata(false));
 
         public bool IsKeyNumDisabled
         {

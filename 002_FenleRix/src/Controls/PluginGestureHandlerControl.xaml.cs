@@ -114,7 +114,7 @@ namespace FenleRix.Controls
 			obj.SetValue(MouseImageBrushProperty, value);
 		}
 
-		public static readonly DependencyProperty ClickPlacementProperty = DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(PluginGestureHandlerControl), new PropertyMetadata(null));
+		public static readonly DependencyProperty ClickPlacementProperty = DependencyProperty.RegisterAttached("ClickPlacement", typeof(Thickness), typeof(PluginGestureHandlerControl), new PropertyMetadata(default(Thickness)));
 
 		public static Thickness GetClickPlacement(DependencyObject obj)
 		{
@@ -129,7 +129,7 @@ namespace FenleRix.Controls
 		/// <summary>
 		/// Emoji-aware sources read the "mouse_emoji_aware" category list.
 		/// </summary>
-		public static readonly DependencyProperty IsUnicodeEmojiAwareProperty = DependencyProperty.RegisterAttached("IsUnicodeEmojiAware", typeof(bool), typeof(PluginGestureHandlerControl), new PropertyMetadata(null));
+		public static readonly DependencyProperty IsUnicodeEmojiAwareProperty = DependencyProperty.RegisterAttached("IsUnicodeEmojiAware", typeof(bool), typeof(PluginGestureHandlerControl), new PropertyMetadata(false));
 
 		public static bool GetIsUnicodeEmojiAware(DependencyObject obj)
 		{
@@ -499,7 +499,7 @@ namespace FenleRix.Controls
 			}
 		}
 
-		public static readonly DependencyProperty ClickMarginProperty = DependencyProperty.Register("ClickMargin", typeof(Thickness), typeof(PluginGestureHandlerControl), new PropertyMetadata(null));
+		public static readonly DependencyProperty ClickMarginProperty = DependencyProperty.Register("ClickMargin", typeof(Thickness), typeof(PluginGestureHandlerControl), new PropertyMetadata(default(Thickness)));
 		public Thickness ClickMargin
 		{
 			get

@@ -275,12 +275,8 @@ namespace FenleRix.Models
         public static readonly DependencyProperty ExtendedIdProperty =
             DependencyProperty.Register("ExtendedId", typeof(uint), typeof(UniqueDeviceStatus), new PropertyMetadata(0u));
 
-        /// <summary>
-        /// Registered under the name "Unit" rather than "UnitId", so bindings and metadata lookups
-        /// by name must use "Unit".
-        /// </summary>
         public static readonly DependencyProperty UnitIdProperty =
-            DependencyProperty.Register("Unit", typeof(uint), typeof(UniqueDeviceStatus), new PropertyMetadata(0u));
+            DependencyProperty.Register("UnitId", typeof(uint), typeof(UniqueDeviceStatus), new PropertyMetadata(0u));
 
         public static readonly DependencyProperty DeviceNameProperty =
             DependencyProperty.Register("DeviceName", typeof(string), typeof(UniqueDeviceStatus), new PropertyMetadata(string.Empty));
