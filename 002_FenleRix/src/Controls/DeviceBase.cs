@@ -953,7 +953,7 @@ namespace FenleRix.Controls
             if (wheel != null)
             {
                 string name = (TryFindResource("Option:" + wheel.FeatureIdAsHexString) as string) ?? wheel.FeatureIdAsHexString;
-                List<string> names = new List<string>() { "Default", (TryFindResource("Option:Inverted") as string) ?? "Inverted" };
+                List<string> names = new List<string>() { TryFindResource("Option:Default") as string, TryFindResource("Option:Inverted") as string };
                 AdditionalOptions.Add(new AttributeOptionSelect(this, wheel.FeatureId, wheel.Configuration.Global.InvDir, name, guid, names, new List<int>() { 0, 1 }));
             }
         }
@@ -1227,7 +1227,7 @@ namespace FenleRix.Controls
         {
             string selected = GetProfileGuid();
             AppProfileCollection.Clear();
-            AppProfileCollection.Add(new AppProfileItem() { Type = AppProfileItemType.Default, UniqueId = string.Empty, Name = TryFindResource("AppProfile:Default") as string ?? "All applications" });
+            AppProfileCollection.Add(new AppProfileItem() { Type = AppProfileItemType.Default, UniqueId = string.Empty, Name = TryFindResource("AppProfile:Default") as string });
             if (_deviceModel != null && CoreWindow.CoreModel.AppTable != null)
             {
                 foreach (AppTableEntry entry in CoreWindow.CoreModel.AppTable.AppEntries)
@@ -1238,7 +1238,7 @@ namespace FenleRix.Controls
                     }
                 }
             }
-            AppProfileCollection.Add(new AppProfileItem() { Type = AppProfileItemType.Add, UniqueId = "addapp", Name = TryFindResource("AppProfile:Add") as string ?? "Add application" });
+            AppProfileCollection.Add(new AppProfileItem() { Type = AppProfileItemType.Add, UniqueId = "addapp", Name = TryFindResource("AppProfile:Add") as string });
 
             AppProfileItem ap = AppProfileCollection.FirstOrDefault(x => x.Type == AppProfileItemType.Custom && x.UniqueId == selected);
             SelectedAppProfile = ap ?? AppProfileCollection[0];
