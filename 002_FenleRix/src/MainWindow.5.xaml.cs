@@ -811,6 +811,8 @@ namespace FenleRix
                 UserLogoutLayer.UserFirstName = e.Data.UserInfo.GivenName;
                 UserLogoutLayer.UserEmail = e.Data.UserInfo.Email;
                 UserLogoutLayer.IsUserLoggedIn = true;
+                IsUserLoggedIn = true;
+                UserInitials = string.IsNullOrWhiteSpace(e.Data.UserInfo.GivenName) ? string.Empty : e.Data.UserInfo.GivenName.Trim().Substring(0, 1).ToUpper();
             }
 
             if (UserLoginLayer.IsLoginControlOpen)
@@ -853,6 +855,9 @@ namespace FenleRix
             {
                 UserLogoutLayer.IsUserLoggedIn = false;
                 UserLogoutLayer.IsUserVerified = false;
+                IsUserLoggedIn = false;
+                IsUserVerified = false;
+                UserInitials = string.Empty;
                 UserLogoutLayer.UserFirstName = string.Empty;
                 UserLogoutLayer.UserEmail = string.Empty;
                 // The browser session of a social sign-in ends with the account's.
@@ -869,6 +874,7 @@ namespace FenleRix
                 return;
             }
             UserLogoutLayer.IsUserVerified = ((int)e.Data.result == 200);
+            IsUserVerified = UserLogoutLayer.IsUserVerified;
             // The profile panel waits for the user info after the verify status (its spinner
             // ends when that arrives).
             PostToMgr.SendGetUserInfo();

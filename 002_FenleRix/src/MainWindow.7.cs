@@ -131,6 +131,10 @@ namespace FenleRix
             AttachMessageHandlers();
             InitializeFlow();
 
+            // The device pages' footer (LoginButtonView) signs in and opens the account data through these.
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(LogInFromFooterCommand, (s, e) => ShowLogInScreenFromFooter()));
+            CommandBindings.Add(new System.Windows.Input.CommandBinding(ShowUserDataFromFooterCommand, (s, e) => ShowUserDataCommand()));
+
             SourceInitialized += MainWindow_SourceInitialized;
             Closing += MainWindow_Closing;
             SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
@@ -511,7 +515,45 @@ namespace FenleRix
         /// <summary>
         /// Whether the sign-in button shows its notification mark.
         /// </summary>
-        public bool ShowLoginNotification { get; set; }
+        public bool ShowLoginNotification
+        {
+            get { return _showLoginNotification; }
+            set { _showLoginNotification = value; OnPropertyChanged("ShowLoginNotification"); }
+        }
+        private bool _showLoginNotification;
+
+        /// <summary>
+        /// The footer's sign-in button and its signed-in initials button (LoginButtonView).
+        /// </summary>
+        public static readonly System.Windows.Input.RoutedCommand LogInFromFooterCommand = new System.Windows.Input.RoutedCommand();
+        public static readonly System.Windows.Input.RoutedCommand ShowUserDataFromFooterCommand = new System.Windows.Input.RoutedCommand();
+
+        /// <summary>
+        /// The signed-in state the footer shows; set with the profile panel's (UserLogoutLayer).
+        /// </summary>
+        public bool IsUserLoggedIn
+        {
+            get { return _isUserLoggedIn; }
+            set { _isUserLoggedIn = value; OnPropertyChanged("IsUserLoggedIn"); }
+        }
+        private bool _isUserLoggedIn;
+
+        public bool IsUserVerified
+        {
+            get { return _isUserVerified; }
+            set { _isUserVerified = value; OnPropertyChanged("IsUserVerified"); }
+        }
+        private bool _isUserVerified;
+
+        /// <summary>
+        /// The first letter of the user's given name (the only name the account info carries).
+        /// </summary>
+        public string UserInitials
+        {
+            get { return _userInitials; }
+            set { _userInitials = value; OnPropertyChanged("UserInitials"); }
+        }
+        private string _userInitials = string.Empty;
 
         /// <summary>
         /// Whether the Duolink tutorial was seen, as the onboarding control keeps it.

@@ -586,6 +586,15 @@ namespace FenleRix.Util
                         Application.Current.MainWindow.RaiseEvent(args);
                         break;
                     }
+                case (uint)PipeMessages.LDEVICEMGR_SSO_WEB_SSO:
+                    {
+                        // The web sign-in (the footer's) ends like a social one: with the account server's result.
+                        GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_WEB_SSO Info message");
+                        MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
+                        System.Windows.RoutedEventArgs args = new UserLoginWithSocialResponseEventArgs(message);
+                        Application.Current.MainWindow.RaiseEvent(args);
+                        break;
+                    }
                 case (uint)PipeMessages.LDEVICEMGR_SSO_CREATE_ACCOUNT:
                     {
                         GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_CREATE_ACCOUNT Info message");
