@@ -1143,7 +1143,7 @@ namespace FenleRix
                         if (button == ButtonTypes.Download)
                         {
                             string urlBase = TryFindResource("UrlBase") as string;
-                            Process.Start(urlBase != null ? urlBase + "bolt" : "http://www.vendor.example/bolt");
+                            if (urlBase != null) Process.Start(urlBase + "bolt");
                         }
                         break;
                     case ModalTypes.KirosAvailable:
