@@ -352,8 +352,6 @@ namespace FenleRix.Controls
             AnalyticsInfoCtl.CoreUI = CoreUI;
             LoggingInfoCtl.CoreUI = CoreUI;
             LoggingInfoCtl.DeviceUI = DeviceUI;
-            SoftwareInfoCtl.CoreUI = CoreUI;
-            SoftwareInfoCtl.DeviceUI = DeviceUI;
             BackupInfoCtl.CoreUI = CoreUI;
             BackupInfoCtl.DeviceUI = DeviceUI;
             // DeviceUI first: setting CoreUI runs the connection check, which needs both.

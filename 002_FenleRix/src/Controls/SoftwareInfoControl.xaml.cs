@@ -13,24 +13,6 @@ namespace FenleRix.Controls
     /// </summary>
     public partial class SoftwareInfoControl : UserControl
     {
-        public FenleRix.Util.ICoreUI CoreUI
-        {
-            get { return (FenleRix.Util.ICoreUI)GetValue(CoreUIProperty); }
-            set { SetValue(CoreUIProperty, value); }
-        }
-        public static readonly DependencyProperty CoreUIProperty
-            = DependencyProperty.Register("CoreUI", typeof(FenleRix.Util.ICoreUI), typeof(SoftwareInfoControl),
-                                          new PropertyMetadata(null));
-
-        public FenleRix.Util.IDeviceUI DeviceUI
-        {
-            get { return (FenleRix.Util.IDeviceUI)GetValue(DeviceUIProperty); }
-            set { SetValue(DeviceUIProperty, value); }
-        }
-        public static readonly DependencyProperty DeviceUIProperty
-            = DependencyProperty.Register("DeviceUI", typeof(FenleRix.Util.IDeviceUI), typeof(SoftwareInfoControl),
-                                          new PropertyMetadata(null));
-
         public static readonly DependencyProperty SoftwareVersionProperty =
             DependencyProperty.Register("SoftwareVersion", typeof(string), typeof(SoftwareInfoControl),
                                         new PropertyMetadata(string.Empty));
