@@ -6,8 +6,6 @@ namespace FenleRix.Util
     /// </summary>
     public class HostInfoModel
     {
-        private readonly MainWindow _coreWindow;
-
         public uint DeviceId { get; private set; }
 
         /// <summary>
@@ -17,29 +15,15 @@ namespace FenleRix.Util
 
         public string HostName { get; private set; }
 
-        public bool IsCurrentHost { get; private set; }
-
         /// <summary>
-        /// True when the channel is the current one or a computer is paired on it (non-zero cookie).
+        /// The panels also hand over the window and whether the channel is the current or a paired
+        /// one; nothing reads those, so they are not kept.
         /// </summary>
-        public bool IsPaired { get; private set; }
-
         public HostInfoModel(MainWindow coreWindow, uint deviceId, int hostIndex, string hostName, bool isCurrentHost, bool isPaired)
         {
-            _coreWindow = coreWindow;
             DeviceId = deviceId;
             HostIndex = hostIndex;
             HostName = hostName;
-            IsCurrentHost = isCurrentHost;
-            IsPaired = isPaired;
-        }
-
-        /// <summary>
-        /// Asks the main window to clear this channel (it confirms through its modal first).
-        /// </summary>
-        public void ClearChannel()
-        {
-            _coreWindow.ClearHostChannel(this);
         }
 
         /// <summary>
