@@ -1,5 +1,5 @@
+using FenleRix.Controls;
 using System.Windows;
-using System.Windows.Media;
 
 namespace FenleRix.Util
 {
@@ -14,27 +14,12 @@ namespace FenleRix.Util
         }
 
         /// <summary>
-        /// Depth-first search of the element's visual children; null when none is of type T.
+        /// Depth-first search of the element's visual children; null when none is of type T
+        /// (UIHelper.GetChildOfType, under the name its callers use).
         /// </summary>
         public static T FindFirstChildOfType<T>(this DependencyObject parent) where T : DependencyObject
         {
-            if (parent == null)
-            {
-                return null;
-            }
-
-            int count = VisualTreeHelper.GetChildrenCount(parent);
-            for (int i = 0; i < count; i++)
-            {
-                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
-                T found = child as T ?? child.FindFirstChildOfType<T>();
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-
-            return null;
+            return UIHelper.GetChildOfType<T>(parent);
         }
     }
 }
