@@ -517,12 +517,6 @@ namespace FenleRix
         /// </summary>
         public bool DuolinkTutorialViewed { get; set; }
 
-        public bool HasSeenDuolinkTutorial(bool hasSeen = false)
-        {
-            DuolinkTutorialViewed = Controls.Onboarding.OnboardingCtl.HasSeenDuolinkTutorial(hasSeen);
-            return DuolinkTutorialViewed;
-        }
-
         #endregion
 
         #region Logging
