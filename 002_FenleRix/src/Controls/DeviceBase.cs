@@ -1586,7 +1586,7 @@ namespace FenleRix.Controls
             List<string> values = new List<string>() { "0" };
             foreach (KeyboardLinkObject keyboard in HostInfoCollection.SelectMany(x => x.KeyboardDeviceCollection).Concat(new[] { linked }))
             {
-                string value = (((ulong)keyboard.DeviceId << 32) | keyboard.UnitId).ToString();
+                string value = keyboard.GetDeviceAndUnitId();
                 if (keyboard.DeviceId == 0 || values.Contains(value))
                 {
                     continue;
@@ -1595,7 +1595,7 @@ namespace FenleRix.Controls
                 names.Add((shared == null || string.IsNullOrEmpty(shared.DeviceName)) ? keyboard.DeviceId.ToString("x") : shared.DeviceName);
                 values.Add(value);
             }
-            string linkedValue = linked.DeviceId == 0 ? "0" : (((ulong)linked.DeviceId << 32) | linked.UnitId).ToString();
+            string linkedValue = linked.DeviceId == 0 ? "0" : linked.GetDeviceAndUnitId();
             AddFlowOption(616400, TryFindResource("Flow:LinkKeyboard") as string, linkedValue, names, values);
             AddFlowOption(616401, TryFindResource("Flow:CopyAndPaste") as string, settings.IsClipboardSync ? "1" : "0", null, null);
             AddFlowOption(616402, TryFindResource("Flow:ScreenCorners") as string, settings.IsHotCornersEnabled ? "1" : "0", null, null);

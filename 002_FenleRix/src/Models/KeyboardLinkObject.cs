@@ -32,6 +32,14 @@ namespace FenleRix.Models
             UnitId = (uint)(packed & 0xFFFFFFFF);
         }
 
+        /// <summary>
+        /// The keyboard-link option value of this keyboard, as SetDeviceAndUnitId reads it.
+        /// </summary>
+        public string GetDeviceAndUnitId()
+        {
+            return (((ulong)DeviceId << 32) | UnitId).ToString();
+        }
+
         public KeyboardFlowDevice ToKeyboard()
         {
             return new KeyboardFlowDevice() { device_id = DeviceId, unit_id = UnitId, host_index = HostIndex };
