@@ -7,8 +7,6 @@ namespace FenleRix.Models
     /// </summary>
     public class MonitorObject
     {
-        public MonitorObject() { }
-
         public MonitorObject(FlowMonitor monitor)
         {
             Width = monitor.width;
