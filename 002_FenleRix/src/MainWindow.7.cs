@@ -560,12 +560,6 @@ namespace FenleRix
         /// </summary>
         public bool DuolinkTutorialViewed { get; set; }
 
-        public bool HasSeenDuolinkTutorial(bool hasSeen = false)
-        {
-            DuolinkTutorialViewed = Controls.Onboarding.OnboardingCtl.HasSeenDuolinkTutorial(hasSeen);
-            return DuolinkTutorialViewed;
-        }
-
         #endregion
 
         #region Logging
@@ -1186,7 +1180,7 @@ namespace FenleRix
                         if (button == ButtonTypes.Download)
                         {
                             string urlBase = TryFindResource("UrlBase") as string;
-                            Process.Start(urlBase != null ? urlBase + "bolt" : "http://www.vendor.example/bolt");
+                            if (urlBase != null) Process.Start(urlBase + "bolt");
                         }
                         break;
                     case ModalTypes.KirosAvailable:
