@@ -11,22 +11,14 @@ using System.Web;
 namespace LanbeTro.LipLogin
 {
     /// <summary>
-    /// Outcome of a Facebook login: the provider's status and, on success, its tokens.
+    /// Outcome of a Facebook login.
     /// </summary>
-    public class FacebookLoginStatusChangedEventArgs : EventArgs
+    public class FacebookLoginStatusChangedEventArgs : LoginStatusChangedEventArgs
     {
         public FacebookLoginStatusChangedEventArgs(HttpStatusCode status, string idToken, string accessToken)
+            : base(status, idToken, accessToken)
         {
-            Status = status;
-            IdToken = idToken;
-            AccessToken = accessToken;
         }
-
-        public HttpStatusCode Status { get; private set; }
-
-        public string IdToken { get; private set; }
-
-        public string AccessToken { get; private set; }
     }
 
     /// <summary>

@@ -8,11 +8,11 @@ using System.Threading;
 namespace LanbeTro.LipLogin
 {
     /// <summary>
-    /// Outcome of a Google login: the provider's status and, on success, its tokens.
+    /// Outcome of a provider login: the provider's status and, on success, its tokens.
     /// </summary>
-    public class GoogleLoginStatusChangedEventArgs : EventArgs
+    public class LoginStatusChangedEventArgs : EventArgs
     {
-        public GoogleLoginStatusChangedEventArgs(HttpStatusCode status, string idToken, string accessToken)
+        public LoginStatusChangedEventArgs(HttpStatusCode status, string idToken, string accessToken)
         {
             Status = status;
             IdToken = idToken;
@@ -24,6 +24,17 @@ namespace LanbeTro.LipLogin
         public string IdToken { get; private set; }
 
         public string AccessToken { get; private set; }
+    }
+
+    /// <summary>
+    /// Outcome of a Google login.
+    /// </summary>
+    public class GoogleLoginStatusChangedEventArgs : LoginStatusChangedEventArgs
+    {
+        public GoogleLoginStatusChangedEventArgs(HttpStatusCode status, string idToken, string accessToken)
+            : base(status, idToken, accessToken)
+        {
+        }
     }
 
     /// <summary>
