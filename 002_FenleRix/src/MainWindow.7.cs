@@ -930,14 +930,23 @@ namespace FenleRix
             }
         }
 
+        /// <summary>
+        /// Switches the window's own areas, the title bar and the device list, off beneath an
+        /// overlay. The overlays are their siblings in PresentationGrid, and the device page
+        /// switches its own areas, so the overlay that opens keeps its clicks.
+        /// </summary>
         public void DisableAreas()
         {
-            PresentationGrid.IsHitTestVisible = false;
+            TitleBar.IsHitTestVisible = false;
+            DeviceListGrid.IsHitTestVisible = false;
+            NoDevicesPanel.IsHitTestVisible = false;
         }
 
         public void EnableAreas()
         {
-            PresentationGrid.IsHitTestVisible = true;
+            TitleBar.IsHitTestVisible = true;
+            DeviceListGrid.IsHitTestVisible = true;
+            NoDevicesPanel.IsHitTestVisible = true;
         }
 
         /// <summary>

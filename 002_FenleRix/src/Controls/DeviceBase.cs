@@ -613,17 +613,27 @@ namespace FenleRix.Controls
 
         public void EnableAreas()
         {
-            if (BasePresentationGrid != null)
-            {
-                BasePresentationGrid.IsHitTestVisible = true;
-            }
+            SetAreasHitTestVisible(true);
         }
 
         public void DisableAreas()
         {
-            if (BasePresentationGrid != null)
+            SetAreasHitTestVisible(false);
+        }
+
+        /// <summary>
+        /// Switches the page's elements beneath an overlay; the More settings and host search
+        /// layers, which open over them in the same grid, keep their clicks.
+        /// </summary>
+        private void SetAreasHitTestVisible(bool visible)
+        {
+            if (BasePresentationGrid == null)
             {
-                BasePresentationGrid.IsHitTestVisible = false;
+                return;
+            }
+            foreach (UIElement child in BasePresentationGrid.Children)
+            {
+                child.IsHitTestVisible = visible || child == MoreSettingsCtl || child == HostSearchCtl;
             }
         }
 
