@@ -467,6 +467,7 @@ namespace FenleRix
         return;
       }
       uds.BatteryStatus = e.Status;
+      uds.IsUnifiedBattery = e.IsUnifiedBattery;
       uds.ChargeLevel = e.ChargeLevel;
       uds.NumberofLevels = e.NumberofLevels;
 

@@ -24,6 +24,10 @@ namespace FenleRix
         public uint ChargeLevel { get; set; }
         public uint NumberofLevels { get; set; }
         public string SlotNumber { get; set; }
+        /// <summary>
+        /// True for a unified battery report (the ChargingStatus overload).
+        /// </summary>
+        public bool IsUnifiedBattery { get; set; }
 
         public BatteryStatusChangedEventArgs()
         {
@@ -69,6 +73,7 @@ namespace FenleRix
             ChargeLevel = level;
             NumberofLevels = numberoflevels;
             StateOfCharge = stateOfCharge;
+            IsUnifiedBattery = true;
         }
     }
 
