@@ -164,8 +164,9 @@ namespace FenleRix
                 }
 
                 // If the list fade may still be running, the list is asked to bounce instead of
-                // starting the spinner fade. IsEnumerating stays set on this path, so any begin
-                // that arrives before it is cleared is dropped.
+                // starting the spinner fade. IsEnumerating stays set until that fade completes
+                // (EndEnumerationAfterFade), so a begin that arrives before then is dropped.
+                _endEnumerationAfterFade = true;
                 if (_isDevListFading)
                 {
                     GarlanixTracer.TraceInformation("EnumerateDeviceEnd() - Still fading, changing to bounce instead"); 

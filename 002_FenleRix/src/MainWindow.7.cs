@@ -73,6 +73,7 @@ namespace FenleRix
         private bool _isInDevSelView = true;
         private bool _isDevListFading;
         private bool _bounceDeviceList;
+        private bool _endEnumerationAfterFade;
         private bool _isFullLoadComplete;
         private bool _isWindowExpanded;
         private bool _isAddDeviceOpen;
@@ -820,6 +821,7 @@ namespace FenleRix
         private void DeviceListFadeOut_Completed(object sender, EventArgs e)
         {
             _isDevListFading = false;
+            EndEnumerationAfterFade();
             if (_bounceDeviceList)
             {
                 _bounceDeviceList = false;
@@ -834,6 +836,7 @@ namespace FenleRix
         private void SpinnerFadeOut_Completed(object sender, EventArgs e)
         {
             SpinnerLayer.Visibility = Visibility.Collapsed;
+            EndEnumerationAfterFade();
             if (_postSpinnerCall != null)
             {
                 AnimCompDelegate call = _postSpinnerCall;
@@ -844,6 +847,22 @@ namespace FenleRix
             {
                 ShowDeviceListView(true, true);
             }
+        }
+
+        /// <summary>
+        /// A later enumeration that ended while the list was shown ends when the fade it waits for
+        /// (the list's bounce or the spinner's) completes, as EnumerateDeviceEnd's other path ends
+        /// it: IsEnumerating is cleared and the devices that did not come back leave the lists.
+        /// </summary>
+        private void EndEnumerationAfterFade()
+        {
+            GarlanixTracer.TraceInformation($"EndEnumerationAfterFade() - pending {_endEnumerationAfterFade}");
+            if (!_endEnumerationAfterFade) return;
+
+            _endEnumerationAfterFade = false;
+            IsEnumerating = false;
+            RemoveUnpairedDevices();
+            _devLoadCount = 0;
         }
 
         /// <summary>
