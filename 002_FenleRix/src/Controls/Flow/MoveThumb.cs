@@ -1,15 +1,19 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using FenleRix.Models;
 
 namespace FenleRix.Controls.Flow
 {
     /// <summary>
     /// A Thumb that moves a screen item by rewriting ScreenMargin. ScreenPresenter must be set
-    /// before a drag starts.
+    /// before a drag starts. A finished drag moves the item's host (its DataContext) by as much.
     /// </summary>
     public class MoveThumb : Thumb
     {
+        private Thickness _dragStartMargin;
+
         #region Dependency Properties
         public static readonly DependencyProperty ScreenPresenterProperty =
             DependencyProperty.Register("ScreenPresenter",
@@ -56,10 +60,21 @@ namespace FenleRix.Controls.Flow
         private void MoveThumb_DragStarted(object sender, System.Windows.Controls.Primitives.DragStartedEventArgs e)
         {
             ScreenPresenter.IsSelected = true;
+            _dragStartMargin = ScreenMargin;
         }
         private void MoveThumb_DragCompleted(object sender, DragCompletedEventArgs e)
         {
             IsMoving = false;
+
+            // Nothing places the tiles from the host's coordinates, so the host's top-left moves by
+            // the tile's own movement, one to one; the page's save (Thumb.DragCompleted on the
+            // tile) then finds the host changed and sends it.
+            CustomHostInfoObject host = DataContext as CustomHostInfoObject;
+            if (host != null)
+            {
+                host.TopleftCoordinateX = (uint)Math.Max(0, host.TopleftCoordinateX + ScreenMargin.Left - _dragStartMargin.Left);
+                host.TopleftCoordinateY = (uint)Math.Max(0, host.TopleftCoordinateY + ScreenMargin.Top - _dragStartMargin.Top);
+            }
         }
 
         void MoveThumb_DragDelta(object sender, DragDeltaEventArgs e)
