@@ -421,7 +421,7 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// Remove a Flow Host from the active host list - clears the host in the UI
+        /// Remove a Flow Host from the active host list - clears the host in the UI and saves it to the Mgr
         /// </summary>
         /// <param name="isContinue">Whether or not to execute this command</param>
         /// <param name="deviceHostObject">DeviceBase object paired with an CustomHostInfoObject to affect</param>
@@ -466,9 +466,8 @@ namespace FenleRix
                             devBase.GlobalFlowSettings.IsCurrentHostRemoved = true;
                         }
 
-                        // Removing a host only resets its UI flags to unconfigured. The entry
-                        // itself stays in the collection, and nothing is sent to the manager from
-                        // here.
+                        // Removing a host resets its UI flags to unconfigured. The entry itself
+                        // stays in the collection; the save below sends it to the manager.
                         hostInfo.IsMoreOptionsOpen = false;
                         hostInfo.DisableFlowMultipleMonitors = false;
                         hostInfo.IsConfigured = false;
@@ -476,6 +475,9 @@ namespace FenleRix
 
                     //Update the status of the Add New Host button.
                     devBase.UpdateAddFlowHostButtonStatus();
+
+                    // The page's Flow save sends the unconfigured host (1002).
+                    MainWindow_SaveAllHostSettings(devBase);
                 }
                 else
                 {
