@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using FenleRix.Models;
 using FenleRix.Models.Assignments;
@@ -33,6 +34,31 @@ namespace FenleRix.Tests
             Assert.True(DeviceFactory.SerializeDevice(model.Device, ""));
             model.ReloadDevice();
             return Control(model.Device).Task;
+        }
+
+        /// <summary>
+        /// The panel lists a button's task list and its full list from the defaults, reads each
+        /// task's parameters and shows each task's text; the settings area follows the task's class
+        /// (a keystroke needs configure="1", a tilt its direction).
+        /// </summary>
+        [Fact]
+        public void ShippedTasksCarryTheirParametersAndTheButtonsOfferEachSettingsArea()
+        {
+            var core = new CoreViewModel("en");
+            var model = new DeviceViewModel(DeviceId, null);
+            Assert.All(core.Defaults.Tasks.Concat(model.Device.Features[0].ControlIds.Select(c => c.Task)), t => Assert.NotNull(t.TaskParameters));
+
+            Tasklist buttons = core.Defaults.Tasklists.Single(l => l.TaskName == Control(model.Device).TaskIdList);
+            List<Task> offered = buttons.Tasks.Concat(core.Defaults.Tasklists.Single(l => l.TaskName == buttons.FullTaskIdList).Tasks)
+                .Select(r => core.Defaults.Tasks.Single(t => t.TaskId == r.TaskId)).ToList();
+            foreach (string taskClass in new[] { "emoji", "emojiwechat", "dpishift", "dpiadjustment", "modkeys", "advancekey", "hostswitch", "filelauncher", "folderlauncher", "openwebpage" })
+            {
+                Assert.Contains(offered, t => t.TaskClass == taskClass);
+            }
+            Assert.Contains(offered, t => t.TaskClass == "virtualkey" && t.TaskParameters.Configure == true);
+            Assert.Contains(offered, t => t.TaskClass == "hscroll" && t.TaskParameters.LeftScroll == true);
+            Assert.Contains(offered, t => t.TaskClass == "hscroll" && t.TaskParameters.LeftScroll == false);
+            Assert.All(offered, t => Assert.Contains(core.Descriptions.TaskDescriptions, d => d.TaskId == t.TaskId));
         }
 
         [Fact]
