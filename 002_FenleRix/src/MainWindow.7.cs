@@ -703,10 +703,11 @@ namespace FenleRix
         }
 
         /// <summary>
-        /// The DPI channels of the loaded page follow the DPI shift state.
+        /// The DPI shift state is read again from what is stored, and the loaded page follows it.
         /// </summary>
         private void UpdateDpiChannels()
         {
+            DpiShiftDict = DpiShiftTracking.ReadStored();
             if (LoadedDevice != null)
             {
                 LoadedDevice.OptionChanged();

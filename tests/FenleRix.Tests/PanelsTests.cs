@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Calbelia;
 using FenleRix.Models;
 using FenleRix.Models.Assignments;
 using FenleRix.Models.Device;
 using FenleRix.Models.Device.Features;
+using Microsoft.Win32;
 using Xunit;
 
 namespace FenleRix.Tests
@@ -16,6 +18,7 @@ namespace FenleRix.Tests
     public class PanelsTests : UserFolderTest
     {
         private const uint DeviceId = 0x44051;
+        private const string ProfileGuid = "0c6a4f0e-5d2b-4f7e-8a31-2f9d0e1b7c44";
 
         public PanelsTests()
             : base("panels")
@@ -59,6 +62,35 @@ namespace FenleRix.Tests
             Assert.Contains(offered, t => t.TaskClass == "hscroll" && t.TaskParameters.LeftScroll == true);
             Assert.Contains(offered, t => t.TaskClass == "hscroll" && t.TaskParameters.LeftScroll == false);
             Assert.All(offered, t => Assert.Contains(core.Descriptions.TaskDescriptions, d => d.TaskId == t.TaskId));
+        }
+
+        /// <summary>
+        /// DPI shift choices stored as SetActiveDpiChannel writes them (channel 1 of a button; the
+        /// master channel of an app profile) read back under the names the panels look up.
+        /// </summary>
+        [Fact]
+        public void StoredDpiShiftChoicesReadBackByDeviceAndProfile()
+        {
+            string path = RegistryUserKeys.GetRegistryKeyPath(RegistryUserKeys.RegistryKeyId.DPIShift);
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(path))
+                {
+                    key.SetValue("44051", "2201:52::1:1600:1");
+                    key.SetValue("44051_" + ProfileGuid, "2201:0::0:800");
+                }
+
+                Dictionary<string, DpiShiftTracking> stored = DpiShiftTracking.ReadStored();
+
+                DpiShiftTracking device = stored["44051"];
+                Assert.Equal(new object[] { 0x2201u, 0x52u, 1u, 1600, true }, new object[] { device.FeatureId, device.ControlId, device.ChannelId, device.Value, device.IsDuolink });
+                DpiShiftTracking profile = stored["44051_" + ProfileGuid];
+                Assert.Equal(new object[] { 0x2201u, 0u, 0u, 800, false }, new object[] { profile.FeatureId, profile.ControlId, profile.ChannelId, profile.Value, profile.IsDuolink });
+            }
+            finally
+            {
+                Registry.CurrentUser.DeleteSubKeyTree(path, false);
+            }
         }
 
         [Fact]
