@@ -477,6 +477,7 @@ namespace FenleRix.Controls
             RefreshPointers();
             UpdateDeviceImage();
             UpdateFlowOptions();
+            MoreSettingsCtl.Reset();
         }
 
         public virtual void SetVideoInfo(VideoInfo vInfo)
