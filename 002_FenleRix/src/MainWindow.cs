@@ -410,7 +410,10 @@ namespace FenleRix
                 BoltCancelDownloadButtons.Visibility =
                 KirosNPICrosslinkDevicePanel.Visibility =
                 CancelLaunchOptionsPlusButtons.Visibility =
-                DismissDownloadButtons.Visibility = Visibility.Collapsed;
+                DismissDownloadButtons.Visibility =
+                FirmwareContinueCancelButtons.Visibility =
+                FirmwareContinueButton.Visibility =
+                FirmwareCancelButton.Visibility = Visibility.Collapsed;
 
             // Hidden rather than Collapsed keeps the layout space of logos and images, so the
             // modal keeps its size across types.

@@ -65,6 +65,18 @@ namespace FenleRix.Tests
         }
 
         /// <summary>
+        /// The DPI panel takes its range and the device's current DPI from the attributes of the
+        /// 0x2201 feature's parameters; a missing one leaves its default (current 6).
+        /// </summary>
+        [Fact]
+        public void ShippedDpiFeatureGivesThePanelItsRangeAndTheCurrentDpi()
+        {
+            Dictionary<string, string> dpi = new DeviceViewModel(DeviceId, null).Device.Features.Single(f => f.FeatureId == 0x2201).Parameters
+                .Where(p => p.OptionalAttributes != null).SelectMany(p => p.OptionalAttributes).ToDictionary(a => a.Name, a => a.Value);
+            Assert.Equal(new[] { "400", "4000", "100", "1000", "1000" }, new[] { "minDPI", "maxDPI", "stepDPI", "defaultDPI", "cur" }.Select(n => dpi[n]));
+        }
+
+        /// <summary>
         /// DPI shift choices stored as SetActiveDpiChannel writes them (channel 1 of a button; the
         /// master channel of an app profile) read back under the names the panels look up.
         /// </summary>

@@ -813,7 +813,9 @@ namespace FenleRix.Controls
             {
                 BaseDeviceTabShade.Visibility = Visibility.Visible;
             }
-            host.Children.Add(panel);
+            // Below More settings and host search, which may open over it from the bottom bar.
+            int layers = host.Children.IndexOf(MoreSettingsCtl);
+            host.Children.Insert(layers < 0 ? host.Children.Count : layers, panel);
         }
 
         /// <summary>
@@ -1578,14 +1580,12 @@ namespace FenleRix.Controls
         /// <summary>
         /// Rebuilds FlowOptions from the Flow settings. The keyboard-link value is one decimal
         /// number, device id << 32 | unit id; "0" links no keyboard. The keyboards offered are
-        /// those the hosts report, and the linked one.
+        /// those the hosts report, and the linked one. The old rows go as they are: clearing their
+        /// selections would raise SelectionChanged, on which FlowConfigurationControl sends every
+        /// row's value, the old ones included.
         /// </summary>
         private void UpdateFlowOptions()
         {
-            foreach (ParamOptionSelect option in FlowOptions)
-            {
-                option.CleanUp();
-            }
             FlowOptions.Clear();
             if (_deviceModel == null || GlobalFlowSettings == null)
             {
