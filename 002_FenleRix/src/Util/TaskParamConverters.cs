@@ -16,12 +16,6 @@ namespace FenleRix.Util
     /// </summary>
     public class TaskParamKeystrokeToStringConverter : IValueConverter
     {
-        [DllImport("user32.dll", EntryPoint = "GetKeyNameTextW", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern int GetKeyNameTextW(uint lParam, StringBuilder lpString, int nSize);
-
-        [DllImport("user32.dll", EntryPoint = "MapVirtualKey")]
-        private static extern uint MapVirtualKey(uint uCode, uint uMapType);
-
         /// <summary>
         /// Returns an empty string for anything that is not a TaskParams. A null VirtualKey shows the
         /// converter parameter in place of a key name.
@@ -33,55 +27,8 @@ namespace FenleRix.Util
             {
                 return string.Empty;
             }
-
-            StringBuilder result = new StringBuilder();
-            MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
-
-            if (taskParams.CtrlKey.HasValue && taskParams.CtrlKey.Value)
-            {
-                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyCtl"));
-            }
-            if (taskParams.AltKey.HasValue && taskParams.AltKey.Value)
-            {
-                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyAlt"));
-            }
-            if (taskParams.WinKey.HasValue && taskParams.WinKey.Value)
-            {
-                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyWin"));
-            }
-            if (taskParams.ShiftKey.HasValue && taskParams.ShiftKey.Value)
-            {
-                result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyShf"));
-            }
-
-            if (!taskParams.VirtualKey.HasValue)
-            {
-                result.Append(parameter == null ? string.Empty : parameter.ToString());
-            }
-            else
-            {
-                // The same lParam layout as the right twin: scan code in bits 16-23, extended flag
-                // in bit 24, bit 25 to ignore left/right distinctions.
-                uint extended = (taskParams.ExtKey.HasValue && taskParams.ExtKey.Value) ? 1u : 0u;
-                StringBuilder keyName = new StringBuilder(240);
-                uint scanCode = MapVirtualKey((uint)taskParams.VirtualKey.Value, RightTaskParamKeystrokeToStringConverter.MAPVK_VK_TO_VSC);
-                if (GetKeyNameTextW(scanCode << 16 | extended << 24 | 0x2000000u, keyName, 240) > 0)
-                {
-                    result.Append(keyName);
-                }
-                else if (taskParams.VirtualKey == 0)
-                {
-                    result.Append(parameter);
-                }
-                else
-                {
-                    result.Append(KeyInterop.KeyFromVirtualKey(taskParams.VirtualKey.Value))
-                          .Append(" ")
-                          .Append(string.Format("0x{0:x4}", taskParams.VirtualKey));
-                }
-            }
-
-            return result.ToString();
+            return RightTaskParamKeystrokeToStringConverter.Format(taskParams.CtrlKey, taskParams.AltKey, taskParams.WinKey,
+                taskParams.ShiftKey, taskParams.VirtualKey, taskParams.ExtKey, parameter);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
@@ -118,30 +65,38 @@ namespace FenleRix.Util
             {
                 return string.Empty;
             }
+            return Format(taskParams.RightCtrlKey, taskParams.RightAltKey, taskParams.RightWinKey,
+                taskParams.RightShiftKey, taskParams.RightVirtualKey, taskParams.RightExtKey, parameter);
+        }
 
+        /// <summary>
+        /// The text of one keystroke; TaskParamKeystrokeToStringConverter shows the left one with it.
+        /// </summary>
+        internal static string Format(bool? ctrlKey, bool? altKey, bool? winKey, bool? shiftKey, int? virtualKey, bool? extKey, object parameter)
+        {
             StringBuilder result = new StringBuilder();
             MainWindow mainWindow = Application.Current.MainWindow as MainWindow;
 
             // The order Ctrl, Alt, Win, Shift fixes the display order. Each modifier already
             // carries its trailing joiner, so the key name follows without another one.
-            if (taskParams.RightCtrlKey.HasValue && taskParams.RightCtrlKey.Value)
+            if (ctrlKey.HasValue && ctrlKey.Value)
             {
                 result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyCtl"));
             }
-            if (taskParams.RightAltKey.HasValue && taskParams.RightAltKey.Value)
+            if (altKey.HasValue && altKey.Value)
             {
                 result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyAlt"));
             }
-            if (taskParams.RightWinKey.HasValue && taskParams.RightWinKey.Value)
+            if (winKey.HasValue && winKey.Value)
             {
                 result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyWin"));
             }
-            if (taskParams.RightShiftKey.HasValue && taskParams.RightShiftKey.Value)
+            if (shiftKey.HasValue && shiftKey.Value)
             {
                 result.Append(MetaKeyHelper.GetMetaKeyWithJoin(mainWindow, "TaskSelect:ModKeyShf"));
             }
 
-            if (!taskParams.RightVirtualKey.HasValue)
+            if (!virtualKey.HasValue)
             {
                 result.Append(parameter == null ? string.Empty : parameter.ToString());
             }
@@ -150,11 +105,11 @@ namespace FenleRix.Util
                 // GetKeyNameTextW reads an lParam laid out as a keyboard message: bits 16-23 hold
                 // the scan code, bit 24 the extended flag, and bit 25 (0x2000000) makes it ignore
                 // left/right distinctions.
-                uint extended = (taskParams.RightExtKey.HasValue && taskParams.RightExtKey.Value) ? 1u : 0u;
+                uint extended = (extKey.HasValue && extKey.Value) ? 1u : 0u;
                 StringBuilder keyName = new StringBuilder(240);
                 // GetKeyNameTextW takes a scan code, not a virtual key, so the key is mapped
                 // first.
-                uint scanCode = MapVirtualKey((uint)taskParams.RightVirtualKey.Value, MAPVK_VK_TO_VSC);
+                uint scanCode = MapVirtualKey((uint)virtualKey.Value, MAPVK_VK_TO_VSC);
                 // A scan code of 0x1D with the extended flag gives 0x1D << 16 | 1 << 24 |
                 // 0x2000000 = 0x031D0000. A result of zero or less means Windows has no name for
                 // the key.
@@ -162,7 +117,7 @@ namespace FenleRix.Util
                 {
                     result.Append(keyName);
                 }
-                else if (taskParams.RightVirtualKey == 0)
+                else if (virtualKey == 0)
                 {
                     result.Append(parameter);
                 }
@@ -170,9 +125,9 @@ namespace FenleRix.Util
                 {
                     // For an unnamed nonzero key, the WPF Key name and the hex code are shown, for
                     // example "OemClear 0x00fe".
-                    result.Append(KeyInterop.KeyFromVirtualKey(taskParams.RightVirtualKey.Value))
+                    result.Append(KeyInterop.KeyFromVirtualKey(virtualKey.Value))
                           .Append(" ")
-                          .Append(string.Format("0x{0:x4}", taskParams.RightVirtualKey));
+                          .Append(string.Format("0x{0:x4}", virtualKey));
                 }
             }
 
