@@ -934,11 +934,9 @@ namespace FenleRix.Controls
         /// </summary>
         protected virtual void LoadAdditionalOptions()
         {
-            foreach (UserControl option in AdditionalOptions)
+            foreach (IGestureOption option in AdditionalOptions.OfType<IGestureOption>())
             {
-                if (option is ParamOptionSlider) { ((ParamOptionSlider)option).CleanUp(); }
-                else if (option is ParamOptionSelect) { ((ParamOptionSelect)option).CleanUp(); }
-                else if (option is AttributeOptionSelect) { ((AttributeOptionSelect)option).CleanUp(); }
+                option.CleanUp();
             }
             AdditionalOptions.Clear();
 
@@ -1020,7 +1018,6 @@ namespace FenleRix.Controls
                     _pendingDeleteProfile = null;
                     break;
             }
-            EnableAreas();
         }
 
         /// <summary>
@@ -1648,16 +1645,10 @@ namespace FenleRix.Controls
         }
 
         /// <summary>
-        /// True when the manager reports Flow disabled on the device's unit.
+        /// The manager reports Flow disabled on a unit; nothing on the page shows it.
         /// </summary>
-        public bool IsFlowDeviceDisabled { get; private set; }
-
         public void DeviceConnectionStatusUpdate(string flowId, bool status)
         {
-            if (CoreWindow.Actual.GenerateFlowId(DeviceId, UnitId) == flowId)
-            {
-                IsFlowDeviceDisabled = status;
-            }
         }
 
         #endregion Flow
