@@ -189,7 +189,8 @@ namespace FenleRix
         /// <summary>
         /// Once the window has its handle: its messages go to GalvavoCore.WindowProc, the pipe server
         /// for the manager's messages starts, and the UI registers with the manager (starting it when
-        /// no manager window exists) and asks it to enumerate the devices and list the plugins.
+        /// no manager window exists) and asks it to enumerate the devices; its first answer makes
+        /// RespondToIpcAvailable ask for the plugins.
         /// </summary>
         private void MainWindow_SourceInitialized(object sender, EventArgs e)
         {
@@ -202,7 +203,6 @@ namespace FenleRix
             GalvavoCore.SendUiWindowHandle(WindowHandle);
             PrimaryEnumerationStatus = PrimaryEnumerationStatus.Requested;
             PostToMgr.SendEnumerateDevices();
-            PostToMgr.SendGetPluginList(FenleRix.Util.UiToMgrMessages.SendGetPluginList.Filter.all);
         }
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)

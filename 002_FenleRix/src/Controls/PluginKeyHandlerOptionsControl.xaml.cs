@@ -582,13 +582,8 @@ namespace FenleRix.Controls
                     {
                         int iCur;
                         if (0x2205 == f.FeatureId && p.Name == "cur" && Int32.TryParse(p.Value, out iCur)) { _curDpi = (uint)iCur; }
-                        if (0x2201 == f.FeatureId && p.OptionalAttributes != null)
-                        {
-                            foreach (System.Xml.XmlAttribute att in p.OptionalAttributes)
-                            {
-                                if (att.Name == "cur" && Int32.TryParse(att.Value, out iCur)) { _curDpi = (uint)iCur; }
-                            }
-                        }
+                        int? attributeCur = 0x2201 == f.FeatureId ? Models.Types.OptionalInt32.GetValue(p.OptionalAttributes, "cur") : null;
+                        if (attributeCur != null) { _curDpi = (uint)attributeCur; }
                     }
                 }
             }

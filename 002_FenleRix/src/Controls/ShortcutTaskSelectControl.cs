@@ -1,5 +1,6 @@
 namespace FenleRix.Controls
 {
+    using Calbelia.Windows.Media;
     using FenleRix.Models.Assignments;
     using FenleRix.Models.Device;
     using FenleRix.Models.Device.Features;
@@ -173,7 +174,7 @@ namespace FenleRix.Controls
 
             if (opt.ConfigurableOption == ConfigurableOptions.KeySelect && !opt.IsConfigurableOptionSet)
             {
-                IShortcutTaskInterimUpdate host = FindHost<IShortcutTaskInterimUpdate>();
+                PluginGestureHandlerControl host = VisualTreeServices.GetFirstAncestorOfType<PluginGestureHandlerControl>(this);
                 if (host != null) { host.ShortcutTaskInterimUpdate(opt.DisplayName); }
                 return;
             }
@@ -198,7 +199,7 @@ namespace FenleRix.Controls
             DeviceFactory.SerializeDevice(_model, _profileGuid);
             PostToMgr.SendFeatureSettingsChange(_parentView.DeviceId, _featureId, (ushort)0, _profileGuid);
 
-            PluginGestureHandlerControl host = FindHost<PluginGestureHandlerControl>();
+            PluginGestureHandlerControl host = VisualTreeServices.GetFirstAncestorOfType<PluginGestureHandlerControl>(this);
             if (host != null)
             {
                 host.ShortcutTaskInterimUpdate(opt.DisplayName);
@@ -206,18 +207,6 @@ namespace FenleRix.Controls
                 args.Source = this;
                 host.CustomizeGesturesList_SelectionChanged(this, args);
             }
-        }
-
-        private T FindHost<T>() where T : class
-        {
-            DependencyObject cur = this.Parent;
-            while (cur != null)
-            {
-                T found = cur as T;
-                if (found != null) { return found; }
-                cur = (cur is FrameworkElement) ? ((FrameworkElement)cur).Parent : null;
-            }
-            return null;
         }
 
         private void KeystrokeBox_Focused(object sender, RoutedEventArgs e)

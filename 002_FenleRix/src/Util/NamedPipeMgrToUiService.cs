@@ -579,17 +579,10 @@ namespace FenleRix.Util
                         break;
                     }
                 case (uint)PipeMessages.LDEVICEMGR_SSO_LOGIN_SOCIAL:
-                    {
-                        GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_LOGIN_SOCIAL Info message");
-                        MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
-                        System.Windows.RoutedEventArgs args = new UserLoginWithSocialResponseEventArgs(message);
-                        Application.Current.MainWindow.RaiseEvent(args);
-                        break;
-                    }
+                // The web sign-in (the footer's) ends like a social one: with the account server's result.
                 case (uint)PipeMessages.LDEVICEMGR_SSO_WEB_SSO:
                     {
-                        // The web sign-in (the footer's) ends like a social one: with the account server's result.
-                        GarlanixTracer.TraceInformation("[PIPEIPC] Received LDEVICEMGR_SSO_WEB_SSO Info message");
+                        GarlanixTracer.TraceInformation($"[PIPEIPC] Received {(PipeMessages)msgType} Info message");
                         MgrToUiMessages.GenericHttpResponseMessage message = JsonConvert.DeserializeObject<MgrToUiMessages.GenericHttpResponseMessage>(msg);
                         System.Windows.RoutedEventArgs args = new UserLoginWithSocialResponseEventArgs(message);
                         Application.Current.MainWindow.RaiseEvent(args);
