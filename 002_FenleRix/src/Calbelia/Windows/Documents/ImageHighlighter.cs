@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using System.Windows.Threading;
 using Calbelia.Windows.Media;
 
 namespace Calbelia.Windows.Documents
@@ -57,6 +58,8 @@ namespace Calbelia.Windows.Documents
 		/// </summary>
 		private readonly Dictionary<IDrawable, Adorner> _adorners = new Dictionary<IDrawable, Adorner>();
 
+		private Window _window;
+
 		public ImageHighlighter()
 		{
             InitializeComponent();
@@ -67,6 +70,7 @@ namespace Calbelia.Windows.Documents
             }
 
             this.Loaded += this.OnLoaded;
+            this.Unloaded += this.OnUnloaded;
 		}
 
 		public ImageSource Source
@@ -112,7 +116,9 @@ namespace Calbelia.Windows.Documents
         		return;
         	}
 
-            (sender as ImageHighlighter).Img.Source = e.NewValue as ImageSource;
+            var highlighter = sender as ImageHighlighter;
+            highlighter.Img.Source = e.NewValue as ImageSource;
+            highlighter.Dispatcher.BeginInvoke(new Action(() => { if (highlighter.IsLoaded) highlighter.Refresh(); }), DispatcherPriority.Loaded);
         }
 
         public static IEnumerable<IDrawable> GetDrawables(DependencyObject obj)
@@ -131,6 +137,7 @@ namespace Calbelia.Windows.Documents
 
 			if (e.NewValue == null)
 			{
+				if (@this.IsLoaded) @this.Clear();
 				return;
 			}
 
@@ -143,7 +150,9 @@ namespace Calbelia.Windows.Documents
 		{
 			var window = Window.GetWindow(this);
 
-			this.Refresh(true);
+			this.Refresh();
+
+			this._window = window;
 
 			if (window != null)
 			{
@@ -151,10 +160,27 @@ namespace Calbelia.Windows.Documents
 				// image.
 				window.MouseMove += this.OnMouseMove;
 				window.MouseUp += this.OnMouseUp;
-				window.Loaded += (sender_, e_) => this.Refresh();
+				window.Loaded += this.OnLayoutChanged;
 			}
 			// The scaled rectangles follow Img's rendered size, so every resize rebuilds them.
-			this.SizeChanged += (sender_, e_) => this.Refresh();
+			this.SizeChanged += this.OnLayoutChanged;
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			if (this._window != null)
+			{
+				this._window.MouseMove -= this.OnMouseMove;
+				this._window.MouseUp -= this.OnMouseUp;
+				this._window.Loaded -= this.OnLayoutChanged;
+				this._window = null;
+			}
+			this.SizeChanged -= this.OnLayoutChanged;
+		}
+
+		private void OnLayoutChanged(object sender, EventArgs e)
+		{
+			this.Refresh();
 		}
 
 		private void OnMouseMove(object sender, MouseEventArgs e)
@@ -194,7 +220,7 @@ namespace Calbelia.Windows.Documents
 		{
 			var point = e.GetPosition(this.AdornedContainer);
 
-			foreach (var drawable in this._adorners.Keys)
+			foreach (var drawable in new List<IDrawable>(this._adorners.Keys))
 			{
 				// Any mouse button counts, and each highlighted region under the pointer raises
 				// the event, so overlaps can raise several.
@@ -223,12 +249,9 @@ namespace Calbelia.Windows.Documents
 			return loc;
 		}
 
-		private void Refresh(bool firstTime = false)
+		private void Refresh()
 		{
-            if (!firstTime)
-            {
-                this.Clear();
-            }
+            this.Clear();
 
             // Img may sit offset inside the grid, so rectangles are shifted by its top-left
             // corner.
