@@ -1145,6 +1145,12 @@ namespace FenleRix.Controls
                 _configurableTimer.Tick -= _configurableTimer_Tick;
                 _configurableTimer = null;
             }
+            if (_timer != null)
+            {
+                _timer.Stop();
+                _timer.Tick -= _timer_Tick;
+                _timer = null;
+            }
             _parentView = null;
             _source = null;
             HandlerOptions.Clear();
