@@ -134,11 +134,11 @@ namespace FenleRix.Controls
                 return;
 
 
-            // FirstOrDefault returns null when no option has this name, and the .Value access on
-            // the next line would then throw.
+            // FirstOrDefault returns null when no option has this name, and the checkbox is then
+            // left unchecked.
             UserOption collectAnonymousData = viewModel.CoreModel.Options.UserOptions.FirstOrDefault(x => x.Name.Equals(@"collectAnonymousData"));
 
-            CollectAnonymousData = collectAnonymousData.Value.Equals("1");
+            CollectAnonymousData = collectAnonymousData != null && collectAnonymousData.Value.Equals("1");
 
 
 
@@ -146,7 +146,7 @@ namespace FenleRix.Controls
 
             // A value of "1" for HideAnalytics collapses the checkbox. Any other value leaves it
             // visible.
-            HideCollectAnonymousData = (hideAnalytics.Value.Equals("1")) ? Visibility.Collapsed : Visibility.Visible;
+            HideCollectAnonymousData = (hideAnalytics != null && hideAnalytics.Value.Equals("1")) ? Visibility.Collapsed : Visibility.Visible;
 
 
             // Without a DeviceUI the developer-mode check is skipped, and the checkbox keeps its
