@@ -23,6 +23,8 @@ namespace FenleRix.Controls
 
         private DeviceBase _parent;
 
+        private static readonly Random s_rnd = new Random();
+
         public string UniqueId
         {
             get { return (string)GetValue(UniqueIdProperty); }
@@ -66,10 +68,9 @@ namespace FenleRix.Controls
             DisplayName = appName;
             HasProfile = hasProfile;
 
-            Random rnd = new Random();
             // Add and Default items get fixed ids; any other type gets a random double as text,
             // such as "0.5381...".
-            UniqueId = type == AppProfileItemType.Add ? "addapp" : type == AppProfileItemType.Default ? "default" : String.Format("{0}", rnd.NextDouble());
+            UniqueId = type == AppProfileItemType.Add ? "addapp" : type == AppProfileItemType.Default ? "default" : String.Format("{0}", s_rnd.NextDouble());
 
         }
 
