@@ -137,6 +137,10 @@ namespace FenleRix.Controls.Beta
             {
                 _moreTransitionOut.Begin();
             }
+            else
+            {
+                TransitionOut_Completed(this, EventArgs.Empty);
+            }
         }
 
         #endregion
