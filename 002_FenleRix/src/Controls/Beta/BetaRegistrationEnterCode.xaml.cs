@@ -128,6 +128,11 @@ namespace FenleRix.Controls.Beta
         /// </summary>
         private void Submit_Click(object sender, EventArgs e)
         {
+            if (this.BackgroundWorker.IsBusy)
+            {
+                return;
+            }
+
             //Show spinner
             if (_ShowSpinner != null)
             {
