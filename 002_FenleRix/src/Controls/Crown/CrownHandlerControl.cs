@@ -852,7 +852,7 @@ namespace FenleRix.Controls.Crown
 
                         if (!initialPositioning && selectedHandler.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selectedHandler.AssociatedTask.TaskParameters.Executable);
                         }
 
                         FileNameTextbox.TextBoxText = selectedHandler.AssociatedTask.TaskParameters.Executable;
@@ -1051,14 +1051,13 @@ namespace FenleRix.Controls.Crown
                         _selectedPluginTool = tool;
 
                         hasConfigurableTool = true;
-                        int toolCounter = 0;
                         foreach (PluginToolOption toolOption in tool.ToolOptions)
                         {
-                            // Tag is the option's position in its tool's ToolOptions;
-                            // UpdateCustomActionTask uses it as an index.
+                            // Tag is the tool option this checkbox edits;
+                            // UpdateCustomActionTask writes the checked state to it.
                             CheckBox cb = new CheckBox
                             {
-                                Tag = toolCounter++,
+                                Tag = toolOption,
                                 IsChecked = toolOption.IsEnabled,
                                 Margin = new Thickness(0, 7, 0, 7),
                                 FontWeight = FontWeights.Light,
@@ -1606,9 +1605,8 @@ namespace FenleRix.Controls.Crown
             PluginToolsManifest manifest =
             _parentView.CoreWindow.Actual.PluginManifestScanner.PluginDictionary[_profileGuid].Devices[_parentView.DeviceId].Tools;
 
-            // Each checkbox Tag indexes _selectedPluginTool.ToolOptions. The states are then
-            // copied to the manifest tool with the same Name before the manifest is saved and the
-            // change is sent.
+            // Each checkbox Tag is the tool option it edits, an option of the manifest's own tool,
+            // so the manifest saved below holds the new states and the change is sent.
             foreach (var child in PluginOptionsContainer.Children)
             {
                 if (!(child is CheckBox))
@@ -1618,10 +1616,10 @@ namespace FenleRix.Controls.Crown
 
                 CheckBox cb = (CheckBox)child;
 
-                int index;
-                if (int.TryParse(cb.Tag.ToString(), out index))
+                PluginToolOption toolOption = cb.Tag as PluginToolOption;
+                if (toolOption != null)
                 {
-                    _selectedPluginTool.ToolOptions[index].IsEnabled = cb.IsChecked.HasValue && cb.IsChecked.Value;
+                    toolOption.IsEnabled = cb.IsChecked.HasValue && cb.IsChecked.Value;
                 }
             }
 
