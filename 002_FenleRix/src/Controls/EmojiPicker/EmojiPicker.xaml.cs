@@ -29,8 +29,8 @@ namespace FenleRix.Controls.EmojiPicker
             // later picker finds names that are already translated, which match no English case,
             // so they are left as they are.
             this.LocalizeCategories();
-            // Cached once. When the main window is not a MainWindow, this is null and the profile
-            // executable sent with the analytics event stays empty.
+            // Cached once. When the main window is not a MainWindow, this is null and no
+            // analytics event is sent.
             this.mw = System.Windows.Application.Current.MainWindow as MainWindow;
         }
 
@@ -153,7 +153,7 @@ typeof(EmojiPicker));
                 // Counted only when the text differs from the current selection, so picking the
                 // same emoji again is not recorded. The device id is sent as lowercase hex; for
                 // example, 1234 becomes "4d2".
-                if(localSelectedEmoji.Text != SelectedEmoji.Text)
+                if(this.mw != null && localSelectedEmoji.Text != SelectedEmoji.Text)
                     GarlanixAnalytics.UIToAnalytics.AddEvent("settings", "unicode_emoji_assignment", this.mw.Actual.LoadedDevice.DeviceId.ToString("x"), "", localSelectedEmoji.Sequence, prcname, new FenleRix.Util.EmojiAssignmentExtraInfo(ControlID, this.mw.Actual.LoadedDevice.ExtendedId.ToString()));
                 SelectedEmoji = localSelectedEmoji;
                 // Both lists sit in the first tab's template, and clearing the other one keeps a
