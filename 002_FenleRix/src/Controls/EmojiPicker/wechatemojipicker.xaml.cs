@@ -95,9 +95,9 @@ namespace FenleRix.Controls.EmojiPicker
                     }
                 }
                 // The event is logged only when the clicked text differs from the current
-                // selection, so reselecting the same emoji is not counted again. This line reads
-                // mw without the null check used above.
-                if (clickedEmoji.Text != SelectedEmoji.Text)
+                // selection, so reselecting the same emoji is not counted again. It is skipped
+                // when mw is null.
+                if (mw != null && clickedEmoji.Text != SelectedEmoji.Text)
                     UIToAnalytics.AddEvent("settings", "wechat_emoji_assignment", mw.Actual.LoadedDevice.DeviceId.ToString("x"), "", clickedEmoji.Text, executable, new EmojiAssignmentExtraInfo(ControlID, mw.Actual.LoadedDevice.ExtendedId.ToString()));
                 // Assigning after the analytics call keeps the comparison against the previous
                 // selection.
