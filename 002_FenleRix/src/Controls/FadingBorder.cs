@@ -20,7 +20,7 @@ namespace FenleRix.Controls
         /// <summary>
         /// Visibility used while faded out; Hidden keeps layout space, Collapsed gives it up.
         /// </summary>
-        public static readonly DependencyProperty HideVisibilityTypeProperty = DependencyProperty.Register("HideVisibilityType", typeof(Visibility), typeof(FadingBorder), new PropertyMetadata(Visibility.Hidden));
+        public static readonly DependencyProperty HideVisibilityTypeProperty = DependencyProperty.Register("HideVisibilityType", typeof(Visibility), typeof(FadingBorder), new PropertyMetadata(Visibility.Hidden, OnHideVisibilityTypeChanged));
 
         private bool _isAnimating;
         private Storyboard _currentStoryboard;
@@ -73,6 +73,14 @@ namespace FenleRix.Controls
                 if (!_isAnimating && !IsShowing)
                     Visibility = value;
             }
+        }
+
+        private static void OnHideVisibilityTypeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var border = (FadingBorder)d;
+            //don't fuss with the visibility type of this element until the animation is finished
+            if (!border._isAnimating && !border.IsShowing)
+                border.Visibility = (Visibility)e.NewValue;
         }
 
         public FadingBorder()
