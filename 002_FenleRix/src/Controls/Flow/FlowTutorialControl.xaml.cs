@@ -320,6 +320,9 @@ namespace FenleRix.Controls.Flow
         /// </summary>
         private void SetCurrentSlide()
         {
+            if (slideList.Count == 0)
+                return;
+
             UpdateButtons();
             SlideText.Text = slideList[currentSlide].text;
             Grid previousContainer = slideList[previousSlide].Container;
