@@ -30,22 +30,24 @@ namespace FenleRix.Controls
             {
                 SetValue(FluidInlineProperty, value);
                 // Setting the value through the property also fires OnFluidInlineChanged, so these
-                // two lines repeat the same clear and add.
+                // lines repeat the same clear and add.
                 Inlines.Clear();
-                Inlines.Add(value);
+                if (value != null)
+                    Inlines.Add(value);
             }
         }
 
         /// <summary>
-        /// Also runs for bindings and styles, which bypass the CLR setter. A null new value is
-        /// passed straight to Inlines.Add.
+        /// Also runs for bindings and styles, which bypass the CLR setter. A null new value
+        /// leaves the Inlines empty.
         /// </summary>
         private static void OnFluidInlineChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TextBlock tb = d as TextBlock;
             tb.Inlines.Clear();
             Inline i = e.NewValue as Inline;
-            tb.Inlines.Add(i);
+            if (i != null)
+                tb.Inlines.Add(i);
         }
     }
 }
