@@ -182,11 +182,17 @@ namespace FenleRix.Controls
         {
             // Set up current devices in the dropdown list
             this.UpdateLayout();
-            // Unlike ReloadDevices, this does not clear first or add the placeholder. A second
-            // Loaded, for example after re-parenting, would add each device twice.
+            // Like ReloadDevices, this clears first and adds the placeholder, so a second
+            // Loaded, for example after re-parenting, does not add each device twice.
+            DeviceList.Clear();
             foreach (var device in _parentView.Actual.FnMouseDeviceList)
             {
                 DeviceList.Add(device);
+            }
+
+            if (DeviceList.Count == 0)
+            {
+                DeviceList.Add(DummyDeviceAddDevice);
             }
 
             this.UpdateConfigurableAreas(true);
@@ -391,6 +397,10 @@ namespace FenleRix.Controls
         public void CleanUp()
         {
             ((App)Application.Current).KeyHookDisable();
+            if (this._parentView != null)
+            {
+                this._parentView.CoreWindow.Actual.OnboardingCtl.OnboardingCommand -= OnboardingCtl_OnboardingCommand;
+            }
             // Dropping the references lets the parent and source be freed; no handler that reads
             // them should run after this.
             this._parentView = null;
