@@ -61,7 +61,7 @@ namespace FenleRix.Controls
         {
             InitializeComponent();
             // Lets the hint TextBlock bind to PasswordBoxHint.
-            this.DataContext = this;
+            if (this.Content is FrameworkElement root) root.DataContext = this;
         }
 
         private void txtUserEntry_PasswordChanged(object sender, RoutedEventArgs e)
