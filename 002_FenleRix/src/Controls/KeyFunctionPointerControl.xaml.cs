@@ -232,6 +232,11 @@ namespace FenleRix.Controls
 
             if (PointerType.Control == _type)
             {
+                if (_model == null)
+                {
+                    return;
+                }
+
                 FenleRix.Models.Device.Features.Feature feature = null;
                 foreach (var f in _model.Features)
                 {
@@ -318,6 +323,11 @@ namespace FenleRix.Controls
             }
             else if (PointerType.ActionGroup == _type)
             {
+                if (_model == null)
+                {
+                    return;
+                }
+
                 FenleRix.Models.Device.Features.Feature feature = null;
                 foreach (var f in _model.Features)
                 {
