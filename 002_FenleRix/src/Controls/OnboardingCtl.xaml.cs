@@ -203,8 +203,8 @@ namespace FenleRix.Controls
                         {
                             // This is the only path that climbs out of the plugin folder. deviceId
                             // is lower-case hex without "0x", e.g. 0xB012 gives
-                            // "..\..\..\Devices\b012\Onboarding".
-                            srcOnboardingPath = String.Format(@"..\..\..\Devices\{0:x}\Onboarding", deviceId);
+                            // "\..\..\..\Devices\b012\Onboarding".
+                            srcOnboardingPath = String.Format(@"\..\..\..\Devices\{0:x}\Onboarding", deviceId);
                         }
                         break;
                     case OnboardingTutorials.Trava:
@@ -473,6 +473,7 @@ namespace FenleRix.Controls
                         else
                         {
                             subkey.SetValue(deviceIdString, 0, RegistryValueKind.DWord);
+                            _onboardingDisplayed = false;
                         }
                     }
                 }
@@ -481,7 +482,7 @@ namespace FenleRix.Controls
             {
                 GarlanixTracer.TraceError("OnBoardingDisplayed - Exception : " + e.Message);
             }
-            // This returns a field. When a read finds no value, or an exception is caught, the
+            // This returns a field. When an exception is caught, the
             // result is whatever an earlier call left there.
             return _onboardingDisplayed;
         }
