@@ -243,6 +243,10 @@ namespace FenleRix.Controls
             {
                 SelectedOption = selectedOption;
             }
+            if (selectedOption == null)
+            {
+                _isInitializing = false;
+            }
         }
 
         /// <summary>
