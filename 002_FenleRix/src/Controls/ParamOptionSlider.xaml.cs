@@ -214,9 +214,8 @@ namespace FenleRix.Controls
 
         protected void ResetChangeTimer()
         {
-            // The flag suppresses exactly one change and then clears itself. If UpdateValue sets a
-            // value equal to the current one, no change fires and the flag stays set, which
-            // swallows the next user change.
+            // The flag suppresses exactly one change and then clears itself. UpdateValue sets it
+            // only when the new value differs from the current one, so a change always follows.
             if (_isExternallyUpdating)
             {
                 _isExternallyUpdating = false;
@@ -361,7 +360,7 @@ namespace FenleRix.Controls
                 _timer.Stop();
                 _timer.IsEnabled = false;
             }
-            _isExternallyUpdating = preventSave;
+            _isExternallyUpdating = preventSave && newVal != CurValue;
             CurValue = newVal;
         }
 
