@@ -752,7 +752,8 @@ namespace FenleRix.Controls
             _parentView.CoreWindow.Actual.AddHandler(PreviewKeyDownEvent, new KeyEventHandler(KeyHandlerOptionsControl_PreviewKeyDown));
 
             // Emoji Setup
-            EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
+            if (_curControl != null)
+                EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
         }
 
         public PluginGestureHandlerControl(IDeviceUI parentView, FrameworkElement source, UInt16 controlFeatureId, UInt16 gestureFeatureId, bool isFnGesture, string guid, CustomGestureInfo info) : this(parentView, source, controlFeatureId, gestureFeatureId, isFnGesture, guid)
