@@ -229,7 +229,7 @@ namespace FenleRix.Controls
             if (overwriteSeconds != 0)
                 return;
 
-            if (_lastSpinnerID == spinnerID)
+            if (_lastSpinnerID == spinnerID && _asyncCallTimeoutTimer != null)
             {
                 _asyncCallTimeoutTimer.Interval = System.TimeSpan.FromSeconds(seconds + (long)_asyncCallTimeoutTimer.Interval.TotalSeconds);
                 GarlanixTracer.TraceInformation($"New timer interval - seconds:{_asyncCallTimeoutTimer.Interval.TotalSeconds}");
