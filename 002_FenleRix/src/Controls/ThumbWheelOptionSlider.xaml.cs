@@ -25,6 +25,7 @@ namespace FenleRix.Controls
         private IDeviceUI _parent;
         private string _profileGuid;
         private Device _model;
+        private EventHandler _curSpeedChanged;
         
         /// <summary>
         /// Display name, should be localized
@@ -117,10 +118,11 @@ namespace FenleRix.Controls
             var curSpeedWatch = DependencyPropertyDescriptor.FromProperty(CurValueProperty, typeof(ThumbWheelOptionSlider));
             if (curSpeedWatch != null)
             {
-                curSpeedWatch.AddValueChanged(this, (b, c) =>
+                _curSpeedChanged = (b, c) =>
                 {
                     ResetChangeTimer();
-                });
+                };
+                curSpeedWatch.AddValueChanged(this, _curSpeedChanged);
             }
             Height = 80;
             Margin = new Thickness(3, 5, 3, 3);
@@ -211,10 +213,15 @@ namespace FenleRix.Controls
 
         /// <summary>
         /// Detaches the tick handler so a pending tick cannot reach _parent after it is cleared;
-        /// the value watcher added in the constructor stays attached.
+        /// the value watcher added in the constructor is detached as well.
         /// </summary>
         public void CleanUp()
         {
+            if (_curSpeedChanged != null)
+            {
+                DependencyPropertyDescriptor.FromProperty(CurValueProperty, typeof(ThumbWheelOptionSlider))?.RemoveValueChanged(this, _curSpeedChanged);
+                _curSpeedChanged = null;
+            }
             if (_timer != null)
             {
                 _timer.Tick -= _timer_Tick;
