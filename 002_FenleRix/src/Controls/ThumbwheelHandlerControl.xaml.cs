@@ -183,6 +183,7 @@ namespace FenleRix.Controls
         private string _profileGuid;
         private Device _model;
         bool _isFnGesture;
+        private EventHandler _hssValChangedHandler;
 
         public ThumbwheelHandlerControl()
         {
@@ -203,9 +204,10 @@ namespace FenleRix.Controls
             // the debounce timer instead of being saved straight away.
             DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ThumbwheelHandlerControl.HssValProperty, typeof(ThumbwheelHandlerControl));
             if (dpd != null) {
-                dpd.AddValueChanged(this, delegate (object sender, EventArgs e) {
+                _hssValChangedHandler = delegate (object sender, EventArgs e) {
                     ResetChangeTimer();
-                });
+                };
+                dpd.AddValueChanged(this, _hssValChangedHandler);
             }
         }
 
@@ -400,7 +402,7 @@ namespace FenleRix.Controls
                             }
 
                             //HSS Speed Setting
-                            if (curAg.Id.Equals("thumbwheelhorzscroll")) {
+                            if (curAg != null && curAg.Id.Equals("thumbwheelhorzscroll")) {
                                 // HSS values come from the gesture's own saved task parameters
                                 // when this action group is the one currently selected. Otherwise
                                 // they come from the default task for the group's first action. A
@@ -1125,6 +1127,12 @@ namespace FenleRix.Controls
                 _configurableTimer = null;
             }
 
+            DependencyPropertyDescriptor dpd = DependencyPropertyDescriptor.FromProperty(ThumbwheelHandlerControl.HssValProperty, typeof(ThumbwheelHandlerControl));
+            if (dpd != null && _hssValChangedHandler != null) {
+                dpd.RemoveValueChanged(this, _hssValChangedHandler);
+                _hssValChangedHandler = null;
+            }
+
             // References are cleared so a late timer tick or handler cannot reach the parent view.
             // FadeOutStoryboard_Completed checks _parentView for null before use.
             _parentView = null;
@@ -1316,7 +1324,7 @@ namespace FenleRix.Controls
                                         InversionCheckbox.IsChecked = isInv;
                                         if (!_isProgInitializing)
                                         {
-                                            ga.Task = t1;
+                                            ga.Task = t1.Copy();
                                             // One analytics event is sent per selection, even when
                                             // several actions are replaced.
                                             if (!setAppForAnalytics) {
@@ -1346,7 +1354,7 @@ namespace FenleRix.Controls
 
             // The first selection is made by SetupTaskLists during construction. The loop above
             // still runs for it, so the invert checkbox and IsInvertable reflect the stored
-            // choice. The write-back (ga.Task = t1, analytics) is gated on _isProgInitializing,
+            // choice. The write-back (ga.Task = t1.Copy(), analytics) is gated on _isProgInitializing,
             // and the return below keeps that first pass from saving or posting.
             if (_isProgInitializing)
             {
