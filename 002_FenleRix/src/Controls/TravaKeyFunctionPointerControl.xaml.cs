@@ -200,6 +200,8 @@ namespace FenleRix.Controls
             if (PointerType.Control == _type)
             {
                 Feature feature = null;
+                if (_model == null)
+                    return;
                 foreach (Feature f in _model.Features)
                 {
                     if (f.FeatureId == _featureId)
@@ -339,6 +341,8 @@ namespace FenleRix.Controls
             else if (PointerType.ActionGroup == _type)
             {
                 Feature feature = null;
+                if (_model == null)
+                    return;
                 foreach (Feature f in _model.Features)
                 {
                     if (f.FeatureId == _featureId)
