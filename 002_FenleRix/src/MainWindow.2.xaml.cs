@@ -940,7 +940,7 @@ namespace FenleRix
       // The Kiros warning appears only while the detail view is visible and the departed
       // Kiros-owned device is the loaded one.
       if (DeviceDetailLayer.Visibility == Visibility.Visible &&
-          e.KirosOwned && e.DeviceId == LoadedDevice.DeviceId)
+          e.KirosOwned && LoadedDevice != null && e.DeviceId == LoadedDevice.DeviceId)
       {
         //close onboarding if the device is no longer available
         if (OnboardingCtl.IsOnboardingOpen)
