@@ -808,7 +808,7 @@ namespace FenleRix
                 // This changes the stored frame in place, so later reads of this flow id see the
                 // new name.
                 FlowHostInfoDict[flowId].hostsinfos[(int)e.Data.host_index].host_name = e.Data.host_name;
-                GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowTestConnection() - successful manual connection to host : " + e.Data.host_index + " and host name : " + e.Data.host_name));
+                GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowTestConnection() - successful manual connection to host : {0} and host name : {1}", e.Data.host_index, e.Data.host_name));
                 (LoadedDevice as IDeviceHostInfoUpdate).DeviceHostFlowInfoUpdate(e.Data.device_id, e.Data.unit_id);
             }
         }
