@@ -35,9 +35,9 @@ namespace FenleRix
                 // type, text and title all compare equal under ModalQueueObject's own equality. A
                 // KirosWarning is never queued and instead replaces the open modal at once,
                 // dropping it without a trip through the queue.
-                if (!newModal.Equals(curModal) && !ModalQueue.Contains(newModal) && newModal.Type != ModalTypes.KirosWarning)
+                if (!newModal.Equals(curModal) && newModal.Type != ModalTypes.KirosWarning)
                 {                    
-                    ModalQueue.Enqueue(newModal);
+                    if (!ModalQueue.Contains(newModal)) ModalQueue.Enqueue(newModal);
                     // A queued modal leaves the screen untouched; the open modal keeps its text,
                     // title and buttons.
                     return;
