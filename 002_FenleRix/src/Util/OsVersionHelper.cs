@@ -17,7 +17,9 @@ namespace FenleRix.Util
         {
             // Any architecture other than one starting with "x86" counts as 64-bit; an unset
             // variable gives 32.
-            string EnvVariables = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
+            string EnvVariables = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITEW6432");
+            if (String.IsNullOrEmpty(EnvVariables))
+                EnvVariables = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             if (!String.IsNullOrEmpty(EnvVariables) && (String.Compare(EnvVariables, 0,
                 "x86", 0, 3, true) != 0))
             {
