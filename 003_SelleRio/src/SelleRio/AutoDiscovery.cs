@@ -20,10 +20,13 @@ namespace SelleRio
     {
         private static MyTimer timer;
 
+        private static readonly object DiscoveriesLock = new object();
+
         public static Dictionary<long, AutoDiscovery> CurrentDiscoveries = new Dictionary<long, AutoDiscovery>();
 
         public static void MessageReceived(AnalyticsPipeMessages.AnalyticsMgrMessages msg, long unitId, uint devId, object msgObj)
         {
+            lock (DiscoveriesLock)
             if (msg == AnalyticsMgrMessages.ANALYTICS_AUTO_DISCOVERY_DISCOVERY_STARTED)
             {
                 // A second start for a unit already being tracked is dropped, so its first timer
@@ -79,6 +82,7 @@ namespace SelleRio
 
         private static void Timer_Tick(object source, System.Timers.ElapsedEventArgs e)
         {
+            lock (DiscoveriesLock)
             if (source is MyTimer)
             {
                 // This runs on a timer thread and both ends and removes the entry. The lookup
