@@ -156,10 +156,10 @@ namespace SelleRio
         public static FlowFileObject GetMostRecentFlowJSONFileWithHostId(string HostId)
         {
             FlowFileObject tempFlowFileObject = null;
+            FlowFileObject currentFlowFileObject = null;
             try
             {
                 List<FileInfo> filesList = new List<FileInfo>();
-                FlowFileObject currentFlowFileObject = null;
                 FileInfo[] filesToken = new FileInfo[] { };
                 DirectoryInfo temp = new DirectoryInfo(userPath + "\\Lorvino\\FenleRix\\devices");
 
@@ -221,9 +221,9 @@ namespace SelleRio
             {
                 var inner = e.InnerException;
             }
-            // Any failure drops the best match found so far and returns the last file that was
-            // read, which may not list the host.
-            return tempFlowFileObject;
+            // Any failure stops the search and returns the best match among the files read so far,
+            // or null if none of them lists the host.
+            return currentFlowFileObject;
         }
 
         /// <summary>
