@@ -62,6 +62,8 @@ namespace SelleRio
                     // Wait for the shutdown event
                     isShutdown = shutdownEvent.WaitOne();
                 } while (!isShutdown);
+
+                GC.KeepAlive(semaphore);
             }
             catch (Exception )
             {
