@@ -1045,10 +1045,10 @@ namespace FenleRix.Controls
                         if (LessMoreButton.IsChecked.Value) { this.HandlerOptionsList.Height = _folderHeight; }
                     }
 
-                    // Folder and file options save the current text box text before it is replaced
-                    // with the selected task's path. Blank text is ignored by
+                    // A folder or file option that is already set is saved again with its own path,
+                    // and the text box then shows that path. A blank path is ignored by
                     // UpdateFileLauncherTask.
-                    if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(FolderNameTextbox.TextBoxText); }
+                    if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable); }
 
                     this.FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
 
@@ -1069,7 +1069,7 @@ namespace FenleRix.Controls
                             if (LessMoreButton.IsChecked.Value) { this.HandlerOptionsList.Height = _fileHeight; }
                         }
 
-                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(FileNameTextbox.TextBoxText); }
+                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable); }
 
                         this.FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                     }
@@ -1083,7 +1083,7 @@ namespace FenleRix.Controls
                             if (LessMoreButton.IsChecked.Value) { this.HandlerOptionsList.Height = _folderHeight; }
                         }
 
-                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(FolderNameTextbox.TextBoxText); }
+                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable); }
 
                         this.FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                     }
@@ -1097,7 +1097,7 @@ namespace FenleRix.Controls
                             if (LessMoreButton.IsChecked.Value) { this.HandlerOptionsList.Height = _fileHeight; }
                         }
 
-                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(FileNameTextbox.TextBoxText); }
+                        if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable); }
 
                         this.FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                         _isProgramLaunch = true;
@@ -1117,7 +1117,7 @@ namespace FenleRix.Controls
                         if (LessMoreButton.IsChecked.Value) { this.HandlerOptionsList.Height = _webHeight; }
                     }
 
-                    if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(WebAddressTextbox.TextBoxText); }
+                    if (!initialPositioning && selOpt.IsConfigurableOptionSet) { UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.WebUrl); }
 
                     this.WebAddressTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.WebUrl;
 

@@ -1700,11 +1700,11 @@ namespace FenleRix.Controls
                             FolderLaunchArea.Show();
                         else
                             FolderLaunchArea.FadeIn();
-                        // This writes the text still left in the folder box from the last time the
-                        // area was shown, then refills the box from the option. A blank box writes
+                        // An option that is already set is saved again with its own path, then the
+                        // box is refilled from the option. A blank path writes
                         // nothing.
                         if (!initialPositioning && selOpt.IsConfigurableOptionSet)
-                            UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                         FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                         break;
                     case ConfigurableOptions.FileLaunch:
@@ -1718,7 +1718,7 @@ namespace FenleRix.Controls
                             else
                                 FileLaunchArea.FadeIn();
                             if (!initialPositioning && selOpt.IsConfigurableOptionSet)
-                                UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                                UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                             FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                         }
                         else if (selOpt.AssociatedTask.TaskParameters.OpenFolder.HasValue && selOpt.AssociatedTask.TaskParameters.OpenFolder.Value)
@@ -1728,7 +1728,7 @@ namespace FenleRix.Controls
                             else
                                 FolderLaunchArea.FadeIn();
                             if (!initialPositioning && selOpt.IsConfigurableOptionSet)
-                                UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                                UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                             FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                         }
                         else
@@ -1738,7 +1738,7 @@ namespace FenleRix.Controls
                             else
                                 FileLaunchArea.FadeIn();
                             if (!initialPositioning && selOpt.IsConfigurableOptionSet)
-                                UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                                UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                             FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                             // Only this branch turns on the executable filter in
                             // FileLaunchDialogButton_Click.
@@ -1753,7 +1753,7 @@ namespace FenleRix.Controls
                         else
                             WebLaunchArea.FadeIn();
                         if (!initialPositioning && selOpt.IsConfigurableOptionSet)
-                            UpdateFileLauncherTask(WebAddressTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.WebUrl);
                         WebAddressTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.WebUrl;
                         break;
                     case ConfigurableOptions.TiltLeftSpeed:

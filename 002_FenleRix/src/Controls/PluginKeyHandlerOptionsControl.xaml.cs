@@ -1317,7 +1317,7 @@ namespace FenleRix.Controls
 
                     if (!initialPositioning && selOpt.IsConfigurableOptionSet)
                     {
-                        UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                        UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                     }
                     FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                     break;
@@ -1336,7 +1336,7 @@ namespace FenleRix.Controls
 
                         if (!initialPositioning && selOpt.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                         }
                         FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                     } else if ((selOpt.AssociatedTask.TaskParameters.OpenFolder.HasValue && selOpt.AssociatedTask.TaskParameters.OpenFolder.Value)) {
@@ -1351,7 +1351,7 @@ namespace FenleRix.Controls
 
                         if (!initialPositioning && selOpt.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                         }
                         FolderNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                     } else {
@@ -1366,7 +1366,7 @@ namespace FenleRix.Controls
 
                         if (!initialPositioning && selOpt.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.Executable);
                         }
                         FileNameTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.Executable;
                         _isProgramLaunch = true;
@@ -1386,7 +1386,7 @@ namespace FenleRix.Controls
 
                     if (!initialPositioning && selOpt.IsConfigurableOptionSet)
                     {
-                        UpdateFileLauncherTask(WebAddressTextbox.TextBoxText);
+                        UpdateFileLauncherTask(selOpt.AssociatedTask.TaskParameters.WebUrl);
                     }
                     WebAddressTextbox.TextBoxText = selOpt.AssociatedTask.TaskParameters.WebUrl;
                     break;

@@ -750,7 +750,7 @@ namespace FenleRix.Controls.Crown
 
                     if (!initialPositioning && selectedHandler.IsConfigurableOptionSet)
                     {
-                        UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                        UpdateFileLauncherTask(selectedHandler.AssociatedTask.TaskParameters.Executable);
                     }
 
                     FolderNameTextbox.TextBoxText = selectedHandler.AssociatedTask.TaskParameters.Executable;
@@ -791,7 +791,7 @@ namespace FenleRix.Controls.Crown
 
                         if (!initialPositioning && selectedHandler.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FileNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selectedHandler.AssociatedTask.TaskParameters.Executable);
                         }
 
                         FileNameTextbox.TextBoxText = selectedHandler.AssociatedTask.TaskParameters.Executable;
@@ -822,7 +822,7 @@ namespace FenleRix.Controls.Crown
 
                         if (!initialPositioning && selectedHandler.IsConfigurableOptionSet)
                         {
-                            UpdateFileLauncherTask(FolderNameTextbox.TextBoxText);
+                            UpdateFileLauncherTask(selectedHandler.AssociatedTask.TaskParameters.Executable);
                         }
 
                         FolderNameTextbox.TextBoxText = selectedHandler.AssociatedTask.TaskParameters.Executable;
@@ -890,7 +890,7 @@ namespace FenleRix.Controls.Crown
 
                     if (!initialPositioning && selectedHandler.IsConfigurableOptionSet)
                     {
-                        UpdateFileLauncherTask(WebAddressTextbox.TextBoxText);
+                        UpdateFileLauncherTask(selectedHandler.AssociatedTask.TaskParameters.WebUrl);
                     }
 
                     // A web option is not saved on selection unless it was already set. The URL is
