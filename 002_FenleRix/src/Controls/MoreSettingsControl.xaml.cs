@@ -284,9 +284,9 @@ namespace FenleRix.Controls
                 return;
             }
 
-            // The HideAnalytics option must exist in the user options; the value "1" hides the
-            // analytics tab.
-            if (core.CoreModel.Options.UserOptions.FirstOrDefault(x => x.Name.Equals("HideAnalytics")).Value.Equals("1"))
+            // The value "1" of the HideAnalytics option hides the analytics tab; without the
+            // option the tab stays shown.
+            if (core.CoreModel.Options.UserOptions.FirstOrDefault(x => x.Name.Equals("HideAnalytics"))?.Value == "1")
             {
                 tab_analytics.Visibility = Visibility.Collapsed;
             }
