@@ -209,6 +209,10 @@ namespace FenleRix.Controls
             {
                 SelectedOption = activeOption;
             }
+            if (activeOption == null)
+            {
+                _isInitializing = false;
+            }
 
             //Height will initially be 80
             Height = 80d;
