@@ -53,6 +53,8 @@ namespace FenleRix.Controls
 
         private Device _model;
 
+        private EventHandler _curValueChanged;
+
         private string _name = "";
 
         /// <summary>
@@ -205,10 +207,11 @@ namespace FenleRix.Controls
             {
                 // The change listener is attached only after the initial CurValue is set, so
                 // constructing the control never starts a save.
-                dependencyPropertyDescriptor.AddValueChanged(this, delegate
+                _curValueChanged = delegate
                 {
                     ResetChangeTimer();
-                });
+                };
+                dependencyPropertyDescriptor.AddValueChanged(this, _curValueChanged);
             }
         }
 
@@ -341,6 +344,11 @@ namespace FenleRix.Controls
 
         public void CleanUp()
         {
+            if (_curValueChanged != null)
+            {
+                DependencyPropertyDescriptor.FromProperty(CurValueProperty, typeof(ParamOptionSlider))?.RemoveValueChanged(this, _curValueChanged);
+                _curValueChanged = null;
+            }
             if (_timer != null)
             {
                 _timer.Tick -= _timer_Tick;
