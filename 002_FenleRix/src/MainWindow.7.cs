@@ -1124,9 +1124,9 @@ namespace FenleRix
             if (_curModalType != ModalTypes.None && type != ModalTypes.KirosWarning)
             {
                 ModalQueueObject newModal = new ModalQueueObject(type, message, title) { Parameter = parameter };
-                if (!newModal.Equals(new ModalQueueObject(_curModalType, ModalText, ModalTitleText)) && !ModalQueue.Contains(newModal))
+                if (!newModal.Equals(new ModalQueueObject(_curModalType, ModalText, ModalTitleText)))
                 {
-                    ModalQueue.Enqueue(newModal);
+                    if (!ModalQueue.Contains(newModal)) ModalQueue.Enqueue(newModal);
                     return;
                 }
             }
