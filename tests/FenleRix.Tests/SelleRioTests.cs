@@ -219,6 +219,19 @@ namespace FenleRix.Tests
             Assert.Contains(unit.ToString(), ((string)e["Unit_IDs"]).Split(','));
         }
 
+        [Fact]
+        public void HostSearchNeverAnswersWithASettingsFileThatDoesNotListTheHost()
+        {
+            const long unit = 0x5002;
+            Settings(unit, 1);
+            string broken = Path.Combine(Pass, "4032_5003.json");
+            File.WriteAllText(broken, "{\"unit_id\":20483}");
+            written.Add(broken);
+
+            FlowFileObject found = FlowFileObject.GetMostRecentFlowJSONFileWithHostId("5002-0");
+            Assert.True(found == null || found.unit_id == unit);
+        }
+
         /// <summary>
         /// With no count the bytes add up unreported until the end message, or until a file count
         /// arrives and the counted items come in.
