@@ -172,6 +172,7 @@ namespace FenleRix.Controls
         private string _lastConfigurableValue;
         private bool _isBeingKilled;
         private DispatcherTimer _configurableTimer;
+        private EventHandler _hssValChanged;
 
         // For animated positioning
         private double _targetWidth;
@@ -231,10 +232,11 @@ namespace FenleRix.Controls
             DependencyPropertyDescriptor dpDesc = DependencyPropertyDescriptor.FromProperty(HssValProperty, typeof(ActionThumbwheelHandlerControl));
             if (dpDesc != null)
             {
-                dpDesc.AddValueChanged(this, (b, c) =>
+                _hssValChanged = (b, c) =>
                 {
                     ResetChangeTimer();
-                });
+                };
+                dpDesc.AddValueChanged(this, _hssValChanged);
             }
         }
 
@@ -1150,6 +1152,11 @@ namespace FenleRix.Controls
                 _timer.Stop();
                 _timer.Tick -= _timer_Tick;
                 _timer = null;
+            }
+            if (_hssValChanged != null)
+            {
+                DependencyPropertyDescriptor.FromProperty(HssValProperty, typeof(ActionThumbwheelHandlerControl))?.RemoveValueChanged(this, _hssValChanged);
+                _hssValChanged = null;
             }
             _parentView = null;
             _source = null;

@@ -319,6 +319,7 @@ namespace FenleRix.Controls
         string _profileGuid;
         FenleRix.Models.Device.Device _model = null;
         bool _isFnGesture = false;
+        EventHandler _dpiMasterChanged, _dpiVal1Changed, _tiltLeftChanged, _tiltRightChanged;
 
         public KeyHandlerOptionsControl()
         {
@@ -388,14 +389,14 @@ namespace FenleRix.Controls
             if (_featureList.Contains(0x2201) || _featureList.Contains(0x2205))
             {
                 DependencyPropertyDescriptor dpdDpi = DependencyPropertyDescriptor.FromProperty(DpiValMasterProperty, typeof(KeyHandlerOptionsControl));
-                if (dpdDpi != null) { dpdDpi.AddValueChanged(this, (a, b) => { ResetChangeTimer(0); }); }
+                if (dpdDpi != null) { _dpiMasterChanged = (a, b) => { ResetChangeTimer(0); }; dpdDpi.AddValueChanged(this, _dpiMasterChanged); }
                 dpdDpi = DependencyPropertyDescriptor.FromProperty(DpiVal1Property, typeof(KeyHandlerOptionsControl));
-                if (dpdDpi != null) { dpdDpi.AddValueChanged(this, (a, b) => { ResetChangeTimer(1); }); }
+                if (dpdDpi != null) { _dpiVal1Changed = (a, b) => { ResetChangeTimer(1); }; dpdDpi.AddValueChanged(this, _dpiVal1Changed); }
             }
             DependencyPropertyDescriptor dpdTilt = DependencyPropertyDescriptor.FromProperty(TiltLeftValProperty, typeof(KeyHandlerOptionsControl));
-            if (dpdTilt != null) { dpdTilt.AddValueChanged(this, (a, b) => { ResetTiltSpeedTimer(true); }); }
+            if (dpdTilt != null) { _tiltLeftChanged = (a, b) => { ResetTiltSpeedTimer(true); }; dpdTilt.AddValueChanged(this, _tiltLeftChanged); }
             dpdTilt = DependencyPropertyDescriptor.FromProperty(TiltRightValProperty, typeof(KeyHandlerOptionsControl));
-            if (dpdTilt != null) { dpdTilt.AddValueChanged(this, (a, b) => { ResetTiltSpeedTimer(false); }); }
+            if (dpdTilt != null) { _tiltRightChanged = (a, b) => { ResetTiltSpeedTimer(false); }; dpdTilt.AddValueChanged(this, _tiltRightChanged); }
 
             // AVOID REMOVEHANDLER: BUG, CAN RESULT IN MULTITUDE OF HANDLERS BEING ATTACHED
             _parentView.CoreWindow.Actual.RemoveHandler(UIElement.PreviewKeyDownEvent, new KeyEventHandler(this.KeyHandlerOptionsControl_PreviewKeyDown));
@@ -1748,6 +1749,10 @@ namespace FenleRix.Controls
                 _configurableTimer.Tick -= new EventHandler(_configurableTimer_Tick);
                 _configurableTimer = null;
             }
+            if (_dpiMasterChanged != null) { DependencyPropertyDescriptor.FromProperty(DpiValMasterProperty, typeof(KeyHandlerOptionsControl))?.RemoveValueChanged(this, _dpiMasterChanged); _dpiMasterChanged = null; }
+            if (_dpiVal1Changed != null) { DependencyPropertyDescriptor.FromProperty(DpiVal1Property, typeof(KeyHandlerOptionsControl))?.RemoveValueChanged(this, _dpiVal1Changed); _dpiVal1Changed = null; }
+            if (_tiltLeftChanged != null) { DependencyPropertyDescriptor.FromProperty(TiltLeftValProperty, typeof(KeyHandlerOptionsControl))?.RemoveValueChanged(this, _tiltLeftChanged); _tiltLeftChanged = null; }
+            if (_tiltRightChanged != null) { DependencyPropertyDescriptor.FromProperty(TiltRightValProperty, typeof(KeyHandlerOptionsControl))?.RemoveValueChanged(this, _tiltRightChanged); _tiltRightChanged = null; }
             _parentView = null;
             _source = null;
             _extraOptions.Clear();

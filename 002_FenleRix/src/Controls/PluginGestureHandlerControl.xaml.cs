@@ -536,6 +536,7 @@ namespace FenleRix.Controls
         private ControlId _curControl = null;
         private Feature _gestureFeature = null;
         private bool _isFnGesture = false;
+        private EventHandler _dpiMasterChanged, _dpi1Changed, _tiltLeftChanged, _tiltRightChanged;
         private Gesture _fakeGestureControl = null;
         private HandlerOption _lastSelOpt = null;
         private List<int> _featureList = new List<int>();
@@ -715,33 +716,37 @@ namespace FenleRix.Controls
                 DependencyPropertyDescriptor dpdMaster = DependencyPropertyDescriptor.FromProperty(DpiValMasterProperty, typeof(PluginGestureHandlerControl));
                 if (dpdMaster != null)
                 {
-                    dpdMaster.AddValueChanged(this, (object sender, EventArgs e) => {
+                    _dpiMasterChanged = (object sender, EventArgs e) => {
                         ResetChangeTimer(0);
-                    });
+                    };
+                    dpdMaster.AddValueChanged(this, _dpiMasterChanged);
                 }
 
                 DependencyPropertyDescriptor dpd1 = DependencyPropertyDescriptor.FromProperty(DpiVal1Property, typeof(PluginGestureHandlerControl));
                 if (dpd1 != null)
                 {
-                    dpd1.AddValueChanged(this, (object sender, EventArgs e) => {
+                    _dpi1Changed = (object sender, EventArgs e) => {
                         ResetChangeTimer(1);
-                    });
+                    };
+                    dpd1.AddValueChanged(this, _dpi1Changed);
                 }
             }
 
             DependencyPropertyDescriptor dpdTiltLeft = DependencyPropertyDescriptor.FromProperty(TiltLeftValProperty, typeof(PluginGestureHandlerControl));
             if (dpdTiltLeft != null)
             {
-                dpdTiltLeft.AddValueChanged(this, (object sender, EventArgs e) => {
+                _tiltLeftChanged = (object sender, EventArgs e) => {
                     ResetTiltSpeedTimer(true);
-                });
+                };
+                dpdTiltLeft.AddValueChanged(this, _tiltLeftChanged);
             }
             DependencyPropertyDescriptor dpdTiltRight = DependencyPropertyDescriptor.FromProperty(TiltRightValProperty, typeof(PluginGestureHandlerControl));
             if (dpdTiltRight != null)
             {
-                dpdTiltRight.AddValueChanged(this, (object sender, EventArgs e) => {
+                _tiltRightChanged = (object sender, EventArgs e) => {
                     ResetTiltSpeedTimer(false);
-                });
+                };
+                dpdTiltRight.AddValueChanged(this, _tiltRightChanged);
             }
 
             // Remove-then-add keeps exactly one type-ahead handler on the window. Delegates
@@ -2376,6 +2381,16 @@ namespace FenleRix.Controls
 				((ShortcutTaskSelectControl)GestureTaskSelectContainer.Child).CleanUp();
                 GestureTaskSelectContainer.Child = null;
 			}
+
+			if (_dpiMasterChanged != null)
+				DependencyPropertyDescriptor.FromProperty(DpiValMasterProperty, typeof(PluginGestureHandlerControl))?.RemoveValueChanged(this, _dpiMasterChanged);
+			if (_dpi1Changed != null)
+				DependencyPropertyDescriptor.FromProperty(DpiVal1Property, typeof(PluginGestureHandlerControl))?.RemoveValueChanged(this, _dpi1Changed);
+			if (_tiltLeftChanged != null)
+				DependencyPropertyDescriptor.FromProperty(TiltLeftValProperty, typeof(PluginGestureHandlerControl))?.RemoveValueChanged(this, _tiltLeftChanged);
+			if (_tiltRightChanged != null)
+				DependencyPropertyDescriptor.FromProperty(TiltRightValProperty, typeof(PluginGestureHandlerControl))?.RemoveValueChanged(this, _tiltRightChanged);
+			_dpiMasterChanged = _dpi1Changed = _tiltLeftChanged = _tiltRightChanged = null;
 
 			_parentView = null;
 			_source = null;

@@ -52,6 +52,7 @@ namespace FenleRix.Controls
         private DispatcherTimer _configurableTimer;
         private string _profileGuid;
         private FenleRix.Models.Device.Device _model;
+        private EventHandler _dpiMasterChanged, _dpiVal1Changed, _tiltLeftChanged, _tiltRightChanged;
 
         private ushort _controlFeatureId = 0x1B04;
         private Collection<HandlerOption> _extraOptions = new Collection<HandlerOption>();
@@ -406,20 +407,22 @@ namespace FenleRix.Controls
                     .FromProperty(PluginKeyHandlerOptionsControl.DpiValMasterProperty, typeof(PluginKeyHandlerOptionsControl));
                 if (null != dpDescriptor)
                 {
-                    dpDescriptor.AddValueChanged(this, (object b, EventArgs c) =>
+                    _dpiMasterChanged = (object b, EventArgs c) =>
                     {
                         ResetChangeTimer(0);
-                    });
+                    };
+                    dpDescriptor.AddValueChanged(this, _dpiMasterChanged);
                 }
 
                 dpDescriptor = DependencyPropertyDescriptor
                     .FromProperty(PluginKeyHandlerOptionsControl.DpiVal1Property, typeof(PluginKeyHandlerOptionsControl));
                 if (null != dpDescriptor)
                 {
-                    dpDescriptor.AddValueChanged(this, (object b, EventArgs c) =>
+                    _dpiVal1Changed = (object b, EventArgs c) =>
                     {
                         ResetChangeTimer(1);
-                    });
+                    };
+                    dpDescriptor.AddValueChanged(this, _dpiVal1Changed);
                 }
             }
 
@@ -427,20 +430,22 @@ namespace FenleRix.Controls
                 .FromProperty(PluginKeyHandlerOptionsControl.TiltLeftValProperty, typeof(PluginKeyHandlerOptionsControl));
             if (null != dpDescriptor2)
             {
-                dpDescriptor2.AddValueChanged(this, (object b, EventArgs c) =>
+                _tiltLeftChanged = (object b, EventArgs c) =>
                 {
                     ResetTiltSpeedTimer(true);
-                });
+                };
+                dpDescriptor2.AddValueChanged(this, _tiltLeftChanged);
             }
 
             dpDescriptor2 = DependencyPropertyDescriptor
                 .FromProperty(PluginKeyHandlerOptionsControl.TiltRightValProperty, typeof(PluginKeyHandlerOptionsControl));
             if (null != dpDescriptor2)
             {
-                dpDescriptor2.AddValueChanged(this, (object b, EventArgs c) =>
+                _tiltRightChanged = (object b, EventArgs c) =>
                 {
                     ResetTiltSpeedTimer(false);
-                });
+                };
+                dpDescriptor2.AddValueChanged(this, _tiltRightChanged);
             }
 
             _parentView.CoreWindow.Actual.RemoveHandler(PreviewKeyDownEvent, new KeyEventHandler(KeyHandlerOptionsControl_PreviewKeyDown));
@@ -1873,6 +1878,23 @@ namespace FenleRix.Controls
                 return;
             }
             _isCleaningUp = true;
+            if (null != _dpiMasterChanged)
+            {
+                DependencyPropertyDescriptor.FromProperty(DpiValMasterProperty, typeof(PluginKeyHandlerOptionsControl))?.RemoveValueChanged(this, _dpiMasterChanged);
+            }
+            if (null != _dpiVal1Changed)
+            {
+                DependencyPropertyDescriptor.FromProperty(DpiVal1Property, typeof(PluginKeyHandlerOptionsControl))?.RemoveValueChanged(this, _dpiVal1Changed);
+            }
+            if (null != _tiltLeftChanged)
+            {
+                DependencyPropertyDescriptor.FromProperty(TiltLeftValProperty, typeof(PluginKeyHandlerOptionsControl))?.RemoveValueChanged(this, _tiltLeftChanged);
+            }
+            if (null != _tiltRightChanged)
+            {
+                DependencyPropertyDescriptor.FromProperty(TiltRightValProperty, typeof(PluginKeyHandlerOptionsControl))?.RemoveValueChanged(this, _tiltRightChanged);
+            }
+            _dpiMasterChanged = _dpiVal1Changed = _tiltLeftChanged = _tiltRightChanged = null;
             _parentView = null;
             _source = null;
             _extraOptions.Clear();
