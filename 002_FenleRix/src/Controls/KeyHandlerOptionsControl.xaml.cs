@@ -405,9 +405,10 @@ namespace FenleRix.Controls
             // the same pair.
             _parentView.CoreWindow.Actual.AddHandler(UIElement.PreviewKeyDownEvent, new KeyEventHandler(this.KeyHandlerOptionsControl_PreviewKeyDown));
 
-            // Both emoji pickers are tagged with the hex id of the control being edited. This line
-            // requires SetupTasks to have found the control.
-            EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
+            // Both emoji pickers are tagged with the hex id of the control being edited; skipped
+            // when SetupTasks did not find the control.
+            if (_curControl != null)
+                EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
         }
 
         private void KeyHandlerOptionsControl_Loaded(object sender, RoutedEventArgs e)

@@ -451,7 +451,8 @@ namespace FenleRix.Controls
             _parentView.CoreWindow.Actual.RemoveHandler(PreviewKeyDownEvent, new KeyEventHandler(KeyHandlerOptionsControl_PreviewKeyDown));
             _parentView.CoreWindow.Actual.AddHandler(PreviewKeyDownEvent, new KeyEventHandler(KeyHandlerOptionsControl_PreviewKeyDown));
 
-            EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
+            if (_curControl != null)
+                EmojiPicker.ControlID = EmojiPickerWeChat.ControlID = _curControl.IdAsHexString;
         }
 
         private void PluginKeyHandlerOptionsControl_Loaded(object sender, RoutedEventArgs e)
