@@ -745,7 +745,7 @@ namespace FenleRix
       {
         GarlanixTracer.TraceInformation("[DeviceArrival] not enumerating and in dev sel view...");
 
-        // PDP #240987 exempt DeviceArrival while Enumeration ongoing
+        // Exempt DeviceArrival while Enumeration ongoing
         ExpandWindow();
 
         if (NoDevicesPanel.Visibility == Visibility.Visible)

@@ -775,7 +775,7 @@ namespace FenleRix
 
         #endregion
 
-        // HOST38 - method that handles the event arguments passed when Host testing is used, responding upon completion of testing
+        // Method that handles the event arguments passed when Host testing is used, responding upon completion of testing
         private void MainWindow_FlowTestConnection(object sender, FlowTestConnectionStatusEventArgs e)
         {
             GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowTestConnection() - method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unit_id));
@@ -830,7 +830,7 @@ namespace FenleRix
 
         #endregion
 
-        // HOST25 - discovery status of a unit: the loaded page refreshes its Flow hosts
+        // Discovery status of a unit: the loaded page refreshes its Flow hosts
         private void MainWindow_FlowDiscoveryStatus(object sender, FlowDiscoveryStatusEventArgs e)
         {
             GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowDiscoveryStatus() - method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unitId));
@@ -865,7 +865,7 @@ namespace FenleRix
         #endregion
 
 
-        // HOST27 - added event handler to parse incoming connection status updates
+        // Event handler to parse incoming connection status updates
         private void MainWindow_FlowHostConnectionStatus(object sender, FlowHostConnectionStatusEventArgs e)
         {
             GarlanixTracer.TraceInformation(string.Format("MainWindow_FlowHostConnectionStatus() - method called for Device : {0:x} and unit : {1:x}", e.Data.device_id, e.Data.unit_id));
