@@ -689,7 +689,7 @@ namespace FenleRix
             // Every result code is sent to analytics, including the ones not handled below.
             int resultCode = Convert.ToInt32(e.Data.result);
             UIToAnalytics.AddEvent("ui", "sso_login_result", resultCode.ToString());
-            if ((int)e.Data.result == 200)
+            if (e.Data.result == Calbelia.HttpStatusCodes.OK)
             {
                 // successfully logged in on backend, get user info
                 PostToMgr.SendGetUserInfo();
@@ -723,7 +723,7 @@ namespace FenleRix
         {
             int resultCode = Convert.ToInt32(e.Data.result);
             UIToAnalytics.AddEvent("ui", "sso_login_result", resultCode.ToString());
-            if ((int)e.Data.result == 200)
+            if (e.Data.result == Calbelia.HttpStatusCodes.OK)
             {
                 // successfully logged in on backend, get user info
                 PostToMgr.SendGetUserInfo();
@@ -806,7 +806,7 @@ namespace FenleRix
 
             // The signed-in user fills the profile panel before the panel's own handler of this
             // event refreshes its view.
-            if ((int)e.Data.result == 200 && e.Data.UserInfo != null)
+            if (e.Data.result == Calbelia.HttpStatusCodes.OK && e.Data.UserInfo != null)
             {
                 UserLogoutLayer.UserFirstName = e.Data.UserInfo.GivenName;
                 UserLogoutLayer.UserEmail = e.Data.UserInfo.Email;
@@ -828,7 +828,7 @@ namespace FenleRix
             {
                 return;
             }
-            if ((int)e.Data.result == 200)
+            if (e.Data.result == Calbelia.HttpStatusCodes.OK)
             {
                 // account created and signed in on backend, get user info
                 PostToMgr.SendGetUserInfo();
@@ -851,7 +851,7 @@ namespace FenleRix
         private void MainWindow_UserLogoutUpdateEvent(object sender, UserLogoutResponseEventArgs e)
         {
             GarlanixTracer.TraceInformation("Start");
-            if (e.Data != null && (int)e.Data.result == 200)
+            if (e.Data != null && e.Data.result == Calbelia.HttpStatusCodes.OK)
             {
                 UserLogoutLayer.IsUserLoggedIn = false;
                 UserLogoutLayer.IsUserVerified = false;
@@ -873,7 +873,7 @@ namespace FenleRix
             {
                 return;
             }
-            UserLogoutLayer.IsUserVerified = ((int)e.Data.result == 200);
+            UserLogoutLayer.IsUserVerified = (e.Data.result == Calbelia.HttpStatusCodes.OK);
             IsUserVerified = UserLogoutLayer.IsUserVerified;
             // The profile panel waits for the user info after the verify status (its spinner
             // ends when that arrives).

@@ -122,7 +122,7 @@ namespace FenleRix.IPC
                 (UInt32)_GalvavoCoreWindowHandle, (UInt32)windowHandle, processId));
 
             // PostMessage() is used to avoid UI freezing.
-            Interop.PostMessage(_GalvavoCoreWindowHandle, 32777u, windowHandle, (IntPtr)processId);
+            Interop.PostMessage(_GalvavoCoreWindowHandle, (uint)WindowMessages.LDEVICEMGR_UI_HWND_SET, windowHandle, (IntPtr)processId);
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace FenleRix.IPC
         public static void SendPrimaryEnumerationStatus(PrimaryEnumerationStatus status)
         {
             IntPtr wParam = (IntPtr)status;
-            PostMessageToGalvavoCoreWindow(32791u, wParam, IntPtr.Zero);
+            PostMessageToGalvavoCoreWindow((uint)WindowMessages.LDEVICEMGR_PRIMARY_ENUMERATION_STATUS, wParam, IntPtr.Zero);
         }
 
         #endregion
@@ -309,19 +309,19 @@ namespace FenleRix.IPC
                 FenleRix.App.TopUI.HandleCustomScheme(hwnd, wParam, lParam);
             }
 
-            if (32778 == msg)
+            if ((int)WindowMessages.LDEVICEMGR_UI_HWND_ACK == msg)
             {
                 OnUiWindowHandleAck(wParam, (Int32)lParam);
             }
-            else if (32776 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_BATTERY_STATUS == msg)
             {
                 OnBatteryStatus((UInt32)wParam, new BatteryInfo(lParam));
             }
-            else if (32802 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_1004_UNIFIED_BATTERY_STATUS == msg)
             {
                 OnUnifiedBatteryStatus((UInt32)wParam, new UnifiedBatteryInfo(lParam));
             }
-            else if (32769 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_DEVICE_ARRIVAL == msg)
             {
                 // Only the low word of lParam reaches DeviceInfo, so anything in its high word is
                 // dropped.
@@ -329,27 +329,27 @@ namespace FenleRix.IPC
                 DeviceInfo deviceInfo = new DeviceInfo(dword.LoWord);
                 OnDeviceArrival((UInt32)wParam, deviceInfo);
             }
-            else if (32770 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_DEVICE_REMOVAL == msg)
             {
                 Dword dword = new Dword(lParam);
                 DeviceInfo deviceInfo = new DeviceInfo(dword.LoWord);
                 OnDeviceRemoval((UInt32)wParam, deviceInfo);
             }
-            else if (32781 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_FIRMWARE_VERSION == msg)
             {
                 // wParam is used twice here: once as the device id and again as an input to
                 // FirmwareVersion, along with lParam.
                 OnDeviceFirmwareVersion((UInt32)wParam, new FirmwareVersion(wParam, lParam));
             }
-            else if (32772 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_ENUMERATE_DEVICES_BEGIN == msg)
             {
                 OnEnumerateDevicesBegin();
             }
-            else if (32773 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_ENUMERATE_DEVICES_END == msg)
             {
                 OnEnumerateDevicesEnd();
             }
-            else if (32783 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_SOFTWARE_UPDATE_RESULT == msg)
             {
                 // lParam packs the update id in its low word and the result in its high word.
                 // wParam packs the software id parameter in its low word and the automatic-check
@@ -361,16 +361,16 @@ namespace FenleRix.IPC
                 // included, reads as false.
                 OnSoftwareUpdateResult(dwordParamIdFlag.LoWord, (SoftwareUpdateId)dwordParamIdResult.LoWord, dwordParamIdFlag.HiWord == 1, (SoftwareUpdateResult)dwordParamIdResult.HiWord);
             }
-            else if (32784 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_GET_GLOBAL_BUTTON_SWAP_STATE == msg)
             {
                 Dword dwordParamStateAndType = new Dword(wParam);
                 OnGlobalButtonSwapState((GlobalButtonSwapState)dwordParamStateAndType.LoWord);
             }
-            else if (32786 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_SET_DFU_STATE == msg)
             {
                 OnSetDFUState(new DFUEvent(wParam), lParam);
             }
-            else if (32791 == msg)
+            else if ((int)WindowMessages.LDEVICEMGR_PRIMARY_ENUMERATION_STATUS == msg)
             {
                 // 32791 is both sent by SendPrimaryEnumerationStatus and received here. Only an
                 // incoming message with both parameters zero counts as a status request, so a
@@ -382,7 +382,7 @@ namespace FenleRix.IPC
             }
 
             // Notifications about plugin installations
-            else if (1225 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_PHOTOSHOP == msg)
             {
                 // The plugin result messages all read the state from wParam. Each reports a fixed
                 // identifier string, so every message number has to stay paired with its own
@@ -392,49 +392,49 @@ namespace FenleRix.IPC
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("b230b36c-c624-40e3-a120-5486fdf4df0e", status));
             }
-            else if (1226 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_ILLUSTRATOR == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_ILLUSTRATOR message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("74350dfc-af50-4c6d-a794-713241725690", status));
             }
-            else if (1232 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_LIGHTROOM == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_LIGHTROOM message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("e9710460-cf66-49a2-80ed-5ee8a1b267e5", status));
             }
-            else if (1227 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_INDESIGN == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_INDESIGN message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("847b44c9-a9c5-45f7-927a-a6e1960ad317", status));
             }
-            else if (1228 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_EXCEL == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_EXCEL message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("4caa44eb-cdf0-4ecd-b823-38b28187e59a", status));
             }
-            else if (1229 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_POWERPOINT == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_POWERPOINT message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("abc9594a-1092-4a3a-8a1d-d05e602a10b8", status));
             }
-            else if (1230 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_WORD == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_WORD message status: {status}");
 
                 Application.Current.MainWindow.RaiseEvent(new PluginInstalationStateEventArgs("ca7c0911-fbf7-4e87-9c23-25987358303b", status));
             }
-            else if (1231 == msg)
+            else if ((int)WindowMessages.WM_PLUG_IN_INSTALL_RESULT_PREMIERE == msg)
             {
                 var status = (Message.PluginInstalationState)(Int32)wParam;
                 GarlanixTracer.TraceInformation($@"[WindowProc] WM_PLUG_IN_INSTALL_RESULT_PREMIERE message status: {status}");
@@ -443,7 +443,7 @@ namespace FenleRix.IPC
             }
 
             //Notification when host registry data is restored to normal.  
-            else if (1254 == msg)
+            else if ((int)WindowMessages.WM_FINISHED_AND_REGISTRY_RESTORED == msg)
             {
                 // Reports success with an empty identifier, so listeners must not expect a real
                 // plugin id for this message.

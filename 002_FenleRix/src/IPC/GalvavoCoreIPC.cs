@@ -63,7 +63,7 @@ namespace FenleRix.IPC
             GarlanixTracer.TraceInformation("SendRelaunchUIafterUpdate");
             // Private message number the broker window recognises as a relaunch request; both
             // parameters are unused.
-            uint Msg = 0x9B59;
+            uint Msg = (uint)Message.WindowMessages.CALTANEX_APPBROKER_LAUNCH_UI_AFTER_UPDATE_MESSAGE;
             SendMessage(Msg, IntPtr.Zero, IntPtr.Zero);
         }
 
