@@ -268,10 +268,10 @@ namespace FenleRix
                         // The dismiss and download buttons shown by the release-available modal
                         // are animated out, since a warning can replace that modal without passing
                         // through the queue.
-                        var ModalInstallTransitionIn = PresentationGrid.TryFindResource("DismissDownloadButtonsOutStoryboard") as Storyboard;
-                        if (ModalInstallTransitionIn != null)
+                        var dismissDownloadButtonsOut = PresentationGrid.TryFindResource("DismissDownloadButtonsOutStoryboard") as Storyboard;
+                        if (dismissDownloadButtonsOut != null)
                         {
-                            ModalInstallTransitionIn.Begin();
+                            dismissDownloadButtonsOut.Begin();
                         }
                         // With fewer than two device entries the user is offered a way to add a
                         // device as well as configure; otherwise only configure is shown.
@@ -374,10 +374,10 @@ namespace FenleRix
 
                         // This panel's buttons come in through their own storyboard, which is
                         // started after the main transition, not through a Visibility change.
-                        var ModalInstallTransitionIn = PresentationGrid.TryFindResource("DismissDownloadButtonsInStoryboard") as Storyboard;
-                        if (ModalInstallTransitionIn != null)
+                        var dismissDownloadButtonsIn = PresentationGrid.TryFindResource("DismissDownloadButtonsInStoryboard") as Storyboard;
+                        if (dismissDownloadButtonsIn != null)
                         {
-                            ModalInstallTransitionIn.Begin();
+                            dismissDownloadButtonsIn.Begin();
                         }
                         break;
                     }
@@ -435,10 +435,10 @@ namespace FenleRix
             }
             // The dismiss and download buttons are always animated out, whichever modal is
             // closing, so they never stay on screen into the next modal.
-            var ModalInstallTransitionOut = PresentationGrid.TryFindResource("DismissDownloadButtonsOutStoryboard") as Storyboard;
-            if (ModalInstallTransitionOut != null)
+            var dismissDownloadButtonsOut = PresentationGrid.TryFindResource("DismissDownloadButtonsOutStoryboard") as Storyboard;
+            if (dismissDownloadButtonsOut != null)
             {
-                ModalInstallTransitionOut.Begin();
+                dismissDownloadButtonsOut.Begin();
             }
         }
 

@@ -47,7 +47,7 @@ namespace FenleRix
         /// lower-case hex).
         /// </summary>
         private const string DEVICE_LIBRARY = "FenleRixViews.dll";
-        private const string DEVICE_ID = "FenleRix.Views.Device{0:x}View";
+        private const string DEVICE_VIEW_TYPE_FORMAT = "FenleRix.Views.Device{0:x}View";
 
         #region Fields
 
@@ -1018,7 +1018,7 @@ namespace FenleRix
             {
                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, DEVICE_LIBRARY);
                 Assembly library = Assembly.LoadFrom(path);
-                tInfo = library.GetType(string.Format(DEVICE_ID, devId));
+                tInfo = library.GetType(string.Format(DEVICE_VIEW_TYPE_FORMAT, devId));
             }
             catch (Exception ex)
             {

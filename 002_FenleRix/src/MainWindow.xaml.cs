@@ -211,7 +211,7 @@ namespace FenleRix
             string brushKey = string.Empty;
             // The charge level is read as a level enum here rather than a percentage, unlike the
             // older battery event handling above.
-            BatteryLevel layerCnt = (BatteryLevel)e.ChargeLevel;
+            BatteryLevel batteryLevel = (BatteryLevel)e.ChargeLevel;
             switch (e.chargingStatus)
             {
                 case ChargingStatus.Discharging:
@@ -219,19 +219,19 @@ namespace FenleRix
                     // turns that into the unknown brush.
                     if (e.NumberofLevels != 0)
                     {
-                        if (layerCnt == BatteryLevel.Full)
+                        if (batteryLevel == BatteryLevel.Full)
                         {
                             brushKey = "Battery_Full";
                         }
-                        else if (layerCnt == BatteryLevel.Good)
+                        else if (batteryLevel == BatteryLevel.Good)
                         {
                             brushKey = "Battery_Good";
                         }
-                        else if (layerCnt == BatteryLevel.Low)
+                        else if (batteryLevel == BatteryLevel.Low)
                         {
                             brushKey = "Battery_Low";
                         }
-                        else if (layerCnt == BatteryLevel.Critical)
+                        else if (batteryLevel == BatteryLevel.Critical)
                         {
                             brushKey = "Battery_Empty";
                         }
@@ -322,26 +322,26 @@ namespace FenleRix
         private string GetUnifiedBatteryIconTooltip(BatteryStatusChangedEventArgs e)
         {
             string toolTipKey = string.Empty;
-            BatteryLevel layerCnt = (BatteryLevel)e.ChargeLevel;
+            BatteryLevel batteryLevel = (BatteryLevel)e.ChargeLevel;
             switch (e.chargingStatus)
             {
                 case ChargingStatus.Discharging:
                     // A zero level count falls through to the unknown tooltip after the switch.
                     if (e.NumberofLevels != 0)
                     {
-                        if (layerCnt == BatteryLevel.Full)
+                        if (batteryLevel == BatteryLevel.Full)
                         {
                             toolTipKey = "Tooltip:BatteryFull";
                         }
-                        else if (layerCnt == BatteryLevel.Good)
+                        else if (batteryLevel == BatteryLevel.Good)
                         {
                             toolTipKey = "Tooltip:BatteryGood";
                         }
-                        else if (layerCnt == BatteryLevel.Low)
+                        else if (batteryLevel == BatteryLevel.Low)
                         {
                             toolTipKey = "Tooltip:BatteryLow";
                         }
-                        else if (layerCnt == BatteryLevel.Critical)
+                        else if (batteryLevel == BatteryLevel.Critical)
                         {
                             toolTipKey = "Tooltip:BatteryCritical";
                         }

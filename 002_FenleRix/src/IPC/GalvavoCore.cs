@@ -38,21 +38,21 @@ namespace FenleRix.IPC
                 // disappears, a later call reuses the same file name and arguments.
                 if (galvavoCoreProcess == null)
                 {
-                    string exename1 = @"\FenleRixMgr.exe";
-                    string exename2 = @"\FenleRix.exe";
+                    string mgrExeName = @"\FenleRixMgr.exe";
+                    string legacyExeName = @"\FenleRix.exe";
 
                     string exePath = null;
                     string arguments = string.Empty;
 
                     // The first path is preferred. The second is tried only when the first file
                     // does not exist, and only that path is started with " /noui".
-                    if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + exename1))
+                    if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + mgrExeName))
                     {
-                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + exename1;
+                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFiles) + mgrExeName;
                     }
-                    else if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + exename2))
+                    else if (System.IO.File.Exists(SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + legacyExeName))
                     {
-                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + exename2;
+                        exePath = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.ProgramFilesLegacy) + legacyExeName;
                         arguments = " /noui";
                     }
 

@@ -158,7 +158,7 @@ namespace AnalyticsPipeMessages
                 // Hosts are indexed 0 to 2, so the third index is 3 minus the other two; for
                 // example, origin 0 and destination 2 give 1. If origin and destination are the
                 // same, the result can fall outside 0 to 2 and the exception is swallowed.
-                var thrirdHostInfo = (3 - destinationHostIndex) - originHostIndex;
+                var thirdHostIndex = (3 - destinationHostIndex) - originHostIndex;
 
                 Origin = new FlowHost(flowFileObject.hostsinfos[originHostIndex]);
 
@@ -169,9 +169,9 @@ namespace AnalyticsPipeMessages
                 }
 
                 // as receiver host could be not set
-                if (Convert.ToBoolean(flowFileObject.hostsinfos[thrirdHostInfo].configured))
+                if (Convert.ToBoolean(flowFileObject.hostsinfos[thirdHostIndex].configured))
                 {
-                    Third_Host = new FlowHost(flowFileObject.hostsinfos[thrirdHostInfo]);
+                    Third_Host = new FlowHost(flowFileObject.hostsinfos[thirdHostIndex]);
                 }
             }
             catch

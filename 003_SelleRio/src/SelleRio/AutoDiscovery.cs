@@ -5,10 +5,10 @@ using Com.DeskMetrics;
 
 namespace SelleRio
 {
-    public class MyTimer : System.Timers.Timer
+    public class DiscoveryTimer : System.Timers.Timer
     {
         public long UnitId { get; set; }
-        public MyTimer(double interval, long unitId) : base(interval) { UnitId = unitId; }
+        public DiscoveryTimer(double interval, long unitId) : base(interval) { UnitId = unitId; }
 
     }
     /// <summary>
@@ -18,7 +18,7 @@ namespace SelleRio
     /// </summary>
     public static class AutoDiscoveryProcess
     {
-        private static MyTimer timer;
+        private static DiscoveryTimer timer;
 
         private static readonly object DiscoveriesLock = new object();
 
@@ -42,9 +42,9 @@ namespace SelleRio
                 // Values under 1000 are taken as seconds and scaled to milliseconds, so 30 becomes
                 // 30000. One extra second is then added to give a 31000 ms interval.
                 if (timeout < 1000) timeout *= 1000;
-                timer = new MyTimer(timeout+1000, unitId);
+                timer = new DiscoveryTimer(timeout+1000, unitId);
                 timer.Elapsed += new System.Timers.ElapsedEventHandler(Timer_Tick);
-                // The timer fires once per discovery. Its unit id travels on the MyTimer instance,
+                // The timer fires once per discovery. Its unit id travels on the DiscoveryTimer instance,
                 // because the static field is overwritten by the next discovery.
                 timer.AutoReset = false;
                 timer.Enabled = true;
@@ -83,12 +83,12 @@ namespace SelleRio
         private static void Timer_Tick(object source, System.Timers.ElapsedEventArgs e)
         {
             lock (DiscoveriesLock)
-            if (source is MyTimer)
+            if (source is DiscoveryTimer)
             {
                 // This runs on a timer thread and both ends and removes the entry. The lookup
                 // assumes the unit is still present when the timer elapses.
-                CurrentDiscoveries[(source as MyTimer).UnitId].DiscoveryEnded();
-                CurrentDiscoveries.Remove((source as MyTimer).UnitId);
+                CurrentDiscoveries[(source as DiscoveryTimer).UnitId].DiscoveryEnded();
+                CurrentDiscoveries.Remove((source as DiscoveryTimer).UnitId);
             }
         }
     }

@@ -42,9 +42,9 @@ namespace SelleRio
             {
                 // The named mutex lets only one instance run; a second instance cannot acquire it
                 // and returns at once.
-                Mutex semaphore = new Mutex(true, appGuid);
+                Mutex singleInstanceMutex = new Mutex(true, appGuid);
 
-                if (!semaphore.WaitOne(0, false))
+                if (!singleInstanceMutex.WaitOne(0, false))
                 {
                     return;
                 }
@@ -63,7 +63,7 @@ namespace SelleRio
                     isShutdown = shutdownEvent.WaitOne();
                 } while (!isShutdown);
 
-                GC.KeepAlive(semaphore);
+                GC.KeepAlive(singleInstanceMutex);
             }
             catch (Exception )
             {

@@ -242,9 +242,9 @@ namespace Calbelia.Windows.Documents
 
 		private static Point GetPosition(Visual element, Visual ancestor)
 		{
-			var genaeology = element.TransformToAncestor(ancestor);
+			var toAncestor = element.TransformToAncestor(ancestor);
 			var upperLeft = new Point(0, 0);
-			var loc = genaeology.Transform(upperLeft);
+			var loc = toAncestor.Transform(upperLeft);
 
 			return loc;
 		}
