@@ -891,7 +891,7 @@ namespace FenleRix
                 (LoadedDevice as IDeviceHostInfoUpdate).DeviceConnectionStatusUpdate(flowId, e.Data.device_disabled);
                 foreach (MgrToUiMessages.FlowHostConnectionStatusInfo status in e.Data.status_info)
                 {
-                    UInt32 channel = (UInt32)status.channel;
+                    UInt32 channel = status.channel;
                     bool statusVal = (status.status != 0);
                     (LoadedDevice as IDeviceHostInfoUpdate).HostConnectionStatusUpdate(flowId, channel, statusVal);
                 }

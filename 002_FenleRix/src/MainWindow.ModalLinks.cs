@@ -115,10 +115,7 @@ namespace FenleRix
 
         private void ModalLinkPendingFeatures_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            string url = "https://support.vendor.example/hc/articles/1500012459082";
-            if (url != null) {
-                Process.Start(url);
-            }
+            Process.Start("https://support.vendor.example/hc/articles/1500012459082");
         }
     }
 }

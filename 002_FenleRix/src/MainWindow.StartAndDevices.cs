@@ -1037,7 +1037,7 @@ namespace FenleRix
             {
                 try
                 {
-                    devUI = (IDeviceUI)Activator.CreateInstance(tInfo, new object[] { (ICoreUI)this, devId, shared.ExtendedId });
+                    devUI = (IDeviceUI)Activator.CreateInstance(tInfo, new object[] { this, devId, shared.ExtendedId });
                 }
                 catch (Exception ex)
                 {

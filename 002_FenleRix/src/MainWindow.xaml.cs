@@ -751,7 +751,7 @@ namespace FenleRix
                 }
             }
             // Also refreshes the Unifying availability flag as a side effect.
-            IsUnifyingAvailable = (receiverCount > 0) ? true : false;
+            IsUnifyingAvailable = receiverCount > 0;
             return receiverCount;
         }
 

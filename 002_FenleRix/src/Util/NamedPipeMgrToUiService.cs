@@ -277,7 +277,7 @@ namespace FenleRix.Util
                         }
                         else
                         {
-                            GarlanixTracer.TraceError(string.Format("[PIPEIPC] ERROR: Received ACK but UI Process Id does not match! Expected: {0:x}, Received: {1:x}", (uint)(int)callerProcessId, msgAck.process_id));
+                            GarlanixTracer.TraceError(string.Format("[PIPEIPC] ERROR: Received ACK but UI Process Id does not match! Expected: {0:x}, Received: {1:x}", (uint)callerProcessId, msgAck.process_id));
                         }
                         // notify MainWindow of acknowledgment
                         ((MainWindow)Application.Current.MainWindow).MainWindow_AckResponse();

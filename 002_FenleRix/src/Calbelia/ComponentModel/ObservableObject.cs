@@ -45,7 +45,7 @@ namespace Calbelia.ComponentModel
 		public void VerifyPropertyName(string propertyName)
 		{
 			// Проверяем существует ли такое поле хоть в одном из классов старше по иерархии.
-			if (GetType().GetProperty(propertyName) == (PropertyInfo)null)
+			if (GetType().GetProperty(propertyName) == null)
 			{
 				// The message is built even when nothing is thrown, so in the default case a bad
 				// name passes silently.
