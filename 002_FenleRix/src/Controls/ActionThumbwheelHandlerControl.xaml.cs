@@ -1352,7 +1352,7 @@ namespace FenleRix.Controls
 
             // Several task actions can match. This flag keeps it to one remap analytics event per
             // save.
-            bool blook = false;
+            bool remapEventSent = false;
             foreach (ActionGroup action in _parentView.CoreWindow.Actual.CoreModel.Defaults.ActionGroups)
             {
                 if (action.Id.Equals(d.Name, StringComparison.InvariantCultureIgnoreCase))
@@ -1371,7 +1371,7 @@ namespace FenleRix.Controls
                                     _actionGesture.Task.TaskParameters = tempCustomKeyParams.Copy();
                                 }
 
-                                if (!blook)
+                                if (!remapEventSent)
                                 {
                                     string appName = "";
 
@@ -1389,7 +1389,7 @@ namespace FenleRix.Controls
                                         appName,                                //ControlValueDetail2:
                                         new ExtIDDeviceExtraInfo(_parentView.ExtendedId)   // extra information
                                         );
-                                    blook = true;
+                                    remapEventSent = true;
                                 }
                             }
                         }

@@ -533,7 +533,7 @@ namespace FenleRix.Controls
                                         this.DpiInt = iStepDpi;
                                         break;
                                     // The default DPI parsed here is stored in _defDpi.
-                                    case "defaultDPI": int s_defDpi = 0; Int32.TryParse(att.Value, out s_defDpi); _defDpi = (uint)s_defDpi; break;
+                                    case "defaultDPI": int iDefDpi = 0; Int32.TryParse(att.Value, out iDefDpi); _defDpi = (uint)iDefDpi; break;
                                     case "cur":
                                         int iCur = 0;
                                         Int32.TryParse(att.Value, out iCur);
@@ -609,9 +609,9 @@ namespace FenleRix.Controls
             HandlerOption currentOption = null;
             // Excluded ids go into addedTaskIds only. Every pass checks that set, so an excluded
             // id is never shown, and neither is a task whose Duplicate is excluded.
-            foreach (int tmpException in _taskExcludeList)
+            foreach (int excludeTaskId in _taskExcludeList)
             {
-                addedTaskIds.Add(tmpException);
+                addedTaskIds.Add(excludeTaskId);
             }
            
             int defTaskId = -1;

@@ -292,9 +292,9 @@ namespace FenleRix.Controls
             }
 
             // When this helper reports true the backup tab is hidden.
-            bool elevateB2bSSOEnable = B2BHelper.IsSSODisabled();
-            GarlanixTracer.TraceInformation(String.Format("B2b stuff:  Automatic/Manual check for updates, install status, updateDisabled={0}", elevateB2bSSOEnable ? "true" : "false"));
-            if (elevateB2bSSOEnable)
+            bool isB2BDisabled = B2BHelper.IsSSODisabled();
+            GarlanixTracer.TraceInformation(String.Format("B2b stuff:  Automatic/Manual check for updates, install status, updateDisabled={0}", isB2BDisabled ? "true" : "false"));
+            if (isB2BDisabled)
                 BackupTab.Visibility = Visibility.Collapsed;
         }
 

@@ -862,11 +862,11 @@ namespace FenleRix.Controls
 			ClickMargin = passedClickPlacement.IsUnset() ? new Thickness(0, 50, 60, 0) : passedClickPlacement;
 
 			ScrollViewer scrViewer = ScrollHelper.GetScrollViewer(HandlerOptionsList) as ScrollViewer;
-			int changedValue = HandlerOptions.IndexOf((HandlerOption)HandlerOptionsList.SelectedItem);
+			int selIdx = HandlerOptions.IndexOf((HandlerOption)HandlerOptionsList.SelectedItem);
 			// When the list starts expanded the selection may sit far down, so the list is
 			// scrolled to leave about six rows above it; for example, index 10 scrolls by 4.
-			if (!LessMoreButton.IsEnabled && scrViewer != null && changedValue > 6)
-				scrViewer.ScrollToVerticalOffset(changedValue - 6);
+			if (!LessMoreButton.IsEnabled && scrViewer != null && selIdx > 6)
+				scrViewer.ScrollToVerticalOffset(selIdx - 6);
 
 			// The fade-in comes last so the first visible frame already has its final size and
 			// position.
@@ -926,7 +926,7 @@ namespace FenleRix.Controls
 			{
 				coreTaskIdList.Add(excludeTaskId);
 			}
-            int defaultTaskSting = -1;
+            int defTaskId = -1;
 			Tasklist tasklist = null;
 			foreach (Tasklist tl in _parentView.CoreWindow.CoreModel.Defaults.Tasklists)
             {
@@ -977,7 +977,7 @@ namespace FenleRix.Controls
                             {
                                 if (curCtrl.Id == _curControl.Id)
                                 {
-                                    defaultTaskSting = (curCtrl.Task as Task).TaskId;
+                                    defTaskId = (curCtrl.Task as Task).TaskId;
                                 }
                             }
                         }
@@ -987,18 +987,18 @@ namespace FenleRix.Controls
                             {
                                 if (curCtrl.Id == _curControl.Id)
                                 {
-                                    defaultTaskSting = (curCtrl.Task as Task).TaskId;
+                                    defTaskId = (curCtrl.Task as Task).TaskId;
                                 }
                             }
                         }
                     }
                 }
                 // Add the default task of this control if any to the top of the list
-                if (defaultTaskSting > -1)
+                if (defTaskId > -1)
                 {
                     foreach (Task task in _parentView.CoreWindow.CoreModel.Defaults.Tasks)
                     {
-                        if (task.TaskId == defaultTaskSting)
+                        if (task.TaskId == defTaskId)
                         {
                             // When the default task is the one currently assigned, the control's
                             // own Task object is used so its configured parameters appear in the
@@ -1292,11 +1292,11 @@ namespace FenleRix.Controls
             }
             else
             {
-                foreach (Task taskSafe in tl.Tasks)
+                foreach (Task catTask in tl.Tasks)
                 {
                     foreach (Task task in _parentView.CoreWindow.CoreModel.Defaults.Tasks)
                     {
-                        if (task.TaskId == taskSafe.TaskId && !idList.Contains(taskSafe.TaskId) && (task.Duplicate == null || !idList.Contains((int)task.Duplicate)) && !duplicatesSet.Contains(task.TaskId) && (task.Duplicate == null || !duplicatesSet.Contains((int)task.Duplicate)) && (!task.MinimumOSVersion.HasValue || osVer >= task.MinimumOSVersion) && (!task.MaximumOSVersion.HasValue || osVer <= task.MaximumOSVersion) && (task.Feature == null || _featureList.Contains((int)task.Feature)) && (task.DeviceType == null || _parentView.DeviceType == task.DeviceType) && (task.RawXY == null || 0 == task.RawXY || 1 == _curControl.RawXY))
+                        if (task.TaskId == catTask.TaskId && !idList.Contains(catTask.TaskId) && (task.Duplicate == null || !idList.Contains((int)task.Duplicate)) && !duplicatesSet.Contains(task.TaskId) && (task.Duplicate == null || !duplicatesSet.Contains((int)task.Duplicate)) && (!task.MinimumOSVersion.HasValue || osVer >= task.MinimumOSVersion) && (!task.MaximumOSVersion.HasValue || osVer <= task.MaximumOSVersion) && (task.Feature == null || _featureList.Contains((int)task.Feature)) && (task.DeviceType == null || _parentView.DeviceType == task.DeviceType) && (task.RawXY == null || 0 == task.RawXY || 1 == _curControl.RawXY))
                         {
                             HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : (Task)task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
                             HandlerOptions.Add(option);
@@ -1304,8 +1304,8 @@ namespace FenleRix.Controls
                             {
                                 selOpt = option;
                             }
-                            idList.Add(taskSafe.TaskId);
-                            duplicatesSet.Add(taskSafe.TaskId);
+                            idList.Add(catTask.TaskId);
+                            duplicatesSet.Add(catTask.TaskId);
                             if (task.Duplicate != null)
                             {
                                 duplicatesSet.Add((int)task.Duplicate);
@@ -2995,21 +2995,21 @@ namespace FenleRix.Controls
 		/// </summary>
 		private void DpiShiftRadioButton_Checked(object sender, RoutedEventArgs e)
 		{
-			RadioButton checkBox = sender as RadioButton;
-			if (checkBox == null)
+			RadioButton radioButton = sender as RadioButton;
+			if (radioButton == null)
 				return;
 
-			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftRadioButton_Checked() - radio button name: {checkBox.Name}");
+			GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.DpiShiftRadioButton_Checked() - radio button name: {radioButton.Name}");
 
-			if (checkBox.IsChecked.HasValue)
+			if (radioButton.IsChecked.HasValue)
 			{
-				if (!checkBox.IsChecked.Value)
+				if (!radioButton.IsChecked.Value)
 				{
 					return;
 				}
 			}
 			
-            uint channel = (uint)(checkBox.Name.Equals("DpiShiftVisual1") ? 1 : 0);
+            uint channel = (uint)(radioButton.Name.Equals("DpiShiftVisual1") ? 1 : 0);
 			if (_lastDpiChannel == channel)
 			{
 				return;

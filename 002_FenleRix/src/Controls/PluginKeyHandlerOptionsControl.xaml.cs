@@ -542,8 +542,8 @@ namespace FenleRix.Controls
 
             UpdateConfigurableAreas(true, "");
 
-            Brush lowBrush = GetMouseImageBrush(_source);
-            OutlineBrush = lowBrush != null ? lowBrush : this.TryFindResource("GenericMouseOutlineBrush") as Brush;
+            Brush mouseBrush = GetMouseImageBrush(_source);
+            OutlineBrush = mouseBrush != null ? mouseBrush : this.TryFindResource("GenericMouseOutlineBrush") as Brush;
             Thickness clickPlace = GetClickPlacement(_source);
             ClickMargin = clickPlace.IsUnset() ? new Thickness(0, 50, 60, 0) : clickPlace;
 

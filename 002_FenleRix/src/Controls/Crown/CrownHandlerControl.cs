@@ -2101,8 +2101,8 @@ namespace FenleRix.Controls.Crown
                 return;
             }
 
-            Char denotive = Char.ToLowerInvariant(KeyboardHelper.GetCharFromKey(e.Key));
-            if (denotive == (Char)0)
+            Char keyTranslated = Char.ToLowerInvariant(KeyboardHelper.GetCharFromKey(e.Key));
+            if (keyTranslated == (Char)0)
             {
                 return;
             }
@@ -2124,7 +2124,7 @@ namespace FenleRix.Controls.Crown
                     }
                 }
 
-                if (Char.ToLowerInvariant(handler.DisplayName[0]) == denotive)
+                if (Char.ToLowerInvariant(handler.DisplayName[0]) == keyTranslated)
                 {
                     if (handler.Equals(HandlerOptionsList.SelectedItem))
                     {
@@ -2889,9 +2889,9 @@ namespace FenleRix.Controls.Crown
             object sender,
             RoutedEventArgs e)
         {
-            BrowseForFolder bename = new BrowseForFolder();
-            string useFolder = bename.SelectFolder("Choose a folder:", "", ((MainWindow)Application.Current.MainWindow).WindowHandle);
-            if (bename.Result)
+            BrowseForFolder browseFolder = new BrowseForFolder();
+            string useFolder = browseFolder.SelectFolder("Choose a folder:", "", ((MainWindow)Application.Current.MainWindow).WindowHandle);
+            if (browseFolder.Result)
             {
                 // A null folder becomes empty text, which UpdateFileLauncherTask ignores.
                 FolderNameTextbox.TextBoxText = ((string.IsNullOrEmpty(useFolder)) ? string.Empty : useFolder);
