@@ -1221,7 +1221,7 @@ namespace FenleRix.Controls
 
                             int intTag = 0;
                             Int32.TryParse(child.Tag.ToString(), out intTag);
-                            if (selOpt.AssociatedTask.TaskParameters.VirtualKey == (int)intTag)
+                            if (selOpt.AssociatedTask.TaskParameters.VirtualKey == intTag)
                             {
                                 // Checking the radio raises AdvClkRadio_Changed. Setting the flag
                                 // together with IsChecked makes that handler skip one event, so
@@ -1330,7 +1330,7 @@ namespace FenleRix.Controls
             // the task parameters, so the stored task carries a usable value from then on.
             // Example: Dpi1 null and fallback 6 sets both Dpi1 and DpiVal1 to 6.
             DpiVal1 = selOpt.AssociatedTask.TaskParameters.Dpi1 == null || 0 == (int)selOpt.AssociatedTask.TaskParameters.Dpi1 ?
-                        (uint)(selOpt.AssociatedTask.TaskParameters.Dpi1 = (uint)fallbackValue) :
+                        (uint)(selOpt.AssociatedTask.TaskParameters.Dpi1 = fallbackValue) :
                         (uint)selOpt.AssociatedTask.TaskParameters.Dpi1;
             LanbeTro.GarlanixTracer.TraceInformation($"KeyHandlerOptionsControl.SetupDPIConfigurationArea() - Setting DpiVal1 for channel 1: {DpiVal1}");
             // The DPI task records which control owns it, so the stored task and the shift

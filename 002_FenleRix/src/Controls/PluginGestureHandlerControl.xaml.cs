@@ -977,7 +977,7 @@ namespace FenleRix.Controls
                             {
                                 if (curCtrl.Id == _curControl.Id)
                                 {
-                                    defTaskId = (curCtrl.Task as Task).TaskId;
+                                    defTaskId = curCtrl.Task.TaskId;
                                 }
                             }
                         }
@@ -987,7 +987,7 @@ namespace FenleRix.Controls
                             {
                                 if (curCtrl.Id == _curControl.Id)
                                 {
-                                    defTaskId = (curCtrl.Task as Task).TaskId;
+                                    defTaskId = curCtrl.Task.TaskId;
                                 }
                             }
                         }
@@ -1003,9 +1003,9 @@ namespace FenleRix.Controls
                             // When the default task is the one currently assigned, the control's
                             // own Task object is used so its configured parameters appear in the
                             // option.
-                            HandlerOption option = new HandlerOption(task.TaskId == (int)_curControl.Task.TaskId ? _curControl.Task : (Task)task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
+                            HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
                             HandlerOptions.Add(option);
-                            if (task.TaskId == (int)_curControl.Task.TaskId)
+                            if (task.TaskId == _curControl.Task.TaskId)
                             {
                                 selOpt = option;
                             }
@@ -1134,7 +1134,7 @@ namespace FenleRix.Controls
                                 // RawXY 1.
                                 if (possTask.TaskId == task.TaskId && !duplicateIdSet.Contains(task.TaskId) && (possTask.Duplicate == null || !duplicateIdSet.Contains((int)possTask.Duplicate)) && !coreTaskIdList.Contains(task.TaskId) && (possTask.Duplicate == null || !coreTaskIdList.Contains((int)possTask.Duplicate)) && (!possTask.MinimumOSVersion.HasValue || osVer >= possTask.MinimumOSVersion) && (!possTask.MaximumOSVersion.HasValue || osVer <= possTask.MaximumOSVersion) && (possTask.Feature == null || _featureList.Contains((int)possTask.Feature)) && (possTask.DeviceType == null || _parentView.DeviceType == possTask.DeviceType) && (possTask.RawXY == null || 0 == possTask.RawXY || 1 == _curControl.RawXY))
                                 {
-                                    Task useTask = possTask.TaskId == _curControl.Task.TaskId ? _curControl.Task : (Task)possTask;
+                                    Task useTask = possTask.TaskId == _curControl.Task.TaskId ? _curControl.Task : possTask;
                                     HandlerOption option = new HandlerOption(useTask, GetTaskName(useTask), true, GetLocalisedCategory(category.CategoryId));
                                     if (possTask.TaskId == _curControl.Task.TaskId || (possTask.Duplicate != null && possTask.Duplicate == _curControl.Task.TaskId) || (_curControl.Task.Duplicate != null && possTask.TaskId == _curControl.Task.Duplicate))
                                     {
@@ -1180,9 +1180,9 @@ namespace FenleRix.Controls
 					// except the raw XY test. Their group name comes from the first category list.
 					if (possTask.TaskId == remapTask.TaskId && !duplicateIdSet.Contains(possTask.TaskId) && (possTask.Duplicate == null || !duplicateIdSet.Contains((int)possTask.Duplicate)) && !coreTaskIdList.Contains(remapTask.TaskId) && (possTask.Duplicate == null || !coreTaskIdList.Contains((int)possTask.Duplicate)) && (!possTask.MinimumOSVersion.HasValue || osVer >= possTask.MinimumOSVersion) && (!possTask.MaximumOSVersion.HasValue || osVer <= possTask.MaximumOSVersion) && (possTask.Feature == null || _featureList.Contains((int)possTask.Feature)) && (possTask.DeviceType == null || _parentView.DeviceType == possTask.DeviceType))
 					{
-						Task useTask = possTask.TaskId == (int)_curControl.Task.TaskId ? _curControl.Task : possTask;
+						Task useTask = possTask.TaskId == _curControl.Task.TaskId ? _curControl.Task : possTask;
 						HandlerOption option = new HandlerOption(useTask, GetTaskName(useTask), true, GetLocalisedTaskCategory(useTask));
-						if (possTask.TaskId == (int)_curControl.Task.TaskId)
+						if (possTask.TaskId == _curControl.Task.TaskId)
 						{
 							selOpt = option;
 						}
@@ -1220,9 +1220,9 @@ namespace FenleRix.Controls
 			{
 				if (possTask.TaskId == 82 && !panLeftRightFound)
 				{
-					Task useTask = possTask.TaskId == (int)_curControl.Task.TaskId ? _curControl.Task : possTask;
+					Task useTask = possTask.TaskId == _curControl.Task.TaskId ? _curControl.Task : possTask;
 					HandlerOption option = new HandlerOption(useTask, GetTaskName(useTask), true, GetLocalisedTaskCategory(useTask));
-					if (possTask.TaskId == (int)_curControl.Task.TaskId)
+					if (possTask.TaskId == _curControl.Task.TaskId)
 					{
 						selOpt = option;
 					}
@@ -1273,7 +1273,7 @@ namespace FenleRix.Controls
                     {
                         if (task.TaskId == taskId && !idList.Contains(taskId) && (task.Duplicate == null || !idList.Contains((int)task.Duplicate)) && !duplicatesSet.Contains(task.TaskId) && (task.Duplicate == null || !duplicatesSet.Contains((int)task.Duplicate)) && (!task.MinimumOSVersion.HasValue || osVer >= task.MinimumOSVersion) && (!task.MaximumOSVersion.HasValue || osVer <= task.MaximumOSVersion) && (task.Feature == null || _featureList.Contains((int)task.Feature)) && (task.DeviceType == null || _parentView.DeviceType == task.DeviceType) && (task.RawXY == null || 0 == task.RawXY || 1 == _curControl.RawXY))
                         {
-                            HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : (Task)task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
+                            HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
                             HandlerOptions.Add(option);
                             if (task.TaskId == _curControl.Task.TaskId)
                             {
@@ -1298,7 +1298,7 @@ namespace FenleRix.Controls
                     {
                         if (task.TaskId == catTask.TaskId && !idList.Contains(catTask.TaskId) && (task.Duplicate == null || !idList.Contains((int)task.Duplicate)) && !duplicatesSet.Contains(task.TaskId) && (task.Duplicate == null || !duplicatesSet.Contains((int)task.Duplicate)) && (!task.MinimumOSVersion.HasValue || osVer >= task.MinimumOSVersion) && (!task.MaximumOSVersion.HasValue || osVer <= task.MaximumOSVersion) && (task.Feature == null || _featureList.Contains((int)task.Feature)) && (task.DeviceType == null || _parentView.DeviceType == task.DeviceType) && (task.RawXY == null || 0 == task.RawXY || 1 == _curControl.RawXY))
                         {
-                            HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : (Task)task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
+                            HandlerOption option = new HandlerOption(task.TaskId == _curControl.Task.TaskId ? _curControl.Task : task, _parentView.CoreWindow.CoreModel.Descriptions, false, GetLocalisedCategory("recommended"));
                             HandlerOptions.Add(option);
                             if (task.TaskId == _curControl.Task.TaskId)
                             {
@@ -1510,7 +1510,7 @@ namespace FenleRix.Controls
 				{
 					if (curAction.Id.Equals(id, StringComparison.InvariantCultureIgnoreCase))
 					{
-                        CustomGestureCollection.Add(new GestureActionTask(curAction.Id, (int)curAction.Task.TaskId, GetTaskName(curAction.Task), null));
+                        CustomGestureCollection.Add(new GestureActionTask(curAction.Id, curAction.Task.TaskId, GetTaskName(curAction.Task), null));
 					}
 				}
 			}

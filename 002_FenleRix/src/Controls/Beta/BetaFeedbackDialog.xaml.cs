@@ -62,23 +62,20 @@ namespace FenleRix.Controls.Beta
             // This aligns the right edges and puts the popup 6 above the target. For a 200x50
             // popup on a 300x30 target, the offset is (100, -56).
             CustomPopupPlacement ttplace1 = new CustomPopupPlacement(new Point(targetSize.Width - popupSize.Width, (-6 - popupSize.Height)), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplace2 = new CustomPopupPlacement[] { ttplace1 };
-            return ttplace2;
+            return new CustomPopupPlacement[] { ttplace1 };
         }
 
         public CustomPopupPlacement[] PopupPlacement_RightEdgeAlignBottom(Size popupSize, Size targetSize, Point offset)
         {
             CustomPopupPlacement ttplace1 = new CustomPopupPlacement(new Point(targetSize.Width - popupSize.Width, targetSize.Height + 6), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplace2 = new CustomPopupPlacement[] { ttplace1 };
-            return ttplace2;
+            return new CustomPopupPlacement[] { ttplace1 };
         }
 
         public CustomPopupPlacement[] PopupPlacement_LeftEdgeAlignBottom(Size popupSize, Size targetSize, Point offset)
         {
             // The popup sits 2 left of the target's left edge and 2 below its bottom.
             CustomPopupPlacement ttplace1 = new CustomPopupPlacement(new Point(0 - 2, targetSize.Height + 2), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttplace2 = new CustomPopupPlacement[] { ttplace1 };
-            return ttplace2;
+            return new CustomPopupPlacement[] { ttplace1 };
         }
 
         private void TransitionOut_Completed(object sender, EventArgs e)

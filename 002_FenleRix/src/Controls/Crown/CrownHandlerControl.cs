@@ -1340,7 +1340,7 @@ namespace FenleRix.Controls.Crown
             else
             {
                 // Postlayout measure
-                _targetHeight = (double)HandlerOptionsList.MaxHeight;
+                _targetHeight = HandlerOptionsList.MaxHeight;
             }
 
             AnimateHeight();
