@@ -251,7 +251,7 @@ namespace FenleRix.Controls
 
             // A geo ID of 122 selects the regional privacy page. Every other value, including
             // lookup failures, opens the default page.
-            if (122 == geo)
+            if (GEOID.GEO_ID_JAPAN == geo)
             {
                 GarlanixAnalytics.UIToAnalytics.AddEvent("external_web_link_opened", "https://www.vendor-jp.example/legal/product-privacy-policy.html");
                 System.Diagnostics.Process.Start("https://www.vendor-jp.example/legal/product-privacy-policy.html");

@@ -141,7 +141,7 @@ namespace FenleRix.Controls
         private void ReportDetails_MouseDown(object sender, MouseButtonEventArgs e)
         {
             GarlanixTracer.TraceInformation("Start");
-            if (RegionHelper.GetUserGeoId() == 122)
+            if (RegionHelper.GetUserGeoId() == GEOID.GEO_ID_JAPAN)
             {
                 Process.Start("https://support.regional.example/article/Options-Bluetooth-Feedback-Report");
             }
@@ -154,7 +154,7 @@ namespace FenleRix.Controls
         private void BluetoothFAQ_MouseDown (object sender, MouseButtonEventArgs e) 
         {
             GarlanixTracer.TraceInformation("Start");
-            if (RegionHelper.GetUserGeoId() == 122)
+            if (RegionHelper.GetUserGeoId() == GEOID.GEO_ID_JAPAN)
             {
                 Process.Start("https://support.regional.example/article/Bluetooth-troubleshooting-for-Bluetooth-Mice-Keyboards-and-Presentation-remotes ");
             }
@@ -167,7 +167,7 @@ namespace FenleRix.Controls
         private void BluetoothReportPrivacyPolicy_MouseDown(object sender, MouseButtonEventArgs e)
         {
             GarlanixTracer.TraceInformation("Start");
-            if (RegionHelper.GetUserGeoId() == 122)
+            if (RegionHelper.GetUserGeoId() == GEOID.GEO_ID_JAPAN)
             {
                 Process.Start("https://www.regional.example/legal/product-privacy-policy.html");
             }

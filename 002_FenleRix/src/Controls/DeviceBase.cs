@@ -1604,10 +1604,10 @@ namespace FenleRix.Controls
                 values.Add(value);
             }
             string linkedValue = linked.DeviceId == 0 ? "0" : linked.GetDeviceAndUnitId();
-            AddFlowOption(616400, TryFindResource("Flow:LinkKeyboard") as string, linkedValue, names, values);
-            AddFlowOption(616401, TryFindResource("Flow:CopyAndPaste") as string, settings.IsClipboardSync ? "1" : "0", null, null);
-            AddFlowOption(616402, TryFindResource("Flow:ScreenCorners") as string, settings.IsHotCornersEnabled ? "1" : "0", null, null);
-            AddFlowOption(616403, TryFindResource("Flow:CtrlKey") as string, settings.IsCtrlKeyEnabled ? "1" : "0", null, null);
+            AddFlowOption((int)FlowAdditionalFeatureId.KeyboardLink, TryFindResource("Flow:LinkKeyboard") as string, linkedValue, names, values);
+            AddFlowOption((int)FlowAdditionalFeatureId.CopyPaste, TryFindResource("Flow:CopyAndPaste") as string, settings.IsClipboardSync ? "1" : "0", null, null);
+            AddFlowOption((int)FlowAdditionalFeatureId.HotCorners, TryFindResource("Flow:ScreenCorners") as string, settings.IsHotCornersEnabled ? "1" : "0", null, null);
+            AddFlowOption((int)FlowAdditionalFeatureId.CtrlKey, TryFindResource("Flow:CtrlKey") as string, settings.IsCtrlKeyEnabled ? "1" : "0", null, null);
         }
 
         private void AddFlowOption(int featureId, string name, string value, List<string> names, List<string> values)

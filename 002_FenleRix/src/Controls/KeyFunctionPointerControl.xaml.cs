@@ -378,7 +378,7 @@ namespace FenleRix.Controls
         {
             var positioningStrategy = GetPositionStrategy(_source);
 
-            if (positioningStrategy == 0)
+            if (positioningStrategy == PositioningStrategy.Unknown)
             {
                 positioningStrategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
             }

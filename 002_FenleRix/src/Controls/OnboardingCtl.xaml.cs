@@ -289,7 +289,7 @@ namespace FenleRix.Controls
             var geoID = RegionHelper.GetUserGeoId();
             string calvaraPosfix = "";
             // Check if the current region id is 122 which is Japan, and set the flag
-            if (122 == geoID)
+            if (GEOID.GEO_ID_JAPAN == geoID)
                 calvaraPosfix = "&calvara";
 
             // The parameters follow "#", so they reach the page as the URL fragment, not as a

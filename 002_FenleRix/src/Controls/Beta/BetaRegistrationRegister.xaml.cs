@@ -150,7 +150,7 @@ namespace FenleRix.Controls.Beta
                 var rtfDirectory = SpecialFolder.GetFolderPath(SpecialFolder.SpecialFolderId.CurrentAppLocation);
                 var rtfFilename = "NDA";
                 List<string> rtfPaths = new List<string>();
-                if (122 == userGeoId)
+                if (GEOID.GEO_ID_JAPAN == userGeoId)
                 {
                     // Japan region: try the language with the -JP suffix first
                     rtfPaths.Add($"{rtfDirectory}\\BetaRegistrationResources\\{co.LanguageCode}-JP\\{rtfFilename}.rtf");

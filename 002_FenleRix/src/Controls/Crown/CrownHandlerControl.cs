@@ -1197,7 +1197,7 @@ namespace FenleRix.Controls.Crown
             // A zero strategy on the source falls back to the value on this control, whose
             // registered default is RightTopInner. The two Absolute strategies use
             // PositionDistance directly as the margin.
-            if (strategy == 0)
+            if (strategy == PositioningStrategy.Unknown)
             {
                 strategy = (PositioningStrategy)GetValue(PositionStrategyProperty);
             }

@@ -246,7 +246,7 @@ namespace FenleRix.Controls.Flow
             // Each feature id maps to one global setting. Each branch writes only when the value
             // really changed, bumps GlobalRevision once, and then notifies the main window, so
             // repeated identical selections cause no extra revisions.
-            if (option.FeatureId == 616400)
+            if (option.FeatureId == (int)FlowAdditionalFeatureId.KeyboardLink)
             {
                 var selectedId = new KeyboardLinkObject();
                 // The selected value packs both the device id and the unit id; a device id of 0
@@ -273,7 +273,7 @@ namespace FenleRix.Controls.Flow
                 }
             }
 
-            if (option.FeatureId == 616401)
+            if (option.FeatureId == (int)FlowAdditionalFeatureId.CopyPaste)
             {
                 // The option value is parsed as an unsigned integer, where 0 means off and any
                 // other value means on, e.g. "1" enables clipboard sync. A value that is not
@@ -289,7 +289,7 @@ namespace FenleRix.Controls.Flow
                 }
             }
 
-            if (option.FeatureId == 616402)
+            if (option.FeatureId == (int)FlowAdditionalFeatureId.HotCorners)
             {
                 if (_mouseDevice.GlobalFlowSettings.IsHotCornersEnabled != Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)))
                 {
@@ -302,7 +302,7 @@ namespace FenleRix.Controls.Flow
                 }
             }
 
-            if (option.FeatureId == 616403)
+            if (option.FeatureId == (int)FlowAdditionalFeatureId.CtrlKey)
             {
                 if (_mouseDevice.GlobalFlowSettings.IsCtrlKeyEnabled != Convert.ToBoolean(Convert.ToUInt32(option.SelectedOption.Value)))
                 {

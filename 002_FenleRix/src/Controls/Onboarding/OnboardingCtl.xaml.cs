@@ -412,7 +412,7 @@ namespace FenleRix.Controls.Onboarding
 
             string VariantTag = "";
             //calvara geoid = 122
-            if (122 == geoid)
+            if (GEOID.GEO_ID_JAPAN == geoid)
             {
                 VariantTag = "&calvara";
             }
