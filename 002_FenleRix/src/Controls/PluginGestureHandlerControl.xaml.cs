@@ -2292,7 +2292,7 @@ namespace FenleRix.Controls
 					}
 				}
 				else if (0x2201 == dpiShift.FeatureId || 0x2205 == dpiShift.FeatureId || 0 == dpiShift.FeatureId)
-				{ // ****** TEMPORARY FIX IDC-3062 BEGIN ****** //
+				{ // ****** TEMPORARY FIX BEGIN ****** //
 					// Tracking from either DPI feature, or with feature 0, selects the master
 					// channel. The value is applied only when the tracking names no control.
 					GarlanixTracer.TraceInformation($"PluginGestureHandlerControl.UpdateSelectedDpiChannel() - Setting DPI for channel 0: {dpiShift.Value}");
@@ -2303,7 +2303,7 @@ namespace FenleRix.Controls
 					{
 						DpiValMaster = (uint)dpiShift.Value;
 					}
-				} // ****** TEMPORARY FIX IDC-3062 END ****** //
+				} // ****** TEMPORARY FIX END ****** //
 			}
 			else
 			{
