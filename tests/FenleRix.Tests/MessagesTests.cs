@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using FenleRix.IPC.Message;
 using FenleRix.Util;
 using FenleRix.Util.MgrToUiMessages;
 using FenleRix.Util.UiToMgrMessages;
+using LanbeTro;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -54,6 +56,23 @@ namespace FenleRix.Tests
             Assert.False((bool)first["force"]);
             Assert.True(Guid.TryParse((string)first["token"], out _));
             Assert.NotEqual((string)first["token"], second.token);
+        }
+
+        [Fact]
+        public void SignInSecretsAreMaskedInTheLog()
+        {
+            GarlanixTracer.LogFolder = Path.Combine(Path.GetTempPath(), "tracer-" + Guid.NewGuid().ToString("N"));
+            GarlanixTracer.LoggingEnabledUntil = DateTime.Now.AddHours(1);
+            PostToMgr.SendLoginWithSocial("google", "id-secret", "access-secret");
+            PostToMgr.LoginWithWebSSO("code-secret", "verifier-secret", "challenge1");
+            PostToMgr.SendLoginWithCredentials("ann@example.com", "pw-secret");
+            GarlanixTracer.LoggingEnabledUntil = DateTime.MinValue;
+
+            string log = File.ReadAllText(GarlanixTracer.LogFilePath);
+            Assert.Contains("\"provider\":\"google\"", log);
+            Assert.Contains("\"code_challenge\":\"challenge1\"", log);
+            Assert.Contains("ann@example.com", log);
+            Assert.DoesNotContain("secret", log);
         }
 
         /// <summary>

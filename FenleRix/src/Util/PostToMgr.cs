@@ -175,30 +175,43 @@ namespace FenleRix.Util
         }
 
         /// <summary>
-        /// Logs a message with any password value replaced by asterisks. Any exception, including a
-        /// null msg or JSON that doesn't match the expected type, is caught and logged, so logging
-        /// never stops a send.
+        /// Logs a message with any password, sign-in token or sign-in code replaced by asterisks.
+        /// Any exception, including a null msg or JSON that doesn't match the expected type, is
+        /// caught and logged, so logging never stops a send.
         /// </summary>
         private static void LogSensitiveMessage(String messageText, String msg)
         {
             try
             {
-                // passwords are masked before the message is logged
+                // passwords, tokens and codes are masked before the message is logged
                 String printableMsg = "";
-                // Only messages whose text contains "password" are parsed. Every other message is
-                // logged verbatim.
-                if (!msg.Contains("password"))
+                // Only messages whose text contains "password", "_token" or "code_verifier" are
+                // parsed. Every other message is logged verbatim.
+                if (!msg.Contains("password") && !msg.Contains("_token") && !msg.Contains("code_verifier"))
                     printableMsg = msg;
                 else
                 {
-                    // The create-account message is identified by the "first_name" text. Every
-                    // other message containing "password" is parsed as a login message, so its
-                    // fields that aren't on that type are dropped from the logged copy.
+                    // The create-account message is identified by the "first_name" text, the
+                    // social login by "access_token" and the web sign-on by "code_verifier". Every
+                    // other message is parsed as a login message, so its fields that aren't on
+                    // that type are dropped from the logged copy.
                     if (msg.Contains("first_name"))
                     {
                         SendCreateAccountMessage createAccountMsg = JsonConvert.DeserializeObject<SendCreateAccountMessage>(msg);
                         createAccountMsg.password = "********";
                         printableMsg = JsonConvert.SerializeObject(createAccountMsg);
+                    }
+                    else if (msg.Contains("access_token"))
+                    {
+                        SendLoginWithSocialMessage socialMsg = JsonConvert.DeserializeObject<SendLoginWithSocialMessage>(msg);
+                        socialMsg.id_token = socialMsg.access_token = "********";
+                        printableMsg = JsonConvert.SerializeObject(socialMsg);
+                    }
+                    else if (msg.Contains("code_verifier"))
+                    {
+                        SendLoginWithWebSSOMessage webSsoMsg = JsonConvert.DeserializeObject<SendLoginWithWebSSOMessage>(msg);
+                        webSsoMsg.code = webSsoMsg.code_verifier = "********";
+                        printableMsg = JsonConvert.SerializeObject(webSsoMsg);
                     }
                     else
                     {
