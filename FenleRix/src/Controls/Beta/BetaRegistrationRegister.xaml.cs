@@ -363,6 +363,9 @@ namespace FenleRix.Controls.Beta
             Tuple<uint, APITesterResponse> result = e.Result as Tuple<uint, APITesterResponse>;
             if (result.Item1 == 2)
             {
+                // Hidden before a resumed DoSubmission, so a failure that it shows stays visible.
+                tb_AddCode.Visibility = Visibility.Hidden;
+                tb_Notification.Visibility = Visibility.Hidden;
                 // Flags are cleared before DoSubmission so that it calls ApplyTester instead of
                 // starting the worker again. IsBusy is already false inside this handler, so the
                 // submission is not deferred a second time.
@@ -373,8 +376,6 @@ namespace FenleRix.Controls.Beta
                     _networkErrorOccurred = false;
                     DoSubmission();
                 }
-                tb_AddCode.Visibility = Visibility.Hidden;
-                tb_Notification.Visibility = Visibility.Hidden;
             }
             else if (result.Item1 == 0)
             {
