@@ -5,6 +5,7 @@ namespace FenleRix.Controls.Flow
     using System.Collections.ObjectModel;
     using System.Collections.Specialized;
     using System.ComponentModel;
+    using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Markup;
@@ -33,16 +34,27 @@ namespace FenleRix.Controls.Flow
         
         private void BridgeUserControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
+            // The previous host's handlers are removed, so its changes no longer redraw this
+            // control's edges.
+            var oldHostInfo = e.OldValue as CustomHostInfoObject;
+            if (null != oldHostInfo)
+            {
+                DependencyPropertyDescriptor.FromProperty(CustomHostInfoObject.BridgeCollectionProperty, typeof(CustomHostInfoObject)).RemoveValueChanged(oldHostInfo, BridgeCollectionChanged);
+                oldHostInfo.BridgeCollection.CollectionChanged -= bridges_CollectionChanged;
+                foreach (var bridge in oldHostInfo.BridgeCollection)
+                {
+                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).RemoveValueChanged(bridge, SwitchEdgeChanged);
+                }
+            }
+
             // Only a CustomHostInfoObject context draws edges; any other context leaves the
             // previous state unchanged.
             var hostInfo = DataContext as CustomHostInfoObject;
             if (null != hostInfo)
             {
                 // bridges
-                DependencyPropertyDescriptor.FromProperty(CustomHostInfoObject.BridgeCollectionProperty, typeof(CustomHostInfoObject)).AddValueChanged(hostInfo, (b, c) => BridgeCollectionPropertyChanged(hostInfo.BridgeCollection));
+                DependencyPropertyDescriptor.FromProperty(CustomHostInfoObject.BridgeCollectionProperty, typeof(CustomHostInfoObject)).AddValueChanged(hostInfo, BridgeCollectionChanged);
                 RecalculateEdges(hostInfo.BridgeCollection);
-                // Each DataContext change adds another subscription, and the old host's handlers
-                // are never removed.
                 hostInfo.BridgeCollection.CollectionChanged += bridges_CollectionChanged;
 
                 foreach (var bridge in hostInfo.BridgeCollection)
@@ -54,9 +66,20 @@ namespace FenleRix.Controls.Flow
             }
         }
 
+        private void BridgeCollectionChanged(object sender, EventArgs e)
+        {
+            BridgeCollectionPropertyChanged(((CustomHostInfoObject)sender).BridgeCollection);
+        }
+
         private void BridgeCollectionPropertyChanged(ObservableCollection<BridgeObject> bridges)
         {
+            // A replaced collection is drawn and its bridges watched, as on a DataContext change.
+            RecalculateEdges(bridges);
             bridges.CollectionChanged += bridges_CollectionChanged;
+            foreach (var bridge in bridges)
+            {
+                DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, SwitchEdgeChanged);
+            }
         }
 
         private void bridges_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -96,11 +119,13 @@ namespace FenleRix.Controls.Flow
                 return;
             }
 
-            switch (bridge.Edge)
+            // The old side stays shown while another bridge of this host still uses it; no case
+            // matches Side.None.
+            var hostInfo = DataContext as CustomHostInfoObject;
+            bool isOldSideStillUsed = null != hostInfo && hostInfo.BridgeCollection.Any(other => other != bridge && other.Edge == bridge.Edge);
+            switch (isOldSideStillUsed ? Side.None : bridge.Edge)
             {
                 case Side.Left:
-                    // The old side is hidden even if another bridge still uses it, until the next
-                    // RecalculateEdges.
                     LeftEdgeHot.Visibility = LeftEdge.Visibility = Visibility.Collapsed;
                     break;
                 case Side.Top:
