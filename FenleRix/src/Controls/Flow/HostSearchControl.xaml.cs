@@ -153,8 +153,8 @@ namespace FenleRix.Controls.Flow
             }
 
 
-            // The snapshot is taken before the current host is marked configured below, so a host
-            // added here is missing from the snapshot and the started event's count.
+            // The started event counts the hosts configured before the current host is added
+            // below; the snapshot is taken again once it is.
             Int32 initialHostCount = SaveConfiguredHosts();
 
             _currentDiscoveryGUID = AnalyticsStrings.GenerateNewGuid();
@@ -174,6 +174,7 @@ namespace FenleRix.Controls.Flow
                 GarlanixTracer.TraceInformation(string.Format("HostSearchControl.Open() - Adding myself to flow - for device id {0:x} unit id {1:x}", DeviceUI.Actual.DeviceId, DeviceUI.Actual.UnitId));
                 me.IsConfigured = true;
                 DeviceUI.Actual.GlobalFlowSettings.IsCurrentHostRemoved = false;
+                SaveConfiguredHosts();
             }
 
 
@@ -205,16 +206,16 @@ namespace FenleRix.Controls.Flow
         }
 
         /// <summary>
-        /// Reports success when the host picture changed since Open. Zero bridges across all hosts
-        /// is always a failure; otherwise any change in the bridge total, up or down, is a success.
-        /// The initial total counts only hosts configured at Open, while the current total counts
-        /// every host.
+        /// Reports success when the host picture changed since Open. Zero bridges across the
+        /// configured hosts is always a failure; otherwise any change in the bridge total, up or
+        /// down, is a success. Both totals count only configured hosts: those at Open, and those
+        /// now.
         /// </summary>
         private bool WasDiscoverySuccessful()
         {
             // Check for count changes first
             Int32 initialBridgeCount = initialConfiguredHosts.Sum(x => x.BridgeCollection.Count);
-            Int32 currentBridgeCount = DeviceUI.Actual.HostInfoCollection.Sum(x => x.BridgeCollection.Count);
+            Int32 currentBridgeCount = DeviceUI.Actual.HostInfoCollection.Where(host => host.IsConfigured).Sum(x => x.BridgeCollection.Count);
             if (currentBridgeCount == 0)
             {
                 return false;
