@@ -122,8 +122,9 @@ namespace FenleRix.Controls
         /// </summary>
         public void FocusRequest(int attemptCount = 0)
         {
-            // There is no retry limit. Each call makes a new timer, and a retry is scheduled only
-            // when Focus() returns false.
+            // There is no retry limit. Each call stops the previous timer and makes a new one, and
+            // a retry is scheduled only when Focus() returns false.
+            if (textBoxFocusTimer != null) textBoxFocusTimer.Stop();
             textBoxFocusTimer = new DispatcherTimer();
             if (!txtUserEntry.Focus())
             {
