@@ -54,15 +54,7 @@ namespace FenleRix.Controls.Flow
             {
                 // bridges
                 DependencyPropertyDescriptor.FromProperty(CustomHostInfoObject.BridgeCollectionProperty, typeof(CustomHostInfoObject)).AddValueChanged(hostInfo, BridgeCollectionChanged);
-                RecalculateEdges(hostInfo.BridgeCollection);
-                hostInfo.BridgeCollection.CollectionChanged += bridges_CollectionChanged;
-
-                foreach (var bridge in hostInfo.BridgeCollection)
-                {
-                    // Each bridge is watched for a SwitchEdge change, which moves its highlight to
-                    // the new side.
-                    DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, SwitchEdgeChanged);
-                }
+                BridgeCollectionPropertyChanged(hostInfo.BridgeCollection);
             }
         }
 
@@ -73,11 +65,14 @@ namespace FenleRix.Controls.Flow
 
         private void BridgeCollectionPropertyChanged(ObservableCollection<BridgeObject> bridges)
         {
-            // A replaced collection is drawn and its bridges watched, as on a DataContext change.
+            // Runs for a new DataContext and for a replaced collection: the collection is drawn and
+            // watched.
             RecalculateEdges(bridges);
             bridges.CollectionChanged += bridges_CollectionChanged;
             foreach (var bridge in bridges)
             {
+                // Each bridge is watched for a SwitchEdge change, which moves its highlight to
+                // the new side.
                 DependencyPropertyDescriptor.FromProperty(BridgeObject.SwitchEdgeProperty, typeof(BridgeObject)).AddValueChanged(bridge, SwitchEdgeChanged);
             }
         }
